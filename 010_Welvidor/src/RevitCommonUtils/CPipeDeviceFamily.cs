@@ -1,0 +1,61 @@
+using Autodesk.Revit.Exceptions;
+using Welvidor.RevitAPI.Unit.ForgeSupport;
+using Welvidor.RevitAPI.Unit.ADT;
+using Welvidor.RevitAPI.Unit.APS;
+using Welvidor.RevitAPI.Unit.MagiSymbols;
+using Welvidor.RevitAPI.Unit.QPDSupport;
+using Welvidor.RevitAPI.Unit.QModelSupport;
+using Welvidor.RevitAPI.Unit.GModelSupport;
+using Autodesk.Revit.DB;
+
+namespace Welvidor.RevitCommonUtils
+{
+    public partial class CPipeDeviceFamily : CProductFamily
+    {
+        protected double m_heatingPipeSize;
+        protected double m_coolingPipeSize;
+
+        public double heatingPipeSize
+        {
+            get { return this.m_heatingPipeSize; }
+        }
+
+        public double coolingPipeSize
+        {
+            get { return this.m_coolingPipeSize; }
+        }
+
+        /// <summary>
+        /// Pipe devices never export hex data for every size.
+        /// </summary>
+        public override bool hexDataForAllSizes
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// In the finalizer path only the base cleanup runs; this class releases nothing of its own
+        /// there.
+        /// </summary>
+        protected override void Dispose(bool A_0)
+        {
+            if (A_0)
+            {
+                try
+                {
+                    // The finally block makes sure the base class is disposed even if managed
+                    // cleanup throws.
+                    disposeManaged();
+                }
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+            else
+            {
+                base.Dispose(false);
+            }
+        }
+    }
+}

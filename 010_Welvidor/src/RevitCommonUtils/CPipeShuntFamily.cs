@@ -1,0 +1,47 @@
+using Autodesk.Revit.Exceptions;
+using Welvidor.RevitAPI.Unit.QPDSupport;
+using Welvidor.RevitAPI.Unit.ForgeSupport;
+using Welvidor.RevitAPI.Unit.ADT;
+using Welvidor.RevitAPI.Unit.APS;
+using Welvidor.RevitAPI.Unit.MagiSymbols;
+using Welvidor.RevitAPI.Unit.QModelSupport;
+using Welvidor.RevitAPI.Unit.GModelSupport;
+using Autodesk.Revit.DB;
+
+namespace Welvidor.RevitCommonUtils
+{
+    public partial class CPipeShuntFamily : CProductFamily
+    {
+        protected CPipeConnectionInfo m_pipeConnectionInfo;
+
+        /// <summary>
+        /// Own cleanup runs before the base on both paths, and the finally block makes sure the
+        /// base still runs if that cleanup throws.
+        /// </summary>
+        protected override void Dispose(bool A_0)
+        {
+            if (A_0)
+            {
+                try
+                {
+                    disposeManaged();
+                }
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+            else
+            {
+                try
+                {
+                    disposeUnmanaged();
+                }
+                finally
+                {
+                    base.Dispose(false);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using MagiQpdSrv;
+
+namespace Welvidor.RevitCommonUtils
+{
+	public class CPumpFamily : CProductFamily
+	{
+        /// <summary>
+        /// Pipe size of the pump family type.
+        /// </summary>
+        protected double m_pipeSize;
+	}
+}

@@ -1,0 +1,98 @@
+using Autodesk.Revit.DB;
+using System;
+using System.Collections.Generic;
+
+namespace Welvidor.RevitCommonUtils
+{
+    /// <summary>
+    /// Wraps a Revit Sketch; profile, origin and normal are read live from the sketch on each
+    /// access.
+    /// </summary>
+    class CRfaSketch
+    {
+        //Outputs
+        public int m_qmdSktPlnId;
+        private Sketch m_sketch;
+        private CurveLoopType m_curveLoopType;
+        private List<List<CRfaCurve>> m_curveLstList;
+        private bool m_isRotatable;
+
+        public CRfaSketch(Sketch sketch, List<List<CRfaCurve>> curveLstList, CurveLoopType curveLoopType, bool isRotatable, int qmdSktPlnId)
+        {
+            this.m_sketch = sketch;
+            this.m_curveLoopType = curveLoopType;
+            this.m_curveLstList = curveLstList;
+            this.m_isRotatable = isRotatable;
+            this.m_qmdSktPlnId = qmdSktPlnId;
+        }
+
+        /// <summary>
+        /// Same as the first constructor, but isRotatable is false.
+        /// </summary>
+        public CRfaSketch(Sketch sketch, List<List<CRfaCurve>> curveLstList, CurveLoopType curveLoopType,  int qmdSktPlnId)
+        {
+            this.m_sketch = sketch;
+            this.m_curveLoopType = curveLoopType;
+            this.m_curveLstList = curveLstList;
+            this.m_isRotatable = false;
+            this.m_qmdSktPlnId = qmdSktPlnId;
+        }
+
+        public CurveArrArray profile
+        {
+            get
+            {
+                CurveArrArray result = m_sketch.Profile;
+                GC.KeepAlive(this);
+                return result;
+            }
+        }
+
+        public XYZ origin
+        {
+            get
+            {
+                // GetPlane builds a new Plane, so the values returned reflect the current sketch
+                // plane.
+                XYZ result = m_sketch.SketchPlane.GetPlane().Origin;
+                GC.KeepAlive(this);
+                return result;
+            }
+        }
+
+        public XYZ normal
+        {
+            get
+            {
+                XYZ result = m_sketch.SketchPlane.GetPlane().Normal;
+                GC.KeepAlive(this);
+                return result;
+            }
+        }
+
+        public CurveLoopType curveLoopType
+        {
+            get { return m_curveLoopType; }
+        }
+
+        public Sketch rfaSketch
+        {
+            get { return m_sketch; }
+        }
+
+        public List<List<CRfaCurve>> curveLstList
+        {
+            get { return m_curveLstList; }
+        }
+
+        public bool isRotatable
+        {
+            get { return m_isRotatable; }
+        }
+
+        public int qmdSktPlnId
+        {
+            get { return m_qmdSktPlnId; }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Autodesk.Revit.Exceptions;
+using Autodesk.Revit.ApplicationServices;
+using Welvidor.RevitAPI.Unit.ForgeSupport;
+using Welvidor.RevitAPI.Unit.ADT;
+using Welvidor.RevitAPI.Unit.APS;
+using Welvidor.RevitAPI.Unit.MagiSymbols;
+using Welvidor.RevitAPI.Unit.QPDSupport;
+using Welvidor.RevitAPI.Unit.QModelSupport;
+using Welvidor.RevitAPI.Unit.GModelSupport;
+using Autodesk.Revit.DB;
+
+namespace Welvidor.RevitCommonUtils
+{
+    public class CSewerComponentFamily : CPipeComponentFamily
+    {
+        /// <summary>
+        /// Sewer components add no family parameters of their own.
+        /// </summary>
+        protected override unsafe void initFamilyParams(CQbase* qb, Autodesk.Revit.ApplicationServices.Application app)
+        {
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using Autodesk.Revit.Exceptions;
+using Welvidor.RevitAPI.Unit.ForgeSupport;
+using Welvidor.RevitAPI.Unit.ADT;
+using Welvidor.RevitAPI.Unit.APS;
+using Welvidor.RevitAPI.Unit.MagiSymbols;
+using Welvidor.RevitAPI.Unit.QPDSupport;
+using Welvidor.RevitAPI.Unit.QModelSupport;
+using Welvidor.RevitAPI.Unit.GModelSupport;
+using Autodesk.Revit.DB;
+
+namespace Welvidor.RevitCommonUtils
+{
+    public class CSewerPointFamily : CProductFamily
+    {
+        protected double m_pipeSize;
+        protected int m_qmdConnectorIdStart;
+        protected int m_qmdConnectorIdEnd;
+        protected double m_deviceFlow;
+
+        public double pipeSize
+        {
+            get { return this.m_pipeSize; }
+        }
+
+        public double deviceFlow
+        {
+            get { return this.m_deviceFlow; }
+        }
+
+        /// <summary>
+        /// Sewer points keep every connector.
+        /// </summary>
+        public override bool skipConnector(int qmdConnectorTypeId)
+        {
+            bool skip = false;
+            return skip;
+        }
+    }
+}
