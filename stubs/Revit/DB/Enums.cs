@@ -1,0 +1,39 @@
+// Stand-in for Revit's API (built-in categories and parameters): not Revit. Only the members the add-ins use;
+// the numbers are Revit's where the code casts raw numbers, the stand-in's own otherwise.
+using System.Collections.Generic;
+
+namespace Autodesk.Revit.DB
+{
+	public enum BuiltInCategory
+	{
+		INVALID = -1,
+		OST_Levels = -2000240,
+		OST_Views = -2000279,
+		OST_GenericModel = -2000151,
+		OST_MechanicalEquipment = -2001140,
+		OST_DuctTerminal = -2008013,
+	}
+
+	public enum BuiltInParameter
+	{
+		INVALID = -1,
+		SYMBOL_NAME_PARAM = -1002002,
+		ALL_MODEL_FAMILY_NAME = -1002003,
+		ELEM_TYPE_PARAM = -1002052,
+		ELEM_FAMILY_PARAM = -1002051,
+		FAMILY_LEVEL_PARAM = -1001352,
+	}
+
+	/// <summary>The names Revit shows for the built-in categories the stand-in knows.</summary>
+	internal static class CategoryNames
+	{
+		internal static readonly Dictionary<BuiltInCategory, string> Names = new Dictionary<BuiltInCategory, string>
+		{
+			{ BuiltInCategory.OST_Levels, "Levels" },
+			{ BuiltInCategory.OST_Views, "Views" },
+			{ BuiltInCategory.OST_GenericModel, "Generic Models" },
+			{ BuiltInCategory.OST_MechanicalEquipment, "Mechanical Equipment" },
+			{ BuiltInCategory.OST_DuctTerminal, "Air Terminals" },
+		};
+	}
+}

@@ -1,0 +1,151 @@
+// Stand-in for Revit's API (units: ForgeTypeId, UnitTypeId, SpecTypeId, UnitUtils): not Revit, plain unit arithmetic.
+// Internal units are Revit's: feet, cubic feet per second, kg/(ft*s^2) for pressure, kg*ft^2/s^3 for power,
+// kelvin and radians.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Autodesk.Revit.DB
+{
+	public class ForgeTypeId : IEquatable<ForgeTypeId>
+	{
+		public ForgeTypeId() : this("") { }
+		public ForgeTypeId(string typeId) { TypeId = typeId ?? ""; }
+
+		public string TypeId { get; private set; }
+		public bool Empty() { return TypeId.Length == 0; }
+
+		public bool Equals(ForgeTypeId other) { return !ReferenceEquals(other, null) && other.TypeId == TypeId; }
+		public override bool Equals(object obj) { return Equals(obj as ForgeTypeId); }
+		public override int GetHashCode() { return TypeId.GetHashCode(); }
+		public override string ToString() { return TypeId; }
+
+		public static bool operator ==(ForgeTypeId a, ForgeTypeId b) { return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b); }
+		public static bool operator !=(ForgeTypeId a, ForgeTypeId b) { return !(a == b); }
+	}
+
+	public static class UnitTypeId
+	{
+		private static ForgeTypeId U(string name) { return new ForgeTypeId("autodesk.unit.unit:" + name + "-1.0.1"); }
+
+		public static ForgeTypeId Feet { get { return U("feet"); } }
+		public static ForgeTypeId Millimeters { get { return U("millimeters"); } }
+		public static ForgeTypeId Meters { get { return U("meters"); } }
+		public static ForgeTypeId LitersPerSecond { get { return U("litersPerSecond"); } }
+		public static ForgeTypeId CubicMetersPerHour { get { return U("cubicMetersPerHour"); } }
+		public static ForgeTypeId Pascals { get { return U("pascals"); } }
+		public static ForgeTypeId Watts { get { return U("watts"); } }
+		public static ForgeTypeId Celsius { get { return U("celsius"); } }
+		public static ForgeTypeId Degrees { get { return U("degrees"); } }
+		public static ForgeTypeId General { get { return U("general"); } }
+	}
+
+	public static class SpecTypeId
+	{
+		private static ForgeTypeId S(string name) { return new ForgeTypeId("autodesk.spec.aec:" + name + "-2.0.0"); }
+
+		public static ForgeTypeId Length { get { return S("length"); } }
+		public static ForgeTypeId Number { get { return new ForgeTypeId("autodesk.spec:spec.float64-2.0.0"); } }
+		public static ForgeTypeId Angle { get { return S("angle"); } }
+		public static ForgeTypeId DuctSize { get { return new ForgeTypeId("autodesk.spec.aec.hvac:ductSize-2.0.0"); } }
+		public static ForgeTypeId AirFlow { get { return new ForgeTypeId("autodesk.spec.aec.hvac:airFlow-2.0.0"); } }
+		public static ForgeTypeId HvacPressure { get { return new ForgeTypeId("autodesk.spec.aec.hvac:pressure-2.0.0"); } }
+
+		public static class String
+		{
+			public static ForgeTypeId Text { get { return new ForgeTypeId("autodesk.spec:spec.string-2.0.0"); } }
+		}
+
+		public static class Boolean
+		{
+			public static ForgeTypeId YesNo { get { return new ForgeTypeId("autodesk.spec:spec.bool-1.0.0"); } }
+		}
+
+		public static class Int
+		{
+			public static ForgeTypeId Integer { get { return new ForgeTypeId("autodesk.spec:spec.int64-2.0.0"); } }
+		}
+	}
+
+	public static class UnitUtils
+	{
+		public static double ConvertToInternalUnits(double value, ForgeTypeId unitTypeId)
+		{
+			Units.Factor f = Units.FactorOf(unitTypeId);
+			return (value + f.Offset) * f.Scale;
+		}
+
+		public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId)
+		{
+			Units.Factor f = Units.FactorOf(unitTypeId);
+			return value / f.Scale - f.Offset;
+		}
+
+		public static bool IsUnit(ForgeTypeId unitTypeId) { return unitTypeId != null && unitTypeId.TypeId.StartsWith("autodesk.unit.unit:"); }
+	}
+
+	/// <summary>The stand-in's unit table: how a unit relates to the internal unit, and which unit shows a kind of value.</summary>
+	internal static class Units
+	{
+		internal struct Factor
+		{
+			public double Scale;
+			public double Offset;
+			public string Symbol;
+		}
+
+		private const double Foot = 0.3048;
+
+		private static readonly Dictionary<string, Factor> s_units = new Dictionary<string, Factor>
+		{
+			{ "feet", new Factor { Scale = 1.0, Symbol = "ft" } },
+			{ "millimeters", new Factor { Scale = 0.001 / Foot, Symbol = "mm" } },
+			{ "meters", new Factor { Scale = 1.0 / Foot, Symbol = "m" } },
+			{ "litersPerSecond", new Factor { Scale = 0.001 / (Foot * Foot * Foot), Symbol = "L/s" } },
+			{ "cubicMetersPerHour", new Factor { Scale = 1.0 / 3600.0 / (Foot * Foot * Foot), Symbol = "m³/h" } },
+			{ "pascals", new Factor { Scale = Foot, Symbol = "Pa" } },
+			{ "watts", new Factor { Scale = 1.0 / (Foot * Foot), Symbol = "W" } },
+			{ "celsius", new Factor { Scale = 1.0, Offset = 273.15, Symbol = "°C" } },
+			{ "degrees", new Factor { Scale = Math.PI / 180.0, Symbol = "°" } },
+			{ "general", new Factor { Scale = 1.0, Symbol = "" } },
+		};
+
+		private static readonly Dictionary<string, ForgeTypeId> s_display = new Dictionary<string, ForgeTypeId>
+		{
+			{ SpecTypeId.Length.TypeId, UnitTypeId.Millimeters },
+			{ SpecTypeId.DuctSize.TypeId, UnitTypeId.Millimeters },
+			{ SpecTypeId.AirFlow.TypeId, UnitTypeId.LitersPerSecond },
+			{ SpecTypeId.HvacPressure.TypeId, UnitTypeId.Pascals },
+			{ SpecTypeId.Angle.TypeId, UnitTypeId.Degrees },
+		};
+
+		private static string Name(ForgeTypeId unit)
+		{
+			string id = unit.TypeId;
+			int colon = id.IndexOf(':'), dash = id.LastIndexOf('-');
+			return colon < 0 || dash < colon ? id : id.Substring(colon + 1, dash - colon - 1);
+		}
+
+		internal static Factor FactorOf(ForgeTypeId unit)
+		{
+			Factor f;
+			if (unit == null || !s_units.TryGetValue(Name(unit), out f))
+				throw new Autodesk.Revit.Exceptions.ArgumentException("The unit " + unit + " is not a valid unit.");
+			return f;
+		}
+
+		internal static ForgeTypeId DisplayUnitOf(ForgeTypeId spec)
+		{
+			ForgeTypeId unit;
+			return spec != null && s_display.TryGetValue(spec.TypeId, out unit) ? unit : UnitTypeId.General;
+		}
+
+		internal static string Format(ForgeTypeId spec, double internalValue)
+		{
+			ForgeTypeId unit = DisplayUnitOf(spec);
+			string symbol = FactorOf(unit).Symbol;
+			string text = Math.Round(UnitUtils.ConvertFromInternalUnits(internalValue, unit), 3).ToString(CultureInfo.InvariantCulture);
+			return symbol.Length == 0 ? text : text + " " + symbol;
+		}
+	}
+}

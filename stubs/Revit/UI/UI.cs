@@ -1,0 +1,182 @@
+// Stand-in for Revit's API (Autodesk.Revit.UI): not Revit. The host program makes these objects; the ribbon is
+// kept as plain records the host prints. Image properties are WPF types, as in Revit, so a call that sets them
+// fails under Mono (no WPF there); their values are held as plain objects.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+
+namespace Autodesk.Revit.UI
+{
+	public enum Result
+	{
+		Failed = -1,
+		Succeeded = 0,
+		Cancelled = 1,
+	}
+
+	public interface IExternalCommand
+	{
+		Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
+	}
+
+	public interface IExternalApplication
+	{
+		Result OnStartup(UIControlledApplication application);
+		Result OnShutdown(UIControlledApplication application);
+	}
+
+	public class ExternalCommandData
+	{
+		internal ExternalCommandData(UIApplication application) { Application = application; }
+
+		public UIApplication Application { get; private set; }
+	}
+
+	public partial class UIApplication
+	{
+		private readonly Autodesk.Revit.ApplicationServices.Application m_application;
+		internal UIDocument m_activeUIDocument;
+
+		public UIApplication(Autodesk.Revit.ApplicationServices.Application application) { m_application = application; }
+
+		public Autodesk.Revit.ApplicationServices.Application Application { get { return m_application; } }
+		public UIDocument ActiveUIDocument { get { return m_activeUIDocument; } }
+	}
+
+	public partial class UIDocument
+	{
+		private readonly Document m_document;
+		internal long m_activeViewId = -1;
+
+		public UIDocument(Document document) { m_document = document; }
+
+		public Document Document { get { return m_document; } }
+		public UIApplication Application { get { return new UIApplication(m_document.Application) { m_activeUIDocument = this }; } }
+
+		public View ActiveView
+		{
+			get { return m_document.GetElement(new ElementId(m_activeViewId)) as View; }
+			set { m_activeViewId = value.Id.Value; }
+		}
+	}
+
+	public partial class UIControlledApplication
+	{
+		private readonly Autodesk.Revit.ApplicationServices.ControlledApplication m_controlledApplication;
+		internal readonly List<string> m_tabs = new List<string>();
+		internal readonly List<RibbonPanel> m_panels = new List<RibbonPanel>();
+
+		internal UIControlledApplication(Autodesk.Revit.ApplicationServices.Application application)
+		{
+			m_controlledApplication = new Autodesk.Revit.ApplicationServices.ControlledApplication(application);
+		}
+
+		public Autodesk.Revit.ApplicationServices.ControlledApplication ControlledApplication { get { return m_controlledApplication; } }
+
+		public void CreateRibbonTab(string tabName)
+		{
+			if (m_tabs.Contains(tabName))
+				throw new Autodesk.Revit.Exceptions.ArgumentException("Tab " + tabName + " already exists.");
+			m_tabs.Add(tabName);
+		}
+
+		public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
+		{
+			if (!m_tabs.Contains(tabName))
+				throw new Autodesk.Revit.Exceptions.ArgumentException("Tab " + tabName + " does not exist.");
+			if (m_panels.Any(p => p.m_tab == tabName && p.Name == panelName))
+				throw new Autodesk.Revit.Exceptions.ArgumentException("Panel " + panelName + " already exists in tab " + tabName + ".");
+			RibbonPanel panel = new RibbonPanel(tabName, panelName);
+			m_panels.Add(panel);
+			return panel;
+		}
+
+		public List<RibbonPanel> GetRibbonPanels(string tabName)
+		{
+			return m_panels.Where(p => p.m_tab == tabName).ToList();
+		}
+	}
+
+	public class RibbonPanel
+	{
+		internal readonly string m_tab;
+		internal readonly List<RibbonItem> m_items = new List<RibbonItem>();
+
+		internal RibbonPanel(string tab, string name)
+		{
+			m_tab = tab;
+			Name = name;
+			Title = name;
+		}
+
+		public string Name { get; private set; }
+		public string Title { get; set; }
+
+		public RibbonItem AddItem(RibbonItemData itemData)
+		{
+			RibbonItem item = itemData.CreateItem();
+			m_items.Add(item);
+			return item;
+		}
+	}
+
+	public abstract class RibbonItemData
+	{
+		protected RibbonItemData(string name) { Name = name; }
+
+		public string Name { get; private set; }
+
+		internal abstract RibbonItem CreateItem();
+	}
+
+	public class PushButtonData : RibbonItemData
+	{
+		public PushButtonData(string name, string text, string assemblyName, string className) : base(name)
+		{
+			Text = text;
+			AssemblyName = assemblyName;
+			ClassName = className;
+		}
+
+		public string Text { get; set; }
+		public string AssemblyName { get; set; }
+		public string ClassName { get; set; }
+
+		internal override RibbonItem CreateItem() { return new PushButton(this); }
+	}
+
+	public abstract class RibbonItem
+	{
+		protected RibbonItem(string name, string text)
+		{
+			Name = name;
+			ItemText = text;
+		}
+
+		public string Name { get; private set; }
+		public string ItemText { get; set; }
+		public string ToolTip { get; set; }
+		public string LongDescription { get; set; }
+	}
+
+	public class PushButton : RibbonItem
+	{
+		private object m_image;
+		private object m_largeImage;
+		private object m_toolTipImage;
+
+		internal PushButton(PushButtonData data) : base(data.Name, data.Text)
+		{
+			AssemblyName = data.AssemblyName;
+			ClassName = data.ClassName;
+		}
+
+		public string AssemblyName { get; private set; }
+		public string ClassName { get; private set; }
+
+		public System.Windows.Media.ImageSource Image { get { return (System.Windows.Media.ImageSource)m_image; } set { m_image = value; } }
+		public System.Windows.Media.ImageSource LargeImage { get { return (System.Windows.Media.ImageSource)m_largeImage; } set { m_largeImage = value; } }
+		public System.Windows.Media.ImageSource ToolTipImage { get { return (System.Windows.Media.ImageSource)m_toolTipImage; } set { m_toolTipImage = value; } }
+	}
+}
