@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.UI;
+
+namespace Welvidor.RevitCommonUtils
+{
+    /// <summary>
+    /// Places instances of a family symbol at the points the user picks in the active view.
+    /// </summary>
+    public class CInstanceCreator
+    {
+        private Application m_app;
+        private UIDocument m_uiDoc;
+        private FamilySymbol m_symbol;
+
+        public CInstanceCreator(Application app, UIDocument uiDoc, FamilySymbol symbol)
+        {
+            m_app = app;
+            m_uiDoc = uiDoc;
+            m_symbol = symbol;
+        }
+
+        /// <summary>
+        /// Asks for insertion points until the user presses Esc, or for one point only. Each instance
+        /// is placed on the level of the active plan view in a transaction of its own. Returns the
+        /// placed instances, an empty list when the user cancelled at once.
+        /// </summary>
+        public List<Element> placeInstances(bool oneInstanceOnly = false)
+        {
+            List<Element> instances = new List<Element>();
+            Document doc = m_uiDoc.Document;
+            ViewPlan plan = m_uiDoc.ActiveView as ViewPlan;
+            Level level = plan != null ? plan.GenLevel : null;
+            while (true)
+            {
+                XYZ point = null;
+                try
+                {
+                    point = m_uiDoc.Selection.PickPoint("Pick the insertion point of " + m_symbol.Name);
+                }
+                catch (Autodesk.Revit.Exceptions.OperationCanceledException)
+                {
+                    break;
+                }
+
+                using (Transaction transaction = new Transaction(doc, "Place " + m_symbol.Name))
+                {
+                    transaction.Start();
+                    if (!m_symbol.IsActive)
+                    {
+                        m_symbol.Activate();
+                    }
+                    FamilyInstance instance = level != null
+                        ? doc.Create.NewFamilyInstance(point, m_symbol, level, StructuralType.NonStructural)
+                        : doc.Create.NewFamilyInstance(point, m_symbol, StructuralType.NonStructural);
+                    transaction.Commit();
+                    instances.Add(instance);
+                }
+
+                if (oneInstanceOnly)
+                {
+                    break;
+                }
+            }
+            return instances;
+        }
+    }
+}

@@ -1,0 +1,161 @@
+// Stand-in for the host (Revit): a short console program that does Revit's part and no more. It reads an add-in's
+// .addin manifest, loads the assembly, runs the add-in application's OnStartup where it can run here (and prints
+// the ribbon it built), opens a project document (a new one with a level and a floor plan, or a stand-in XML file),
+// runs the named external command, answers the command's picks from the command line in order (none left = Esc),
+// and prints the result, the message, the journal and the document's elements.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace RevitHost
+{
+	internal static class Program
+	{
+		private const string Usage =
+			"usage: RevitHost <add-in manifest .addin> [--command <class>] [--document <stand-in xml file>] [--view <view type>]\n" +
+			"                 [--pick x,y,z | --pick <element id>]... [--save <file>]";
+
+		[STAThread]
+		private static int Main(string[] args)
+		{
+			if (args.Length == 0)
+			{
+				Console.Error.WriteLine(Usage);
+				return 2;
+			}
+			string manifest = args[0], command = null, documentPath = null, savePath = null;
+			ViewType viewType = ViewType.FloorPlan;
+			Application app = new Application();
+			for (int i = 1; i < args.Length; i += 2)
+			{
+				string value = i + 1 < args.Length ? args[i + 1] : null;
+				switch (args[i])
+				{
+					case "--command": command = value; break;
+					case "--document": documentPath = value; break;
+					case "--view": viewType = (ViewType)Enum.Parse(typeof(ViewType), value); break;
+					case "--pick": app.m_picks.Enqueue(value); break;
+					case "--save": savePath = value; break;
+					default:
+						Console.Error.WriteLine(Usage);
+						return 2;
+				}
+			}
+
+			XElement addins = XElement.Load(manifest);
+			string folder = Path.GetDirectoryName(Path.GetFullPath(manifest));
+			UIControlledApplication uiControlled = new UIControlledApplication(app);
+			List<Assembly> assemblies = new List<Assembly>();
+			foreach (XElement addin in addins.Elements("AddIn"))
+			{
+				Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, (string)addin.Element("Assembly")));
+				assemblies.Add(assembly);
+				string className = (string)addin.Element("FullClassName");
+				Console.WriteLine("Add-in " + (string)addin.Element("Name") + ": " + (string)addin.Attribute("Type") + " " + className);
+				if ((string)addin.Attribute("Type") == "Application")
+					StartApplication(assembly, className, uiControlled);
+				else if (command == null)
+					command = className;
+			}
+
+			Document doc = documentPath == null ? app.NewProject() : app.OpenDocumentFile(documentPath);
+			UIDocument uiDoc = new UIDocument(doc);
+			View view = doc.Elements<View>().FirstOrDefault(v => v.ViewType == viewType);
+			if (view != null)
+				uiDoc.ActiveView = view;
+			UIApplication uiApp = new UIApplication(app) { m_activeUIDocument = uiDoc };
+
+			int exitCode = 0;
+			if (command != null)
+				exitCode = RunCommand(assemblies, command, new ExternalCommandData(uiApp));
+
+			foreach (string comment in app.m_journal)
+				Console.WriteLine("Journal: " + comment);
+			foreach (Document d in app.m_documents.Where(d => d != doc))
+				Console.WriteLine("Open document: " + d.Title + (d.IsFamilyDocument ? " (family)" : ""));
+			Print(doc);
+			if (savePath != null)
+				doc.SaveAs(savePath, new SaveAsOptions { OverwriteExistingFile = true });
+			return exitCode;
+		}
+
+		private static void StartApplication(Assembly assembly, string className, UIControlledApplication uiControlled)
+		{
+			try
+			{
+				IExternalApplication application = (IExternalApplication)assembly.CreateInstance(className, false);
+				Console.WriteLine("OnStartup: " + application.OnStartup(uiControlled));
+			}
+			catch (Exception e)
+			{
+				// Under Mono the ribbon images (WPF ImageSource) can't be made: there is no WPF.
+				Console.WriteLine("OnStartup failed: " + e.GetType().Name + ": " + e.Message.Split('\n')[0]);
+			}
+			foreach (string tab in uiControlled.m_tabs)
+			{
+				Console.WriteLine("Ribbon tab \"" + tab + "\"");
+				foreach (RibbonPanel panel in uiControlled.GetRibbonPanels(tab))
+				{
+					Console.WriteLine("  panel \"" + panel.Title + "\" (" + panel.Name + ")");
+					foreach (PushButton button in panel.m_items.OfType<PushButton>())
+						Console.WriteLine("    button \"" + button.ItemText + "\" runs " + button.ClassName + "; tooltip \"" + button.ToolTip + "\"");
+				}
+			}
+		}
+
+		private static int RunCommand(List<Assembly> assemblies, string className, ExternalCommandData data)
+		{
+			Type type = assemblies.Select(a => a.GetType(className, false)).FirstOrDefault(t => t != null);
+			if (type == null)
+			{
+				Console.WriteLine("Command " + className + " not found");
+				return 1;
+			}
+			IExternalCommand cmd = (IExternalCommand)Activator.CreateInstance(type);
+			string message = "";
+			ElementSet elements = new ElementSet();
+			Console.WriteLine("Running " + className);
+			Result result = cmd.Execute(data, ref message, elements);
+			Console.WriteLine("Result " + result);
+			if (!string.IsNullOrEmpty(message))
+				Console.WriteLine("Message: " + message);
+			return result == Result.Succeeded ? 0 : 1;
+		}
+
+		private static void Print(Document doc)
+		{
+			Console.WriteLine((doc.IsFamilyDocument ? "Family document " : "Project ") + doc.Title + ":");
+			foreach (Element e in doc.Elements<Element>())
+			{
+				Console.WriteLine("  " + Describe(e));
+				foreach (Parameter p in e.Parameters.Where(p => p.HasValue))
+					Console.WriteLine("      " + p.Definition.Name + " = " + p.AsValueString());
+			}
+		}
+
+		private static string Describe(Element e)
+		{
+			string text = "[" + e.Id + "] " + e.GetType().Name + " \"" + e.Name + "\"" + (e.Category == null ? "" : " (" + e.Category.Name + ")");
+			switch (e)
+			{
+				case Level level:
+					return text + " elevation " + level.Elevation;
+				case FamilySymbol symbol:
+					return text + " of family \"" + symbol.Family.Name + "\"";
+				case FamilyInstance instance:
+					LocationPoint location = instance.Location as LocationPoint;
+					Level onLevel = instance.Document.GetElement(instance.LevelId) as Level;
+					return text + " of \"" + instance.Symbol.FamilyName + " : " + instance.Symbol.Name + "\" at " + location?.Point + " facing " + instance.FacingOrientation +
+						(onLevel == null ? "" : " on \"" + onLevel.Name + "\"");
+				default:
+					return text;
+			}
+		}
+	}
+}
