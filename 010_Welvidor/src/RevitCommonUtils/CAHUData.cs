@@ -8,8 +8,7 @@ using Autodesk.Revit.UI;
 using Welvidor.RevitAPI.Element;
 using Welvidor.RevitAPI.Unit;
 
-using Welvidor.STLNE;
-using Welvidor.STLNE.STXml;
+using static NativeMethods;
 
 #endregion
 

@@ -6,8 +6,8 @@ using Welvidor.RevitAPI.Geometry;
 namespace Welvidor.RevitCommonUtils
 {
 	/// <summary>
-	/// Builds a collar as a hollow branch cylinder joined to a solid main cylinder, all in the
-	/// family document passed to CCCollar.
+	/// Builds a collar as a hollow branch cylinder combined with a void main cylinder that trims
+	/// it where it meets the main duct, all in the family document passed to CCCollar.
 	/// </summary>
 	public class QMDCCCollar : QMDBase
 	{

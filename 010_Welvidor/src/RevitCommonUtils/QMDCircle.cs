@@ -7,7 +7,7 @@ namespace Welvidor.RevitCommonUtils
 {
 	/// <summary>
 	/// Draws a full circle of m_radius around m_basePoint in the plane normal to m_normal, on the
-	/// subcategory named by iov.
+	/// subcategory named by m_subCategoryName.
 	/// </summary>
 	public class QMDCircle : QMDBase
 	{
@@ -46,7 +46,7 @@ namespace Welvidor.RevitCommonUtils
 				subCategories = familyCategory.SubCategories;
 				// The curve is created before this lookup, so if the subcategory is missing it
 				// stays in the document on the default style.
-				subCategory = subCategories[iov];
+				subCategory = subCategories[m_subCategoryName];
 				graphicsStyle = subCategory.GetGraphicsStyle(GraphicsStyleType.Projection);
 				modelCurve.Subcategory = graphicsStyle;
 			}

@@ -79,7 +79,7 @@ namespace Welvidor.RevitCommonUtils
 				modelCurve = factory.NewModelCurve(circularArc, sketchPlane);
 				familyCategory = m_familyDocument.OwnerFamily.FamilyCategory;
 				subCategories = familyCategory.SubCategories;
-				subCategory = subCategories[iov];
+				subCategory = subCategories[m_subCategoryName];
 				graphicsStyle = subCategory.GetGraphicsStyle(GraphicsStyleType.Projection);
 				modelCurve.Subcategory = graphicsStyle;
 			}

@@ -88,7 +88,7 @@ namespace Welvidor.RevitCommonUtils
 				modelCurve = factory.NewModelCurve(ellipseCurve, sketchPlane);
 				familyCategory = m_familyDocument.OwnerFamily.FamilyCategory;
 				subCategories = familyCategory.SubCategories;
-				subCategory = subCategories[iov];
+				subCategory = subCategories[m_subCategoryName];
 				graphicsStyle = subCategory.GetGraphicsStyle(GraphicsStyleType.Projection);
 				modelCurve.Subcategory = graphicsStyle;
 			}

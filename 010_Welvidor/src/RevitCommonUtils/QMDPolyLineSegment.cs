@@ -75,9 +75,9 @@ namespace Welvidor.RevitCommonUtils
 				modelCurve = factory.NewModelCurve(line, sketchPlane);
 				familyCategory = m_familyDocument.OwnerFamily.FamilyCategory;
 				subCategories = familyCategory.SubCategories;
-				// The subcategory is looked up by the name in iov; a missing name makes the lookup
+				// The subcategory is looked up by the name in m_subCategoryName; a missing name makes the lookup
 				// fail, which ends in the catch after the curve already exists.
-				subCategory = subCategories[iov];
+				subCategory = subCategories[m_subCategoryName];
 				graphicsStyle = subCategory.GetGraphicsStyle(GraphicsStyleType.Projection);
 				modelCurve.Subcategory = graphicsStyle;
 			}

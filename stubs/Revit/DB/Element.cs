@@ -180,7 +180,7 @@ namespace Autodesk.Revit.DB
 
 		public int Size { get { return m_map.Count; } }
 		public bool Contains(string key) { return m_map.ContainsKey(key); }
-		public Category get_Item(string key) { Category c; return m_map.TryGetValue(key, out c) ? c : null; }
+		public Category this[string key] { get { Category c; return m_map.TryGetValue(key, out c) ? c : null; } }
 		public bool Insert(string key, Category item) { if (m_map.ContainsKey(key)) return false; m_map[key] = item; return true; }
 		public IEnumerator<Category> GetEnumerator() { return m_map.Values.GetEnumerator(); }
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
