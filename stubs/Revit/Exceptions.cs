@@ -30,4 +30,9 @@ namespace Autodesk.Revit.Exceptions
 	{
 		public FileNotFoundException(string message) : base(message) { }
 	}
+
+	public class InternalException : ApplicationException
+	{
+		public InternalException(string message) : base(message) { }
+	}
 }

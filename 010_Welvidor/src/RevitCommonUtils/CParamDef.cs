@@ -83,12 +83,12 @@ namespace Welvidor.RevitCommonUtils
             }
         }
 
-        /// <summary>
-        /// Write-only here; the stored value is only read by code in the other parts of this
-        /// partial class.
-        /// </summary>
         public StorageType storageType
         {
+            get
+            {
+                return this.m_storageType;
+            }
             set
             {
                 this.m_storageType = value;

@@ -9,10 +9,7 @@ using Autodesk.Revit.UI;
 // Belvilix
 using Welvidor.RevitAPI.Element;
 using Welvidor.RevitAPI.Unit;
-using Welvidor.RevitCommonUtils.Logging;
 
-using Welvidor.STLNE;
-using Welvidor.STLNE.STXml;
 
 #endregion
 

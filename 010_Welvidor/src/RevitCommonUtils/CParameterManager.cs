@@ -260,12 +260,9 @@ namespace Welvidor.RevitCommonUtils
             }
         }
 
-        /// <summary>
-        /// The category is write-only here, so it can be read only from other parts of this partial
-        /// class.
-        /// </summary>
         public BuiltInCategory category
         {
+            get { return this.m_category; }
             set { this.m_category = value; }
         }
 

@@ -16,12 +16,10 @@ using System.Xml.Serialization;
 using System.Diagnostics;
 using Microsoft.Win32;
 using Autodesk.Revit.DB.Mechanical;
-using Autodesk.Revit.Attributes;
 using vc.cppcli.attributes.bt;
 using Welvidor;
 using Autodesk.Revit.DB.Structure;
 using System.Linq;
-using Autodesk.Revit.DB.Plumbing;
 using MessageBox = System.Windows.Forms.MessageBox;
 
 
@@ -346,6 +344,67 @@ namespace Welvidor.RevitCommonUtils
 				return null;
 			}
 			return category.Material;
+		}
+
+		/// <summary>
+		/// Writes the error to the Revit journal.
+		/// </summary>
+		public static void traceError( Autodesk.Revit.ApplicationServices.Application app, string message )
+		{
+			app.WriteJournalComment( "Error: " + message, true );
+		}
+
+		/// <summary>
+		/// Writes the error, with the element's id, to the journal of the element's application.
+		/// </summary>
+		public static void traceError( Element element, string message )
+		{
+			traceError( element.Document.Application, message + " (element " + element.Id + ")" );
+		}
+
+		/// <summary>
+		/// Removes the characters Revit does not allow in names: \ : { } [ ] | ; &lt; &gt; ? ` ~
+		/// </summary>
+		public static void RemoveIllegalRevitCharacters( ref string name )
+		{
+			name = Regex.Replace( name, @"[\\:{}\[\]|;<>?`~]", "" );
+		}
+
+		/// <summary>
+		/// Removes the characters Windows does not allow in file names: control characters and " &lt; &gt; | : * ? \ /
+		/// </summary>
+		public static void RemoveIllegalRfaCharacters( ref string name )
+		{
+			name = Regex.Replace( name, @"[\x00-\x1f""<>|:*?\\/]", "" );
+		}
+
+		/// <summary>
+		/// Loads the family file in the caller's transaction. Returns the loaded family, or the family
+		/// of the file's name and the category when it is loaded already; null, traced, on failure.
+		/// </summary>
+		public static Family loadFamilyFromDisk( Document doc, BuiltInCategory category, string path )
+		{
+			Family family = null;
+			try
+			{
+				if ( doc.LoadFamily( path, out family ) && family != null )
+				{
+					return family;
+				}
+				string name = Path.GetFileNameWithoutExtension( path );
+				family = new FilteredElementCollector( doc ).OfClass( typeof( Family ) ).Cast<Family>()
+					.FirstOrDefault( f => f.Name == name && f.FamilyCategory != null && f.FamilyCategory.Id.Value == (long)category );
+			}
+			catch ( Exception e )
+			{
+				traceError( doc.Application, "StaticUtils::loadFamilyFromDisk: " + path + ": " + e.Message );
+				return null;
+			}
+			if ( family == null )
+			{
+				traceError( doc.Application, "StaticUtils::loadFamilyFromDisk: " + path + " was not loaded" );
+			}
+			return family;
 		}
 	}
 }

@@ -56,7 +56,7 @@ namespace Autodesk.Revit.DB
 			using (Transaction t = new Transaction(targetDocument, "Load family"))
 			{
 				t.Start();
-				Load(Copy(m_data), OwnerFamily.Name, familyLoadOptions, out family);
+				targetDocument.Load(Copy(m_data), OwnerFamily.Name, familyLoadOptions, out family);
 				t.Commit();
 			}
 			return family;
@@ -82,6 +82,8 @@ namespace Autodesk.Revit.DB
 				family = AddElement(new Family { m_name = name, m_familyCategoryId = owner.m_familyCategoryId, m_categoryId = owner.m_familyCategoryId });
 			}
 			family.m_familyData = data;
+			// The family element's extensible storage comes with the family.
+			family.m_entities = data.m_elements.First(e => e.m_id == data.m_family.m_ownerFamilyId).m_entities.ToList();
 			long familyId = family.m_id;
 			foreach (FamilyType type in data.m_family.m_types)
 			{

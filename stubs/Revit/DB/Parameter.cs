@@ -44,6 +44,12 @@ namespace Autodesk.Revit.DB
 		public BuiltInParameter BuiltInParameter { get { return m_builtIn; } }
 		public bool VariesAcrossGroups { get { return m_variesAcrossGroups; } }
 
+		public void SetAllowVaryBetweenGroups(Document document, bool allowVaryBetweenGroups)
+		{
+			document.CheckModifiable();
+			m_variesAcrossGroups = allowVaryBetweenGroups;
+		}
+
 		internal override bool Matches(Definition other)
 		{
 			InternalDefinition i = other as InternalDefinition;

@@ -1,0 +1,123 @@
+// Stand-in for Revit's API (Autodesk.Revit.DB.ExtensibleStorage): not Revit, a plain in-memory model. Schemas are
+// kept for the session, as Revit does; an element keeps its entities, so they are saved with the document's XML
+// and undone by a rollback. Fields hold maps of strings.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB.ExtensibleStorage;
+
+namespace Autodesk.Revit.DB.ExtensibleStorage
+{
+	public class Schema
+	{
+		private static readonly Dictionary<Guid, Schema> s_schemas = new Dictionary<Guid, Schema>();
+
+		internal readonly List<string> m_fields = new List<string>();
+
+		internal Schema(Guid guid, string name) { GUID = guid; SchemaName = name; }
+
+		public Guid GUID { get; private set; }
+		public string SchemaName { get; internal set; }
+
+		public static Schema Lookup(Guid guid)
+		{
+			Schema schema;
+			return s_schemas.TryGetValue(guid, out schema) ? schema : null;
+		}
+
+		internal static Schema Register(Schema schema)
+		{
+			if (s_schemas.ContainsKey(schema.GUID))
+				throw new Autodesk.Revit.Exceptions.InvalidOperationException("A schema with the GUID " + schema.GUID + " already exists.");
+			return s_schemas[schema.GUID] = schema;
+		}
+	}
+
+	public class SchemaBuilder
+	{
+		private readonly Schema m_schema;
+
+		public SchemaBuilder(Guid guid) { m_schema = new Schema(guid, ""); }
+
+		public void SetSchemaName(string schemaName) { m_schema.SchemaName = schemaName; }
+
+		public FieldBuilder AddMapField(string fieldName, Type keyType, Type valueType)
+		{
+			if (keyType != typeof(string) || valueType != typeof(string))
+				throw new Autodesk.Revit.Exceptions.ArgumentException("The stand-in keeps maps of strings only.");
+			m_schema.m_fields.Add(fieldName);
+			return new FieldBuilder();
+		}
+
+		public Schema Finish() { return Schema.Register(m_schema); }
+	}
+
+	public class FieldBuilder
+	{
+		internal FieldBuilder() { }
+	}
+
+	/// <summary>The values of one schema's fields on one element.</summary>
+	public class Entity
+	{
+		internal Guid m_schemaId;
+		internal List<EntityValue> m_values = new List<EntityValue>();
+
+		public Entity() { }
+		public Entity(Schema schema) { m_schemaId = schema.GUID; }
+
+		public Schema Schema { get { return Schema.Lookup(m_schemaId); } }
+		public bool IsValid() { return m_schemaId != Guid.Empty; }
+
+		private EntityValue Value(string fieldName)
+		{
+			if (!IsValid() || !Schema.m_fields.Contains(fieldName))
+				throw new Autodesk.Revit.Exceptions.ArgumentException("The field " + fieldName + " is not in the entity's schema.");
+			return m_values.FirstOrDefault(v => v.m_field == fieldName);
+		}
+
+		public T Get<T>(string fieldName)
+		{
+			EntityValue v = Value(fieldName);
+			return (T)(object)new Dictionary<string, string>(v == null ? new Dictionary<string, string>() : v.m_map);
+		}
+
+		public void Set<T>(string fieldName, T value)
+		{
+			EntityValue v = Value(fieldName);
+			if (v == null)
+				m_values.Add(v = new EntityValue { m_field = fieldName });
+			v.m_map = new Dictionary<string, string>((IDictionary<string, string>)value);
+		}
+	}
+
+	internal class EntityValue
+	{
+		internal string m_field;
+		internal Dictionary<string, string> m_map = new Dictionary<string, string>();
+	}
+}
+
+namespace Autodesk.Revit.DB
+{
+	public partial class Element
+	{
+		internal List<Entity> m_entities = new List<Entity>();
+
+		/// <summary>A copy of the element's entity of the schema (an invalid entity when it has none).</summary>
+		public Entity GetEntity(Schema schema)
+		{
+			Entity entity = m_entities.FirstOrDefault(e => e.m_schemaId == schema.GUID);
+			return entity == null ? new Entity() : (Entity)ObjectXml.Read(ObjectXml.Write(entity));
+		}
+
+		public void SetEntity(Entity entity)
+		{
+			m_document?.CheckModifiable();
+			if (!entity.IsValid())
+				throw new Autodesk.Revit.Exceptions.ArgumentException("The entity is not valid.");
+			m_entities.RemoveAll(e => e.m_schemaId == entity.m_schemaId);
+			m_entities.Add((Entity)ObjectXml.Read(ObjectXml.Write(entity)));
+		}
+	}
+}
