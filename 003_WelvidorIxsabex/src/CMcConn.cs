@@ -12,7 +12,6 @@ using System.Xml.XPath;
 using System.Text;
 using BelviLix.Telemetry.Library;
 using TelemetryClient = BelviLix.Telemetry.Library.TelemetryClient;
-using Autodesk.Revit.DB.Visual;
 using Autodesk.Revit.DB.Mechanical;
 
 namespace Welvidor.Ixsabex

@@ -136,7 +136,21 @@ namespace RevitHost
 				Console.WriteLine("  " + Describe(e));
 				foreach (Parameter p in e.Parameters.Where(p => p.HasValue))
 					Console.WriteLine("      " + p.Definition.Name + " = " + p.AsValueString());
+				FamilyInstance instance = e as FamilyInstance;
+				if (instance != null && instance.MEPModel != null)
+					foreach (Connector c in instance.MEPModel.ConnectorManager.Connectors)
+						Console.WriteLine("      connector " + Describe(c));
 			}
+		}
+
+		private static string Describe(Connector c)
+		{
+			Func<double, ForgeTypeId, string> show = (v, unit) => Math.Round(UnitUtils.ConvertFromInternalUnits(v, unit), 2).ToString(System.Globalization.CultureInfo.InvariantCulture);
+			string size = c.Shape == ConnectorProfileType.Round ? "diameter " + show(2 * c.Radius, UnitTypeId.Millimeters) + " mm"
+				: show(c.Width, UnitTypeId.Millimeters) + " x " + show(c.Height, UnitTypeId.Millimeters) + " mm";
+			return "\"" + c.Description + "\" " + c.Domain + " " + c.DuctSystemType + " " + c.Shape + " " + size + ", flow " + show(c.Flow, UnitTypeId.LitersPerSecond) +
+				" L/s " + c.AssignedFlowDirection + ", pressure drop " + show(c.PressureDrop, UnitTypeId.Pascals) + " Pa, at " + c.Origin + " pointing " + c.CoordinateSystem.BasisZ +
+				(c.MEPSystem == null ? "" : ", in system \"" + c.MEPSystem.Name + "\"");
 		}
 
 		private static string Describe(Element e)

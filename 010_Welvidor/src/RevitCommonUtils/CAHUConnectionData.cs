@@ -4,8 +4,6 @@ using System;
 // Revit
 using Autodesk.Revit.DB;
 
-using Welvidor.STLNE;
-using Welvidor.STLNE.STXml;
 #endregion
 
 namespace Welvidor.RevitCommonUtils

@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml.XPath;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Mechanical;
 
 namespace Welvidor.RevitCommonUtils
 {
@@ -189,9 +190,9 @@ namespace Welvidor.RevitCommonUtils
             {
                 return true;
             }
-            using (GmModelToRfa converter = new GmModelToRfa(m_app, familyDoc, unit.gmModel))
+            using (GmModelToRfa converter = new GmModelToRfa(m_app, familyDoc))
             {
-                return converter.createGeometry();
+                return converter.createGeometry(unit.gmModel);
             }
         }
 

@@ -6,12 +6,9 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
 // BelviLix
-using Welvidor.STLNE;
-using Welvidor.STLNE.STXml;
 using Welvidor.RevitAPI;
 using Welvidor.RevitAPI.Element;
 
-using Welvidor.RevitCommonUtils.Logging;
 
 namespace Welvidor.RevitCommonUtils
 {

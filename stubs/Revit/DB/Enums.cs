@@ -12,6 +12,7 @@ namespace Autodesk.Revit.DB
 		OST_GenericModel = -2000151,
 		OST_MechanicalEquipment = -2001140,
 		OST_DuctTerminal = -2008013,
+		OST_DuctSystem = -2008015,
 	}
 
 	public enum BuiltInParameter
@@ -43,6 +44,7 @@ namespace Autodesk.Revit.DB
 			{ BuiltInCategory.OST_GenericModel, "Generic Models" },
 			{ BuiltInCategory.OST_MechanicalEquipment, "Mechanical Equipment" },
 			{ BuiltInCategory.OST_DuctTerminal, "Air Terminals" },
+			{ BuiltInCategory.OST_DuctSystem, "Duct Systems" },
 		};
 	}
 }

@@ -1,0 +1,32 @@
+// Stand-in for Revit's API (Autodesk.Revit.Attributes): not Revit, the attributes an external command carries.
+using System;
+
+namespace Autodesk.Revit.Attributes
+{
+	public enum TransactionMode
+	{
+		Manual = 1,
+		ReadOnly = 2,
+	}
+
+	public enum RegenerationOption
+	{
+		Manual = 1,
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public class TransactionAttribute : Attribute
+	{
+		public TransactionAttribute(TransactionMode mode) { Mode = mode; }
+
+		public TransactionMode Mode { get; private set; }
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public class RegenerationAttribute : Attribute
+	{
+		public RegenerationAttribute(RegenerationOption option) { Option = option; }
+
+		public RegenerationOption Option { get; private set; }
+	}
+}
