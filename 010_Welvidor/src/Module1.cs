@@ -1324,7 +1324,7 @@ internal partial class Module1
 	/// and the tag argument only choose an overload and are never read, so the storage at _Where
 	/// must already be large enough for the object.
 	/// </summary>
-	internal unsafe static void* @new(ulong __unnamed000, void* _Where, j.__clr_placement_new_t __unnamed002)
+	internal unsafe static void* @new(ulong __unnamed000, void* _Where, j.__clr_placement_new_t __unnamed002 = default)
 	{
 		return _Where;
 	}
