@@ -17,6 +17,14 @@ namespace Welvidor.RevitAPI.Element
 			return id.Value;
 		}
 
+		/// <summary>
+		/// The id's value as invariant text.
+		/// </summary>
+		public static string ValueToStr(ElementId id)
+		{
+			return id.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+		}
+
 		public static bool IsNullOrInvalid(ElementId id)
 		{
 			return id == null || id == ElementId.InvalidElementId;

@@ -15,5 +15,13 @@ namespace Welvidor.RevitAPI.Geometry
         {
             return Plane.CreateByNormalAndOrigin(normal, origin);
         }
+
+        /// <summary>
+        /// The plane through origin with the given normal.
+        /// </summary>
+        public static Plane Create(XYZ normal, XYZ origin)
+        {
+            return Plane.CreateByNormalAndOrigin(normal, origin);
+        }
     }
 }

@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 /// <summary>A static geometry model: one array of each primitive kind, with its length.</summary>
 [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-public unsafe struct CGmModel
+public unsafe partial struct CGmModel
 {
 	public qmd_layer* layer;
 	public int layerCount;

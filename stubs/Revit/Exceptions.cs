@@ -11,6 +11,11 @@ namespace Autodesk.Revit.Exceptions
 		public ArgumentException(string message) : base(message) { }
 	}
 
+	public class ArgumentNullException : ArgumentException
+	{
+		public ArgumentNullException(string message) : base(message) { }
+	}
+
 	public class ArgumentsInconsistentException : ArgumentException
 	{
 		public ArgumentsInconsistentException(string message) : base(message) { }

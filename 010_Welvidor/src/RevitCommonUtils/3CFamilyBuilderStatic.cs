@@ -1,4 +1,3 @@
-using System.Collections.Immutable;
 using Microsoft.VisualBasic;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.ApplicationServices;

@@ -1,11 +1,5 @@
 using Autodesk.Revit.Exceptions;
 using Welvidor.RevitAPI.Unit.ForgeSupport;
-using Welvidor.RevitAPI.Unit.ADT;
-using Welvidor.RevitAPI.Unit.APS;
-using Welvidor.RevitAPI.Unit.MagiSymbols;
-using Welvidor.RevitAPI.Unit.QPDSupport;
-using Welvidor.RevitAPI.Unit.QModelSupport;
-using Welvidor.RevitAPI.Unit.GModelSupport;
 using Autodesk.Revit.DB;
 
 namespace Welvidor.RevitCommonUtils

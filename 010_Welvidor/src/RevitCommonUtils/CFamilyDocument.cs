@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Welvidor.RevitUtil;
 using System;
 using System.Collections.Generic;
 

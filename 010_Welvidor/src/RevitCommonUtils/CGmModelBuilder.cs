@@ -1,14 +1,7 @@
 using System;
 using Autodesk.Revit.Exceptions;
-using Welvidor.RevitAPI.Unit.ADT;
 using Welvidor.RevitCommonUtils;
 using Welvidor.RevitAPI.Unit.ForgeSupport;
-using Welvidor.RevitAPI.Unit.APS;
-using Welvidor.RevitAPI.Unit.MagiSymbols;
-using Welvidor.RevitAPI.Unit.QPDSupport;
-using Welvidor.RevitAPI.Unit.QModelSupport;
-using Welvidor.RevitAPI.Unit.GModelSupport;
-using Welvidor.RevitAPI.Unit.BalanceReporting;
 using Autodesk.Revit.DB;
 
 namespace Welvidor.RevitCommonUtils
@@ -48,7 +41,7 @@ namespace Welvidor.RevitCommonUtils
         {
             bool resultOfOperation = false;
             bool boolResult = false;
-            boolResult = this.buildGmModel(NativeMethods.GetActiveWindow(), pcId, productId, gm, catMode);
+            boolResult = this.buildGmModel(NativeMethods.GetActiveWindow(), pcId, productId, null, gm, catMode);
             GC.KeepAlive(this);
             resultOfOperation = boolResult;
             return resultOfOperation;

@@ -4,7 +4,6 @@ using Autodesk.Revit.DB;
 using Welvidor.RevitAPI.Unit.ForgeSupport;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI; 
-using Welvidor.QMDServer;
 using Welvidor.RevitAPI;
 using System.Drawing;
 using Welvidor.RevitAPI.Element;

@@ -10,5 +10,14 @@ namespace Welvidor.RevitCommonUtils
         public CMcProductLODDefinitions()
         {
         }
+
+        /// <summary>
+        /// Phase B: the name of the family subcategory that holds the geometry of the level of detail (the
+        /// subcategories CQmd2013ToRfa makes for LOD300 and LOD350).
+        /// </summary>
+        public static string SubCategoryNameForLOD(LODLevel level)
+        {
+            throw new System.NotImplementedException("phase B: the subcategory name of a level of detail");
+        }
     }
 }

@@ -143,7 +143,11 @@ namespace Welvidor.RevitCommonUtils
 		{
 			Success,
 			SuccessWithWarnings,
-			Failed
+			Failed,
+			// The names 002's callers test a failed creation by; there is one failure value.
+			FAILED = Failed,
+			ERROR_UNDEFINED = Failed,
+			Error = Failed
 		};
 
 		public COperationResult()

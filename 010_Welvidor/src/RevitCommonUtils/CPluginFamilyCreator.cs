@@ -214,7 +214,7 @@ namespace Welvidor.RevitCommonUtils
                 symbolRfaName = templateFolder + @"\" + symbolRfaName;
             }
 
-            family = CProductFamily.createProductFamily(qb, value, productId, 0, 0, rfaName, familyName, symbolRfaName, 0L, 0L);
+            family = CProductFamily.createProductFamily(qb, value, productId, 0, 0, rfaName, familyName, symbolRfaName, null, null);
             if (family == null)
             {
                 return null;
@@ -283,6 +283,19 @@ namespace Welvidor.RevitCommonUtils
         private void DisposeManaged()
         {
             this.ReleaseResources();
+        }
+
+        /// <summary>
+        /// Phase B: builds the family the XML request describes: parses the request (m_xmlStream by
+        /// m_xmlParser), opens its product database (openQb, which also gives the template folder), makes the
+        /// product family (createProductFamily), applies //QModelParams (overrideQModelParams) and the build
+        /// flags (overrideQModelBuildFlags), and builds and loads it with CFamilyCreator.CreateFamily(product
+        /// family, transaction) in a transaction of m_project. The new FamilySymbol; null when a step fails
+        /// (traced).
+        /// </summary>
+        public FamilySymbol CreateFamily()
+        {
+            throw new NotImplementedException("phase B: build the family of the XML request");
         }
     }
 }

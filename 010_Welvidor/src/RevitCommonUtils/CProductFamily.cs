@@ -3,19 +3,9 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.Exceptions;
-using BelviLixQpdServices;
 using Welvidor;
-using Welvidor.HVTools;
-using Welvidor.Electrical;
-using Welvidor.Drainage;
-using Welvidor.Winutils;
 using Welvidor.SymbolUtils;
-using WelvidorDrainage = Welvidor.Drainage;
-using WelvidorElectrical = Welvidor.Electrical;
 using System.Runtime.InteropServices;
-using Welvidor.SchematicUtils;
-using Autodesk.Revit.DB.Plumbing;
-using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Structure;
 
 namespace Welvidor.RevitCommonUtils
@@ -886,7 +876,7 @@ namespace Welvidor.RevitCommonUtils
         private bool isQmd2018LODsupported_;
         private bool dropNonExistingLODQmodelItems_;
         /// <summary>
-        /// Written only by initGeomBuildFlags.
+        /// Written by initGeomBuildFlags and through qGeometryLevelForConversion.
         /// </summary>
         protected QmodelGeometryBuildFalg m_qmodelGeometryFlag;
 

@@ -1,4 +1,3 @@
-using halcn.ExceptionMonitors;
 using System;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.Exceptions;

@@ -1,6 +1,5 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
-using MagiQpdSrv;
 
 namespace Welvidor.RevitCommonUtils
 {

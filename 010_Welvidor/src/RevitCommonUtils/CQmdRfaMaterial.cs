@@ -5,9 +5,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Visual;
 using Welvidor.RevitAPI.Unit.ForgeSupport;
 using Welvidor.RevitAPI;        //Extended_Element
-using Welvidor.RevitAPI.Family; //SharedParameterDefinitions
 using Welvidor.RevitAPI.Element;//ElementIterGeneric
-using Welvidor.QMDServer;  //QMD APIs
 using Welvidor.RevitCommonUtils;
 using System.Runtime.InteropServices;
 using System.Drawing;

@@ -3,8 +3,6 @@ using Autodesk.Revit.Exceptions;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.ApplicationServices;
 using Welvidor;
-using Welvidor.GeometryUtils;
-using Welvidor.HaplinCookieCutter;
 
 namespace Welvidor.RevitCommonUtils
 {

@@ -4,8 +4,6 @@ using Autodesk.Revit.Exceptions;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.ApplicationServices;
 using Welvidor;
-using Welvidor.GeometryUtils;
-using Welvidor.HaplinCookieCutter;
 
 namespace Welvidor.RevitCommonUtils
 {
@@ -40,5 +38,41 @@ namespace Welvidor.RevitCommonUtils
         /// </summary>
         public List<CRfaSolid> solids { get { return m_solids; } }
         public Dictionary<int, CRfaSolid> dictSolids { get { return m_dictSolids; } }
+
+        /// <summary>
+        /// The creator of one family document's reference planes and forms, with its views, rotating
+        /// coordinate system id and product family.
+        /// </summary>
+        public CQmdToRfaFamilyCreater(Document familyDoc, CRfaView rfaViews, int rotating_CsId, CProductFamily productFamily)
+        {
+            m_familyDoc = familyDoc;
+            m_familyCreator = familyDoc.FamilyCreate;
+            m_rfaViews = rfaViews;
+            m_rotating_CsId = rotating_CsId;
+            m_productFamily = productFamily;
+            m_solids = new List<CRfaSolid>();
+            m_dictSolids = new Dictionary<int, CRfaSolid>();
+        }
+
+        /// <summary>
+        /// Phase B: makes a reference plane for each design plane of the model (QmdRfaMdl_DesignPlane), named
+        /// by its id, through its point with its normal, drawn in the view of that normal; the main
+        /// model's standard planes are reused for the family's centre planes.
+        /// </summary>
+        public unsafe void addRefPlanesFromQmdRfa(CQmodelRfa* qmdRfaMdl)
+        {
+            throw new System.NotImplementedException("phase B: reference planes from the model's design planes");
+        }
+
+        /// <summary>
+        /// Phase B: makes every solid of the model (QmrNative.getFirstSolid/getNextSolid) as its CRfaSolid
+        /// kind (CRfaExtrusions, CRfaBlend, CRfaRevolution, CRfaSweep, CRfaSweptBlend by getSolidType), each
+        /// in its own transaction: create, setSubcategoryToElement, addConstrains, material; fills solids
+        /// and dictSolids (by solid id). uniqueSubmodelId names the (sub-)model for materials and messages.
+        /// </summary>
+        public unsafe void createSolids(CQmodelRfa* qmdRfaMdl, string uniqueSubmodelId)
+        {
+            throw new System.NotImplementedException("phase B: the Revit forms of the model's solids");
+        }
     }
 }

@@ -1,11 +1,7 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Common3.Cs.Utils.Base;
-using Common3.Cs.Utils.Revit;
-using Welvidor.RfaExtCmdMgdLib;
 using Welvidor.RevitAPI.ExtStorage;
 using Welvidor.RevitAPI.Geometry;
-using Welvidor.RevitAPI.Operation;
 using Welvidor.RevitAPI.Unit;
 using Welvidor.RevitAPI.Unit.ForgeSupport;
 using System;

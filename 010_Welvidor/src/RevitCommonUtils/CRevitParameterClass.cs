@@ -246,6 +246,11 @@ namespace Welvidor.RevitCommonUtils
 			m_formula = "";
 			m_guid = Guid.Empty;
 		}
+
+		public BuiltInParameter builtInParameter
+		{
+			get { return m_builtInParameter; }
+		}
 	}
 	/// <summary>
 	/// Pairs an element parameter, given as a built-in enum or by name, with a value, a linked
@@ -306,6 +311,11 @@ namespace Welvidor.RevitCommonUtils
 			m_name = paramName;
 			m_associatedFamilyParam = associatedFamilyParam;
 			m_value = null;
+		}
+
+		public BuiltInParameter builtInParamName
+		{
+			get { return m_builtInParamName; }
 		}
 	}
 }

@@ -47,5 +47,34 @@ namespace Welvidor.RevitCommonUtils
 
         private CRfaSketch m_profile;
         #endregion PRIVATE_VARIABLES
+
+        /// <summary>
+        /// Phase B: makes the Revit form, an extrusion of its profile sketch (FamilyItemFactory.NewExtrusion on the profile's sketch plane, solid or void by isVoid) from the solid's profile curve (CQmdToRfaProfile.createRfaProfile), with its length (height); sets m_solidElement, tags it with the solid's id
+        /// (CQmdToRfaUtils.saveQmdPrimitiveIdToElement), maps its visibility to the existence parameter and
+        /// its material parameter. False when the form cannot be made (traced).
+        /// </summary>
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public override bool create()
+        {
+            throw new System.NotImplementedException("phase B: make the Extrusions form");
+        }
+
+        /// <summary>
+        /// Phase B: locks the profile curves and the extrusion's start and end to their reference planes (CQmdToRfaConstraintsManager), and labels the length with its variable.
+        /// </summary>
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public override bool addConstrains()
+        {
+            throw new System.NotImplementedException("phase B: constrain the Extrusions form");
+        }
+
+        /// <summary>
+        /// Phase B: puts the form on subCategory (GenericForm.Subcategory) when there is one.
+        /// </summary>
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public override bool setSubcategoryToElement()
+        {
+            throw new System.NotImplementedException("phase B: set the Extrusions form's subcategory");
+        }
     }
 }

@@ -2,7 +2,6 @@ using Autodesk.Revit.DB;
 using System.Collections.Generic;
 using System;
  
-using WelvidorRevitCommon;
 
 using ROOT = Welvidor.RevitCommonUtils;
 

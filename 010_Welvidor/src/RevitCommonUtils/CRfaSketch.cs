@@ -94,5 +94,14 @@ namespace Welvidor.RevitCommonUtils
         {
             get { return m_qmdSktPlnId; }
         }
+
+        /// <summary>
+        /// Phase B: links each curve of each loop of curveLstList to the curves that meet its start and end
+        /// (CRfaCurve.neighbourP0/P1 and the end index they meet at, neighbourP0Index/P1Index).
+        /// </summary>
+        public void setRfaCurveNeighbours()
+        {
+            throw new System.NotImplementedException("phase B: link the sketch's curves to their neighbours");
+        }
     }
 }

@@ -52,5 +52,34 @@ namespace Welvidor.RevitCommonUtils
         private CRfaSketch m_profile;
 
         #endregion PRIVATE_VARIABLES
+
+        /// <summary>
+        /// Phase B: makes the Revit form, a sweep of its profile along its path (the solid's profile and path curves; CQmdToRfaProfile.createRfaPath); sets m_solidElement, tags it with the solid's id
+        /// (CQmdToRfaUtils.saveQmdPrimitiveIdToElement), maps its visibility to the existence parameter and
+        /// its material parameter. False when the form cannot be made (traced).
+        /// </summary>
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public override bool create()
+        {
+            throw new System.NotImplementedException("phase B: make the Sweep form");
+        }
+
+        /// <summary>
+        /// Phase B: locks the path and profile curves to their reference planes.
+        /// </summary>
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public override bool addConstrains()
+        {
+            throw new System.NotImplementedException("phase B: constrain the Sweep form");
+        }
+
+        /// <summary>
+        /// Phase B: puts the form on subCategory (GenericForm.Subcategory) when there is one.
+        /// </summary>
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public override bool setSubcategoryToElement()
+        {
+            throw new System.NotImplementedException("phase B: set the Sweep form's subcategory");
+        }
     }
 }

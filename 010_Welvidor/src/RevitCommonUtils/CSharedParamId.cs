@@ -9,6 +9,8 @@ namespace Welvidor.RevitCommonUtils
         /// number changes the identifier, and any stored or exchanged value with the old number
         /// will no longer match.
         /// </summary>
+        // No shared parameter (CTextAttribute2D's value for a tag that maps to none).
+        Undefined = 0,
         ActivePower = 2000,
         Voltage = 2001,
         CosPhi = 2002,

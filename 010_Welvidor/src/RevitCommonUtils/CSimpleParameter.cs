@@ -156,5 +156,32 @@ namespace Welvidor.RevitCommonUtils
         {
             return this.setValueString(value, null);
         }
+
+        public override StorageType storageType
+        {
+            get { return this.m_storageType; }
+        }
+
+        /// <summary>
+        /// Parses the text for the storage type the last set gave (a double in the unit, or in internal
+        /// units when the unit is null; an integer); with no value yet, or a string one, the text is
+        /// stored as it is. False when the text does not parse.
+        /// </summary>
+        public override bool setValueString(string value, ForgeTypeId unit)
+        {
+            double d = 0.0;
+            int i;
+            switch (this.m_storageType)
+            {
+                case StorageType.Double:
+                    if (!StaticUtils.StringToDouble(value, ref d))
+                        return false;
+                    return unit != null ? this.set(d, unit) : this.set(d);
+                case StorageType.Integer:
+                    return int.TryParse(value, out i) && this.set(i);
+                default:
+                    return this.set(value);
+            }
+        }
     } // class CSimpleParameter
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using halcn.ExceptionMonitors;
 using Autodesk.Revit.DB;
 
 namespace Welvidor.RevitCommonUtils

@@ -1,6 +1,5 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
-using Welvidor.RevitUtil;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
@@ -123,6 +122,19 @@ namespace Welvidor.RevitCommonUtils
                 string result = m_genericRadialArrayTempName;
                 return result;
             }
+        }
+
+        /// <summary>
+        /// Reads the template definition m_templateXMLFileName names (the "TemplatesXML" resource of
+        /// CResourcesXMLManger when no file is given) for the part class m_partTypeID, host type m_hostType
+        /// and geometry type m_geomType: the family category, the generic, nested and radial-array template
+        /// names and the connector holder, and, through m_paramDef, the family, built-in and shared parameter
+        /// definitions of that template into the three dictionaries. False when the template is not found.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool loadParametersToProperties()
+        {
+            throw new System.NotImplementedException("phase B: read the template definition into the properties");
         }
     }
 }

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Plumbing;
 
 namespace Welvidor.RevitCommonUtils
 {

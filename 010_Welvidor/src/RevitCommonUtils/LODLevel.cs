@@ -9,6 +9,7 @@ namespace Welvidor.RevitCommonUtils
         NONE = 0,
         LOD200 = 1,
         LOD300 = 2,
-        LOD350 = 4
+        LOD350 = 4,
+        LOD400 = 8
     }
 }

@@ -12,7 +12,15 @@ namespace Welvidor.RevitCommonUtils
         BuildVariableEquations = 8,
         bfBuildSubModels = 16,
         bfLODDetailMode = 32,
-        bfPurgeUnreferencedInstanceParameters = 64
+        bfPurgeUnreferencedInstanceParameters = 64,
+        // The LOD and CAT flags CProductFamily.initGeomBuildFlags combines; values chosen here, the next free
+        // bits. UseCatVariableEquations is the flag BuildVariableEquations names.
+        DropNonExistingLODQmodel = 128,
+        DropLODMaintenanceAccesDetailed = 256,
+        DropLODMaintenanceAccesNonDetailed = 512,
+        DropFutureLODQmodel = 1024,
+        UseCatVariableEquations = BuildVariableEquations,
+        DropCatVariableEquations = 2048
 
     }
 }

@@ -49,7 +49,7 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>A connector in a family, on the planar face (sketch plane) it was made on: at the plane's origin, pointing along its normal.</summary>
-	public class ConnectorElement : Element
+	public partial class ConnectorElement : Element
 	{
 		internal long m_hostId;
 		internal Domain m_domain;

@@ -112,7 +112,7 @@ namespace Autodesk.Revit.DB
 		public Curve Curve { get { return m_curve; } set { m_curve = value; } }
 	}
 
-	public class ElementType : Element
+	public partial class ElementType : Element
 	{
 		public virtual string FamilyName { get { return ""; } }
 	}
@@ -250,7 +250,7 @@ namespace Autodesk.Revit.DB
 		public byte Blue { get { return m_blue; } }
 	}
 
-	public class Material : Element
+	public partial class Material : Element
 	{
 	}
 

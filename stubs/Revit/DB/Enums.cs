@@ -13,6 +13,13 @@ namespace Autodesk.Revit.DB
 		OST_MechanicalEquipment = -2001140,
 		OST_DuctTerminal = -2008013,
 		OST_DuctSystem = -2008015,
+		OST_Sprinklers = -2008099,
+		OST_GenericAnnotation = -2000150,
+		OST_DetailComponents = -2002000,
+		OST_Lines = -2000051,
+		OST_CLines = -2000083,
+		OST_Sheets = -2003100,
+		OST_AnnotationSymbols = -2009001,
 	}
 
 	public enum BuiltInParameter
@@ -32,6 +39,41 @@ namespace Autodesk.Revit.DB
 		RBS_DUCT_FLOW_DIRECTION_PARAM = -1290103,
 		RBS_DUCT_FLOW_CONFIGURATION_PARAM = -1290104,
 		RBS_CONNECTOR_DESCRIPTION = -1290105,
+		// The code casts -1012833 and -1012808 to set a family work-plane based and not always vertical, and
+		// -1006205 and -1001808 for the visibility and the visibility settings of family elements.
+		FAMILY_WORK_PLANE_BASED = -1012833,
+		FAMILY_ALWAYS_VERTICAL = -1012808,
+		IS_VISIBLE_PARAM = -1006205,
+		GEOM_VISIBILITY_PARAM = -1001808,
+		FAMILY_SHARED = -1290201,
+		FAMILY_KEEP_TEXT_READABLE = -1290202,
+		ALL_MODEL_IS_INSTANCE = -1290203,
+		ELEMENT_IS_PINNED = -1290204,
+		ELEM_CATEGORY_PARAM_MT = -1290205,
+		ELEM_IS_INSTANCE_TEXT_VISIBLE_PARAM = -1290206,
+		SYMBOL_ASM_PRODUCT_DESC_PARAM = -1290207,
+		CURVE_ELEM_LENGTH = -1290208,
+		EXTRUSION_START_PARAM = -1290209,
+		EXTRUSION_END_PARAM = -1290210,
+		BLEND_START_PARAM = -1290211,
+		BLEND_END_PARAM = -1290212,
+		VIEW_FIXED_SKETCH_PLANE = -1290213,
+		TEXT_TEXT = -1290220,
+		TEXT_FONT = -1290221,
+		TEXT_SIZE = -1290222,
+		TEXT_WIDTH_SCALE = -1290223,
+		TEXT_BACKGROUND = -1290224,
+		TEXT_ALIGN_HORZ = -1290225,
+		TEXT_ALIGN_VERT = -1290226,
+		TEXT_SHOW_BORDER = -1290227,
+		TEXT_SHOW_NOTE_LINES = -1290228,
+		LEADER_OFFSET_SHEET = -1290229,
+		CONNECTOR_SYMBOL_TYPE = -1290230,
+		RBS_ELEC_APPARENT_LOAD = -1290240,
+		RBS_ELEC_NUMBER_OF_POLES = -1290241,
+		RBS_ELEC_POWER_FACTOR = -1290242,
+		RBS_ELEC_VOLTAGE = -1290243,
+		RBS_ELEC_LOAD_CLASSIFICATION = -1290244,
 	}
 
 	/// <summary>The names Revit shows for the built-in categories the stand-in knows.</summary>
@@ -45,6 +87,13 @@ namespace Autodesk.Revit.DB
 			{ BuiltInCategory.OST_MechanicalEquipment, "Mechanical Equipment" },
 			{ BuiltInCategory.OST_DuctTerminal, "Air Terminals" },
 			{ BuiltInCategory.OST_DuctSystem, "Duct Systems" },
+			{ BuiltInCategory.OST_Sprinklers, "Sprinklers" },
+			{ BuiltInCategory.OST_GenericAnnotation, "Generic Annotations" },
+			{ BuiltInCategory.OST_DetailComponents, "Detail Items" },
+			{ BuiltInCategory.OST_Lines, "Lines" },
+			{ BuiltInCategory.OST_CLines, "Reference Planes" },
+			{ BuiltInCategory.OST_Sheets, "Sheets" },
+			{ BuiltInCategory.OST_AnnotationSymbols, "Annotation Symbols" },
 		};
 	}
 }

@@ -7,7 +7,7 @@ using System.Linq;
 namespace Autodesk.Revit.DB
 {
 	/// <summary>A reference to an element (a sketch plane stands for its planar face).</summary>
-	public class Reference
+	public partial class Reference
 	{
 		internal long m_elementId;
 
@@ -126,13 +126,13 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>A curve drawn on a sketch plane; its subcategory is given by a line style.</summary>
-	public class ModelCurve : Element
+	public partial class ModelCurve : CurveElement
 	{
 		internal Curve m_curve;
 		internal long m_sketchPlaneId;
 		internal long m_subcategoryId = -1;
 
-		public Curve GeometryCurve { get { return m_curve; } }
+		public Curve GeometryCurve { get { m_curve.m_ownerId = m_id; return m_curve; } }
 		public SketchPlane SketchPlane { get { return (SketchPlane)m_document.GetElement(new ElementId(m_sketchPlaneId)); } }
 
 		public GraphicsStyle Subcategory
@@ -211,7 +211,7 @@ namespace Autodesk.Revit.DB
 		}
 	}
 
-	public static class ElementTransformUtils
+	public static partial class ElementTransformUtils
 	{
 		public static void MoveElement(Document document, ElementId elementId, XYZ translation)
 		{

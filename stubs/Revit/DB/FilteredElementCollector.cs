@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-	public class FilteredElementCollector : IEnumerable<Element>
+	public partial class FilteredElementCollector : IEnumerable<Element>
 	{
 		private IEnumerable<Element> m_elements;
 

@@ -70,7 +70,7 @@ namespace Autodesk.Revit.DB
 		public override string ToString() { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.#########}, {1:0.#########}, {2:0.#########})", X, Y, Z); }
 	}
 
-	public class Transform
+	public partial class Transform
 	{
 		public Transform(Transform source)
 		{
@@ -211,7 +211,7 @@ namespace Autodesk.Revit.DB
 		public double V { get; private set; }
 	}
 
-	public abstract class Curve
+	public abstract partial class Curve : GeometryObject
 	{
 		internal bool m_bound = true;
 

@@ -9,7 +9,7 @@ namespace Autodesk.Revit.DB
 		public ElementId GraphicsStyleId { get { return new ElementId(m_graphicsStyleId); } }
 	}
 
-	public class Solid : GeometryObject
+	public partial class Solid : GeometryObject
 	{
 		internal Solid() { }
 	}

@@ -26,7 +26,7 @@ namespace Autodesk.Revit.ApplicationServices
 
 namespace Autodesk.Revit.Creation
 {
-	public class Application
+	public partial class Application
 	{
 		internal Application() { }
 

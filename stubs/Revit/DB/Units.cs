@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
@@ -37,6 +38,7 @@ namespace Autodesk.Revit.DB
 		public static ForgeTypeId Watts { get { return U("watts"); } }
 		public static ForgeTypeId Celsius { get { return U("celsius"); } }
 		public static ForgeTypeId Degrees { get { return U("degrees"); } }
+		public static ForgeTypeId DegreesMinutes { get { return U("degreesMinutes"); } }
 		public static ForgeTypeId General { get { return U("general"); } }
 	}
 
@@ -48,6 +50,7 @@ namespace Autodesk.Revit.DB
 		public static ForgeTypeId Number { get { return new ForgeTypeId("autodesk.spec:spec.float64-2.0.0"); } }
 		public static ForgeTypeId Angle { get { return S("angle"); } }
 		public static ForgeTypeId DuctSize { get { return new ForgeTypeId("autodesk.spec.aec.hvac:ductSize-2.0.0"); } }
+		public static ForgeTypeId PipeSize { get { return new ForgeTypeId("autodesk.spec.aec.piping:pipeSize-2.0.0"); } }
 		public static ForgeTypeId AirFlow { get { return new ForgeTypeId("autodesk.spec.aec.hvac:airFlow-2.0.0"); } }
 		public static ForgeTypeId HvacPressure { get { return new ForgeTypeId("autodesk.spec.aec.hvac:pressure-2.0.0"); } }
 
@@ -82,6 +85,24 @@ namespace Autodesk.Revit.DB
 		}
 
 		public static bool IsUnit(ForgeTypeId unitTypeId) { return unitTypeId != null && unitTypeId.TypeId.StartsWith("autodesk.unit.unit:"); }
+
+		/// <summary>The spec as a type catalog header names it: e.g. LENGTH, HVAC_DUCT_SIZE, PIPING_PIPE_SIZE.</summary>
+		public static string GetTypeCatalogStringForSpec(ForgeTypeId specTypeId)
+		{
+			string id = specTypeId.TypeId;
+			int colon = id.IndexOf(':');
+			string space = id.Substring(0, colon), name = Units.Snake(id.Substring(colon + 1, id.LastIndexOf('-') - colon - 1));
+			if (name == "FLOAT64") return "NUMBER";
+			return space.StartsWith("autodesk.spec.aec.") ? space.Substring("autodesk.spec.aec.".Length).ToUpperInvariant() + "_" + name : name;
+		}
+
+		/// <summary>The unit as a type catalog header names it: e.g. MILLIMETERS, DEGREES, GENERAL.</summary>
+		public static string GetTypeCatalogStringForUnit(ForgeTypeId unitTypeId)
+		{
+			string id = unitTypeId.TypeId;
+			int colon = id.IndexOf(':');
+			return Units.Snake(id.Substring(colon + 1, id.LastIndexOf('-') - colon - 1));
+		}
 	}
 
 	/// <summary>The stand-in's unit table: how a unit relates to the internal unit, and which unit shows a kind of value.</summary>
@@ -107,6 +128,7 @@ namespace Autodesk.Revit.DB
 			{ "watts", new Factor { Scale = 1.0 / (Foot * Foot), Symbol = "W" } },
 			{ "celsius", new Factor { Scale = 1.0, Offset = 273.15, Symbol = "°C" } },
 			{ "degrees", new Factor { Scale = Math.PI / 180.0, Symbol = "°" } },
+			{ "degreesMinutes", new Factor { Scale = Math.PI / 180.0, Symbol = "°" } },
 			{ "general", new Factor { Scale = 1.0, Symbol = "" } },
 		};
 
@@ -118,6 +140,13 @@ namespace Autodesk.Revit.DB
 			{ SpecTypeId.HvacPressure.TypeId, UnitTypeId.Pascals },
 			{ SpecTypeId.Angle.TypeId, UnitTypeId.Degrees },
 		};
+
+		/// <summary>camelCase as UPPER_SNAKE_CASE; "spec.float64" (a spec of the autodesk.spec space) as FLOAT64.</summary>
+		internal static string Snake(string camel)
+		{
+			camel = camel.Substring(camel.LastIndexOf('.') + 1);
+			return string.Concat(camel.Select(c => char.IsUpper(c) ? "_" + c : char.ToUpperInvariant(c).ToString()));
+		}
 
 		private static string Name(ForgeTypeId unit)
 		{

@@ -1,7 +1,6 @@
 using System;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.ApplicationServices;
-using Welvidor.GeometryUtils;
 
 namespace Welvidor.RevitCommonUtils.RFAValidation
 {

@@ -551,7 +551,7 @@ namespace Welvidor.RevitCommonUtils.RFAValidation
             while (profileIndex < QmrNative.getIdCount(QmrNative.getSolidProfileIds(qmrSolid)))
             {
                 profileCurve = QmrNative.findProfileCurve(m_qmr, QmrNative.getIdAt(QmrNative.getSolidProfileIds(qmrSolid), profileIndex));
-                qmdToRfaProfile = new CQmdToRfaProfile(m_familyDocument, m_qmr, staticOrientation: true);
+                qmdToRfaProfile = new CQmdToRfaProfile(m_familyDocument, m_qmr, ignoreRectangleCenter: true);
                 rfaProfile = qmdToRfaProfile.createRfaProfile(QmrNative.getIdAt(QmrNative.getSolidProfileIds(qmrSolid), profileIndex));
                 // Only profiles 0 and 1 are mapped to the bottom and top sketch; any later profile
                 // is compared against whichever sketch was set last.
@@ -651,7 +651,7 @@ namespace Welvidor.RevitCommonUtils.RFAValidation
             while (profileIndex < QmrNative.getIdCount(QmrNative.getSolidProfileIds(qmrSolid)))
             {
                 profileCurve = QmrNative.findProfileCurve(m_qmr, QmrNative.getIdAt(QmrNative.getSolidProfileIds(qmrSolid), profileIndex));
-                qmdToRfaProfile = new CQmdToRfaProfile(m_familyDocument, m_qmr, staticOrientation: true);
+                qmdToRfaProfile = new CQmdToRfaProfile(m_familyDocument, m_qmr, ignoreRectangleCenter: true);
                 rfaProfile = qmdToRfaProfile.createRfaProfile(QmrNative.getIdAt(QmrNative.getSolidProfileIds(qmrSolid), profileIndex));
                 double startOffset = extrusion.get_Parameter(BuiltInParameter.EXTRUSION_START_PARAM).AsDouble();
                 qmdProfile = new CurveArrArray();
@@ -849,7 +849,7 @@ namespace Welvidor.RevitCommonUtils.RFAValidation
             rfaPath = sweep.PathSketch.Profile;
             int pathId = QmrNative.getSolidPathId(qmrSolid);
             pathCurve = QmrNative.findProfileCurve(m_qmr, pathId);
-            qmdToRfaProfile = new CQmdToRfaProfile(m_familyDocument, m_qmr, staticOrientation: true);
+            qmdToRfaProfile = new CQmdToRfaProfile(m_familyDocument, m_qmr, ignoreRectangleCenter: true);
             rfaSweepPath = qmdToRfaProfile.createRfaPath(pathId);
             // Every path curve that is not found in the sweep path sketch is checked, but only the
             // first failure for the path id is reported.

@@ -1064,5 +1064,17 @@ namespace Welvidor.SymbolUtils.Creation {
                 return null;
             }
         }
+
+        /// <summary>
+        /// Phase B: places a label (CMCLabel.createAnnotation) for each text attribute of a circuit symbol at
+        /// its origin, with a family parameter named by its tag holding its text and a "&lt;tag&gt; Visibility"
+        /// Yes/No parameter switching it, as createAnnotationLabels does. False when the labels cannot be
+        /// made; errors are counted in errCount and errInfo.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool createCircuitSymbolLabels(List<CTextAttribute> textAttributeList)
+        {
+            throw new NotImplementedException("phase B: labels of a circuit symbol's attributes");
+        }
     }
 }

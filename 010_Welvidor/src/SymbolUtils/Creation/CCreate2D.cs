@@ -90,7 +90,7 @@ namespace Welvidor.SymbolUtils.Creation
 
                     // The load options are disposed only on success; if loading throws, the catch
                     // skips this line.
-                    loadOption.Dispose();
+                    (loadOption as IDisposable)?.Dispose();
                 }
                 catch (Exception ex) {
                     // On a load failure the generic document is closed without saving, and the

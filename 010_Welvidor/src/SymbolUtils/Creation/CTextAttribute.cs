@@ -331,5 +331,15 @@ namespace Welvidor.SymbolUtils.Creation
             get => m_widthFactor;
             set => m_widthFactor = value;
         }
+
+        public TextAlignFlags hAlign
+        {
+            get { return m_hAlign; }
+        }
+
+        public TextAlignFlags vAlign
+        {
+            get { return m_vAlign; }
+        }
     }
 }

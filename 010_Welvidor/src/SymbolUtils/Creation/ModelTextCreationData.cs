@@ -185,5 +185,10 @@ namespace Welvidor.SymbolUtils.Creation
             get => m_fontFamily;
             set => m_fontFamily = value;
         }
+
+        public HorizontalAlign horizontalAlign
+        {
+            get { return m_horizontalAlign; }
+        }
     }
 }

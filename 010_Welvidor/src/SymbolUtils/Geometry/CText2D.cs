@@ -527,7 +527,7 @@ namespace Welvidor.SymbolUtils.Geometry
 
                 // Only a generic annotation family is edited; for any other category the method
                 // returns false and starts no transaction.
-                if (ElemId.GetCategoryValue(nestedFamilyDocumentForText.OwnerFamily.FamilyCategory.Id) == (int)BuiltInCategory.OST_GenericAnnotation)
+                if ((long)ElemId.GetCategoryValue(nestedFamilyDocumentForText.OwnerFamily.FamilyCategory.Id) == (int)BuiltInCategory.OST_GenericAnnotation)
                 {
                     nfTransaction01.start();
 
@@ -621,8 +621,8 @@ namespace Welvidor.SymbolUtils.Geometry
 
                             // Both branches set the same font and width factor, so the family
                             // category does not change the result.
-                            if ((ElemId.GetCategoryValue(twoDSymbolDocument.OwnerFamily.FamilyCategory.Id) != (int)BuiltInCategory.OST_DetailComponents) &&
-                                (ElemId.GetCategoryValue(twoDSymbolDocument.OwnerFamily.FamilyCategory.Id) != (int)BuiltInCategory.OST_AnnotationSymbols))
+                            if (((long)ElemId.GetCategoryValue(twoDSymbolDocument.OwnerFamily.FamilyCategory.Id) != (int)BuiltInCategory.OST_DetailComponents) &&
+                                ((long)ElemId.GetCategoryValue(twoDSymbolDocument.OwnerFamily.FamilyCategory.Id) != (int)BuiltInCategory.OST_AnnotationSymbols))
                             {
                                 textNoteType.get_Parameter(BuiltInParameter.TEXT_FONT).Set(txtCreationData.fontFamily);
                                 textNoteType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(txtCreationData.widthFactor);
@@ -665,7 +665,7 @@ namespace Welvidor.SymbolUtils.Geometry
                         // generic annotation and the stored origin lies within the short curve
                         // tolerance of the origin, in which case
                         // CSupport.calculateOriginBySubtract gives the position.
-                        if ((ElemId.GetCategoryValue(twoDSymbolDocument.OwnerFamily.FamilyCategory.Id) == (int)BuiltInCategory.OST_GenericAnnotation) &&
+                        if (((long)ElemId.GetCategoryValue(twoDSymbolDocument.OwnerFamily.FamilyCategory.Id) == (int)BuiltInCategory.OST_GenericAnnotation) &&
 
                             ((txtCreationData.origin.Subtract(XYZ.Zero).GetLength()) < nestedFamilyDocumentForText.Application.ShortCurveTolerance))
                         {

@@ -593,7 +593,7 @@ namespace Welvidor.SymbolUtils.Geometry
       List<string> retullt = new List<string>(); 
       // Only generic annotation label families are edited; any other category returns an empty
       // list.
-      if(ElemId.GetCategoryValue(labelFamilyDocument.OwnerFamily.FamilyCategory.Id) == (long)BuiltInCategory.OST_GenericAnnotation)
+      if((long)ElemId.GetCategoryValue(labelFamilyDocument.OwnerFamily.FamilyCategory.Id) == (long)BuiltInCategory.OST_GenericAnnotation)
       {
         list = CElementIter.findElements(labelFamilyDocument, typeof(TextElement));
         textElementId = null;
@@ -706,7 +706,7 @@ namespace Welvidor.SymbolUtils.Geometry
               // for every label text.
               textElementType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(tmpAttribute.textSize);
               textElementType.get_Parameter(BuiltInParameter.TEXT_BACKGROUND).Set(1);
-                if (ElemId.GetCategoryValue(twoDSymbolDocument.OwnerFamily.FamilyCategory.Id) != (long)BuiltInCategory.OST_DetailComponents && ElemId.GetCategoryValue(twoDSymbolDocument.OwnerFamily.FamilyCategory.Id) != (long)BuiltInCategory.OST_GenericModel)
+                if ((long)ElemId.GetCategoryValue(twoDSymbolDocument.OwnerFamily.FamilyCategory.Id) != (long)BuiltInCategory.OST_DetailComponents && (long)ElemId.GetCategoryValue(twoDSymbolDocument.OwnerFamily.FamilyCategory.Id) != (long)BuiltInCategory.OST_GenericModel)
                 {
                     textElementType.get_Parameter(BuiltInParameter.TEXT_FONT).Set(tmpAttribute.fontFamily);
                     textElementType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(tmpAttribute.widthFactor);

@@ -3,21 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Mechanical;
 using Welvidor.RevitCommonUtils;
 using Welvidor.RevitAPI.Element;
-using Welvidor.RevitAPI.BoundingBox;
-using Welvidor.WelvidorUtils.Utility;
-using Welvidor.RevitAPI.Creation;
 using Autodesk.Revit.DB.Structure;
-using Welvidor.RevitAPI.Transaction;
-using Autodesk.Revit.DB.Visual;
-using Welvidor.RevitAPI.ProjectPoint;
-using Welvidor.RevitAPI.Curve;
 using Welvidor.RevitAPI.Geometry;
 using System.IO;
-using Welvidor.RevitAPI.File;
 
 namespace Welvidor.SymbolUtils.Utility
 {
@@ -469,5 +460,14 @@ namespace Welvidor.SymbolUtils.Utility
             }
         }
         
+
+        /// <summary>
+        /// Phase B: the curves that meet the connector line: those with an end point on one of the line's end
+        /// points (within Revit's short curve tolerance).
+        /// </summary>
+        public static List<Autodesk.Revit.DB.Curve> curvesOnPoints(List<Autodesk.Revit.DB.Curve> curves, Line connectorLocation)
+        {
+            throw new NotImplementedException("phase B: the curves that meet a connector line");
+        }
     }
 }

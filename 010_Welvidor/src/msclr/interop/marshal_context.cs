@@ -23,6 +23,15 @@ namespace msclr.interop
         /// </summary>
         private unsafe sbyte* _ptr;
 
+        /// <summary>
+        /// Holds an ANSI copy of the string, freed with the node.
+        /// </summary>
+        public unsafe context_node_ansi(sbyte** _to_object, string _from_object)
+        {
+            _ptr = (sbyte*)Marshal.StringToHGlobalAnsi(_from_object);
+            *_to_object = _ptr;
+        }
+
         private void DestroyNode()
         {
             FreeNode();
@@ -69,7 +78,7 @@ namespace msclr.interop
         {
             nint ip = Marshal.StringToHGlobalUni(_from_object);
             _ip = ip;
-            *_to_object = (char*)_ip.ToPointer();
+            *_to_object = (char*)_ip;
         }
 
         private void DestroyNode()
@@ -140,6 +149,16 @@ namespace msclr.interop
         {
             Dispose(true);
             GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// An ANSI copy of the string that lives as long as the context.
+        /// </summary>
+        public unsafe sbyte* marshal_as(string _from_object)
+        {
+            sbyte* result = null;
+            _clean_up_list.AddLast(new context_node_ansi(&result, _from_object));
+            return result;
         }
 
         public class internal_marker

@@ -1,0 +1,6 @@
+namespace Welvidor.RevitCommonUtils
+{
+    public enum CurveLoopType
+    {
+    }
+}

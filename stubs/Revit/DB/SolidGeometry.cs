@@ -1,0 +1,232 @@
+// Stand-in for Revit's API (geometry of elements: solids and their faces, geometry elements and instances,
+// curve loops, intersections, bounding boxes): not Revit, plain geometry values. Computing an instance's
+// geometry and making solids from loops is left to phase B (see tools/phaseB.md).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+	/// <summary>A face of a solid, bounded by curve loops; the element it belongs to gives its reference.</summary>
+	public abstract class Face : GeometryObject
+	{
+		internal List<CurveLoop> m_loops = new List<CurveLoop>();
+		[NonSerialized] internal long m_ownerId = -1;
+
+		public Reference Reference { get { return m_ownerId == -1 ? null : new Reference(m_ownerId, 0); } }
+
+		/// <summary>Whether the face is periodic in its u (0) or v (1) direction, as a cylinder is round its axis.</summary>
+		public abstract bool get_IsCyclic(int direction);
+
+		/// <summary>The nearest point of the face to the point, or null when the point does not project onto it.</summary>
+		public abstract IntersectionResult Project(XYZ point);
+	}
+
+	/// <summary>A flat face: its plane's origin and normal.</summary>
+	public class PlanarFace : Face
+	{
+		internal XYZ m_origin;
+		internal XYZ m_normal;
+
+		public XYZ Origin { get { return m_origin; } }
+		public XYZ FaceNormal { get { return m_normal; } }
+
+		public override bool get_IsCyclic(int direction) { return false; }
+
+		public override IntersectionResult Project(XYZ point)
+		{
+			throw new NotImplementedException("phase B: project the point onto the face (inside its loops)");
+		}
+
+		public SetComparisonResult Intersect(Curve curve, out IntersectionResultArray resultArray)
+		{
+			throw new NotImplementedException("phase B: intersect the curve with the face (inside its loops)");
+		}
+	}
+
+	public enum SetComparisonResult
+	{
+		Disjoint = 2,
+		Overlap = 8,
+		Subset = 16,
+		Superset = 32,
+		Equal = 64,
+	}
+
+	public class FaceArray : IEnumerable<Face>
+	{
+		internal List<Face> m_items = new List<Face>();
+
+		public int Size { get { return m_items.Count; } }
+		public bool IsEmpty { get { return m_items.Count == 0; } }
+		public Face this[int index] { get { return m_items[index]; } }
+		public IEnumerator<Face> GetEnumerator() { return m_items.GetEnumerator(); }
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
+	}
+
+	public partial class Solid
+	{
+		internal List<Face> m_faces = new List<Face>();
+
+		public FaceArray Faces
+		{
+			get
+			{
+				FaceArray faces = new FaceArray();
+				faces.m_items.AddRange(m_faces);
+				return faces;
+			}
+		}
+	}
+
+	/// <summary>A point found on a curve or face, with its distance from the point asked about.</summary>
+	public class IntersectionResult
+	{
+		public XYZ XYZPoint { get; set; }
+		public double Distance { get; set; }
+	}
+
+	public class IntersectionResultArray : IEnumerable<IntersectionResult>
+	{
+		internal List<IntersectionResult> m_items = new List<IntersectionResult>();
+
+		public int Size { get { return m_items.Count; } }
+		public bool IsEmpty { get { return m_items.Count == 0; } }
+		public IntersectionResult get_Item(int index) { return m_items[index]; }
+		public IEnumerator<IntersectionResult> GetEnumerator() { return m_items.GetEnumerator(); }
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
+	}
+
+	public enum ViewDetailLevel
+	{
+		Undefined = 0,
+		Coarse = 1,
+		Medium = 2,
+		Fine = 3,
+	}
+
+	/// <summary>What geometry an element hands out.</summary>
+	public class Options
+	{
+		public bool ComputeReferences { get; set; }
+		public bool IncludeNonVisibleObjects { get; set; }
+		public ViewDetailLevel DetailLevel { get; set; }
+	}
+
+	/// <summary>The geometry objects of an element: solids, curves and instances of nested families.</summary>
+	public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
+	{
+		internal List<GeometryObject> m_objects = new List<GeometryObject>();
+
+		public IEnumerator<GeometryObject> GetEnumerator() { return m_objects.GetEnumerator(); }
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
+	}
+
+	/// <summary>The geometry of a nested family instance: its family's geometry and the instance's transform.</summary>
+	public class GeometryInstance : GeometryObject
+	{
+		internal GeometryElement m_symbolGeometry;
+		internal Transform m_transform;
+
+		public GeometryElement SymbolGeometry { get { return m_symbolGeometry; } }
+		public Transform Transform { get { return m_transform; } }
+	}
+
+	public partial class FamilyInstance
+	{
+		/// <summary>Phase B: the instance's geometry, its family's forms and curves moved by GetTransform().</summary>
+		public GeometryElement get_Geometry(Options options)
+		{
+			throw new NotImplementedException("phase B: the instance's forms and curves as solids and curves");
+		}
+	}
+
+	/// <summary>Curves joined end to start, open or closed.</summary>
+	public class CurveLoop : IEnumerable<Curve>
+	{
+		internal List<Curve> m_curves = new List<Curve>();
+
+		public static CurveLoop Create(IList<Curve> curves)
+		{
+			CurveLoop loop = new CurveLoop();
+			foreach (Curve c in curves) loop.Append(c);
+			return loop;
+		}
+
+		public void Append(Curve curve)
+		{
+			if (m_curves.Count > 0 && !m_curves[m_curves.Count - 1].GetEndPoint(1).IsAlmostEqualTo(curve.GetEndPoint(0), 1e-6))
+				throw new Autodesk.Revit.Exceptions.ArgumentException("The curve does not start where the loop ends.");
+			m_curves.Add(curve);
+		}
+
+		public bool IsOpen()
+		{
+			return m_curves.Count == 0 || !m_curves[m_curves.Count - 1].GetEndPoint(1).IsAlmostEqualTo(m_curves[0].GetEndPoint(0), 1e-6);
+		}
+
+		/// <summary>The plane the loop lies in: through its first point, with the normal its winding gives.</summary>
+		public Plane GetPlane()
+		{
+			List<XYZ> points = m_curves.SelectMany(c => c.Tessellate()).ToList();
+			XYZ n = XYZ.Zero;
+			for (int i = 0; i < points.Count; i++)
+				n = n.Add(points[i].CrossProduct(points[(i + 1) % points.Count]));
+			if (n.IsZeroLength())
+				throw new Autodesk.Revit.Exceptions.InvalidOperationException("The curve loop is not planar.");
+			return Plane.CreateByNormalAndOrigin(n, points[0]);
+		}
+
+		public CurveLoopIterator GetCurveLoopIterator() { return new CurveLoopIterator(m_curves); }
+
+		public IEnumerator<Curve> GetEnumerator() { return m_curves.GetEnumerator(); }
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
+	}
+
+	public class CurveLoopIterator : IEnumerator<Curve>
+	{
+		private readonly List<Curve> m_curves;
+		private int m_index = -1;
+
+		internal CurveLoopIterator(List<Curve> curves) { m_curves = curves; }
+
+		public Curve Current { get { return m_curves[m_index]; } }
+		object System.Collections.IEnumerator.Current { get { return Current; } }
+		public bool MoveNext() { return ++m_index < m_curves.Count; }
+		public void Reset() { m_index = -1; }
+		public void Dispose() { }
+	}
+
+	/// <summary>An axis-aligned box between Min and Max.</summary>
+	public class BoundingBoxXYZ
+	{
+		public XYZ Min { get; set; }
+		public XYZ Max { get; set; }
+	}
+
+	public static class GeometryCreationUtilities
+	{
+		/// <summary>Phase B: the solid the closed loops make when extruded along the direction by the distance.</summary>
+		public static Solid CreateExtrusionGeometry(IList<CurveLoop> profileLoops, XYZ extrusionDir, double extrusionDist)
+		{
+			throw new NotImplementedException("phase B: extrude closed loops into a solid with planar faces");
+		}
+	}
+
+	public partial class Transform
+	{
+		/// <summary>The transform with its basis vectors scaled by the factor (the origin stays).</summary>
+		public Transform ScaleBasis(double scale)
+		{
+			return new Transform(Origin, BasisX.Multiply(scale), BasisY.Multiply(scale), BasisZ.Multiply(scale));
+		}
+	}
+}
+
+namespace Autodesk.Revit.Creation
+{
+	public partial class Application
+	{
+		public Autodesk.Revit.DB.Options NewGeometryOptions() { return new Autodesk.Revit.DB.Options(); }
+	}
+}
