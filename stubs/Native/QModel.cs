@@ -25,8 +25,9 @@ public unsafe struct CQmodel
 	public short detailMode;
 	public short semiShowPlus;
 	public short semiShowMinus;
-	/// <summary>The model shaped for Revit.</summary>
+	/// <summary>The model shaped for Revit (one).</summary>
 	public CQmodelRfa* rfa;
+	public int rfaCount;
 }
 
 /// <summary>A product model shaped for Revit: the main model or one of its sub-models (nested families).</summary>
@@ -329,6 +330,21 @@ public static unsafe partial class NativeMethods
 	public static void DeleteArray(void* array)
 	{
 		if (array != null) Marshal.FreeHGlobal((System.IntPtr)array);
+	}
+
+	/// <summary>Phase B: the Q-model of a product, read from its QMD text (CProductFamily.qpdProductQmodelStr, the
+	/// stand-in's XML form of a CQmodel with its CQmodelRfa) and evaluated with the build flags
+	/// (QmodelGeometryBuildFalg bits) and the "name=value;…" parameter overrides (null for none). Null when the
+	/// text is no model. Released with destroyQmodel.</summary>
+	public static CQmodel* createQmodel(string qmodelText, int buildFlags, string paramValues)
+	{
+		throw new System.NotImplementedException("phase B: read and evaluate a product's Q-model");
+	}
+
+	/// <summary>Releases a Q-model made by createQmodel, with its Revit-shaped model.</summary>
+	public static void destroyQmodel(CQmodel* qm)
+	{
+		if (qm != null) NativeXml.Free(qm);
 	}
 
 	public static int getQmodelLoadType(CQmodel* qm)

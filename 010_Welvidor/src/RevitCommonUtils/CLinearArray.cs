@@ -263,6 +263,32 @@ namespace Welvidor.RevitCommonUtils
                 return true;
             }
         }
+        /// <summary>
+        /// A linear array of numberOfMembers copies of sourceElement (a nested family instance or group),
+        /// translation apart (feet), anchored at anchorMember, in the family document with its views.
+        /// </summary>
+        internal CLinearArray(Document document, Element sourceElement, XYZ arrayTranslation, ArrayAnchorMember anchorMember, int numberOfMembers, CRfaView rfaViews)
+        {
+            m_document = document;
+            m_sourceElement = sourceElement;
+            m_arrayTranslation = arrayTranslation;
+            m_arrayAnchorMember = anchorMember;
+            m_numberOfMembers = numberOfMembers;
+            m_rfaViews = rfaViews;
+        }
+
+        /// <summary>
+        /// Phase B: makes the Revit linear array (LinearArray.Create in the view of the translation) and keeps
+        /// it in m_arrayInstance / m_arrayInstanceId; labels its member count with numberOfMembersParameter,
+        /// adds the member gap and total length parameters with their formulas (addGeometryLengthParameter,
+        /// addMemberGapFormula, addParameterFormula) and dimensions the members to the source's host and lock
+        /// reference planes (addDimInsToRefPlaneByAxisLine). False on failure (traced).
+        /// </summary>
+        public bool create()
+        {
+            throw new NotImplementedException("phase B: make and constrain the linear array");
+        }
+
         private Document m_document;
         private Element m_sourceElement;
         private XYZ m_arrayTranslation;
