@@ -1,7 +1,7 @@
 // Stand-in for the maker's native C++ library: the 2D symbol model CMcSymbolModel with its primitives, the symbol
-// database CMcSymbolDb, the symbol parser's primitive kinds and the text alignment flags of models. Not the native
-// library: plain structs in unmanaged memory, filled from the stand-in's own XML (phase B). Lengths are in mm and
-// angles in degrees.
+// database CMcSymbolDb, the symbol parser's primitive kinds, the text alignment flags of models and the list element
+// std.ml the symbol code names. Not the native library: plain structs in unmanaged memory, filled from the
+// stand-in's own XML (phase B). Lengths are in mm and angles in degrees.
 using System.Runtime.InteropServices;
 
 /// <summary>A 2D symbol: its name and its primitives (lines, arcs, shapes, texts, attributes).</summary>
@@ -100,5 +100,15 @@ public static unsafe partial class NativeMethods
 	public static void MTraceWrite(uint level, sbyte* text)
 	{
 		System.Console.Error.WriteLine(level + " " + new string(text));
+	}
+}
+
+namespace std
+{
+	/// <summary>An element of a symbol model's primitive list (the MSVC standard-library type the 2D symbol code
+	/// names): the primitive it holds (Module1.had gives it).</summary>
+	public unsafe struct ml
+	{
+		public CMcSymbolPrimitive* primitive;
 	}
 }
