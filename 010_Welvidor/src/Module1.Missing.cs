@@ -43,35 +43,71 @@ internal partial class Module1
 	}
 
 	/// <summary>
+	/// The native items the profile lookups (hpl, hrx) hand on as ints: handle n stands for the item at
+	/// index n - 1; one item keeps one handle.
+	/// </summary>
+	private static readonly System.Collections.Generic.List<IntPtr> s_nativeHandles = new System.Collections.Generic.List<IntPtr>();
+
+	private unsafe static int nativeHandle(void* item)
+	{
+		lock (s_nativeHandles)
+		{
+			int index = s_nativeHandles.IndexOf((IntPtr)item);
+			if (index < 0)
+			{
+				s_nativeHandles.Add((IntPtr)item);
+				index = s_nativeHandles.Count - 1;
+			}
+			return index + 1;
+		}
+	}
+
+	private unsafe static void* nativeItem(int handle)
+	{
+		lock (s_nativeHandles)
+		{
+			return (void*)s_nativeHandles[handle - 1];
+		}
+	}
+
+	/// <summary>
 	/// First of the four steps CQmdToRfaConstraintsManager.addConstrainsToBlendTopFace takes to find the design
-	/// plane of a blend's top profile: the solid's profile list (the list of its CQmrSolid.profileIds).
+	/// plane of a blend's top profile: the solid's profile list (the handle of its CQmrSolid.profileIds).
 	/// </summary>
 	internal unsafe static int hpl(CQmrSolid* solid)
 	{
-		throw new NotImplementedException("phase B: the solid's profile list");
+		return nativeHandle(&solid->profileIds);
 	}
 
 	/// <summary>
-	/// Second step: the index-th entry of the profile list hpl gave (1: the blend's top profile).
+	/// Second step: the index-th entry of the profile list hpl gave (1: the blend's top profile), the id of a
+	/// profile curve.
 	/// </summary>
-	internal static int hro(int profileList, int index)
+	internal unsafe static int hro(int profileList, int index)
 	{
-		throw new NotImplementedException("phase B: an entry of a solid's profile list");
+		return MagiQCore.QmrNative.getIdAt((CQmrIdArray*)nativeItem(profileList), index);
 	}
 
 	/// <summary>
-	/// Third step: the profile curve of that entry in the model, standing for its sketch (CQmrProfileCurve.planeId).
+	/// Third step: the profile curve of that id in the model, standing for its sketch (the handle of the
+	/// CQmrProfileCurve).
 	/// </summary>
 	internal unsafe static int hrx(CQmodelRfa* model, int profileEntry)
 	{
-		throw new NotImplementedException("phase B: the model's profile curve of a profile list entry");
+		CQmrProfileCurve* curve = MagiQCore.QmrNative.findProfileCurve(model, profileEntry);
+		if (curve == null)
+		{
+			throw new ArgumentException("The model has no profile curve " + profileEntry + ".");
+		}
+		return nativeHandle(curve);
 	}
 
 	/// <summary>
-	/// Last step: the id of the design plane the profile curve lies on; its reference plane is named by it.
+	/// Last step: the id of the design plane the profile curve lies on (CQmrProfileCurve.planeId); its
+	/// reference plane is named by it.
 	/// </summary>
-	internal static int hoy(int profileCurve)
+	internal unsafe static int hoy(int profileCurve)
 	{
-		throw new NotImplementedException("phase B: the design plane id of a profile curve");
+		return ((CQmrProfileCurve*)nativeItem(profileCurve))->planeId;
 	}
 }

@@ -5,13 +5,23 @@
 // directions are in the model's coordinates (x right, y back, z up). A model's items are arrays (a pointer field and
 // its length in the field of the same name plus "Count", as NativeXml fills them); the reader links each item to the
 // next one of its array through its next* field.
+using System.Globalization;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Xml.Linq;
 
-/// <summary>An open product database (a QPD file read with its DDQ dictionary): its products, each with its
-/// record (part class, values) and its Q-model. Its fields are the reader's own (phase B).</summary>
+/// <summary>An open product database (a QPD file read with its DDQ dictionary, NativeMethods.QB_open): the files
+/// it was opened from and the database's version; its products are read from the file when asked for
+/// (Qbase.cs).</summary>
 [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 public unsafe struct CQbase
 {
+	public fixed char qpdPath[1024];
+	public fixed char ddqPath[1024];
+	/// <summary>The version the QPD file states.</summary>
+	public fixed char version[32];
+	/// <summary>True when opened without writing back.</summary>
+	public bool isReadOnly;
 }
 
 /// <summary>A parametric product model (QMD) of one product, evaluated for one size; its Revit-shaped form is the
@@ -130,6 +140,10 @@ public unsafe struct CQmrConnectionPoint
 	public shapeTypeId shape;
 	/// <summary>Sizes in mm: diameter of a round, width and height of a rectangular connection.</summary>
 	public double diameter, width, height;
+	/// <summary>The variables driving the sizes (empty for none).</summary>
+	public fixed char diameterVariable[64];
+	public fixed char widthVariable[64];
+	public fixed char heightVariable[64];
 	/// <summary>Position (mm) and outward direction.</summary>
 	public double x, y, z;
 	public double dx, dy, dz;
@@ -332,13 +346,60 @@ public static unsafe partial class NativeMethods
 		if (array != null) Marshal.FreeHGlobal((System.IntPtr)array);
 	}
 
-	/// <summary>Phase B: the Q-model of a product, read from its QMD text (CProductFamily.qpdProductQmodelStr, the
+	/// <summary>The Q-model of a product, read from its QMD text (CProductFamily.qpdProductQmodelStr, the
 	/// stand-in's XML form of a CQmodel with its CQmodelRfa) and evaluated with the build flags
-	/// (QmodelGeometryBuildFalg bits) and the "name=value;…" parameter overrides (null for none). Null when the
-	/// text is no model. Released with destroyQmodel.</summary>
+	/// (QmodelGeometryBuildFalg bits) and the "name=value;…" parameter overrides (null for none): each override
+	/// sets the value of the model's variables of that name (a number, or true/false for Yes/No); the stand-in
+	/// has no expression evaluator, so what the text computed from a variable stays as the text gives it. With
+	/// DropAllNotExistingItems (4) a solid whose existence variable is 0 is left out. Null when the text is no
+	/// model or an override names no variable or gives no number. Released with destroyQmodel.</summary>
 	public static CQmodel* createQmodel(string qmodelText, int buildFlags, string paramValues)
 	{
-		throw new System.NotImplementedException("phase B: read and evaluate a product's Q-model");
+		XElement model;
+		try
+		{
+			model = XElement.Parse(qmodelText);
+		}
+		catch (System.Exception)
+		{
+			return null;
+		}
+		if (model.Name != "CQmodel")
+			return null;
+		foreach (string pair in (paramValues ?? "").Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries))
+		{
+			string[] nameValue = pair.Split('=');
+			double value;
+			if (nameValue.Length != 2 || !QmodelValue(nameValue[1].Trim(), out value))
+				return null;
+			XAttribute[] variables = model.Descendants("CQmrVariable").Select(v => v.Attribute("name")).Where(n => n != null && n.Value == nameValue[0].Trim()).ToArray();
+			if (variables.Length == 0)
+				return null;
+			foreach (XAttribute name in variables)
+				name.Parent.SetAttributeValue("value", value.ToString("R", CultureInfo.InvariantCulture));
+		}
+		if ((buildFlags & 4) != 0)
+		{
+			foreach (XElement solid in model.Descendants("CQmrSolid").ToList())
+			{
+				XElement variable = solid.Parent.Elements("CQmrVariable").FirstOrDefault(v => (string)v.Attribute("name") == (string)solid.Attribute("existenceParamName"));
+				if (IsTrue((string)solid.Attribute("hasExistenceParam")) && variable != null && (double?)variable.Attribute("value") == 0)
+					solid.Remove();
+			}
+		}
+		return NativeXml.Read<CQmodel>(model.ToString());
+	}
+
+	/// <summary>A variable value of a Q-model parameter: a number, or true (1) / false (0).</summary>
+	public static bool QmodelValue(string text, out double value)
+	{
+		value = text == "true" ? 1 : 0;
+		return text == "true" || text == "false" || double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+	}
+
+	private static bool IsTrue(string text)
+	{
+		return text == "1" || text == "true";
 	}
 
 	/// <summary>Releases a Q-model made by createQmodel, with its Revit-shaped model.</summary>

@@ -5,6 +5,14 @@ namespace Welvidor.RevitCommonUtils
     public partial class CPipeComponentFamily
     {
         /// <summary>
+        /// Reads the product's outer dimensions from the product database (zero when it has none).
+        /// </summary>
+        protected override unsafe void initRfaParams(CQbase* qb)
+        {
+            m_dimensions = readProductItem<CQpdSize>(qb, true);
+        }
+
+        /// <summary>
         /// Adds to familyDocument the formulas that swap the supply and return connectors with the
         /// connection side parameter of the updated Q-model (radiator connection sets): each connector's
         /// system and flow direction follow the side chosen. False when the parameters are missing.

@@ -20,6 +20,12 @@ namespace Autodesk.Revit.DB
 		OST_CLines = -2000083,
 		OST_Sheets = -2003100,
 		OST_AnnotationSymbols = -2009001,
+		OST_DuctAccessory = -2008016,
+		OST_PipeAccessory = -2008055,
+		OST_PlumbingFixtures = -2001160,
+		OST_LightingFixtures = -2001120,
+		OST_ElectricalFixtures = -2001060,
+		OST_ElectricalEquipment = -2001040,
 	}
 
 	public enum BuiltInParameter
@@ -94,6 +100,12 @@ namespace Autodesk.Revit.DB
 			{ BuiltInCategory.OST_CLines, "Reference Planes" },
 			{ BuiltInCategory.OST_Sheets, "Sheets" },
 			{ BuiltInCategory.OST_AnnotationSymbols, "Annotation Symbols" },
+			{ BuiltInCategory.OST_DuctAccessory, "Duct Accessories" },
+			{ BuiltInCategory.OST_PipeAccessory, "Pipe Accessories" },
+			{ BuiltInCategory.OST_PlumbingFixtures, "Plumbing Fixtures" },
+			{ BuiltInCategory.OST_LightingFixtures, "Lighting Fixtures" },
+			{ BuiltInCategory.OST_ElectricalFixtures, "Electrical Fixtures" },
+			{ BuiltInCategory.OST_ElectricalEquipment, "Electrical Equipment" },
 		};
 	}
 }
