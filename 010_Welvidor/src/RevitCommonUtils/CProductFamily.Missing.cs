@@ -196,7 +196,8 @@ namespace Welvidor.RevitCommonUtils
         /// <summary>
         /// Takes the product record's data: its size, product code, Q-model parameter values, category, host
         /// type, sizing mode, device type, the database's version, its Q-model or (static products) its geometry
-        /// model, and starts the connector and parameter lists. False, traced, when the product has no size of
+        /// model, and starts the connector and parameter lists and an empty imported content set (the stand-in's
+        /// database holds no operating areas). False, traced, when the product has no size of
         /// width × length or no model.
         /// </summary>
         private unsafe bool initProduct(CQbase* qb, CQbProduct* product, short width, short length)
@@ -230,6 +231,7 @@ namespace Welvidor.RevitCommonUtils
             m_familyParams = new List<CFamilyParamDef>();
             m_userSharedParameterSet = new List<CSharedParamDef>();
             m_ifcSharedParameterSet = new Dictionary<CSharedParamId, string>();
+            importedContentInfoSet = new CProductImportedContentInfoSet();
             qpdProductQmodelStr = NativeMethods.QB_getProductItem(qb, m_productId, "CQmodel");
             if (qpdProductQmodelStr != null)
             {
