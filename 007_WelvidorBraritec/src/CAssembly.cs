@@ -1,7 +1,6 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using BelviLixPlugin;
 using System;
 using System.Collections.Generic;
 using System.Linq;

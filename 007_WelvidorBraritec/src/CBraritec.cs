@@ -1,5 +1,4 @@
 using Autodesk.Revit;
-using BelviLixPlugin;
 using System;
 using System.Xml.Serialization;
 using System.Collections.Generic;

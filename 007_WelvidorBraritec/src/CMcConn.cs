@@ -170,6 +170,201 @@ namespace Welvidor.Braritec
             return result;
         }
 
+        /// <summary>
+        /// Places the project's blocks on the chosen level, as one undo step: each hood, device and
+        /// light of a block as an instance of its family (a family already loaded under the
+        /// component's name is reused, otherwise one is made from the product files of the zip and
+        /// given that name), each text as a text note in the active view, and the block's
+        /// components as one assembly with its 3D view; a block with hoods gets the hood tag on its
+        /// assembly. One insert event is sent per placed component. Returns false, the changes
+        /// rolled back, when a component could not be placed (the step that failed has told the
+        /// user).
+        /// </summary>
+        public bool CreateAndInstallFamilies()
+        {
+            Level level = getLevelForInstance();
+            if (level == null)
+            {
+                return false;
+            }
+            Document doc = m_uiDoc.Document;
+            Autodesk.Revit.DB.View planView = m_uiDoc.ActiveView;
+            m_app.FailuresProcessing += revitFailuresProcessing;
+            m_transactionGroup = new TransactionGroup(doc, "Import Braritec project");
+            m_transactionGroup.Start();
+            try
+            {
+                int blockNumber = 0;
+                foreach (XmlBlock block in m_project.Block ?? new List<XmlBlock>())
+                {
+                    blockNumber++;
+                    List<ElementId> ids = new List<ElementId>();
+                    using (CHood hood = new CHood(m_app, m_uiDoc, m_magiQpdFile, m_braritecFile, m_templateFolder, level))
+                    {
+                        foreach (XmlHood item in block.Hoods ?? new List<XmlHood>())
+                        {
+                            if (!placeComponent(hood, item, item.GetHoodName(), ids))
+                            {
+                                return rollBack();
+                            }
+                        }
+                        foreach (XmlDevice item in block.Devices ?? new List<XmlDevice>())
+                        {
+                            if (!placeComponent(hood, item, componentFamilyName(item), ids))
+                            {
+                                return rollBack();
+                            }
+                        }
+                        foreach (XmlLight item in block.Lights ?? new List<XmlLight>())
+                        {
+                            if (!placeComponent(hood, item, componentFamilyName(item), ids))
+                            {
+                                return rollBack();
+                            }
+                        }
+                    }
+                    addTextNotes(block, planView);
+                    if (ids.Count == 0)
+                    {
+                        continue;
+                    }
+                    string assemblyName = block.Mtext != null && !string.IsNullOrWhiteSpace(block.Mtext.mtext) ? block.Mtext.mtext : "Braritec block " + blockNumber;
+                    using (CAssembly assembly = new CAssembly(m_uiDoc))
+                    {
+                        if (!assembly.CreateAssembly(ids, assemblyName))
+                        {
+                            return rollBack();
+                        }
+                        if (block.Hoods != null && block.Hoods.Count > 0 && !tagAssembly(assembly, ids[0], planView))
+                        {
+                            return rollBack();
+                        }
+                    }
+                }
+                m_transactionGroup.Assimilate();
+                return true;
+            }
+            catch (Exception)
+            {
+                if (m_transactionGroup.GetStatus() == TransactionStatus.Started)
+                {
+                    m_transactionGroup.RollBack();
+                }
+                throw;
+            }
+            finally
+            {
+                m_app.FailuresProcessing -= revitFailuresProcessing;
+                deleteTempFolder();
+            }
+        }
+
+        private bool rollBack()
+        {
+            m_transactionGroup.RollBack();
+            return false;
+        }
+
+        /// <summary>
+        /// A device's or light's family is its product in its model parameters.
+        /// </summary>
+        private static string componentFamilyName(XmlGeneralProps props)
+        {
+            return string.IsNullOrEmpty(props.QmdParams) ? props.ProductId : props.ProductId + "_" + props.QmdParams;
+        }
+
+        /// <summary>
+        /// Places one component and sends its insert event; a family made for it gets the name the
+        /// next component of the same kind looks it up by.
+        /// </summary>
+        private bool placeComponent(CHood hood, XmlGeneralProps props, string familyName, List<ElementId> ids)
+        {
+            StaticUtils.RemoveIllegalRevitCharacters(ref familyName);
+            FamilyInstance instance = hood.CreateFamilyInstance(props, familyName);
+            if (instance == null)
+            {
+                return false;
+            }
+            Family family = instance.Symbol.Family;
+            if (family.Name != familyName)
+            {
+                using (Transaction transaction = new Transaction(m_uiDoc.Document, "Name family"))
+                {
+                    transaction.Start();
+                    family.Name = familyName;
+                    transaction.Commit();
+                }
+            }
+            ids.Add(instance.Id);
+            SendEvents(props.ProductId, props.QmdParams, props.DdqClassName);
+            return true;
+        }
+
+        /// <summary>
+        /// The block's texts as text notes of the default text type, at their positions (mm) and
+        /// rotations (degrees).
+        /// </summary>
+        private void addTextNotes(XmlBlock block, Autodesk.Revit.DB.View view)
+        {
+            List<Tuple<string, string, string>> texts = new List<Tuple<string, string, string>>();
+            if (block.Mtext != null)
+            {
+                texts.Add(Tuple.Create(block.Mtext.mtext, block.Mtext.Position, block.Mtext.Rotation));
+            }
+            foreach (XmlText text in block.Texts ?? new List<XmlText>())
+            {
+                texts.Add(Tuple.Create(text.text, text.Position, text.Rotation));
+            }
+            if (texts.Count == 0)
+            {
+                return;
+            }
+            using (Transaction transaction = new Transaction(m_uiDoc.Document, "Add texts"))
+            {
+                transaction.Start();
+                foreach (Tuple<string, string, string> text in texts)
+                {
+                    double[] xyz = Array.ConvertAll((text.Item2 ?? "0 0 0").Split(' '), v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
+                    TextNoteOptions options = new TextNoteOptions();
+                    options.TypeId = m_uiDoc.Document.GetDefaultElementTypeId(ElementTypeGroup.TextNoteType);
+                    options.Rotation = UnitUtils.ConvertToInternalUnits(string.IsNullOrEmpty(text.Item3) ? 0.0 : double.Parse(text.Item3, System.Globalization.CultureInfo.InvariantCulture), UnitTypeId.Degrees);
+                    XYZ position = new XYZ(xyz[0], xyz[1], xyz[2]).Multiply(UnitUtils.ConvertToInternalUnits(1.0, UnitTypeId.Millimeters));
+                    TextNote.Create(m_uiDoc.Document, view.Id, position, text.Item1 ?? "", options);
+                }
+                transaction.Commit();
+            }
+        }
+
+        /// <summary>
+        /// Tags the block's assembly with the hood tag in the plan view, above its first component.
+        /// </summary>
+        private bool tagAssembly(CAssembly assembly, ElementId componentId, Autodesk.Revit.DB.View view)
+        {
+            if (!assembly.LoadFamilyTag(m_templateFolder))
+            {
+                return false;
+            }
+            Document doc = m_uiDoc.Document;
+            FamilySymbol tagSymbol = null;
+            foreach (Element element in CElementIter.elements(doc, BuiltInCategory.OST_AssemblyTags))
+            {
+                tagSymbol = element as FamilySymbol ?? tagSymbol;
+            }
+            Element component = doc.GetElement(componentId);
+            if (tagSymbol == null || component.AssemblyInstanceId == ElementId.InvalidElementId)
+            {
+                CJournal.WriteToJournal(m_app, null, "The hood tag could not be placed.");
+                return false;
+            }
+            using (Transaction transaction = new Transaction(doc, "Tag hood"))
+            {
+                transaction.Start();
+                IndependentTag.Create(doc, tagSymbol.Id, view.Id, new Reference(doc.GetElement(component.AssemblyInstanceId)), false, TagOrientation.Horizontal, ((LocationPoint)component.Location).Point);
+                transaction.Commit();
+            }
+            return true;
+        }
+
         public void SendEvents(string productCode, string productVariantCode, string productClasses)
         {
             // A fresh client is made for every event because the previous one was closed after its

@@ -1,7 +1,6 @@
 namespace Welvidor.Braritec
 {
     using System;
-	using Welvidor.Telemetry;
 
 	#region Struct TelemetryEvent
 

@@ -52,7 +52,7 @@ namespace Autodesk.Revit.ApplicationServices
 			return doc;
 		}
 
-		/// <summary>A new project with one level and a floor plan of it, as a project template gives.</summary>
+		/// <summary>A new project with one level, a floor plan of it and a text type, as a project template gives.</summary>
 		internal Document NewProject()
 		{
 			Document doc = new Document(this, new DocumentData());
@@ -61,6 +61,7 @@ namespace Autodesk.Revit.ApplicationServices
 				t.Start();
 				Level level = doc.AddElement(new Level(0.0, "Level 1"));
 				doc.AddElement(new ViewPlan(level));
+				doc.AddElement(new TextNoteType { m_name = "2.5mm Arial" });
 				t.Commit();
 			}
 			m_documents.Add(doc);
@@ -84,6 +85,10 @@ namespace Autodesk.Revit.DB.Events
 	{
 		private readonly Document m_document;
 
+		private readonly FailuresAccessor m_accessor = new FailuresAccessor();
+
 		internal FailuresProcessingEventArgs(Document document) { m_document = document; }
+
+		public FailuresAccessor GetFailuresAccessor() { return m_accessor; }
 	}
 }

@@ -11,6 +11,14 @@ namespace Welvidor.RevitCommonUtils
     public class CElementIter
     {
         /// <summary>
+        /// The elements of the category in the document.
+        /// </summary>
+        public static IList<Element> elements(Document doc, BuiltInCategory category)
+        {
+            return new FilteredElementCollector(doc).OfCategory(category).ToElements();
+        }
+
+        /// <summary>
         /// The mechanical systems whose system type has the classification of the duct system type.
         /// </summary>
         public static List<MechanicalSystem> mechanicalSystems(Document doc, DuctSystemType ductSystemType)

@@ -67,5 +67,36 @@ namespace Welvidor.RevitCommonUtils
             }
             return instances;
         }
+
+        /// <summary>
+        /// Turns the instance about its location point so that its own x axis (hand orientation)
+        /// points along direction and its own z axis along normal; neither needs to be a unit
+        /// vector. Runs in the caller's transaction. Returns false when a vector has no length.
+        /// </summary>
+        public static bool rotateInstance(FamilyInstance instance, XYZ direction, XYZ normal)
+        {
+            if (direction.IsZeroLength() || normal.IsZeroLength())
+            {
+                return false;
+            }
+            Document doc = instance.Document;
+            XYZ origin = ((LocationPoint)instance.Location).Point;
+            XYZ up = instance.HandOrientation.CrossProduct(instance.FacingOrientation);
+            XYZ axis = up.CrossProduct(normal.Normalize());
+            if (!axis.IsZeroLength())
+            {
+                ElementTransformUtils.RotateElement(doc, instance.Id, Line.CreateUnbound(origin, axis), up.AngleTo(normal));
+            }
+            else if (up.DotProduct(normal) < 0)
+            {
+                ElementTransformUtils.RotateElement(doc, instance.Id, Line.CreateUnbound(origin, instance.HandOrientation), Math.PI);
+            }
+            double angle = instance.HandOrientation.AngleOnPlaneTo(direction, normal);
+            if (Math.Abs(angle) > 1e-9)
+            {
+                ElementTransformUtils.RotateElement(doc, instance.Id, Line.CreateUnbound(origin, normal), angle);
+            }
+            return true;
+        }
     }
 }

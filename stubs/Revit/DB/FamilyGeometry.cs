@@ -11,7 +11,7 @@ namespace Autodesk.Revit.DB
 	{
 		internal long m_elementId;
 
-		internal Reference(Element element) { m_elementId = element.m_id; }
+		public Reference(Element element) { m_elementId = element.m_id; }
 
 		public ElementId ElementId { get { return new ElementId(m_elementId); } }
 	}

@@ -155,6 +155,9 @@ namespace Autodesk.Revit.DB
 			AddBuiltIn(BuiltInParameter.ELEM_FAMILY_PARAM, "Family", StorageType.ElementId, null, true).SetInternal(family.Id);
 			if (m_levelId != -1)
 				AddBuiltIn(BuiltInParameter.FAMILY_LEVEL_PARAM, "Level", StorageType.ElementId, null, true).SetInternal(new ElementId(m_levelId));
+			// An air terminal's air flow is a parameter of the instance.
+			if (m_categoryId == (long)BuiltInCategory.OST_DuctTerminal)
+				AddBuiltIn(BuiltInParameter.RBS_DUCT_FLOW_PARAM, "Flow", StorageType.Double, SpecTypeId.AirFlow);
 			AddFamilyContent(family.m_familyData);
 		}
 	}
