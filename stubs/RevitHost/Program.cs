@@ -160,6 +160,14 @@ namespace RevitHost
 			{
 				case Level level:
 					return text + " elevation " + level.Elevation;
+				case TextNote note:
+					return text + " \"" + note.Text + "\" at " + note.Coord + " in view " + note.m_viewId;
+				case AssemblyInstance assembly:
+					return text + " members " + string.Join(", ", assembly.GetMemberIds());
+				case IndependentTag tag:
+					return text + " tags " + tag.m_taggedId + " in view " + tag.m_viewId + " at " + tag.m_headPosition;
+				case View3D view:
+					return text + (view.m_assemblyInstanceId == -1 ? "" : " of assembly " + view.m_assemblyInstanceId);
 				case FamilySymbol symbol:
 					return text + " of family \"" + symbol.Family.Name + "\"";
 				case FamilyInstance instance:
