@@ -14,8 +14,8 @@ public unsafe struct CMcSymbolModel
 	public int primitivesCount;
 }
 
-/// <summary>A primitive of a symbol: a curve through its points (an arc when radius is above 0), a filled shape, a
-/// text or an attribute (a text shown by a tag's parameter).</summary>
+/// <summary>A primitive of a symbol (its type says which): a curve, a shape, a text or an attribute (a text shown by a
+/// tag's parameter).</summary>
 [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 public unsafe struct CMcSymbolPrimitive
 {
@@ -25,7 +25,7 @@ public unsafe struct CMcSymbolPrimitive
 	public int pointsCount;
 	/// <summary>Arc: center is the first point, radius mm, angles degrees.</summary>
 	public double radius, startAngle, endAngle;
-	/// <summary>True for a filled shape.</summary>
+	/// <summary>True for a filled circle or shape.</summary>
 	public bool filled;
 	/// <summary>Text and attribute: the text, the attribute's tag, the height (mm), the direction angle (degrees) and
 	/// the alignment (a Welvidor.SymbolUtils.textAlignmentFlag value).</summary>
@@ -50,12 +50,18 @@ public unsafe struct CMcSymbolDb
 /// <summary>The symbol parser's names.</summary>
 public static class CMcSymbolParser
 {
-	/// <summary>The kinds of primitive a symbol holds; the code names Text and Attribute, the reader adds the
-	/// curve and shape kinds it reads (phase B).</summary>
+	/// <summary>The kinds of primitive a symbol holds: a text, an attribute, a polyline through its points, an arc
+	/// (center point, radius, angles), a circle (center point, radius; filled or not), a closed shape through its
+	/// points (filled or not) and a system connector (a line from its first to its second point).</summary>
 	public enum primitiveTypeId
 	{
 		Text = 1,
 		Attribute = 2,
+		Line = 3,
+		Arc = 4,
+		Circle = 5,
+		Shape = 6,
+		Connector = 7,
 	}
 }
 

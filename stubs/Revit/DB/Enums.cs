@@ -22,6 +22,10 @@ namespace Autodesk.Revit.DB
 		OST_CLines = -2000083,
 		OST_Sheets = -2003100,
 		OST_AnnotationSymbols = -2009001,
+		OST_TextNotes = -2000300,
+		OST_SketchLines = -2000045,
+		// The code casts -2000190 for the category of filled regions.
+		OST_FilledRegion = -2000190,
 	}
 
 	public enum BuiltInParameter
@@ -67,8 +71,9 @@ namespace Autodesk.Revit.DB
 		TEXT_BACKGROUND = -1290224,
 		TEXT_ALIGN_HORZ = -1290225,
 		TEXT_ALIGN_VERT = -1290226,
-		TEXT_SHOW_BORDER = -1290227,
-		TEXT_SHOW_NOTE_LINES = -1290228,
+		// The code casts -1007005 and -1006503 for a label's border and note lines.
+		TEXT_SHOW_BORDER = -1007005,
+		TEXT_SHOW_NOTE_LINES = -1006503,
 		LEADER_OFFSET_SHEET = -1290229,
 		CONNECTOR_SYMBOL_TYPE = -1290230,
 		RBS_ELEC_APPARENT_LOAD = -1290240,
@@ -98,6 +103,9 @@ namespace Autodesk.Revit.DB
 			{ BuiltInCategory.OST_CLines, "Reference Planes" },
 			{ BuiltInCategory.OST_Sheets, "Sheets" },
 			{ BuiltInCategory.OST_AnnotationSymbols, "Annotation Symbols" },
+			{ BuiltInCategory.OST_TextNotes, "Text Notes" },
+			{ BuiltInCategory.OST_SketchLines, "<Sketch>" },
+			{ BuiltInCategory.OST_FilledRegion, "Filled region" },
 		};
 	}
 }

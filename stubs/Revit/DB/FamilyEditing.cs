@@ -1,6 +1,6 @@
 // Stand-in for Revit's API (family editing: placing nested family instances, linked connectors, copying and
 // rotating elements, the open documents and curve tolerance of the application): not Revit, a plain in-memory
-// model. Copying and rotating sets of elements is left to phase B (see tools/phaseB.md).
+// model.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,17 +24,37 @@ namespace Autodesk.Revit.DB
 	{
 		public static ICollection<ElementId> CopyElement(Document document, ElementId elementId, XYZ translation)
 		{
-			throw new NotImplementedException("phase B: copy the element moved by the translation");
+			return CopyElements(document, new List<ElementId> { elementId }, translation);
 		}
 
+		/// <summary>Copies of the elements (with their parameter values; a filled region with its boundary curves),
+		/// moved by the translation; their ids.</summary>
 		public static ICollection<ElementId> CopyElements(Document document, ICollection<ElementId> elementsToCopy, XYZ translation)
 		{
-			throw new NotImplementedException("phase B: copy the elements moved by the translation");
+			document.CheckModifiable();
+			List<ElementId> copies = new List<ElementId>();
+			foreach (ElementId id in elementsToCopy)
+			{
+				Element original = document.GetElement(id);
+				if (original == null)
+					throw new Autodesk.Revit.Exceptions.ArgumentException("The element " + id + " does not exist in the document.");
+				Element copy = (Element)ObjectXml.Read(ObjectXml.Write(original));
+				copy.m_id = document.NewId();
+				copy.m_uniqueId = Guid.NewGuid().ToString();
+				copy.m_document = document;
+				document.m_data.m_elements.Add(copy);
+				document.m_byId[copy.m_id] = copy;
+				(copy as FilledRegion)?.AddBoundaryCurves();
+				MoveElement(document, copy.Id, translation);
+				copies.Add(copy.Id);
+			}
+			return copies;
 		}
 
 		public static void RotateElements(Document document, ICollection<ElementId> elementsToRotate, Line axis, double angle)
 		{
-			throw new NotImplementedException("phase B: turn the elements about the axis");
+			foreach (ElementId id in elementsToRotate)
+				RotateElement(document, id, axis, angle);
 		}
 	}
 

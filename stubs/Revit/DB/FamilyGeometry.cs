@@ -215,6 +215,7 @@ namespace Autodesk.Revit.DB
 	{
 		public static void MoveElement(Document document, ElementId elementId, XYZ translation)
 		{
+			if (MoveViewElement(document, elementId, translation)) return;
 			LocationPoint location = PointLocation(document, elementId);
 			location.m_point = location.m_point.Add(translation);
 		}
@@ -222,6 +223,7 @@ namespace Autodesk.Revit.DB
 		/// <summary>Turns an instance about a vertical axis: its location goes round the axis and its rotation grows by the angle.</summary>
 		public static void RotateElement(Document document, ElementId elementId, Line axis, double angle)
 		{
+			if (RotateViewElement(document, elementId, axis, angle)) return;
 			LocationPoint location = PointLocation(document, elementId);
 			if (!axis.Direction.CrossProduct(XYZ.BasisZ).IsZeroLength())
 				throw new Autodesk.Revit.Exceptions.ArgumentException("The stand-in rotates elements about vertical axes only.");

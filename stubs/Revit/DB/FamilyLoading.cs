@@ -153,6 +153,9 @@ namespace Autodesk.Revit.DB
 			}
 			AddBuiltIn(BuiltInParameter.ELEM_TYPE_PARAM, "Type", StorageType.ElementId, null, true).SetInternal(symbol.Id);
 			AddBuiltIn(BuiltInParameter.ELEM_FAMILY_PARAM, "Family", StorageType.ElementId, null, true).SetInternal(family.Id);
+			// A family nested in a family document can be switched off.
+			if (m_document.IsFamilyDocument)
+				AddBuiltIn(BuiltInParameter.IS_VISIBLE_PARAM, "Visible", StorageType.Integer, SpecTypeId.Boolean.YesNo).SetInternal(1);
 			if (m_levelId != -1)
 				AddBuiltIn(BuiltInParameter.FAMILY_LEVEL_PARAM, "Level", StorageType.ElementId, null, true).SetInternal(new ElementId(m_levelId));
 			// An air terminal's air flow is a parameter of the instance.

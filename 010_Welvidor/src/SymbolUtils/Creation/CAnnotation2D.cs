@@ -215,9 +215,8 @@ namespace Welvidor.SymbolUtils.Creation {
                 Autodesk.Revit.DB.GraphicsStyle gs = CCreate2D.createGraphicsStyle(m_familyDocument, BuiltInCategory.OST_GenericAnnotation, subCategoryName);
                 foreach(Autodesk.Revit.DB.CurveArray curveLoop in curveArrArr) {
                     Autodesk.Revit.DB.CurveArray scaledCurves = m_util.getScaledCurves(curveLoop, fact, m_isAirArrow, false);
-                    // view was already checked for null above, so this condition is always true. A
-                    // null scaledCurves would therefore reach the foreach.
-                    if(view != null || scaledCurves != null) {
+                    // A loop whose curves cannot be scaled rolls the step back.
+                    if(view != null && scaledCurves != null) {
                         foreach(Autodesk.Revit.DB.Curve line in scaledCurves) {
                             Autodesk.Revit.DB.DetailCurve detailCurve = creationFamily.NewDetailCurve(view, line);
                             if(detailCurve != null) {
@@ -359,13 +358,11 @@ namespace Welvidor.SymbolUtils.Creation {
                             // Find textnotes from document which are the att attributes.
                             List<Element> textNotes = CElementIter.findElements(m_familyDocument, typeof(Autodesk.Revit.DB.TextElement));
                             Autodesk.Revit.DB.TextElement textNote = null;
-                            // If no note's text equals attName, textNote keeps the last note
-                            // visited. That note is then rotated and restyled, and when the
-                            // document has no text elements the null reference exception is
-                            // counted as an error.
+                            // If no note's text equals attName, textNote stays null and the null
+                            // reference exception below is counted as an error.
                             foreach(var tmp in textNotes) {
-                                textNote = (Autodesk.Revit.DB.TextElement) tmp;
-                                if(textNote.Text == attName) {
+                                if(((Autodesk.Revit.DB.TextElement) tmp).Text == attName) {
+                                    textNote = (Autodesk.Revit.DB.TextElement) tmp;
                                     // rename attribute TextNote to actual attribute name.
                                     textNote.Text = att.tag;
                                     break;
@@ -1066,15 +1063,15 @@ namespace Welvidor.SymbolUtils.Creation {
         }
 
         /// <summary>
-        /// Phase B: places a label (CMCLabel.createAnnotation) for each text attribute of a circuit symbol at
-        /// its origin, with a family parameter named by its tag holding its text and a "&lt;tag&gt; Visibility"
-        /// Yes/No parameter switching it, as createAnnotationLabels does. False when the labels cannot be
-        /// made; errors are counted in errCount and errInfo.
+        /// Places a label (CMCLabel.createAnnotation) for each text attribute of a circuit symbol at its origin,
+        /// with a family parameter named by its tag holding its text and a "&lt;tag&gt; Visibility" Yes/No
+        /// parameter switching it, as createAnnotationLabels does; circuit symbols keep their text readable.
+        /// False when the labels cannot be made.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
         public bool createCircuitSymbolLabels(List<CTextAttribute> textAttributeList)
         {
-            throw new NotImplementedException("phase B: labels of a circuit symbol's attributes");
+            return createAnnotationLabels(textAttributeList, true);
         }
     }
 }

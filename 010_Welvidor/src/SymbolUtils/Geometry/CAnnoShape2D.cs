@@ -4,7 +4,7 @@ using Autodesk.Revit.DB;
 namespace Welvidor.SymbolUtils.Geometry
 {
     /// <summary>
-    /// The hatched (filled or unfilled) regions of a 2D symbol, each a closed loop of curves (mm; filled by
+    /// The hatched (filled or unfilled) regions of a 2D symbol, each a closed loop of curves (feet; filled by
     /// CSymbolParser.initSymbol).
     /// </summary>
     public class CAnnoShape2D

@@ -4,7 +4,7 @@ using Welvidor.SymbolUtils.Utility;
 namespace Welvidor.SymbolUtils.Geometry
 {
     /// <summary>
-    /// The lines and arcs of a 2D symbol (mm, filled by CSymbolParser.initSymbol), with the count and text
+    /// The lines and arcs of a 2D symbol (feet, filled by CSymbolParser.initSymbol), with the count and text
     /// of the errors met while reading them.
     /// </summary>
     public class CBase2D

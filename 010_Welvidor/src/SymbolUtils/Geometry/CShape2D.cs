@@ -5,7 +5,7 @@ using Welvidor.SymbolUtils.Utility;
 namespace Welvidor.SymbolUtils.Geometry
 {
     /// <summary>
-    /// The closed shapes of a 2D symbol (each its loops of curves, mm; filled by CSymbolParser.initSymbol).
+    /// The closed shapes of a 2D symbol (each its loops of curves, feet; filled by CSymbolParser.initSymbol).
     /// </summary>
     public class CShape2D
     {

@@ -462,12 +462,25 @@ namespace Welvidor.SymbolUtils.Utility
         
 
         /// <summary>
-        /// Phase B: the curves that meet the connector line: those with an end point on one of the line's end
-        /// points (within Revit's short curve tolerance).
+        /// The curves that meet the connector line: those with an end point on one of the line's end points
+        /// (within Revit's short curve tolerance, 1/32 inch).
         /// </summary>
         public static List<Autodesk.Revit.DB.Curve> curvesOnPoints(List<Autodesk.Revit.DB.Curve> curves, Line connectorLocation)
         {
-            throw new NotImplementedException("phase B: the curves that meet a connector line");
+            const double shortCurveTolerance = 0.0025602645572916664;
+            List<Autodesk.Revit.DB.Curve> result = new List<Autodesk.Revit.DB.Curve>();
+            foreach (Autodesk.Revit.DB.Curve curve in curves)
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    if (curve.GetEndPoint(i / 2).DistanceTo(connectorLocation.GetEndPoint(i % 2)) < shortCurveTolerance)
+                    {
+                        result.Add(curve);
+                        break;
+                    }
+                }
+            }
+            return result;
         }
     }
 }
