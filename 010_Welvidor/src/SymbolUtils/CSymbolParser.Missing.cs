@@ -52,7 +52,7 @@ namespace Welvidor.SymbolUtils
 		}
 
 		/// <summary>
-		/// Reads the symbol model's primitives (in the order of their kind, sortByTypeId) into the parser's parts.
+		/// Reads the symbol model's primitives (in the order of their kind) into the parser's parts.
 		/// The model is one drawing in mm that the family shows at 1:m_scaleFactor: curves go in feet, and
 		/// CAnnotation2D (CStatic2D for static symbols) scales them; texts are placed by their own positions, so
 		/// their positions and heights are scaled here the same way. Lines, arcs, unfilled circles and unfilled
@@ -76,25 +76,10 @@ namespace Welvidor.SymbolUtils
 			m_systemDsgnConnectorLocations.Clear();
 			double textScale = m_isStatic ? m_scaleFactor : 1.0 / m_scaleFactor;
 
-			// A stable insertion sort of the primitive list by kind.
-			int count = sm->primitivesCount;
-			std.ml* list = stackalloc std.ml[Math.Max(count, 1)];
-			for (int i = 0; i < count; i++)
+			List<IntPtr> primitives = sortedPrimitives(sm);
+			for (int i = 0; i < primitives.Count; i++)
 			{
-				std.ml item;
-				item.primitive = &sm->primitives[i];
-				int at = i;
-				while (at > 0 && sortByTypeId(&item, &list[at - 1]))
-				{
-					list[at] = list[at - 1];
-					at--;
-				}
-				list[at] = item;
-			}
-
-			for (int i = 0; i < count; i++)
-			{
-				CMcSymbolPrimitive* p = Module1.had(&list[i]);
+				CMcSymbolPrimitive* p = (CMcSymbolPrimitive*)primitives[i];
 				try
 				{
 					List<XYZ> points = new List<XYZ>();
@@ -165,6 +150,31 @@ namespace Welvidor.SymbolUtils
 					m_base2D.errInfo = m_base2D.errInfo + p->type + ": " + ex.Message + "\n";
 				}
 			}
+		}
+
+		/// <summary>
+		/// The primitives of the model in the order of their kind (a stable sort by sortByTypeId).
+		/// </summary>
+		private unsafe static List<IntPtr> sortedPrimitives(CMcSymbolModel* sm)
+		{
+			List<IntPtr> sorted = new List<IntPtr>();
+			for (int i = 0; i < sm->primitivesCount; i++)
+			{
+				std.ml item, other;
+				item.primitive = &sm->primitives[i];
+				int at = sorted.Count;
+				while (at > 0)
+				{
+					other.primitive = (CMcSymbolPrimitive*)sorted[at - 1];
+					if (!sortByTypeId(&item, &other))
+					{
+						break;
+					}
+					at--;
+				}
+				sorted.Insert(at, (IntPtr)item.primitive);
+			}
+			return sorted;
 		}
 
 		/// <summary>

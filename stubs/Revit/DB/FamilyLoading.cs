@@ -84,6 +84,9 @@ namespace Autodesk.Revit.DB
 			family.m_familyData = data;
 			// The family element's extensible storage comes with the family.
 			family.m_entities = data.m_elements.First(e => e.m_id == data.m_family.m_ownerFamilyId).m_entities.ToList();
+			// So do the family's own parameters (keep text readable, always vertical, ...).
+			family.m_parameters.Clear();
+			foreach (Parameter p in data.m_elements.First(e => e.m_id == data.m_family.m_ownerFamilyId).m_parameters) family.AddParameter(p);
 			long familyId = family.m_id;
 			foreach (FamilyType type in data.m_family.m_types)
 			{

@@ -200,7 +200,8 @@ namespace Welvidor.SymbolUtils.Utility
             {
                 try
                 {
-                    return curve;
+                    // A copy: Mono's JIT fails on a try block that only returns a local.
+                    return curve.Clone();
                 }
                 catch (Exception exc)
                 {
