@@ -12,12 +12,12 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// Phase B: the name of the family subcategory that holds the geometry of the level of detail (the
-        /// subcategories CQmd2013ToRfa makes for LOD300 and LOD350).
+        /// The name of the family subcategory that holds the geometry of the level of detail (the subcategories
+        /// CQmd2013ToRfa makes for LOD300 and LOD350): the level's name, e.g. "LOD300".
         /// </summary>
         public static string SubCategoryNameForLOD(LODLevel level)
         {
-            throw new System.NotImplementedException("phase B: the subcategory name of a level of detail");
+            return level.ToString();
         }
     }
 }

@@ -56,32 +56,50 @@ namespace Welvidor.RevitCommonUtils
         #endregion PRIVATE_VARIABLES
 
         /// <summary>
-        /// Phase B: makes the Revit form, a blend of its bottom and top profile sketches (the solid's two profile curves); sets m_solidElement, tags it with the solid's id
-        /// (CQmdToRfaUtils.saveQmdPrimitiveIdToElement), maps its visibility to the existence parameter and
-        /// its material parameter. False when the form cannot be made (traced).
+        /// Makes the Revit form, a blend of its bottom and top profile sketches (the solid's two profile curves,
+        /// the bottom one giving the sketch plane); sets m_solidElement, tags it with the solid's id
+        /// (CQmdToRfaUtils.saveQmdPrimitiveIdToElement) and maps its visibility to the existence parameter.
+        /// False when the form cannot be made (traced).
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool create()
         {
-            throw new System.NotImplementedException("phase B: make the Blend form");
+            CRfaProfile bottom = profileAt(0);
+            CRfaProfile top = profileAt(1);
+            if (bottom == null || top == null)
+            {
+                return false;
+            }
+            Blend blend = m_familyCreator.NewBlend(!isVoid, top.profile.get_Item(0), bottom.profile.get_Item(0), sketchPlaneOf(bottom.normal, bottom.origin));
+            m_bottomProfile = new CRfaSketch(blend.BottomSketch, bottom.curveLstList, bottom.curveLoopType, bottom.qmdSktPlnId);
+            m_topProfile = new CRfaSketch(blend.TopSketch, top.curveLstList, top.curveLoopType, top.qmdSktPlnId);
+            return formCreated(blend);
         }
 
         /// <summary>
-        /// Phase B: locks both profiles' curves to their reference planes and the top face to its plane (addConstrainsToBlendTopFace).
+        /// Locks both profiles' curves to their reference planes and the top face to its plane
+        /// (addConstrainsToBlendTopFace).
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-        public override bool addConstrains()
+        public unsafe override bool addConstrains()
         {
-            throw new System.NotImplementedException("phase B: constrain the Blend form");
+            if (m_bottomProfile == null)
+            {
+                return false;
+            }
+            m_ConsMgr.addConstrainsToProfileCurves(m_bottomProfile);
+            m_ConsMgr.addConstrainsToProfileCurves(m_topProfile);
+            m_ConsMgr.addConstrainsToBlendTopFace((Blend)m_solidElement, m_qmdRfaMdl, m_sd);
+            return true;
         }
 
         /// <summary>
-        /// Phase B: puts the form on subCategory (GenericForm.Subcategory) when there is one.
+        /// Puts the form on subCategory (GenericForm.Subcategory) when there is one.
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool setSubcategoryToElement()
         {
-            throw new System.NotImplementedException("phase B: set the Blend form's subcategory");
+            return setFormSubcategory();
         }
     }
 }

@@ -49,32 +49,55 @@ namespace Welvidor.RevitCommonUtils
         #endregion PRIVATE_VARIABLES
 
         /// <summary>
-        /// Phase B: makes the Revit form, an extrusion of its profile sketch (FamilyItemFactory.NewExtrusion on the profile's sketch plane, solid or void by isVoid) from the solid's profile curve (CQmdToRfaProfile.createRfaProfile), with its length (height); sets m_solidElement, tags it with the solid's id
-        /// (CQmdToRfaUtils.saveQmdPrimitiveIdToElement), maps its visibility to the existence parameter and
-        /// its material parameter. False when the form cannot be made (traced).
+        /// Makes the Revit form, an extrusion of its profile sketch (FamilyItemFactory.NewExtrusion on the
+        /// profile's sketch plane, solid or void by isVoid) from the solid's profile curve
+        /// (CQmdToRfaProfile.createRfaProfile), with its length (height); sets m_solidElement, tags it with the
+        /// solid's id (CQmdToRfaUtils.saveQmdPrimitiveIdToElement) and maps its visibility to the existence
+        /// parameter. False when the form cannot be made (traced).
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-        public override bool create()
+        public unsafe override bool create()
         {
-            throw new System.NotImplementedException("phase B: make the Extrusions form");
+            CRfaProfile rfaProfile = profileAt(0);
+            if (rfaProfile == null)
+            {
+                return false;
+            }
+            SketchPlane sketchPlane = sketchPlaneOf(rfaProfile.normal, rfaProfile.origin);
+            Extrusion extrusion = m_familyCreator.NewExtrusion(!isVoid, rfaProfile.profile, sketchPlane, CQmdToRfaUtils.ft(MagiQCore.QmrNative.getSolidLength(m_sd)));
+            m_profile = new CRfaSketch(extrusion.Sketch, rfaProfile.curveLstList, rfaProfile.curveLoopType, rfaProfile.qmdSktPlnId);
+            return formCreated(extrusion);
         }
 
         /// <summary>
-        /// Phase B: locks the profile curves and the extrusion's start and end to their reference planes (CQmdToRfaConstraintsManager), and labels the length with its variable.
+        /// Locks the profile curves to their reference planes (CQmdToRfaConstraintsManager) and the extrusion's
+        /// start and end faces to the design planes they lie on, so the planes' dimensions drive its length.
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool addConstrains()
         {
-            throw new System.NotImplementedException("phase B: constrain the Extrusions form");
+            if (m_profile == null)
+            {
+                return false;
+            }
+            m_ConsMgr.addConstrainsToProfileCurves(m_profile);
+            foreach (GeometryObject solid in ((GenericForm)m_solidElement).get_Geometry(new Options()))
+            {
+                foreach (Face face in ((Solid)solid).Faces)
+                {
+                    alignFaceToDesignPlane(face as PlanarFace);
+                }
+            }
+            return true;
         }
 
         /// <summary>
-        /// Phase B: puts the form on subCategory (GenericForm.Subcategory) when there is one.
+        /// Puts the form on subCategory (GenericForm.Subcategory) when there is one.
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool setSubcategoryToElement()
         {
-            throw new System.NotImplementedException("phase B: set the Extrusions form's subcategory");
+            return setFormSubcategory();
         }
     }
 }

@@ -96,12 +96,49 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// Phase B: links each curve of each loop of curveLstList to the curves that meet its start and end
-        /// (CRfaCurve.neighbourP0/P1 and the end index they meet at, neighbourP0Index/P1Index).
+        /// Links each curve of each loop of curveLstList to the curve of its loop that meets its start and its
+        /// end (CRfaCurve.neighbourP0/P1, with the end index of the neighbour they meet at,
+        /// neighbourP0Index/P1Index). Curves without end points (circles) get no neighbours.
         /// </summary>
         public void setRfaCurveNeighbours()
         {
-            throw new System.NotImplementedException("phase B: link the sketch's curves to their neighbours");
+            foreach (List<CRfaCurve> loop in m_curveLstList)
+            {
+                foreach (CRfaCurve curve in loop)
+                {
+                    if (curve.getEndPoint(0) == null)
+                    {
+                        continue;
+                    }
+                    for (int end = 0; end < 2; end++)
+                    {
+                        XYZ point = curve.getEndPoint(end).rfaPoint;
+                        foreach (CRfaCurve other in loop)
+                        {
+                            if (other == curve || other.getEndPoint(0) == null)
+                            {
+                                continue;
+                            }
+                            int otherEnd = other.getEndPoint(0).rfaPoint.IsAlmostEqualTo(point, 1e-6) ? 0 : other.getEndPoint(1).rfaPoint.IsAlmostEqualTo(point, 1e-6) ? 1 : -1;
+                            if (otherEnd < 0)
+                            {
+                                continue;
+                            }
+                            if (end == 0)
+                            {
+                                curve.neighbourP0 = other;
+                                curve.neighbourP0Index = otherEnd;
+                            }
+                            else
+                            {
+                                curve.neighbourP1 = other;
+                                curve.neighbourP1Index = otherEnd;
+                            }
+                            break;
+                        }
+                    }
+                }
+            }
         }
     }
 }

@@ -54,32 +54,50 @@ namespace Welvidor.RevitCommonUtils
         #endregion PRIVATE_VARIABLES
 
         /// <summary>
-        /// Phase B: makes the Revit form, a sweep of its profile along its path (the solid's profile and path curves; CQmdToRfaProfile.createRfaPath); sets m_solidElement, tags it with the solid's id
-        /// (CQmdToRfaUtils.saveQmdPrimitiveIdToElement), maps its visibility to the existence parameter and
-        /// its material parameter. False when the form cannot be made (traced).
+        /// Makes the Revit form, a sweep of its profile along its path (the solid's profile curve and path curve,
+        /// CQmdToRfaProfile.createRfaPath; the profile stands at the path's start); sets m_solidElement, tags it
+        /// with the solid's id (CQmdToRfaUtils.saveQmdPrimitiveIdToElement) and maps its visibility to the
+        /// existence parameter. False when the form cannot be made (traced).
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-        public override bool create()
+        public unsafe override bool create()
         {
-            throw new System.NotImplementedException("phase B: make the Sweep form");
+            CRfaProfile rfaProfile = profileAt(0);
+            CRfaSweepPath path = m_qmdToRfaProfile.createRfaPath(MagiQCore.QmrNative.getSolidPathId(m_sd));
+            if (rfaProfile == null || path == null)
+            {
+                StaticUtils.traceError(m_familyDoc.Application, "CRfaSweep: solid " + MagiQCore.QmrNative.getSolidId(m_sd) + " lacks its profile or path");
+                return false;
+            }
+            SweepProfile sweepProfile = m_familyDoc.Application.Create.NewCurveLoopsProfile(rfaProfile.profile);
+            Sweep sweep = m_familyCreator.NewSweep(!isVoid, path.curveArr, sketchPlaneOf(path.normal, path.origin), sweepProfile, 0, ProfilePlaneLocation.Start);
+            m_profilePath = new CRfaSketch(sweep.PathSketch, path.m_curveLstList, CurveLoopType.openLoop, path.qmdSktPlnId);
+            m_profile = new CRfaSketch(sweep.ProfileSketch, rfaProfile.curveLstList, rfaProfile.curveLoopType, rfaProfile.qmdSktPlnId);
+            return formCreated(sweep);
         }
 
         /// <summary>
-        /// Phase B: locks the path and profile curves to their reference planes.
+        /// Locks the path and profile curves to their reference planes.
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool addConstrains()
         {
-            throw new System.NotImplementedException("phase B: constrain the Sweep form");
+            if (m_profilePath == null)
+            {
+                return false;
+            }
+            m_ConsMgr.addConstrainsToProfileCurves(m_profilePath);
+            m_ConsMgr.addConstrainsToProfileCurves(m_profile);
+            return true;
         }
 
         /// <summary>
-        /// Phase B: puts the form on subCategory (GenericForm.Subcategory) when there is one.
+        /// Puts the form on subCategory (GenericForm.Subcategory) when there is one.
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool setSubcategoryToElement()
         {
-            throw new System.NotImplementedException("phase B: set the Sweep form's subcategory");
+            return setFormSubcategory();
         }
     }
 }

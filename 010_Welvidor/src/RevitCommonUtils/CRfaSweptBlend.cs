@@ -64,32 +64,53 @@ namespace Welvidor.RevitCommonUtils
         #endregion PRIVATE_VARIABLES
 
         /// <summary>
-        /// Phase B: makes the Revit form, a swept blend of its bottom and top profiles along its path; sets m_solidElement, tags it with the solid's id
-        /// (CQmdToRfaUtils.saveQmdPrimitiveIdToElement), maps its visibility to the existence parameter and
-        /// its material parameter. False when the form cannot be made (traced).
+        /// Makes the Revit form, a swept blend of its bottom and top profiles (the solid's two profile curves)
+        /// along its path (its path curve's first curve); sets m_solidElement, tags it with the solid's id
+        /// (CQmdToRfaUtils.saveQmdPrimitiveIdToElement) and maps its visibility to the existence parameter.
+        /// False when the form cannot be made (traced).
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-        public override bool create()
+        public unsafe override bool create()
         {
-            throw new System.NotImplementedException("phase B: make the SweptBlend form");
+            CRfaProfile bottom = profileAt(0);
+            CRfaProfile top = profileAt(1);
+            CRfaSweepPath path = m_qmdToRfaProfile.createRfaPath(MagiQCore.QmrNative.getSolidPathId(m_sd));
+            if (bottom == null || top == null || path == null)
+            {
+                StaticUtils.traceError(m_familyDoc.Application, "CRfaSweptBlend: solid " + MagiQCore.QmrNative.getSolidId(m_sd) + " lacks its profiles or path");
+                return false;
+            }
+            Autodesk.Revit.Creation.Application create = m_familyDoc.Application.Create;
+            SweptBlend blend = m_familyCreator.NewSweptBlend(!isVoid, path.curveArr.get_Item(0), sketchPlaneOf(path.normal, path.origin), create.NewCurveLoopsProfile(bottom.profile), create.NewCurveLoopsProfile(top.profile));
+            m_profilePath = new CRfaSketch(blend.PathSketch, path.m_curveLstList, CurveLoopType.openLoop, path.qmdSktPlnId);
+            m_bottomProfile = new CRfaSketch(blend.BottomSketch, bottom.curveLstList, bottom.curveLoopType, bottom.qmdSktPlnId);
+            m_topProfile = new CRfaSketch(blend.TopSketch, top.curveLstList, top.curveLoopType, top.qmdSktPlnId);
+            return formCreated(blend);
         }
 
         /// <summary>
-        /// Phase B: locks the path and both profiles to their reference planes.
+        /// Locks the path and both profiles to their reference planes.
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool addConstrains()
         {
-            throw new System.NotImplementedException("phase B: constrain the SweptBlend form");
+            if (m_profilePath == null)
+            {
+                return false;
+            }
+            m_ConsMgr.addConstrainsToProfileCurves(m_profilePath);
+            m_ConsMgr.addConstrainsToProfileCurves(m_bottomProfile);
+            m_ConsMgr.addConstrainsToProfileCurves(m_topProfile);
+            return true;
         }
 
         /// <summary>
-        /// Phase B: puts the form on subCategory (GenericForm.Subcategory) when there is one.
+        /// Puts the form on subCategory (GenericForm.Subcategory) when there is one.
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool setSubcategoryToElement()
         {
-            throw new System.NotImplementedException("phase B: set the SweptBlend form's subcategory");
+            return setFormSubcategory();
         }
     }
 }

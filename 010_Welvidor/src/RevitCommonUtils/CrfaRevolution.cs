@@ -49,32 +49,50 @@ namespace Welvidor.RevitCommonUtils
         #endregion PRIVATE_VARIABLES
 
         /// <summary>
-        /// Phase B: makes the Revit form, a revolution of its profile about its axis model line (the solid's path curve); sets m_solidElement, tags it with the solid's id
-        /// (CQmdToRfaUtils.saveQmdPrimitiveIdToElement), maps its visibility to the existence parameter and
-        /// its material parameter. False when the form cannot be made (traced).
+        /// Makes the Revit form, a full revolution of its profile about its axis (the solid's path curve, a
+        /// line in the profile's plane); sets m_solidElement and m_axis, tags it with the solid's id
+        /// (CQmdToRfaUtils.saveQmdPrimitiveIdToElement) and maps its visibility to the existence parameter.
+        /// False when the form cannot be made (traced).
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-        public override bool create()
+        public unsafe override bool create()
         {
-            throw new System.NotImplementedException("phase B: make the Revolution form");
+            CRfaProfile rfaProfile = profileAt(0);
+            CRfaSweepPath axisPath = m_qmdToRfaProfile.createRfaPath(MagiQCore.QmrNative.getSolidPathId(m_sd));
+            if (rfaProfile == null || axisPath == null || !(axisPath.m_curveLstList[0][0] is CRfaLine))
+            {
+                StaticUtils.traceError(m_familyDoc.Application, "CRfaRevolution: solid " + MagiQCore.QmrNative.getSolidId(m_sd) + " lacks its profile or axis line");
+                return false;
+            }
+            m_axisRfaLine = (CRfaLine)axisPath.m_curveLstList[0][0];
+            Revolution revolution = m_familyCreator.NewRevolution(!isVoid, rfaProfile.profile, sketchPlaneOf(rfaProfile.normal, rfaProfile.origin), (Line)m_axisRfaLine.rfaCurve, 0, 2 * System.Math.PI);
+            m_axis = revolution.Axis;
+            m_profile = new CRfaSketch(revolution.Sketch, rfaProfile.curveLstList, rfaProfile.curveLoopType, rfaProfile.qmdSktPlnId);
+            return formCreated(revolution);
         }
 
         /// <summary>
-        /// Phase B: locks the profile and the axis (addConstrainsToRevolveAxis) to their reference planes.
+        /// Locks the profile and the axis (addConstrainsToRevolveAxis) to their reference planes.
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool addConstrains()
         {
-            throw new System.NotImplementedException("phase B: constrain the Revolution form");
+            if (m_profile == null)
+            {
+                return false;
+            }
+            m_ConsMgr.addConstrainsToProfileCurves(m_profile);
+            m_ConsMgr.addConstrainsToRevolveAxis(m_profile, m_axis, m_axisRfaLine);
+            return true;
         }
 
         /// <summary>
-        /// Phase B: puts the form on subCategory (GenericForm.Subcategory) when there is one.
+        /// Puts the form on subCategory (GenericForm.Subcategory) when there is one.
         /// </summary>
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool setSubcategoryToElement()
         {
-            throw new System.NotImplementedException("phase B: set the Revolution form's subcategory");
+            return setFormSubcategory();
         }
     }
 }

@@ -74,6 +74,7 @@ namespace Autodesk.Revit.DB
 		RBS_ELEC_POWER_FACTOR = -1290242,
 		RBS_ELEC_VOLTAGE = -1290243,
 		RBS_ELEC_LOAD_CLASSIFICATION = -1290244,
+		MATERIAL_ID_PARAM = -1290300,
 	}
 
 	/// <summary>The names Revit shows for the built-in categories the stand-in knows.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for Revit's API (family-editor elements: reference planes, dimensions and labels, model lines and arcs,
 // blends, sweeps, revolutions, swept blends, linear arrays, groups): not Revit, plain in-memory elements saved
-// with the document. Making dimensions and forms is left to phase B (see tools/phaseB.md).
+// with the document. Dimensions and forms are made in FamilyForms.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,7 +84,7 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>A dimension between references; a family label makes a family parameter drive it.</summary>
-	public class Dimension : Element
+	public partial class Dimension : Element
 	{
 		internal List<Reference> m_references = new List<Reference>();
 		internal long m_familyLabelId = -1;
@@ -138,31 +138,31 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>A form lofted from a bottom to a top profile.</summary>
-	public class Blend : GenericForm
+	public partial class Blend : GenericForm
 	{
 		internal CurveArrArray m_topProfile;
 		internal CurveArrArray m_bottomProfile;
 
-		public CurveArrArray TopProfile { get { return m_topProfile; } }
-		public CurveArrArray BottomProfile { get { return m_bottomProfile; } }
+		public CurveArrArray TopProfile { get { return Owned(m_topProfile, m_bottomProfile.SelectMany(a => a).Count()); } }
+		public CurveArrArray BottomProfile { get { return Owned(m_bottomProfile); } }
 	}
 
 	/// <summary>A profile swept along a path.</summary>
-	public class Sweep : GenericForm
+	public partial class Sweep : GenericForm
 	{
 		internal CurveArrArray m_path;
 		internal long m_pathSketchPlaneId = -1;
 
-		public Sketch PathSketch { get { return new Sketch { m_profile = m_path, m_sketchPlane = (SketchPlane)m_document.GetElement(new ElementId(m_pathSketchPlaneId)) }; } }
+		public Sketch PathSketch { get { return new Sketch { m_profile = Owned(m_path), m_sketchPlane = (SketchPlane)m_document.GetElement(new ElementId(m_pathSketchPlaneId)) }; } }
 	}
 
 	/// <summary>A form lofted from one profile to another along a path.</summary>
-	public class SweptBlend : GenericForm
+	public partial class SweptBlend : GenericForm
 	{
 	}
 
 	/// <summary>A profile turned about an axis.</summary>
-	public class Revolution : GenericForm
+	public partial class Revolution : GenericForm
 	{
 	}
 
@@ -179,7 +179,7 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>Copies of elements placed at equal steps; a label on its count makes a family parameter drive it.</summary>
-	public class LinearArray : Element
+	public partial class LinearArray : Element
 	{
 		internal List<long> m_originalIds = new List<long>();
 		internal List<long> m_copiedIds = new List<long>();
@@ -252,37 +252,6 @@ namespace Autodesk.Revit.Creation
 			ModelCurveArray curves = new ModelCurveArray();
 			foreach (Curve c in geometryCurveArray) curves.Append(NewModelCurve(c, sketchPlane));
 			return curves;
-		}
-
-		/// <summary>Phase B: a linear dimension in the view along the line between the references (a locked alignment when they coincide).</summary>
-		public Dimension NewDimension(View view, Line line, ReferenceArray references, DimensionType dimensionType)
-		{
-			throw new NotImplementedException("phase B: make a dimension between the references");
-		}
-
-		public Dimension NewLinearDimension(View view, Line line, ReferenceArray references, DimensionType dimensionType)
-		{
-			throw new NotImplementedException("phase B: make a linear dimension between the references");
-		}
-
-		public Dimension NewAlignment(View view, Reference reference1, Reference reference2)
-		{
-			throw new NotImplementedException("phase B: lock two references together (an alignment)");
-		}
-
-		public Dimension NewAngularDimension(View view, Arc arc, Reference firstRef, Reference secondRef)
-		{
-			throw new NotImplementedException("phase B: make an angular dimension between two references");
-		}
-
-		public Dimension NewRadialDimension(View view, Reference arcRef, XYZ origin, DimensionType dimensionType)
-		{
-			throw new NotImplementedException("phase B: make a radial dimension of an arc");
-		}
-
-		public Dimension NewDiameterDimension(View view, Reference arcRef, XYZ origin)
-		{
-			throw new NotImplementedException("phase B: make a diameter dimension of an arc");
 		}
 	}
 }

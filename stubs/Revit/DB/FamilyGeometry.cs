@@ -68,7 +68,7 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>A solid or void form; its subcategory is a subcategory of the family's category.</summary>
-	public abstract class GenericForm : CombinableElement
+	public abstract partial class GenericForm : CombinableElement
 	{
 		internal bool m_isSolid;
 		internal long m_subcategoryId = -1;
@@ -93,14 +93,14 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>A profile extruded along its sketch plane's normal from StartOffset to EndOffset.</summary>
-	public class Extrusion : GenericForm
+	public partial class Extrusion : GenericForm
 	{
 		internal CurveArrArray m_profile;
 		internal long m_sketchPlaneId;
 		internal double m_startOffset;
 		internal double m_endOffset;
 
-		public Sketch Sketch { get { return new Sketch { m_profile = m_profile, m_sketchPlane = (SketchPlane)m_document.GetElement(new ElementId(m_sketchPlaneId)) }; } }
+		public Sketch Sketch { get { return new Sketch { m_profile = Owned(m_profile), m_sketchPlane = (SketchPlane)m_document.GetElement(new ElementId(m_sketchPlaneId)) }; } }
 		public double StartOffset { get { return m_startOffset; } set { m_document.CheckModifiable(); m_startOffset = value; } }
 		public double EndOffset { get { return m_endOffset; } set { m_document.CheckModifiable(); m_endOffset = value; } }
 
@@ -141,7 +141,7 @@ namespace Autodesk.Revit.DB
 			set { m_document.CheckModifiable(); m_subcategoryId = value == null ? -1 : value.m_categoryId; }
 		}
 
-		internal override bool DependsOn(long id) { return m_sketchPlaneId == id; }
+		internal override bool DependsOn(long id) { return m_sketchPlaneId == id || m_formId == id; }
 	}
 
 	public partial class Document
@@ -259,13 +259,18 @@ namespace Autodesk.Revit.Creation
 					throw new Autodesk.Revit.Exceptions.ArgumentException("The profile is not made of closed loops.");
 				CheckOnPlane(loop, sketchPlane);
 			}
-			return m_document.AddElement(new Extrusion { m_isSolid = isSolid, m_profile = profile, m_sketchPlaneId = sketchPlane.m_id, m_endOffset = end });
+			Extrusion extrusion = m_document.AddElement(new Extrusion { m_isSolid = isSolid, m_profile = profile, m_sketchPlaneId = sketchPlane.m_id, m_endOffset = end });
+			AddSketch(extrusion, profile, sketchPlane);
+			return extrusion;
 		}
 
 		public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
 		{
 			CheckOnPlane(new[] { geometryCurve }, sketchPlane);
-			return m_document.AddElement(new ModelCurve { m_curve = geometryCurve, m_sketchPlaneId = sketchPlane.m_id });
+			ModelCurve curve = geometryCurve is Line ? new ModelLine() : geometryCurve is Arc ? new ModelArc() : new ModelCurve();
+			curve.m_curve = geometryCurve;
+			curve.m_sketchPlaneId = sketchPlane.m_id;
+			return m_document.AddElement(curve);
 		}
 
 		private static void CheckOnPlane(IEnumerable<Curve> curves, SketchPlane sketchPlane)

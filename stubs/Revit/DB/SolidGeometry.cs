@@ -1,6 +1,5 @@
 // Stand-in for Revit's API (geometry of elements: solids and their faces, geometry elements and instances,
-// curve loops, intersections, bounding boxes): not Revit, plain geometry values. Computing an instance's
-// geometry and making solids from loops is left to phase B (see tools/phaseB.md).
+// curve loops, intersections, bounding boxes): not Revit, plain geometry values.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +12,9 @@ namespace Autodesk.Revit.DB
 		internal List<CurveLoop> m_loops = new List<CurveLoop>();
 		[NonSerialized] internal long m_ownerId = -1;
 
-		public Reference Reference { get { return m_ownerId == -1 ? null : new Reference(m_ownerId, 0); } }
+		/// <summary>The face's reference: its element and, from 100 on, its index among the element's faces.</summary>
+		public Reference Reference { get { return m_ownerId == -1 ? null : new Reference(m_ownerId, 100 + m_index); } }
+		internal int m_index;
 
 		/// <summary>Whether the face is periodic in its u (0) or v (1) direction, as a cylinder is round its axis.</summary>
 		public abstract bool get_IsCyclic(int direction);

@@ -26,7 +26,7 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>An element holding an appearance asset that materials use.</summary>
-	public class AppearanceAssetElement : Element
+	public partial class AppearanceAssetElement : Element
 	{
 		internal Asset m_asset = new Asset();
 
