@@ -130,6 +130,10 @@ public unsafe struct CQmrConnectionPoint
 	public shapeTypeId shape;
 	/// <summary>Sizes in mm: diameter of a round, width and height of a rectangular connection.</summary>
 	public double diameter, width, height;
+	/// <summary>The variables driving the sizes (empty for none).</summary>
+	public fixed char diameterVariable[64];
+	public fixed char widthVariable[64];
+	public fixed char heightVariable[64];
 	/// <summary>Position (mm) and outward direction.</summary>
 	public double x, y, z;
 	public double dx, dy, dz;

@@ -265,27 +265,23 @@ namespace Welvidor.RevitCommonUtils
                         if (!isSubModel)
                          {
 
-                            // Water points take connectors from the model description unless the
-                            // family marks its connectors as handled by the description, in which
-                            // case the normal holder path is used.
+                            // Water points take their connectors from the model description when
+                            // the family marks them so; otherwise they get no standard holders.
                             bool waterPointConnectorsByQMD = false; // Default when not true
 
                             if (productFamily.partClassId == (int)CQmdToRfaUtils.rfaPartClassId.kWaterPoint)
                             {
-                                waterPointConnectorsByQMD = true;
                                 CWaterPointFamily waterPointFamily = productFamily as CWaterPointFamily;
-                                if (waterPointFamily.isConnectorsByQmd == true)
-                                {
-                                    waterPointConnectorsByQMD = false;
-                                }
+                                waterPointConnectorsByQMD = waterPointFamily.isConnectorsByQmd;
                             }
 
                             // The condition groups as (not a radiator valve and not a water point
-                            // using description connectors) or device type "F". Type "F" therefore
+                            // without description connectors) or device type "F". Type "F" therefore
                             // always gets standard holders, even for a radiator valve.
+                            m_connectorHolders = null;
                             if (productFamily.partClassId != (int)CQmdToRfaUtils.rfaPartClassId.kRadiatorValve
                                 && productFamily.partClassId != (int)CQmdToRfaUtils.rfaPartClassId.kRadiatorValveDev
-                                && !waterPointConnectorsByQMD
+                                && (productFamily.partClassId != (int)CQmdToRfaUtils.rfaPartClassId.kWaterPoint || waterPointConnectorsByQMD)
                                 || productFamily.deviceType == "F")
                             {
                                 m_connectorHolders = CQmdToRfaConnectorManager.addConnectorHolders(m_familyDoc, rfa, false, true);
@@ -293,7 +289,6 @@ namespace Welvidor.RevitCommonUtils
                             else if(productFamily.partClassId == (int)CQmdToRfaUtils.rfaPartClassId.kRadiatorValve 
                                     || productFamily.partClassId == (int)CQmdToRfaUtils.rfaPartClassId.kRadiatorValveDev)
                             {
-                                CRadiatorFamily rFamily = (CRadiatorFamily)productFamily;
                                 CQmdToRfaConnectorManager.handleRadiatorConnectors(m_familyDoc, rfa, productFamily, m_projectDoc, m_currentFamily);
                             }
                             

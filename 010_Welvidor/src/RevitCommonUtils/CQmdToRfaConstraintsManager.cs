@@ -217,10 +217,9 @@ namespace Welvidor.RevitCommonUtils
                 {
                   if (currentCurveLoop.Count == 5)
                   {
-                    // The width and length arguments go into parameters named lengthParam and
-                    // widthParam, in that order. Inside, widthParam labels the sm == 0 pair, so
-                    // the first pair gets checkForLngthParam.
-                    this.addConstrainsToRectProfile(vW_Profile, rfaSketch, currentCurveLoop, checkForWidthParam, checkForLngthParam);
+                    // The parameters go in the order lengthParam, widthParam; inside, widthParam
+                    // labels the sm == 0 pair.
+                    this.addConstrainsToRectProfile(vW_Profile, rfaSketch, currentCurveLoop, checkForLngthParam, checkForWidthParam);
                   }
                 }
               }
@@ -1418,7 +1417,7 @@ namespace Welvidor.RevitCommonUtils
         catch (Exception ex)
         {
           exr = ex;
-          StaticUtils.traceError(m_familyDoc.Application, "CQmdToRfaConstraintsManager::addAligmentToPoint, exception: " + exr.Message);
+          StaticUtils.traceError(m_familyDoc.Application, "CQmdToRfaConstraintsManager::addNewAngularDimension, exception: " + exr.Message);
           return false;
         }
       }

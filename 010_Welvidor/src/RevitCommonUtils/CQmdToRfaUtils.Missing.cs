@@ -18,22 +18,69 @@ namespace Welvidor.RevitCommonUtils
       }
 
       /// <summary>
-      /// Phase B: loads the zone subcategories (the subcategories named by zone variables, MZON1…) of the
-      /// template family templatePath into familyDoc, by loading the template and taking its
-      /// subcategories; familyDoc is the same document afterwards.
+      /// Loads the zone subcategories (the subcategories named by zone variables, MZON1…) of the template family
+      /// templatePath into familyDoc: opens the template, makes in familyDoc, in a transaction of its own, each
+      /// subcategory of the template's family category that familyDoc's category lacks (with its line colour),
+      /// and closes the template; familyDoc is the same document afterwards. A missing template is traced.
       /// </summary>
       public static void loadZoneSubcategoriesByTemplate(string templatePath, ref Document familyDoc)
       {
-         throw new NotImplementedException("phase B: load the zone subcategories from the template");
+         string path = templatePath.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+         if (!System.IO.File.Exists(path))
+         {
+            StaticUtils.traceError(familyDoc.Application, "CQmdToRfaUtils::loadZoneSubcategoriesByTemplate: no template " + templatePath);
+            return;
+         }
+         Document template = familyDoc.Application.OpenDocumentFile(path);
+         try
+         {
+            Category category = familyDoc.OwnerFamily.FamilyCategory;
+            using (Transaction transaction = new Transaction(familyDoc, "Zone subcategories"))
+            {
+               transaction.Start();
+               foreach (Category zone in template.OwnerFamily.FamilyCategory.SubCategories)
+               {
+                  if (!category.SubCategories.Contains(zone.Name))
+                  {
+                     Category made = familyDoc.Settings.Categories.NewSubcategory(category, zone.Name);
+                     if (zone.LineColor != null)
+                     {
+                        made.LineColor = zone.LineColor;
+                     }
+                  }
+               }
+               transaction.Commit();
+            }
+         }
+         finally
+         {
+            template.Close(false);
+         }
       }
 
       /// <summary>
-      /// Phase B: the planar face of the form's solid that lies in the plane through origin with the normal;
-      /// null when it has none.
+      /// The planar face of the form's solid that lies in the plane through origin with the normal (either
+      /// sense); null when it has none.
       /// </summary>
       public static PlanarFace planarFaceFromSolid(GenericForm form, XYZ origin, XYZ normal)
       {
-         throw new NotImplementedException("phase B: the form's planar face in a plane");
+         foreach (GeometryObject geometry in form.get_Geometry(new Options()))
+         {
+            Solid solid = geometry as Solid;
+            if (solid == null)
+            {
+               continue;
+            }
+            foreach (Face face in solid.Faces)
+            {
+               PlanarFace planar = face as PlanarFace;
+               if (planar != null && planar.FaceNormal.CrossProduct(normal).IsZeroLength() && Math.Abs(planar.Origin.Subtract(origin).DotProduct(normal.Normalize())) < 1e-6)
+               {
+                  return planar;
+               }
+            }
+         }
+         return null;
       }
 
       public unsafe static int QmdRfaMdl_GetQmodelRfaId(CQmodelRfa* qmdRfaMdl)

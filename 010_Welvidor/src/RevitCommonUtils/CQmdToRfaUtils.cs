@@ -329,12 +329,14 @@ namespace Welvidor.RevitCommonUtils
          submdlsNb = QmdRfaMdl_SubModels(mainQmdRfaMdlIn);
          for (index = 0; index < submdlsNb; index++)
          {
-            // qmdRfaMdlOut is overwritten with each child in turn and then passed as both the
-            // input and the output of the recursion.
-            QmdRfaMdl_GetSubModel(mainQmdRfaMdlIn, index, qmdRfaMdlOut);
+            // Each child is taken into a copy of its own, which the recursion reads, so the copy
+            // it writes into qmdRfaMdlOut never overwrites the model it is reading.
+            CQmodelRfa child;
+            QmdRfaMdl_GetSubModel(mainQmdRfaMdlIn, index, &child);
+            QmdRfaMdl_Copy(qmdRfaMdlOut, &child);
 
             int qmdRfaId = QmdRfaMdl_GetQmodelRfaId(qmdRfaMdlOut);
-            foundResult = getModel(qmdRfaMdlOut, modelId, submodelIds, qmdRfaMdlOut);
+            foundResult = getModel(&child, modelId, submodelIds, qmdRfaMdlOut);
             if (foundResult)
             {
                return (true);
@@ -403,9 +405,9 @@ namespace Welvidor.RevitCommonUtils
          CQmrSubmodelRef* sbmdlRef;
 
          sbmdlRef = QmdRfaMdl_SubModelRef(qmdRfaMdl);
-         // The head is tested first, and the walk then follows Next links. Null is returned when
-         // no reference in the chain has the id.
-         if (SubModelRef_Id(sbmdlRef) == subModelReferenceId)
+         // The head is tested first (when there is one), and the walk then follows Next links.
+         // Null is returned when no reference in the chain has the id.
+         if (sbmdlRef != null && SubModelRef_Id(sbmdlRef) == subModelReferenceId)
          {
             return (sbmdlRef);
          }
@@ -803,7 +805,7 @@ namespace Welvidor.RevitCommonUtils
                cuve = cuve.CreateTransformed(reflectAboutPlane);
             }
          }
-         else if ((Math.Abs(pathPlaneNormal.Z) < 1.0e-7) && (Math.Abs(pathPlaneNormal.Z) < 1.0e-7))
+         else if (Math.Abs(pathPlaneNormal.Z) < 1.0e-7)
          {
             double angleVM = dirYaxis.AngleTo(profileXaxis);
             if ((angleVM > 0.00001) && (Math.Abs(angleVM - Math.PI) > 0.0001))
@@ -998,9 +1000,9 @@ namespace Welvidor.RevitCommonUtils
 
          for (int ilenCurveList = 0; ilenCurveList < curveList.Count; ilenCurveList++)
          {
-            // Every entry is rebuilt as a bound Line from its end to its start, and the list is
-            // then reversed, so the loop runs in the opposite direction.
-            curveList[ilenCurveList] = Autodesk.Revit.DB.Line.CreateBound(curveList[ilenCurveList].GetEndPoint(1), curveList[ilenCurveList].GetEndPoint(0));
+            // Every entry, line or arc, is reversed and the list is then reversed, so the loop
+            // runs in the opposite direction.
+            curveList[ilenCurveList] = curveList[ilenCurveList].CreateReversed();
          }
          curveList.Reverse();
       //ReSharper enable IdentifierTypo

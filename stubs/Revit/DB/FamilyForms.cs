@@ -257,6 +257,27 @@ namespace Autodesk.Revit.DB
 		}
 	}
 
+	public partial class ConnectorElement
+	{
+		/// <summary>A pipe connector on the planar face (sketch plane): at its origin, pointing along its normal.</summary>
+		public static ConnectorElement CreatePipeConnector(Document document, Plumbing.PipeSystemType pipeSystemType, Reference planarFace)
+		{
+			document.CheckModifiable();
+			if (!document.IsFamilyDocument || !(document.GetElement(planarFace.ElementId) is SketchPlane))
+				throw new Autodesk.Revit.Exceptions.ArgumentException("A pipe connector needs a planar face of a family.");
+			ConnectorElement c = new ConnectorElement { m_hostId = planarFace.m_elementId, m_domain = Domain.DomainPiping, m_shape = ConnectorProfileType.Round, m_pipeSystemType = pipeSystemType };
+			c.AddBuiltIn(BuiltInParameter.RBS_DUCT_FLOW_PARAM, "Flow", StorageType.Double, SpecTypeId.AirFlow).SetInternal(0.0);
+			c.AddBuiltIn(BuiltInParameter.RBS_PRESSURE_DROP, "Pressure Drop", StorageType.Double, SpecTypeId.HvacPressure).SetInternal(0.0);
+			c.AddBuiltIn(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM, "Flow Direction", StorageType.Integer, SpecTypeId.Int.Integer).SetInternal((int)FlowDirectionType.Bidirectional);
+			c.AddBuiltIn(BuiltInParameter.RBS_CONNECTOR_DESCRIPTION, "Connector Description", StorageType.String).SetInternal("");
+			return document.AddElement(c);
+		}
+
+		internal Plumbing.PipeSystemType m_pipeSystemType;
+
+		public Plumbing.PipeSystemType PipeSystemType { get { return m_pipeSystemType; } }
+	}
+
 	public partial class Material
 	{
 		/// <summary>A new material named name; its id.</summary>

@@ -20,5 +20,11 @@ namespace Autodesk.Revit.DB.Plumbing
 	public enum PipeSystemType
 	{
 		UndefinedSystemType = 0,
+		SupplyHydronic = 1,
+		ReturnHydronic = 2,
+		DomesticHotWater = 3,
+		DomesticColdWater = 4,
+		Sanitary = 5,
+		OtherPipe = 6,
 	}
 }
