@@ -77,7 +77,7 @@ public class GeometryTests
 		Assert.Equal(new[] { new[] { e[1].Id, e[2].Id }, new[] { e[3].Id, e[4].Id } },
 			doc.Elements<GeomCombination>().Select(g => g.AllMembers.Select(m => m.Id).ToArray()));
 
-		ModelCurve curve = doc.Elements<ModelCurve>().Single();
+		ModelCurve curve = doc.Elements<ModelCurve>().Single(c => c.m_formId == -1);
 		Assert.Equal("Casing", curve.Subcategory.GraphicsStyleCategory.Name);
 		Assert.Equal(100 * Mm, ((Arc)curve.GeometryCurve).Radius, 9);
 
