@@ -111,6 +111,38 @@ public class QmdConversionTests
 	}
 
 	[Fact]
+	public unsafe void SubModelBecomesNestedArrayedFamily()
+	{
+		Application app = new Application();
+		Document project = app.NewProject();
+		Document family = app.NewFamilyDocument(Path.Combine(TemplateFolder, "NestedFamilyTemplate_GEN.rft"));
+		CQmodel* qm = NativeXml.Read<CQmodel>(@"<CQmodel><CQmodelRfa type='MAIN'>
+			<CQmrVariable name='L' valueType='DOUBLE' value='300'/><CQmrVariable name='N' valueType='INTEGER' value='3'/>
+			<CQmrSubmodelRef id='7' subModelId='5' x='1000' dx='1'/>
+			<CQmrCopyArray id='8' type='copyArray_Direct' itemId='7' count='3' countVariable='N' stepY='500'/>
+			<CQmodelRfa type='SUBMODEL' id='5' partId='1'>
+				<CQmrDsgPlane id='1' nz='1'/><CQmrVariable name='L' valueType='DOUBLE' value='300' isInstance='true'/>
+				<CQmrProfileCurve id='2' type='circle' planeId='1' radius='50'><CQmrProfilePoint/></CQmrProfileCurve>
+				<CQmrSolid id='3' type='solid_Extrusion' length='300' profileIds='2'/>
+			</CQmodelRfa></CQmodelRfa></CQmodel>");
+		try
+		{
+			using (CQmd2013ToRfa conversion = new CQmd2013ToRfa())
+				Assert.True(conversion.createRfa(project, null, qm, new CProductFamily { symbolName = "Row" }, TemplateFolder, "NestedFamilyTemplate_GEN.rft", "RadialArray.rft", ref family, true, true), string.Join("\n", app.m_journal));
+		}
+		finally
+		{
+			NativeXml.Free(qm);
+		}
+		Family nested = family.Elements<Family>().Single(f => f.Name == "0_5");
+		Assert.Equal(300 * Mm, nested.m_familyData.m_elements.OfType<Extrusion>().Single().EndOffset, 9);
+		FamilyInstance[] members = family.Elements<FamilyInstance>().OrderBy(i => ((LocationPoint)i.Location).Point.Y).ToArray();
+		Assert.Equal(new[] { 0.0, 500.0, 1000.0 }, members.Select(i => Math.Round(((LocationPoint)i.Location).Point.Y / Mm, 6)).ToArray());
+		Assert.Equal(family.FamilyManager.get_Parameter("L").m_id, members[0].LookupParameter("L").m_familyParameterId);
+		Assert.Equal("N", family.Elements<LinearArray>().Single().Label.Definition.Name);
+	}
+
+	[Fact]
 	public void OffsetArcStaysArc()
 	{
 		// A line and an arc of radius 1.25 about (1.25, 1): offset, the loop runs back, the arc still an arc.

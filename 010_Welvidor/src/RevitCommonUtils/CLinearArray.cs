@@ -278,15 +278,44 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// Phase B: makes the Revit linear array (LinearArray.Create in the view of the translation) and keeps
-        /// it in m_arrayInstance / m_arrayInstanceId; labels its member count with numberOfMembersParameter,
-        /// adds the member gap and total length parameters with their formulas (addGeometryLengthParameter,
-        /// addMemberGapFormula, addParameterFormula) and dimensions the members to the source's host and lock
-        /// reference planes (addDimInsToRefPlaneByAxisLine). False on failure (traced).
+        /// Makes the Revit linear array (LinearArray.Create in the view the translation lies in) and keeps it in
+        /// m_arrayInstance / m_arrayInstanceId; labels its member count with numberOfMembersParameter, adds the
+        /// member gap parameter "ArrayGap&lt;id&gt;" (addGeometryLengthParameter) with its formula from the total
+        /// length and count (addMemberGapFormula), and dimensions the second member to the source's lock
+        /// reference planes by its axis line, driven by the gap (addDimInsToRefPlaneByAxisLine). False on
+        /// failure (traced).
         /// </summary>
         public bool create()
         {
-            throw new NotImplementedException("phase B: make and constrain the linear array");
+            try
+            {
+                View view = Math.Abs(m_arrayTranslation.Normalize().Z) < 1e-9 ? m_rfaViews.planView : m_rfaViews.frontView;
+                m_arrayInstance = LinearArray.Create(m_document, view, m_sourceElement.Id, m_numberOfMembers, m_arrayTranslation, m_arrayAnchorMember);
+                m_arrayInstanceId = m_arrayInstance.Id;
+                if (numberOfMembersParameter != null)
+                {
+                    m_arrayInstance.Label = numberOfMembersParameter;
+                }
+                string gapName = "ArrayGap" + m_arrayInstanceId.Value;
+                addGeometryLengthParameter(m_arrayTranslation.GetLength(), gapName, FBuiltInParameterGroup.GetId("PG_GEOMETRY"), isArrayInSubModel);
+                addMemberGapFormula(gapName);
+                XYZ direction = m_arrayTranslation.Normalize();
+                foreach (ReferencePlane lockPlane in new[] { sourceElemLock1RefPlane, sourceElemLock2RefPlane })
+                {
+                    if (lockPlane != null && Math.Abs(lockPlane.Normal.DotProduct(direction)) > 1 - 1e-9)
+                    {
+                        FamilyInstance second = getSecondMember(m_arrayInstance);
+                        double distance = Math.Abs(((LocationPoint)second.Location).Point.Subtract(lockPlane.FreeEnd).DotProduct(lockPlane.Normal));
+                        addDimInsToRefPlaneByAxisLine(second, lockPlane, direction.CrossProduct(XYZ.BasisZ).IsZeroLength() ? XYZ.BasisX : XYZ.BasisZ.CrossProduct(direction).Normalize(), view, distance, gapName + "_" + lockPlane.Name, 1.0, gapName);
+                    }
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                StaticUtils.traceError(m_document.Application, "CLinearArray::create() exception: " + ex.Message);
+                return false;
+            }
         }
 
         private Document m_document;

@@ -30,7 +30,6 @@ namespace Welvidor.RevitCommonUtils
             m_nestedTemplateName = nestedTemplateName;
             m_radialArrayTemplateName = radialArrayTemplateName;
             m_revit = familyDoc.Application;
-            m_familyCreator = familyDoc.FamilyCreate;
             m_submodelIdToNestedFamilyName = new Dictionary<int, string>();
             m_submodelReferenceIdToNestedFamilyInstanceId = new Dictionary<int, ElementId>();
             m_submodelIds = new List<int>();
@@ -128,7 +127,7 @@ namespace Welvidor.RevitCommonUtils
                 for (CQmrSubmodelRef* reference = MagiQCore.QmrNative.getFirstSubmodelRef(m_qmr); reference != null; reference = MagiQCore.QmrNative.getNextSubmodelRef(reference))
                 {
                     XYZ origin = CQmdToRfaUtils.ftXYZ(reference->x, reference->y, reference->z);
-                    FamilyInstance instance = m_familyCreator.NewFamilyInstance(origin, symbols[reference->subModelId], Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                    FamilyInstance instance = m_familyDoc.FamilyCreate.NewFamilyInstance(origin, symbols[reference->subModelId], Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
                     double angle = XYZ.BasisX.AngleOnPlaneTo(new XYZ(reference->dx, reference->dy, 0), XYZ.BasisZ);
                     if ((reference->dx != 0 || reference->dy != 0) && angle > 1e-9)
                     {
@@ -336,7 +335,7 @@ namespace Welvidor.RevitCommonUtils
             SketchPlane xz = SketchPlane.Create(m_familyDoc, Plane.CreateByNormalAndOrigin(XYZ.BasisY, XYZ.Zero));
             foreach (XYZ axis in new[] { XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ })
             {
-                ModelCurve line = m_familyCreator.NewModelCurve(Line.CreateBound(XYZ.Zero, axis), axis.Z == 0 ? xy : xz);
+                ModelCurve line = m_familyDoc.FamilyCreate.NewModelCurve(Line.CreateBound(XYZ.Zero, axis), axis.Z == 0 ? xy : xz);
                 line.Subcategory = style;
                 familyManager.AssociateElementParameterToFamilyParameter(line.get_Parameter(BuiltInParameter.IS_VISIBLE_PARAM), visible);
             }

@@ -332,7 +332,16 @@ namespace Autodesk.Revit.DB
 			return document.AddElement(array);
 		}
 
+		internal long m_labelId = -1;
+
 		public int NumMembers { get { return m_originalIds.Count + m_copiedIds.Count; } }
+
+		/// <summary>The family parameter that drives the number of members.</summary>
+		public FamilyParameter Label
+		{
+			get { return m_labelId == -1 ? null : m_document.FamilyManager.GetParameters().FirstOrDefault(p => p.m_id == m_labelId); }
+			set { m_document.CheckModifiable(); m_labelId = value == null ? -1 : value.m_id; }
+		}
 	}
 }
 

@@ -34,14 +34,51 @@ namespace Autodesk.Revit.DB
 
 		public override bool get_IsCyclic(int direction) { return false; }
 
+		/// <summary>The point's foot on the face's plane and its distance, or null when the foot is outside the face's
+		/// loops (the first loop bounds the face, the others are holes).</summary>
 		public override IntersectionResult Project(XYZ point)
 		{
-			throw new NotImplementedException("phase B: project the point onto the face (inside its loops)");
+			double d = point.Subtract(m_origin).DotProduct(m_normal.Normalize());
+			XYZ foot = point.Subtract(m_normal.Normalize().Multiply(d));
+			return Inside(foot) ? new IntersectionResult { XYZPoint = foot, Distance = Math.Abs(d) } : null;
 		}
 
+		/// <summary>The points where the curve (as its tessellation) crosses the face inside its loops: Overlap with them,
+		/// or Disjoint with none.</summary>
 		public SetComparisonResult Intersect(Curve curve, out IntersectionResultArray resultArray)
 		{
-			throw new NotImplementedException("phase B: intersect the curve with the face (inside its loops)");
+			resultArray = new IntersectionResultArray();
+			XYZ n = m_normal.Normalize();
+			IList<XYZ> p = curve.Tessellate();
+			for (int i = 1; i < p.Count; i++)
+			{
+				double a = p[i - 1].Subtract(m_origin).DotProduct(n), b = p[i].Subtract(m_origin).DotProduct(n);
+				if (a * b > 0 || a == b || (b == 0 && i < p.Count - 1))
+					continue;
+				XYZ hit = p[i - 1].Add(p[i].Subtract(p[i - 1]).Multiply(a / (a - b)));
+				if (Inside(hit))
+					resultArray.m_items.Add(new IntersectionResult { XYZPoint = hit, Distance = 0 });
+			}
+			return resultArray.Size > 0 ? SetComparisonResult.Overlap : SetComparisonResult.Disjoint;
+		}
+
+		/// <summary>Whether a point of the plane is inside the outer loop and outside the others (even-odd rule on the loops' tessellation).</summary>
+		private bool Inside(XYZ point)
+		{
+			if (m_loops.Count == 0)
+				return true;
+			Plane plane = Plane.CreateByNormalAndOrigin(m_normal, m_origin);
+			Func<XYZ, UV> uv = q => { UV r; double dist; plane.Project(q, out r, out dist); return r; };
+			UV t = uv(point);
+			bool inside = false;
+			foreach (CurveLoop loop in m_loops)
+			{
+				List<UV> poly = loop.SelectMany(c => c.Tessellate()).Select(uv).ToList();
+				for (int i = 0, j = poly.Count - 1; i < poly.Count; j = i++)
+					if ((poly[i].V > t.V) != (poly[j].V > t.V) && t.U < (poly[j].U - poly[i].U) * (t.V - poly[i].V) / (poly[j].V - poly[i].V) + poly[i].U)
+						inside = !inside;
+			}
+			return inside;
 		}
 	}
 
@@ -135,10 +172,30 @@ namespace Autodesk.Revit.DB
 
 	public partial class FamilyInstance
 	{
-		/// <summary>Phase B: the instance's geometry, its family's forms and curves moved by GetTransform().</summary>
+		/// <summary>The instance's geometry: one geometry instance of its family's extrusions (as solids) and free model
+		/// curves (the visible ones unless IncludeNonVisibleObjects), placed by GetTransform().</summary>
 		public GeometryElement get_Geometry(Options options)
 		{
-			throw new NotImplementedException("phase B: the instance's forms and curves as solids and curves");
+			DocumentData data = Symbol.Family.m_familyData;
+			GeometryElement symbolGeometry = new GeometryElement();
+			foreach (Element e in data.m_elements)
+			{
+				Extrusion x = e as Extrusion;
+				ModelCurve c = e as ModelCurve;
+				if (x != null && x.m_isSolid)
+				{
+					XYZ n = data.m_elements.OfType<SketchPlane>().First(p => p.m_id == x.m_sketchPlaneId).GetPlane().Normal;
+					List<CurveLoop> loops = GenericForm.Moved(x.m_profile, n.Multiply(x.m_startOffset)).Select(a => CurveLoop.Create(a.ToList())).ToList();
+					symbolGeometry.m_objects.Add(GeometryCreationUtilities.CreateExtrusionGeometry(loops, n, x.m_endOffset - x.m_startOffset));
+				}
+				else if (c != null && c.m_formId == -1 && (options.IncludeNonVisibleObjects || c.get_Parameter(BuiltInParameter.IS_VISIBLE_PARAM)?.AsInteger() != 0))
+				{
+					symbolGeometry.m_objects.Add(c.m_curve);
+				}
+			}
+			GeometryElement geometry = new GeometryElement();
+			geometry.m_objects.Add(new GeometryInstance { m_symbolGeometry = symbolGeometry, m_transform = GetTransform() });
+			return geometry;
 		}
 	}
 
@@ -207,10 +264,26 @@ namespace Autodesk.Revit.DB
 
 	public static class GeometryCreationUtilities
 	{
-		/// <summary>Phase B: the solid the closed loops make when extruded along the direction by the distance.</summary>
+		/// <summary>The solid the closed loops make when extruded along the direction by the distance: its bottom and top
+		/// faces and a planar side face for each straight edge (curved sides are no faces of the stand-in).</summary>
 		public static Solid CreateExtrusionGeometry(IList<CurveLoop> profileLoops, XYZ extrusionDir, double extrusionDist)
 		{
-			throw new NotImplementedException("phase B: extrude closed loops into a solid with planar faces");
+			if (profileLoops.Count == 0 || profileLoops.Any(l => l.IsOpen()) || extrusionDist <= 0)
+				throw new Autodesk.Revit.Exceptions.ArgumentException("Closed loops and a positive distance are needed.");
+			XYZ dir = extrusionDir.Normalize(), by = dir.Multiply(extrusionDist);
+			Transform move = Transform.CreateTranslation(by);
+			Solid solid = new Solid();
+			XYZ start = profileLoops[0].First().GetEndPoint(0);
+			solid.m_faces.Add(new PlanarFace { m_origin = start, m_normal = dir.Negate(), m_loops = profileLoops.ToList(), m_index = 0 });
+			solid.m_faces.Add(new PlanarFace { m_origin = start.Add(by), m_normal = dir, m_loops = profileLoops.Select(l => CurveLoop.Create(l.Select(c => c.CreateTransformed(move)).ToList())).ToList(), m_index = 1 });
+			double winding = profileLoops[0].GetPlane().Normal.DotProduct(dir) >= 0 ? 1 : -1;
+			foreach (Line edge in profileLoops.SelectMany(l => l).OfType<Line>())
+			{
+				XYZ a = edge.GetEndPoint(0), b = edge.GetEndPoint(1);
+				CurveLoop side = CurveLoop.Create(new List<Curve> { Line.CreateBound(a, b), Line.CreateBound(b, b.Add(by)), Line.CreateBound(b.Add(by), a.Add(by)), Line.CreateBound(a.Add(by), a) });
+				solid.m_faces.Add(new PlanarFace { m_origin = a, m_normal = edge.Direction.CrossProduct(dir).Multiply(winding), m_loops = { side }, m_index = solid.m_faces.Count });
+			}
+			return solid;
 		}
 	}
 
