@@ -421,7 +421,7 @@ namespace Autodesk.Revit.Creation
 		}
 
 		/// <summary>A model text of the type on the sketch plane at the position, extruded by depth; its TEXT_TEXT
-		/// parameter holds the text.</summary>
+		/// parameter holds the text (its visibility is a form's).</summary>
 		public ModelText NewModelText(string text, ModelTextType modelTextType, SketchPlane sketchPlane, XYZ position, HorizontalAlign alignment, double depth)
 		{
 			if (string.IsNullOrEmpty(text) || modelTextType == null || sketchPlane == null)
@@ -437,7 +437,6 @@ namespace Autodesk.Revit.Creation
 				m_categoryId = m_document.OwnerFamily.m_familyCategoryId,
 			});
 			modelText.AddBuiltIn(BuiltInParameter.TEXT_TEXT, "Text", StorageType.String).SetInternal(text);
-			modelText.AddBuiltIn(BuiltInParameter.IS_VISIBLE_PARAM, "Visible", StorageType.Integer, SpecTypeId.Boolean.YesNo).SetInternal(1);
 			return modelText;
 		}
 	}
