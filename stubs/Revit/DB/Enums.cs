@@ -13,6 +13,8 @@ namespace Autodesk.Revit.DB
 		OST_MechanicalEquipment = -2001140,
 		OST_DuctTerminal = -2008013,
 		OST_DuctSystem = -2008015,
+		OST_Assemblies = -2000267,
+		OST_AssemblyTags = -2000268,
 		OST_Sprinklers = -2008099,
 		OST_GenericAnnotation = -2000150,
 		OST_DetailComponents = -2002000,
@@ -26,6 +28,10 @@ namespace Autodesk.Revit.DB
 		OST_LightingFixtures = -2001120,
 		OST_ElectricalFixtures = -2001060,
 		OST_ElectricalEquipment = -2001040,
+		OST_TextNotes = -2000300,
+		OST_SketchLines = -2000045,
+		// The code casts -2000190 for the category of filled regions.
+		OST_FilledRegion = -2000190,
 	}
 
 	public enum BuiltInParameter
@@ -71,8 +77,9 @@ namespace Autodesk.Revit.DB
 		TEXT_BACKGROUND = -1290224,
 		TEXT_ALIGN_HORZ = -1290225,
 		TEXT_ALIGN_VERT = -1290226,
-		TEXT_SHOW_BORDER = -1290227,
-		TEXT_SHOW_NOTE_LINES = -1290228,
+		// The code casts -1007005 and -1006503 for a label's border and note lines.
+		TEXT_SHOW_BORDER = -1007005,
+		TEXT_SHOW_NOTE_LINES = -1006503,
 		LEADER_OFFSET_SHEET = -1290229,
 		CONNECTOR_SYMBOL_TYPE = -1290230,
 		RBS_ELEC_APPARENT_LOAD = -1290240,
@@ -80,6 +87,7 @@ namespace Autodesk.Revit.DB
 		RBS_ELEC_POWER_FACTOR = -1290242,
 		RBS_ELEC_VOLTAGE = -1290243,
 		RBS_ELEC_LOAD_CLASSIFICATION = -1290244,
+		MATERIAL_ID_PARAM = -1290300,
 	}
 
 	/// <summary>The names Revit shows for the built-in categories the stand-in knows.</summary>
@@ -93,6 +101,8 @@ namespace Autodesk.Revit.DB
 			{ BuiltInCategory.OST_MechanicalEquipment, "Mechanical Equipment" },
 			{ BuiltInCategory.OST_DuctTerminal, "Air Terminals" },
 			{ BuiltInCategory.OST_DuctSystem, "Duct Systems" },
+			{ BuiltInCategory.OST_Assemblies, "Assemblies" },
+			{ BuiltInCategory.OST_AssemblyTags, "Assembly Tags" },
 			{ BuiltInCategory.OST_Sprinklers, "Sprinklers" },
 			{ BuiltInCategory.OST_GenericAnnotation, "Generic Annotations" },
 			{ BuiltInCategory.OST_DetailComponents, "Detail Items" },
@@ -106,6 +116,9 @@ namespace Autodesk.Revit.DB
 			{ BuiltInCategory.OST_LightingFixtures, "Lighting Fixtures" },
 			{ BuiltInCategory.OST_ElectricalFixtures, "Electrical Fixtures" },
 			{ BuiltInCategory.OST_ElectricalEquipment, "Electrical Equipment" },
+			{ BuiltInCategory.OST_TextNotes, "Text Notes" },
+			{ BuiltInCategory.OST_SketchLines, "<Sketch>" },
+			{ BuiltInCategory.OST_FilledRegion, "Filled region" },
 		};
 	}
 }
