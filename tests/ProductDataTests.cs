@@ -91,7 +91,7 @@ public unsafe class ProductDataTests
 			Assert.False(family.overrideQModelParams(&qb, "L=long"));
 			CQmodel* qm = NativeMethods.createQmodel(family.qpdProductQmodelStr, (int)family.qGeometryLevelForConversion, family.qmodelParamValues);
 			CQmodelRfa* rfa = qm->rfa;
-			Assert.Equal(5, rfa->designPlanesCount);
+			Assert.Equal(10, rfa->designPlanesCount);
 			Assert.Equal("L", new string(rfa->designPlanes[1].offsetVariable));
 			CQmrSolid* revolution = MagiQCore.QmrNative.getFirstSolid(rfa);
 			Assert.Equal(CQmrSolid.solidTypeId.solid_Revolve, revolution->type);
