@@ -44,6 +44,28 @@ public unsafe class ProductDataTests
 	}
 
 	[Fact]
+	public void ProductRecordsAreAProductDatabaseOfTheKeysFound()
+	{
+		CQbase qb = Open();
+		CQbProductKey[] keys = { new CQbProductKey("SRR", Silencer), new CQbProductKey("HNG-M10", Silencer), new CQbProductKey("NONE", Hanger) };
+		string records = Path.GetTempFileName();
+		CQbase copy;
+		for (short maxVersion = 0; maxVersion < 2; maxVersion++)
+		{
+			CQbDataConverter data = null;
+			Assert.Equal(1, QpdUtils.getProductQbData(&qb, Sample("Products.ddq"), keys, maxVersion, ref data));
+			File.WriteAllBytes(records, System.Linq.Enumerable.ToArray(data.bytes));
+			Assert.True(QpdUtils.openQb(&copy, Sample("Products.ddq"), records, true));
+			using (CProductFamily family = CProductFamily.createProductFamily(&copy, Silencer, "SRR", "Silencer", "SRR"))
+			{
+				// The Q-model (version 1) is left out of the records of older readers: no model, no family.
+				Assert.Equal(maxVersion == 1, family != null && family.isParametric);
+			}
+		}
+		File.Delete(records);
+	}
+
+	[Fact]
 	public void ProductFamilyIsOfItsPartClassAndSize()
 	{
 		CQbase qb = Open();
