@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
 namespace Welvidor.RevitCommonUtils
@@ -6,66 +7,209 @@ namespace Welvidor.RevitCommonUtils
     public partial class CFamilyBuilderParametric
     {
         /// <summary>
-        /// Drops the radiator connector location table.
+        /// The Q-model of the current type, evaluated by createUpdatedQmodel; released after the type is made.
         /// </summary>
-        private void cleanup()
+        private unsafe CQmodel* m_updatedQmodel;
+
+        public unsafe CFamilyBuilderParametric(Autodesk.Revit.ApplicationServices.Application app, Document projectDocument, string templateFolder, CQbase* qb, CProductFamily productFamily, string fontFamily, double widthFactor)
+            : base(app, projectDocument, templateFolder, qb, productFamily, fontFamily, widthFactor)
+        {
+        }
+
+        /// <summary>
+        /// Drops the radiator connector location table and releases the Q-model of the current type.
+        /// </summary>
+        private unsafe void cleanup()
         {
             m_connectorLocationTbl = null;
+            releaseUpdatedQmodel();
         }
 
         /// <summary>
-        /// Adds the current product family (m_currentProductFamily) as a type: gets its Q-model from the
-        /// product database (m_qb), updates it for the type (getUpdatedQmodel with
-        /// CFamilyCreator.acceptedQmdParamsOfAllSizes); on the first type builds the family document by
-        /// createCompleteFamily, on later ones only adds the family type and its values
-        /// (setFamilyTypeParameters); then saves, loads into the project with projDocTr open and sets
-        /// m_currentType to the new FamilySymbol. False on failure (traced).
+        /// Adds the current product family (m_currentProductFamily) as a type: on the first type builds the
+        /// family document by createCompleteFamily, on later ones evaluates the type's Q-model and adds the
+        /// family type with its values (setFamilyTypeParameters). The family document (familyDocument) stays
+        /// open for CFamilyCreator to save and load. False on failure (the messages traced).
         /// </summary>
-        public override bool addType(Transaction projDocTr)
+        public override unsafe bool addType(Transaction projDocTr)
         {
-            throw new NotImplementedException("phase B: build a parametric product type and load it");
+            COperationResult result = new COperationResult();
+            bool done;
+            if (m_isFirstType)
+            {
+                Document completeFamilyDocument = null;
+                done = createCompleteFamily(ref completeFamilyDocument, ref result);
+            }
+            else
+            {
+                done = createUpdatedQmodel(ref result) && setFamilyTypeParameters();
+            }
+            releaseUpdatedQmodel();
+            foreach (COperationResultMessage message in result)
+            {
+                StaticUtils.traceError(m_app, "CFamilyBuilderParametric::addType: " + message.objectId + ": " + message.description);
+            }
+            if (done)
+            {
+                m_isFirstType = false;
+            }
+            return done;
         }
 
         /// <summary>
-        /// Makes the whole parametric family in completeFamilyDocument: a new document from the product's
-        /// template (familyTemplate under m_templateFolder; nested and radial-array templates from
-        /// m_genericNestedTemplateName / m_genericRadialArrayTemplateName), the geometry of the Revit-shaped
-        /// model by CQmd2013ToRfa (reference planes, dimensions, parameters, solids, connectors, sub-models),
-        /// failures of the transactions handled by CGeomFailPreprocessor, the 2D symbol (add2DSymbol), the
-        /// type parameters and the post steps (runPostHandlings). Messages go to result. False on failure.
+        /// Makes the whole parametric family in completeFamilyDocument: the Q-model of the product evaluated
+        /// for the type (createUpdatedQmodel), a new document from the product's template
+        /// (createFamilyDocument, with the nested and radial-array template names), the geometry of the
+        /// Revit-shaped model by CQmd2013ToRfa.createRfa (reference planes, dimensions, parameters, solids,
+        /// connectors, sub-models, the type named after the product), the 2D symbol (add2DSymbol), the type's
+        /// parameter values (setFamilyTypeParameters) and the post steps (runPostHandlings). Messages go to
+        /// result. False on failure.
         /// </summary>
-        public override bool createCompleteFamily(ref Document completeFamilyDocument, ref COperationResult result)
+        public override unsafe bool createCompleteFamily(ref Document completeFamilyDocument, ref COperationResult result)
         {
-            throw new NotImplementedException("phase B: build the complete parametric family");
+            CProductFamily productFamily = m_currentProductFamily;
+            if (!createUpdatedQmodel(ref result) || !createFamilyDocument(ref result))
+            {
+                return false;
+            }
+            Document familyDoc = m_familyDocument;
+            using (CQmd2013ToRfa converter = new CQmd2013ToRfa())
+            {
+                if (!converter.createRfa(m_projectDocument, m_qb, m_updatedQmodel, productFamily, m_templateFolder, m_genericNestedTemplateName, m_genericRadialArrayTemplateName, ref familyDoc, m_isFirstType, m_isLastType))
+                {
+                    result.addMessage(COperationResultMessage.MessageType.Error, productFamily.productId, "The product model could not be converted into a family");
+                    return false;
+                }
+            }
+            m_familyDocument = familyDoc;
+            completeFamilyDocument = familyDoc;
+            if (!add2DSymbol())
+            {
+                result.addMessage(COperationResultMessage.MessageType.Warning, productFamily.productId, "The 2D symbol was not placed");
+            }
+            if (!setFamilyTypeParameters())
+            {
+                result.addMessage(COperationResultMessage.MessageType.Error, productFamily.productId, "The type parameters could not be set");
+                return false;
+            }
+            if (!runPostHandlings())
+            {
+                result.addMessage(COperationResultMessage.MessageType.Warning, productFamily.productId, "A post step of the family failed");
+            }
+            return true;
         }
 
         /// <summary>
-        /// Sets the values of the current type (m_currentProductFamily) in m_familyDocument: the product
-        /// database values by CProductFamily.setFamilyTypeParameters and the Q-model parameters of the type.
+        /// Sets the values of the current type (m_currentProductFamily, made or named by setFamilyType) in
+        /// m_familyDocument: the product database values by CProductFamily.setFamilyTypeParameters and the
+        /// values of the type's Q-model variables (m_updatedQmodel: lengths from mm, angles from degrees,
+        /// Yes/No and numbers as integers) to the family parameters of their names that no formula drives.
         /// </summary>
-        public override bool setFamilyTypeParameters()
+        public override unsafe bool setFamilyTypeParameters()
         {
-            throw new NotImplementedException("phase B: set the current type's parameter values");
+            using (Transaction transaction = new Transaction(m_familyDocument, "Set type parameters"))
+            {
+                transaction.Start();
+                setFamilyType();
+                FamilyManager manager = m_familyDocument.FamilyManager;
+                if (m_updatedQmodel != null && m_updatedQmodel->rfa != null)
+                {
+                    CQmodelRfa* model = m_updatedQmodel->rfa;
+                    for (int i = 0; i < model->variablesCount; i++)
+                    {
+                        CQmrVariable* variable = model->variables + i;
+                        FamilyParameter familyParam = manager.get_Parameter(new string(variable->name));
+                        if (familyParam == null || !string.IsNullOrEmpty(familyParam.Formula))
+                        {
+                            continue;
+                        }
+                        if (familyParam.StorageType == StorageType.Double)
+                        {
+                            ForgeTypeId unit = variable->valueType == CQmrVariable.valueTypeId.ANGLE ? UnitTypeId.Degrees : UnitTypeId.Millimeters;
+                            manager.Set(familyParam, variable->valueType == CQmrVariable.valueTypeId.DOUBLE || variable->valueType == CQmrVariable.valueTypeId.ANGLE ? UnitUtils.ConvertToInternalUnits(variable->value, unit) : variable->value);
+                        }
+                        else if (familyParam.StorageType == StorageType.Integer)
+                        {
+                            manager.Set(familyParam, (int)Math.Round(variable->value));
+                        }
+                    }
+                }
+                if (!m_currentProductFamily.setFamilyTypeParameters(m_qb, m_familyDocument, manager.CurrentType))
+                {
+                    transaction.RollBack();
+                    return false;
+                }
+                transaction.Commit();
+                return true;
+            }
         }
 
         /// <summary>
         /// Runs the product family's own steps after the family is built (linkConnectors, connector
-        /// parameters, runPostRFACreationOperations with the updated Q-model; for radiators the connector
-        /// location table m_connectorLocationTbl). False when one fails.
+        /// parameters, runPostRFACreationOperations with the type's Q-model), in one transaction. False when
+        /// one fails.
         /// </summary>
-        protected override bool runPostHandlings()
+        protected override unsafe bool runPostHandlings()
         {
-            throw new NotImplementedException("phase B: run the product family's post steps");
+            using (Transaction transaction = new Transaction(m_familyDocument, "Post handlings"))
+            {
+                transaction.Start();
+                bool result = m_currentProductFamily.linkConnectors();
+                m_currentProductFamily.setConnectorParams(m_familyDocument);
+                m_currentProductFamily.setConduitConnectorParams(m_familyDocument);
+                result = m_currentProductFamily.runPostRFACreationOperations(ref m_familyDocument, m_updatedQmodel) && result;
+                transaction.Commit();
+                return result;
+            }
         }
 
         /// <summary>
-        /// Evaluates the Q-model qm for the current product family (its QModelParams and geometry build
-        /// flags, CGmModelBuilder.setDetailMode) and keeps only the model parameters named in acceptedParams
-        /// (the parameters all sizes share). False when the model cannot be evaluated.
+        /// Sets the detail mode of the Q-model qm, evaluated for the current product family with its build
+        /// flags, by CGmModelBuilder.setDetailMode (catalogue mode when the flags keep the CAT user items, the
+        /// family's forced CAT conversion). The variables not in acceptedParams are purged by the conversion
+        /// (CQmd2013ToRfa). False when the model has no Revit-shaped model or its load type gives no detail
+        /// mode of its own.
         /// </summary>
         protected unsafe override bool getUpdatedQmodel(CQmodel* qm, CWszArray* acceptedParams)
         {
-            throw new NotImplementedException("phase B: evaluate the Q-model for the current type");
+            bool catMode = CGeometryLevelForConversion.getQmdCATValue(m_currentProductFamily.qGeometryLevelForConversion) == 1;
+            bool detailModeSet = CGmModelBuilder.setDetailMode(qm, catMode, m_currentProductFamily.forcedCATConversion);
+            return detailModeSet && qm->rfa != null;
+        }
+
+        /// <summary>
+        /// Evaluates the current product family's Q-model (its Q-model text with its build flags) into
+        /// m_updatedQmodel and updates it for the type (getUpdatedQmodel with
+        /// CFamilyCreator.acceptedQmdParamsOfAllSizes). False, with an error in result, when the product has
+        /// no model; a model whose detail mode falls back gives a warning.
+        /// </summary>
+        private unsafe bool createUpdatedQmodel(ref COperationResult result)
+        {
+            CProductFamily productFamily = m_currentProductFamily;
+            releaseUpdatedQmodel();
+            if (!string.IsNullOrEmpty(productFamily.qpdProductQmodelStr))
+            {
+                m_updatedQmodel = NativeMethods.createQmodel(productFamily.qpdProductQmodelStr, (int)productFamily.qGeometryLevelForConversion, null);
+            }
+            if (m_updatedQmodel == null || m_updatedQmodel->rfa == null)
+            {
+                result.addMessage(COperationResultMessage.MessageType.Error, productFamily.productId, "The product has no product model");
+                return false;
+            }
+            if (!getUpdatedQmodel(m_updatedQmodel, CFamilyCreator.acceptedQmdParamsOfAllSizes))
+            {
+                result.addMessage(COperationResultMessage.MessageType.Warning, productFamily.productId, "The product model has no detail mode of its own");
+            }
+            return true;
+        }
+
+        private unsafe void releaseUpdatedQmodel()
+        {
+            if (m_updatedQmodel != null)
+            {
+                NativeMethods.destroyQmodel(m_updatedQmodel);
+                m_updatedQmodel = null;
+            }
         }
     }
 
@@ -77,7 +221,15 @@ namespace Welvidor.RevitCommonUtils
         /// </summary>
         public FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor)
         {
-            throw new NotImplementedException("phase B: record failing elements, drop warnings");
+            foreach (FailureMessageAccessor failure in failuresAccessor.GetFailureMessages())
+            {
+                m_failedElems.AddRange(failure.GetFailingElementIds());
+                if (failure.GetSeverity() == FailureSeverity.Warning)
+                {
+                    failuresAccessor.DeleteWarning(failure);
+                }
+            }
+            return FailureProcessingResult.Continue;
         }
     }
 }

@@ -286,16 +286,54 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// Phase B: builds the family the XML request describes: parses the request (m_xmlStream by
-        /// m_xmlParser), opens its product database (openQb, which also gives the template folder), makes the
-        /// product family (createProductFamily), applies //QModelParams (overrideQModelParams) and the build
-        /// flags (overrideQModelBuildFlags), and builds and loads it with CFamilyCreator.CreateFamily(product
-        /// family, transaction) in a transaction of m_project. The new FamilySymbol; null when a step fails
-        /// (traced).
+        /// Builds the family the XML request describes: parses the request (m_xmlStream by m_xmlParser),
+        /// opens its product database into a CQbase of its own (openQb, which also gives the template folder),
+        /// makes the product family (createProductFamily), applies //QModelParams (overrideQModelParams) and
+        /// the build flags (overrideQModelBuildFlags), and builds and loads it with
+        /// CFamilyCreator.CreateFamily(product family, transaction) in a transaction "Create family" of
+        /// m_project, setting the request's parameter values on the symbol (setSymbolParameters). The new
+        /// FamilySymbol; null when a step fails (traced; the transaction is rolled back).
         /// </summary>
-        public FamilySymbol CreateFamily()
+        public unsafe FamilySymbol CreateFamily()
         {
-            throw new NotImplementedException("phase B: build the family of the XML request");
+            if (!m_xmlParser.openXmlForRead(m_xmlStream))
+            {
+                StaticUtils.traceError(m_app, "CPluginFamilyCreator: the request is no XML: " + m_xmlParser.errorDesc());
+                return null;
+            }
+            CQbase qb = default(CQbase);
+            string templateFolder = "";
+            if (!openQb(ref templateFolder, &qb))
+            {
+                return null;
+            }
+            using (CProductFamily productFamily = createProductFamily(&qb))
+            {
+                if (productFamily == null)
+                {
+                    StaticUtils.traceError(m_app, "CPluginFamilyCreator: no product family for the request's product");
+                    return null;
+                }
+                if (!overrideQModelParams(&qb, productFamily) || !overrideQModelBuildFlags(productFamily))
+                {
+                    StaticUtils.traceError(m_app, "CPluginFamilyCreator: the request's QModelParams do not fit the product " + productFamily.productId);
+                    return null;
+                }
+                using (CFamilyCreator creator = new CFamilyCreator(m_app, m_project, templateFolder, &qb, "Consolas", 1.161))
+                using (Transaction transaction = new Transaction(m_project, "Create family"))
+                {
+                    transaction.Start();
+                    FamilySymbol symbol = creator.CreateFamily(productFamily, transaction);
+                    if (symbol == null)
+                    {
+                        transaction.RollBack();
+                        return null;
+                    }
+                    creator.setSymbolParameters(symbol, m_xmlParser);
+                    transaction.Commit();
+                    return symbol;
+                }
+            }
         }
     }
 }

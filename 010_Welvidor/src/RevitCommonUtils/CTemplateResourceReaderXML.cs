@@ -1,6 +1,9 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml.XPath;
 using System.Runtime.InteropServices;
 
 namespace Welvidor.RevitCommonUtils
@@ -125,16 +128,103 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
+        /// The template definition of a part class, host type and geometry type: read from the file
+        /// templateXMLFileName, or from the "TemplatesXML" resource when it is null.
+        /// </summary>
+        public CTemplateResourceReaderXML(Application app, int partTypeID, int hostType, int geomType, string templateXMLFileName = null)
+        {
+            m_paramDef = CParamDefs.instance(app);
+            m_partTypeID = partTypeID;
+            m_hostType = hostType;
+            m_geomType = geomType;
+            m_templateXMLFileName = templateXMLFileName;
+            m_familyParams = new Dictionary<string, CFamilyParamDef>();
+            m_familyCateParams = new Dictionary<string, CParamDef>();
+            m_familyShiredParams = new Dictionary<string, CSharedParamDef>();
+        }
+
+        /// <summary>
         /// Reads the template definition m_templateXMLFileName names (the "TemplatesXML" resource of
         /// CResourcesXMLManger when no file is given) for the part class m_partTypeID, host type m_hostType
         /// and geometry type m_geomType: the family category, the generic, nested and radial-array template
-        /// names and the connector holder, and, through m_paramDef, the family, built-in and shared parameter
-        /// definitions of that template into the three dictionaries. False when the template is not found.
+        /// names and the connector holder, and, through m_paramDef, the family and shared parameter
+        /// definitions bound to that category or part class into their dictionaries; the built-in parameter
+        /// values (Parameter elements) bound to them go to BuiltInParameters. A Template element fits when
+        /// its PartClassIds hold the part class, or it has none (the default); HostType and GeomType 0 fit
+        /// any. False when no template fits.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
         public bool loadParametersToProperties()
         {
-            throw new System.NotImplementedException("phase B: read the template definition into the properties");
+            using (CXmlParser xml = new CXmlParser())
+            {
+                bool opened = m_templateXMLFileName != null ? xml.openXmlForRead(m_templateXMLFileName) : xml.openXmlForRead(CResourcesXMLManger.TemplateXML);
+                if (!opened)
+                {
+                    return false;
+                }
+                XPathNavigator template = null;
+                int index = 0;
+                XPathNodeIterator templates = xml.navigator.Select("/Templates/Template");
+                while (templates.MoveNext())
+                {
+                    index++;
+                    XPathNavigator candidate = templates.Current;
+                    if (!fitsType(candidate, "HostType", m_hostType) || !fitsType(candidate, "GeomType", m_geomType))
+                    {
+                        continue;
+                    }
+                    bool hasClasses = candidate.SelectSingleNode("PartClassIds/PartClassId") != null;
+                    if (candidate.SelectSingleNode("PartClassIds/PartClassId[@PartClassId='" + m_partTypeID + "']") != null || (!hasClasses && template == null))
+                    {
+                        template = candidate.Clone();
+                        m_templateID = index;
+                        if (hasClasses)
+                        {
+                            break;
+                        }
+                    }
+                }
+                if (template == null)
+                {
+                    return false;
+                }
+                m_genaricTempName = template.SelectSingleNode("Name").Value;
+                XPathNavigator holder = template.SelectSingleNode("ConnectorHolder");
+                m_connectorHolder = holder == null ? null : holder.Value;
+                m_familyCategory = template.SelectSingleNode("BuiltInCategories/BuiltInCategory/@BuiltInCategory").Value;
+                xml.queryStringValue("/Templates/@NestedTemplate", ref m_genericNestedTempName);
+                xml.queryStringValue("/Templates/@RadialArrayTemplate", ref m_genericRadialArrayTempName);
+
+                BuiltInCategory category = (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), m_familyCategory);
+                foreach (CFamilyParamDef def in m_paramDef.getFamilyParameters(category, false).Concat(m_paramDef.getFamilyParameters(m_partTypeID, false)))
+                {
+                    m_familyParams[def.name] = def;
+                }
+                foreach (CSharedParamDef def in m_paramDef.getSharedParameters(category, false).Concat(m_paramDef.getSharedParameters(m_partTypeID, false)))
+                {
+                    m_familyShiredParams[def.name] = def;
+                }
+                XPathNodeIterator parameters = xml.navigator.Select("/Templates/Parameter[BuiltInCategories/BuiltInCategory/@BuiltInCategory='" + m_familyCategory + "' or PartClassIds/PartClassId/@PartClassId='" + m_partTypeID + "']");
+                while (parameters.MoveNext())
+                {
+                    CParamDef def = new CParamDef();
+                    def.name = parameters.Current.SelectSingleNode("BuiltInParameter").Value;
+                    XPathNavigator value = parameters.Current.SelectSingleNode("DefaultValue");
+                    def.categoryBindings.Add(new CCategoryBinding(category, false, false, value == null ? "" : value.Value, ""));
+                    m_familyCateParams[def.name] = def;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the template's host or geometry type element (0 or missing for any) fits the value.
+        /// </summary>
+        private static bool fitsType(XPathNavigator template, string element, int value)
+        {
+            XPathNavigator node = template.SelectSingleNode(element);
+            return node == null || node.ValueAsInt == 0 || node.ValueAsInt == value;
         }
     }
 }

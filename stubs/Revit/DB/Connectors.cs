@@ -35,6 +35,21 @@ namespace Autodesk.Revit.DB
 		SupplyAir = 1,
 		ReturnAir = 2,
 		ExhaustAir = 3,
+		SupplyHydronic = 7,
+		ReturnHydronic = 8,
+		DomesticHotWater = 9,
+		DomesticColdWater = 10,
+		Sanitary = 11,
+		OtherPipe = 14,
+		FireProtectWet = 19,
+		Data = 30,
+		PowerCircuit = 31,
+		Telephone = 32,
+		Security = 33,
+		FireAlarm = 34,
+		NurseCall = 35,
+		Controls = 36,
+		Communication = 37,
 	}
 
 	/// <summary>Sizes of connectors: width and height for rectangular and oval ones, radius for round ones.</summary>

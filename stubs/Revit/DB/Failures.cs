@@ -16,7 +16,7 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>The failures a transaction has met.</summary>
-	public class FailuresAccessor
+	public partial class FailuresAccessor
 	{
 	}
 }

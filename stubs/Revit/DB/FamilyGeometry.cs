@@ -222,6 +222,11 @@ namespace Autodesk.Revit.DB
 		/// <summary>Turns an instance about a vertical axis: its location goes round the axis and its rotation grows by the angle.</summary>
 		public static void RotateElement(Document document, ElementId elementId, Line axis, double angle)
 		{
+			if (document.GetElement(elementId) is ConnectorElement connector)
+			{
+				connector.Rotate(axis, angle);
+				return;
+			}
 			LocationPoint location = PointLocation(document, elementId);
 			if (!axis.Direction.CrossProduct(XYZ.BasisZ).IsZeroLength())
 				throw new Autodesk.Revit.Exceptions.ArgumentException("The stand-in rotates elements about vertical axes only.");
