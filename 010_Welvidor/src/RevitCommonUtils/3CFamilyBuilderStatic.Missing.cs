@@ -169,7 +169,7 @@ namespace Welvidor.RevitCommonUtils
                     break;
                 case connectionPointType.sprinkler:
                     connector.mepDiscipline = CMepDiscipline.mdPipe;
-                    connector.pSystemType = PipeSystemType.FireProtectWet;
+                    connector.pSystemType = PipeSystemType.OtherPipe;
                     flow = FlowDirectionType.In;
                     break;
                 case connectionPointType.gas:

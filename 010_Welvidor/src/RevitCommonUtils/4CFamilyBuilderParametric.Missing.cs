@@ -62,8 +62,8 @@ namespace Welvidor.RevitCommonUtils
         /// (createFamilyDocument, with the nested and radial-array template names), the geometry of the
         /// Revit-shaped model by CQmd2013ToRfa.createRfa (reference planes, dimensions, parameters, solids,
         /// connectors, sub-models, the type named after the product), the 2D symbol (add2DSymbol), the type's
-        /// parameter values (setFamilyTypeParameters) and the post steps (runPostHandlings). Messages go to
-        /// result. False on failure.
+        /// parameter values (setFamilyTypeParameters) and the post steps (runPostHandlings). The model's text
+        /// is kept in CQmodelRfaTester for RFAValidationManager. Messages go to result. False on failure.
         /// </summary>
         public override unsafe bool createCompleteFamily(ref Document completeFamilyDocument, ref COperationResult result)
         {
@@ -72,6 +72,8 @@ namespace Welvidor.RevitCommonUtils
             {
                 return false;
             }
+            RFAValidation.CQmodelRfaTester.instance().clear();
+            RFAValidation.CQmodelRfaTester.instance().collect(productFamily.qpdProductQmodelStr);
             Document familyDoc = m_familyDocument;
             using (CQmd2013ToRfa converter = new CQmd2013ToRfa())
             {

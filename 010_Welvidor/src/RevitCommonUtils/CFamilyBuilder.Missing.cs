@@ -251,7 +251,7 @@ namespace Welvidor.RevitCommonUtils
         /// <summary>
         /// The current type's value of the family parameter as text (doubles in internal units).
         /// </summary>
-        private static string typeValue(FamilyManager manager, FamilyParameter familyParam)
+        internal static string typeValue(FamilyManager manager, FamilyParameter familyParam)
         {
             FamilyType type = manager.CurrentType;
             switch (familyParam.StorageType)

@@ -11,7 +11,7 @@ namespace Autodesk.Revit.DB
 	{
 		public static ConnectorElement CreatePipeConnector(Document document, PipeSystemType pipeSystemType, Reference planarFace)
 		{
-			return Create(document, Domain.DomainPiping, ConnectorProfileType.Round, (MEPSystemClassification)(int)pipeSystemType, planarFace);
+			return Create(document, Domain.DomainPiping, ConnectorProfileType.Round, MEPSystemClassification.UndefinedSystemClassification, planarFace);
 		}
 
 		public static ConnectorElement CreateElectricalConnector(Document document, ElectricalSystemType electricalSystemType, Reference planarFace)

@@ -17,16 +17,14 @@ namespace Autodesk.Revit.DB.Electrical
 
 namespace Autodesk.Revit.DB.Plumbing
 {
-	/// <summary>The numbers of the MEPSystemClassification of the same name.</summary>
 	public enum PipeSystemType
 	{
 		UndefinedSystemType = 0,
-		SupplyHydronic = 7,
-		ReturnHydronic = 8,
-		DomesticHotWater = 9,
-		DomesticColdWater = 10,
-		Sanitary = 11,
-		OtherPipe = 14,
-		FireProtectWet = 19,
+		SupplyHydronic = 1,
+		ReturnHydronic = 2,
+		DomesticHotWater = 3,
+		DomesticColdWater = 4,
+		Sanitary = 5,
+		OtherPipe = 6,
 	}
 }

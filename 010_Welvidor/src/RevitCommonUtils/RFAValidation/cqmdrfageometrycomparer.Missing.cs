@@ -1,53 +1,125 @@
 using System;
+using MagiQCore;
 using Autodesk.Revit.DB;
+using Welvidor.RevitAPI.Element;
 
 namespace Welvidor.RevitCommonUtils.RFAValidation
 {
     public partial class CQmdRfaGeometryComparer
     {
         /// <summary>
-        /// Phase B: compares a sub-model reference with the nested family instance tagged with its id
-        /// (getFamilyInstance): its host plane (compareHostPlane), position and direction; a copied one
-        /// (isUsedByCopyArray) against its array. Messages go to m_result.
+        /// Compares a sub-model reference with the nested family instance tagged with its id
+        /// (getFamilyInstance): its host plane (compareHostPlane), its position (mm, within 0.8 mm) and its
+        /// direction (the instance's hand orientation). A reference copied by a copy array is compared with
+        /// its array (compareArrays) instead. Messages go to m_result, once per reference.
         /// </summary>
         private unsafe bool compareSubModelReference(CQmrSubmodelRef* subModelRef)
         {
-            throw new NotImplementedException("phase B: compare a sub-model reference with its nested instance");
+            int subModelRefId = QmrNative.getSubmodelRefId(subModelRef);
+            CQmrCopyArray copyArray = default(CQmrCopyArray);
+            if (isUsedByCopyArray(subModelRefId, &copyArray))
+            {
+                return true;
+            }
+            FamilyInstance familyInstance = getFamilyInstance(subModelRefId.ToString());
+            if (familyInstance == null)
+            {
+                reportOnce(subModelRefId, COperationResultMessage.MessageType.Error, "QMD sub model: " + subModelRefId, "Qmd sub model is not found in Rfa");
+                return true;
+            }
+            compareHostPlane(subModelRef, familyInstance);
+            string text = "Type: " + m_familyDocument.FamilyManager.CurrentType.Name + ", RFA nested family instance: " + ElemId.GetValue(familyInstance.Id) + ", QMD : " + subModelRefId;
+            XYZ qmdPosition = new XYZ(subModelRef->x, subModelRef->y, subModelRef->z);
+            XYZ rfaPosition = ((LocationPoint)familyInstance.Location).Point.Multiply(304.8);
+            if (qmdPosition.DistanceTo(rfaPosition) > 0.8)
+            {
+                reportOnce(subModelRefId, COperationResultMessage.MessageType.Error, text, "RFA nested family instance position is different than qmd sub model position");
+            }
+            else if (new XYZ(subModelRef->dx, subModelRef->dy, subModelRef->dz).AngleTo(familyInstance.HandOrientation) > 0.001)
+            {
+                reportOnce(subModelRefId, COperationResultMessage.MessageType.Error, text, "RFA nested family instance direction is different than qmd sub model direction");
+            }
+            return true;
         }
 
         /// <summary>
-        /// Phase B: compares a direct copy array with the linear array tagged with its id (getLinearArray,
-        /// getLinearArrayData): member count, step and direction.
+        /// Compares a direct copy array with the linear array tagged with its id (getLinearArray,
+        /// getLinearArrayData): its member count, and its step from the first to the last member (mm, within
+        /// 0.8 mm).
         /// </summary>
         private unsafe bool compareDirectCopyArray(CQmrCopyArray* copyArray)
         {
-            throw new NotImplementedException("phase B: compare a copy array with its linear array");
+            LinearArray linearArray = getLinearArray(copyArray->id.ToString());
+            if (linearArray == null)
+            {
+                reportOnce(copyArray->id, COperationResultMessage.MessageType.Error, "QMD copy array: " + copyArray->id, "Qmd copy array is not found in Rfa");
+                return true;
+            }
+            string text = "Type: " + m_familyDocument.FamilyManager.CurrentType.Name + ", RFA array: " + ElemId.GetValue(linearArray.Id) + ", QMD copy array: " + copyArray->id;
+            int memberCount = linearArray.GetOriginalMemberIds().Count + linearArray.GetCopiedMemberIds().Count;
+            if (memberCount != copyArray->count)
+            {
+                reportOnce(copyArray->id, COperationResultMessage.MessageType.Error, text, "Rfa array member count is different than qmd copy count");
+                return true;
+            }
+            XYZ firstMemberLocation = null;
+            XYZ lastMemberLocation = null;
+            XYZ direction = null;
+            if (memberCount > 1 && getLinearArrayData(linearArray, ref firstMemberLocation, ref lastMemberLocation, ref direction))
+            {
+                XYZ rfaStep = lastMemberLocation.Subtract(firstMemberLocation).Multiply(304.8 / (memberCount - 1));
+                if (rfaStep.DistanceTo(new XYZ(copyArray->stepX, copyArray->stepY, copyArray->stepZ)) > 0.8)
+                {
+                    reportOnce(copyArray->id, COperationResultMessage.MessageType.Error, text, "Rfa array step is different than qmd copy step");
+                }
+            }
+            return true;
         }
 
         /// <summary>
-        /// Phase B: compares the connection point's position (mm) with the connector's origin (feet, within
-        /// 0.8 mm), reporting a difference once per connector.
+        /// Compares the connection point's position (mm) with the connector's origin (feet, within 0.8 mm),
+        /// reporting a difference once per connector.
         /// </summary>
         private unsafe bool comparePosition(CQmrConnectionPoint* qmdConnector, ConnectorElement connectorElement)
         {
-            throw new NotImplementedException("phase B: compare a connector's position");
+            XYZ qmdPosition = new XYZ(qmdConnector->x, qmdConnector->y, qmdConnector->z);
+            if (qmdPosition.DistanceTo(connectorElement.Origin.Multiply(304.8)) > 0.8)
+            {
+                reportOnce(qmdConnector->id, COperationResultMessage.MessageType.Error, connectorText(qmdConnector, connectorElement), "Rfa connector position is different than qmd connector position");
+            }
+            return true;
         }
 
         /// <summary>
-        /// Phase B: compares the connection point's direction with the connector's Z axis.
+        /// Compares the connection point's direction with the connector's Z axis (within 0.001 rad),
+        /// reporting a difference once per connector.
         /// </summary>
         private unsafe bool compareDirection(CQmrConnectionPoint* qmdConnector, ConnectorElement connectorElement)
         {
-            throw new NotImplementedException("phase B: compare a connector's direction");
+            XYZ qmdDirection = new XYZ(qmdConnector->dx, qmdConnector->dy, qmdConnector->dz);
+            if (qmdDirection.AngleTo(connectorElement.CoordinateSystem.BasisZ) > 0.001)
+            {
+                reportOnce(qmdConnector->id, COperationResultMessage.MessageType.Error, connectorText(qmdConnector, connectorElement), "Rfa connector direction is different than qmd connector direction");
+            }
+            return true;
         }
 
         /// <summary>
-        /// Phase B: reads the blend's height (the distance between its bottom and top profile planes, mm)
-        /// into m_qmrSolidLen for comapareLength.
+        /// Reads the blend's height, the distance of the bottom profile's origin from the top profile's
+        /// plane (feet), into m_qmrSolidLen for comapareLength; 0 when the blend has not two profiles.
         /// </summary>
         private unsafe void getBlendData(CQmrSolid* qmrSolid)
         {
-            throw new NotImplementedException("phase B: the blend's height");
+            m_qmrSolidLen = 0.0;
+            CQmrIdArray* profileIds = QmrNative.getSolidProfileIds(qmrSolid);
+            if (QmrNative.getIdCount(profileIds) < 2)
+            {
+                return;
+            }
+            CQmdToRfaProfile qmdToRfaProfile = new CQmdToRfaProfile(m_familyDocument, m_qmr, ignoreRectangleCenter: true);
+            CRfaProfile bottom = qmdToRfaProfile.createRfaProfile(QmrNative.getIdAt(profileIds, 0));
+            CRfaProfile top = qmdToRfaProfile.createRfaProfile(QmrNative.getIdAt(profileIds, 1));
+            m_qmrSolidLen = Math.Abs(top.origin.Subtract(bottom.origin).DotProduct(top.normal.Normalize()));
         }
 
         /// <summary>
@@ -66,6 +138,24 @@ namespace Welvidor.RevitCommonUtils.RFAValidation
         private unsafe bool comapareProfile(CQmrSolid* qmrSolid, Sweep sweep)
         {
             throw new NotImplementedException("phase B: compare a sweep's profile");
+        }
+
+        private unsafe string connectorText(CQmrConnectionPoint* qmdConnector, ConnectorElement connectorElement)
+        {
+            return "RFA Connector: " + ElemId.GetValue(connectorElement.Id) + ", QMD Connector: " + qmdConnector->id;
+        }
+
+        /// <summary>
+        /// Adds the message for the primitive id unless one was given for it before, and marks the id failed.
+        /// </summary>
+        private void reportOnce(int qmdPrimitiveId, COperationResultMessage.MessageType type, string text, string error)
+        {
+            if (!m_failedQmdPrimitives.ContainsKey(qmdPrimitiveId))
+            {
+                m_lastError = error;
+                m_result.addMessage(type, text, m_lastError);
+            }
+            m_failedQmdPrimitives[qmdPrimitiveId] = "Failed";
         }
     }
 }
