@@ -1,5 +1,4 @@
-// Stand-in for Revit's API (the failure messages a transaction met): not Revit. The stand-in's transactions meet
-// no failures of their own, so the list holds only what was posted to it.
+// Stand-in for Revit's API (the severity and failing elements of a failure message): not Revit.
 using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
@@ -12,26 +11,12 @@ namespace Autodesk.Revit.DB
 		DocumentCorruption = 3,
 	}
 
-	public class FailureMessageAccessor
+	public partial class FailureMessageAccessor
 	{
-		internal FailureSeverity m_severity;
+		internal FailureSeverity m_severity = FailureSeverity.Warning;
 		internal List<ElementId> m_failingElementIds = new List<ElementId>();
 
 		public FailureSeverity GetSeverity() { return m_severity; }
 		public ICollection<ElementId> GetFailingElementIds() { return m_failingElementIds; }
-	}
-
-	public partial class FailuresAccessor
-	{
-		internal List<FailureMessageAccessor> m_messages = new List<FailureMessageAccessor>();
-
-		public IList<FailureMessageAccessor> GetFailureMessages() { return new List<FailureMessageAccessor>(m_messages); }
-
-		public void DeleteWarning(FailureMessageAccessor failure)
-		{
-			if (failure.m_severity != FailureSeverity.Warning)
-				throw new Autodesk.Revit.Exceptions.ArgumentException("The failure is not a warning.");
-			m_messages.Remove(failure);
-		}
 	}
 }

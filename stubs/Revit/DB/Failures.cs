@@ -29,7 +29,7 @@ namespace Autodesk.Revit.DB
 		public void DeleteWarning(FailureMessageAccessor failure) { m_failures.Remove(failure); }
 	}
 
-	public class FailureMessageAccessor
+	public partial class FailureMessageAccessor
 	{
 		internal FailureDefinitionId m_definitionId;
 
