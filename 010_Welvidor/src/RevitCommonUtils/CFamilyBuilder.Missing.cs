@@ -45,15 +45,16 @@ namespace Welvidor.RevitCommonUtils
 
         /// <summary>
         /// Makes m_familyDocument from the current product family's template: its own familyTemplate, or the
-        /// generic template of its part class, host type and geometry type (CTemplateResourceReaderXML),
-        /// under m_templateFolder; keeps the nested and radial-array template names, and adds the parameters
-        /// of the family's category and part class (CFamilyDocumentManger.addParamsToRfa; a failure there is
-        /// a warning in result). False, with an error in result, when there is no template.
+        /// generic template of its part class, host type, geometry type and category
+        /// (CTemplateResourceReaderXML), under m_templateFolder; keeps the nested and radial-array template
+        /// names, gives the family the template definition's category, and adds the parameters of that
+        /// category and the part class (CFamilyDocumentManger.addParamsToRfa; a failure there is a warning in
+        /// result). False, with an error in result, when there is no template.
         /// </summary>
         protected bool createFamilyDocument(ref COperationResult result)
         {
             CProductFamily productFamily = m_currentProductFamily;
-            CTemplateResourceReaderXML templateReader = new CTemplateResourceReaderXML(m_app, productFamily.partClassId, productFamily.hostType, productFamily.familyGeometryType);
+            CTemplateResourceReaderXML templateReader = new CTemplateResourceReaderXML(m_app, productFamily.partClassId, productFamily.hostType, productFamily.familyGeometryType, (BuiltInCategory)productFamily.rfaCategory);
             if (!templateReader.loadParametersToProperties())
             {
                 result.addMessage(COperationResultMessage.MessageType.Error, productFamily.productId, "No family template for part class " + productFamily.partClassId);
@@ -72,10 +73,14 @@ namespace Welvidor.RevitCommonUtils
                 return false;
             }
             string errors = "";
+            BuiltInCategory category = (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), templateReader.FamilyCategory);
             using (Transaction transaction = new Transaction(m_familyDocument, "Add family parameters"))
             {
                 transaction.Start();
-                BuiltInCategory category = ElemId.GetCategoryValue(m_familyDocument.OwnerFamily.FamilyCategory.Id);
+                if (ElemId.GetCategoryValue(m_familyDocument.OwnerFamily.FamilyCategory.Id) != category)
+                {
+                    m_familyDocument.OwnerFamily.FamilyCategory = Category.GetCategory(m_familyDocument, category);
+                }
                 if (CFamilyDocumentManger.addParamsToRfa(m_familyDocument, category, productFamily.partClassId, productFamily.hostType, productFamily.familyGeometryType, ref errors) == null)
                 {
                     result.addMessage(COperationResultMessage.MessageType.Warning, productFamily.productId, errors);

@@ -106,13 +106,13 @@ namespace Welvidor.RevitCommonUtils
     public partial class CFamilyDocumentManger
     {
         /// <summary>
-        /// Adds the parameters of the template definition of the part type, host type and geometry type
-        /// (CTemplateResourceReaderXML) for the category to the family document, in the caller's open
+        /// Adds the parameters of the template definition of the part type, host type, geometry type and
+        /// category (CTemplateResourceReaderXML) to the family document, in the caller's open
         /// transaction, collecting the errors in errors. The family document, null on failure.
         /// </summary>
         public static Autodesk.Revit.DB.Document addParamsToRfa(Autodesk.Revit.DB.Document familyDoc, BuiltInCategory builtInCate, int partTypeId, int hostType, int geomType, ref string errors, bool isNonMCOnly)
         {
-            CTemplateResourceReaderXML templateReader = new CTemplateResourceReaderXML(familyDoc.Application, partTypeId, hostType, geomType);
+            CTemplateResourceReaderXML templateReader = new CTemplateResourceReaderXML(familyDoc.Application, partTypeId, hostType, geomType, builtInCate);
             if (!templateReader.loadParametersToProperties())
             {
                 errors += "No family template for part class " + partTypeId + Environment.NewLine;

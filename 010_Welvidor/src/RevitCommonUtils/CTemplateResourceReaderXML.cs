@@ -128,15 +128,16 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// The template definition of a part class, host type and geometry type: read from the file
-        /// templateXMLFileName, or from the "TemplatesXML" resource when it is null.
+        /// The template definition of a part class, host type, geometry type and family category: read from
+        /// the file templateXMLFileName, or from the "TemplatesXML" resource when it is null.
         /// </summary>
-        public CTemplateResourceReaderXML(Application app, int partTypeID, int hostType, int geomType, string templateXMLFileName = null)
+        public CTemplateResourceReaderXML(Application app, int partTypeID, int hostType, int geomType, BuiltInCategory category, string templateXMLFileName = null)
         {
             m_paramDef = CParamDefs.instance(app);
             m_partTypeID = partTypeID;
             m_hostType = hostType;
             m_geomType = geomType;
+            m_familyCategory = category.ToString();
             m_templateXMLFileName = templateXMLFileName;
             m_familyParams = new Dictionary<string, CFamilyParamDef>();
             m_familyCateParams = new Dictionary<string, CParamDef>();
@@ -145,13 +146,14 @@ namespace Welvidor.RevitCommonUtils
 
         /// <summary>
         /// Reads the template definition m_templateXMLFileName names (the "TemplatesXML" resource of
-        /// CResourcesXMLManger when no file is given) for the part class m_partTypeID, host type m_hostType
-        /// and geometry type m_geomType: the family category, the generic, nested and radial-array template
-        /// names and the connector holder, and, through m_paramDef, the family and shared parameter
-        /// definitions bound to that category or part class into their dictionaries; the built-in parameter
-        /// values (Parameter elements) bound to them go to BuiltInParameters. A Template element fits when
-        /// its PartClassIds hold the part class, or it has none (the default); HostType and GeomType 0 fit
-        /// any. False when no template fits.
+        /// CResourcesXMLManger when no file is given) for the part class m_partTypeID, host type m_hostType,
+        /// geometry type m_geomType and category: the family template (Name) whose PartClassIds hold the part
+        /// class, else the one whose BuiltInCategories hold the category, else the first without part classes
+        /// (HostType and GeomType 0 or missing fit any); the family category (the given one when the template
+        /// lists it, else the template's first), the generic, nested and radial-array template names and the
+        /// connector holder; through m_paramDef, the family and shared parameter definitions bound to that
+        /// category or part class into their dictionaries; the built-in parameter values (Parameter elements)
+        /// bound to them go to BuiltInParameters. False when no template fits.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
         public bool loadParametersToProperties()
@@ -163,26 +165,23 @@ namespace Welvidor.RevitCommonUtils
                 {
                     return false;
                 }
+                string byClass = "PartClassIds/PartClassId/@PartClassId='" + m_partTypeID + "'";
+                string byCategory = "BuiltInCategories/BuiltInCategory/@BuiltInCategory='" + m_familyCategory + "'";
                 XPathNavigator template = null;
-                int index = 0;
-                XPathNodeIterator templates = xml.navigator.Select("/Templates/Template");
-                while (templates.MoveNext())
+                foreach (string fit in new[] { byClass, byCategory, "not(PartClassIds/PartClassId)" })
                 {
-                    index++;
-                    XPathNavigator candidate = templates.Current;
-                    if (!fitsType(candidate, "HostType", m_hostType) || !fitsType(candidate, "GeomType", m_geomType))
+                    XPathNodeIterator templates = xml.navigator.Select("/Templates/Template[" + fit + "]");
+                    while (template == null && templates.MoveNext())
                     {
-                        continue;
-                    }
-                    bool hasClasses = candidate.SelectSingleNode("PartClassIds/PartClassId") != null;
-                    if (candidate.SelectSingleNode("PartClassIds/PartClassId[@PartClassId='" + m_partTypeID + "']") != null || (!hasClasses && template == null))
-                    {
-                        template = candidate.Clone();
-                        m_templateID = index;
-                        if (hasClasses)
+                        if (fitsType(templates.Current, "HostType", m_hostType) && fitsType(templates.Current, "GeomType", m_geomType))
                         {
-                            break;
+                            template = templates.Current.Clone();
+                            m_templateID = templates.CurrentPosition;
                         }
+                    }
+                    if (template != null)
+                    {
+                        break;
                     }
                 }
                 if (template == null)
@@ -192,7 +191,10 @@ namespace Welvidor.RevitCommonUtils
                 m_genaricTempName = template.SelectSingleNode("Name").Value;
                 XPathNavigator holder = template.SelectSingleNode("ConnectorHolder");
                 m_connectorHolder = holder == null ? null : holder.Value;
-                m_familyCategory = template.SelectSingleNode("BuiltInCategories/BuiltInCategory/@BuiltInCategory").Value;
+                if (template.SelectSingleNode(byCategory) == null)
+                {
+                    m_familyCategory = template.SelectSingleNode("BuiltInCategories/BuiltInCategory/@BuiltInCategory").Value;
+                }
                 xml.queryStringValue("/Templates/@NestedTemplate", ref m_genericNestedTempName);
                 xml.queryStringValue("/Templates/@RadialArrayTemplate", ref m_genericRadialArrayTempName);
 
@@ -205,7 +207,7 @@ namespace Welvidor.RevitCommonUtils
                 {
                     m_familyShiredParams[def.name] = def;
                 }
-                XPathNodeIterator parameters = xml.navigator.Select("/Templates/Parameter[BuiltInCategories/BuiltInCategory/@BuiltInCategory='" + m_familyCategory + "' or PartClassIds/PartClassId/@PartClassId='" + m_partTypeID + "']");
+                XPathNodeIterator parameters = xml.navigator.Select("/Templates/Parameter[BuiltInCategories/BuiltInCategory/@BuiltInCategory='" + m_familyCategory + "' or " + byClass + "]");
                 while (parameters.MoveNext())
                 {
                     CParamDef def = new CParamDef();
