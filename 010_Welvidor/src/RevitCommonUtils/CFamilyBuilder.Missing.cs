@@ -92,16 +92,15 @@ namespace Welvidor.RevitCommonUtils
 
         /// <summary>
         /// Names the family type of the current product family (its symbolName): the template's type is
-        /// renamed for the first type, a new type is made for the others; in the caller's transaction.
+        /// renamed for the first type, a new type is made for the others; and gives the type the product's
+        /// identity, the family parameters of its part class (CParamId.PartTypeId), product id
+        /// (CParamId.ProductId) and database version (CParamId.VersionID) that the family has. In the caller's
+        /// transaction.
         /// </summary>
         protected void setFamilyType()
         {
             FamilyManager manager = m_familyDocument.FamilyManager;
             string typeName = m_currentProductFamily.symbolName;
-            if (manager.CurrentType != null && manager.CurrentType.Name == typeName)
-            {
-                return;
-            }
             FamilyType existing = manager.TypesList.FirstOrDefault(t => t.Name == typeName);
             if (existing != null)
             {
@@ -114,6 +113,22 @@ namespace Welvidor.RevitCommonUtils
             else
             {
                 manager.NewType(typeName);
+            }
+            CParamDefs paramDefs = CParamDefs.instance(m_app);
+            FamilyParameter partType = manager.get_Parameter(paramDefs.definition(CParamId.PartTypeId).name);
+            FamilyParameter productId = manager.get_Parameter(paramDefs.definition(CParamId.ProductId).name);
+            FamilyParameter version = manager.get_Parameter(paramDefs.definition(CParamId.VersionID).name);
+            if (partType != null)
+            {
+                CParameterManager.setFamilyTypeParameter(m_familyDocument, partType, m_currentProductFamily.partClassId);
+            }
+            if (productId != null)
+            {
+                CParameterManager.setFamilyTypeParameter(m_familyDocument, productId, m_currentProductFamily.productId);
+            }
+            if (version != null && m_currentProductFamily.qbVersionId != null)
+            {
+                CParameterManager.setFamilyTypeParameter(m_familyDocument, version, m_currentProductFamily.qbVersionId);
             }
         }
 
