@@ -84,6 +84,9 @@ namespace Autodesk.Revit.DB
 			family.m_familyData = data;
 			// The family element's extensible storage comes with the family.
 			family.m_entities = data.m_elements.First(e => e.m_id == data.m_family.m_ownerFamilyId).m_entities.ToList();
+			// So do the family's own parameters (keep text readable, always vertical, ...).
+			family.m_parameters.Clear();
+			foreach (Parameter p in data.m_elements.First(e => e.m_id == data.m_family.m_ownerFamilyId).m_parameters) family.AddParameter(p);
 			long familyId = family.m_id;
 			foreach (FamilyType type in data.m_family.m_types)
 			{
@@ -153,6 +156,9 @@ namespace Autodesk.Revit.DB
 			}
 			AddBuiltIn(BuiltInParameter.ELEM_TYPE_PARAM, "Type", StorageType.ElementId, null, true).SetInternal(symbol.Id);
 			AddBuiltIn(BuiltInParameter.ELEM_FAMILY_PARAM, "Family", StorageType.ElementId, null, true).SetInternal(family.Id);
+			// A family nested in a family document can be switched off.
+			if (m_document.IsFamilyDocument)
+				AddBuiltIn(BuiltInParameter.IS_VISIBLE_PARAM, "Visible", StorageType.Integer, SpecTypeId.Boolean.YesNo).SetInternal(1);
 			if (m_levelId != -1)
 				AddBuiltIn(BuiltInParameter.FAMILY_LEVEL_PARAM, "Level", StorageType.ElementId, null, true).SetInternal(new ElementId(m_levelId));
 			// An air terminal's air flow is a parameter of the instance.

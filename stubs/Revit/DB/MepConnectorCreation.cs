@@ -1,19 +1,14 @@
-// Stand-in for Revit's API (pipe and electrical connectors in families, turning a connector about an axis): not
-// Revit, plain in-memory records saved with the document, like the duct connectors of Connectors.cs.
+// Stand-in for Revit's API (electrical connectors in families, turning a connector about an axis): not
+// Revit, plain in-memory records saved with the document, like the duct connectors of
+// Connectors.cs.
 using System;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Mechanical;
-using Autodesk.Revit.DB.Plumbing;
 
 namespace Autodesk.Revit.DB
 {
 	public partial class ConnectorElement
 	{
-		public static ConnectorElement CreatePipeConnector(Document document, PipeSystemType pipeSystemType, Reference planarFace)
-		{
-			return Create(document, Domain.DomainPiping, ConnectorProfileType.Round, MEPSystemClassification.UndefinedSystemClassification, planarFace);
-		}
-
 		public static ConnectorElement CreateElectricalConnector(Document document, ElectricalSystemType electricalSystemType, Reference planarFace)
 		{
 			MEPSystemClassification classification;
