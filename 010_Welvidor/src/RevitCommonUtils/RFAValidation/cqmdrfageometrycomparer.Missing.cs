@@ -123,21 +123,79 @@ namespace Welvidor.RevitCommonUtils.RFAValidation
         }
 
         /// <summary>
-        /// Phase B: compares the revolution's profile sketch with the solid's profile curve, as the blend
-        /// overload does.
+        /// Compares the revolution's profile sketch with the solid's profile curves, as the extrusion overload
+        /// does (closed circles and ellipses left out).
         /// </summary>
         private unsafe bool comapareProfile(CQmrSolid* qmrSolid, Revolution revolution)
         {
-            throw new NotImplementedException("phase B: compare a revolution's profile");
+            CQmdToRfaProfile qmdToRfaProfile = new CQmdToRfaProfile(m_familyDocument, m_qmr, ignoreRectangleCenter: true);
+            CQmrIdArray* profileIds = QmrNative.getSolidProfileIds(qmrSolid);
+            for (int profileIndex = 0; profileIndex < QmrNative.getIdCount(profileIds); profileIndex++)
+            {
+                int profileId = QmrNative.getIdAt(profileIds, profileIndex);
+                CRfaProfile rfaProfile = qmdToRfaProfile.createRfaProfile(profileId);
+                compareProfileCurves(qmrSolid, QmrNative.findProfileCurve(m_qmr, profileId), rfaProfile.profileByList, revolution.Sketch.Profile, "RFA Revolve: " + ElemId.GetValue(revolution.Id) + ", QMD Revolve: ");
+            }
+            return true;
         }
 
         /// <summary>
-        /// Phase B: compares the sweep's profile with the solid's profile curve, placed where the path
-        /// meets the profile plane (the profile location found from the path).
+        /// Compares the sweep's profile with the solid's profile curve, placed where the path meets the
+        /// profile plane: the model's profile is moved from where the model's path meets it to where the
+        /// sweep's path meets the sweep's profile (getSweepRfaProfileLocation), when both are found.
         /// </summary>
         private unsafe bool comapareProfile(CQmrSolid* qmrSolid, Sweep sweep)
         {
-            throw new NotImplementedException("phase B: compare a sweep's profile");
+            CQmdToRfaProfile qmdToRfaProfile = new CQmdToRfaProfile(m_familyDocument, m_qmr, ignoreRectangleCenter: true);
+            int profileId = QmrNative.getIdAt(QmrNative.getSolidProfileIds(qmrSolid), 0);
+            CurveArrArray qmdProfile = qmdToRfaProfile.createRfaProfile(profileId).profileByList;
+            CurveArrArray qmdPath = new CurveArrArray();
+            qmdPath.Append(qmdToRfaProfile.createRfaPath(QmrNative.getSolidPathId(qmrSolid)).curveArr);
+            CurveArrArray rfaProfile = sweep.ProfileSketch.Profile;
+            XYZ qmdLocation = null;
+            XYZ rfaLocation = null;
+            XYZ normal = null;
+            if (getSweepRfaProfileLocation(qmdProfile, qmdPath, ref qmdLocation, ref normal) && getSweepRfaProfileLocation(rfaProfile, sweep.PathSketch.Profile, ref rfaLocation, ref normal))
+            {
+                Transform transform = Transform.CreateTranslation(rfaLocation.Subtract(qmdLocation));
+                CurveArrArray movedProfile = new CurveArrArray();
+                foreach (CurveArray curveArray in qmdProfile)
+                {
+                    CurveArray movedCurves = new CurveArray();
+                    foreach (Curve curve in curveArray)
+                    {
+                        movedCurves.Append(curve.CreateTransformed(transform));
+                    }
+                    movedProfile.Append(movedCurves);
+                }
+                qmdProfile = movedProfile;
+            }
+            compareProfileCurves(qmrSolid, QmrNative.findProfileCurve(m_qmr, profileId), qmdProfile, rfaProfile, "RFA Sweep: " + ElemId.GetValue(sweep.Id) + ", QMD Sweep: ");
+            return true;
+        }
+
+        /// <summary>
+        /// Reports, once per profile curve, a curve of the model's profile that the form's sketch does not
+        /// have (closed circles and ellipses left out).
+        /// </summary>
+        private unsafe void compareProfileCurves(CQmrSolid* qmrSolid, CQmrProfileCurve* profileCurve, CurveArrArray qmdProfile, CurveArrArray rfaProfile, string formText)
+        {
+            foreach (CurveArray curveArray in qmdProfile)
+            {
+                foreach (Curve curve in curveArray)
+                {
+                    if ((QmrNative.isCircleProfile(profileCurve) || QmrNative.isEllipseProfile(profileCurve)) && curve.IsCyclic)
+                    {
+                        continue;
+                    }
+                    if (!isQmdCurveInRfaSketch(curve, rfaProfile))
+                    {
+                        int profileCurveId = QmrNative.getProfileCurveId(profileCurve);
+                        string text = "Type: " + m_familyDocument.FamilyManager.CurrentType.Name + ", " + formText + QmrNative.getSolidId(qmrSolid) + ", QMD Profile: " + profileCurveId;
+                        reportOnce(profileCurveId, COperationResultMessage.MessageType.Warning, text, "Rfa profile is different than Qmd profile");
+                    }
+                }
+            }
         }
 
         private unsafe string connectorText(CQmrConnectionPoint* qmdConnector, ConnectorElement connectorElement)
