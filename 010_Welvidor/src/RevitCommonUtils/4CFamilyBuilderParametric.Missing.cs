@@ -180,7 +180,8 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// Evaluates the current product family's Q-model (its Q-model text with its build flags) into
+        /// Evaluates the current product family's Q-model (its Q-model text with its build flags and the
+        /// parameter values of its size, qmodelParamValues) into
         /// m_updatedQmodel and updates it for the type (getUpdatedQmodel with
         /// CFamilyCreator.acceptedQmdParamsOfAllSizes). False, with an error in result, when the product has
         /// no model; a model whose detail mode falls back gives a warning.
@@ -191,7 +192,7 @@ namespace Welvidor.RevitCommonUtils
             releaseUpdatedQmodel();
             if (!string.IsNullOrEmpty(productFamily.qpdProductQmodelStr))
             {
-                m_updatedQmodel = NativeMethods.createQmodel(productFamily.qpdProductQmodelStr, (int)productFamily.qGeometryLevelForConversion, null);
+                m_updatedQmodel = NativeMethods.createQmodel(productFamily.qpdProductQmodelStr, (int)productFamily.qGeometryLevelForConversion, productFamily.qmodelParamValues);
             }
             if (m_updatedQmodel == null || m_updatedQmodel->rfa == null)
             {

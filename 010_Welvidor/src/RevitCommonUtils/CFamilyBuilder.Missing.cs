@@ -49,11 +49,13 @@ namespace Welvidor.RevitCommonUtils
         /// (CTemplateResourceReaderXML), under m_templateFolder; keeps the nested and radial-array template
         /// names, gives the family the template definition's category, and adds the parameters of that
         /// category and the part class (CFamilyDocumentManger.addParamsToRfa; a failure there is a warning in
-        /// result). False, with an error in result, when there is no template.
+        /// result); clears the Q-model text kept by CQmodelRfaTester. False, with an error in result, when there
+        /// is no template.
         /// </summary>
         protected bool createFamilyDocument(ref COperationResult result)
         {
             CProductFamily productFamily = m_currentProductFamily;
+            RFAValidation.CQmodelRfaTester.instance().clear();
             CTemplateResourceReaderXML templateReader = new CTemplateResourceReaderXML(m_app, productFamily.partClassId, productFamily.hostType, productFamily.familyGeometryType, (BuiltInCategory)productFamily.rfaCategory);
             if (!templateReader.loadParametersToProperties())
             {

@@ -133,10 +133,12 @@ namespace Welvidor.RevitCommonUtils
 		/// The entry of the product services: opens the product database of settings (the SourceQb stream,
 		/// written to a temp file, with the Dictionary .ddq) in m_qb, makes the product family of the settings'
 		/// product (CProductFamily.createProductFamily with the product's own part class, the size of the
-		/// variant (GetProductDimensions), the rfa name, the type named by ProductCode or else ProductID, and
-		/// the ParametricSymbolRfaPath 2D symbol family), then CreateFamily(productFamily, projDocTr) and sets
-		/// newSymbol. The result is Failed, with an Error message for the product id, when the database cannot
-		/// be opened, the product is not in it, or no symbol is made.
+		/// variant: VariantID "id;length;width" (GetProductDimensions: Height, Width) picks the product's size of
+		/// that width and length, none its first; the rfa name, the type named by ProductCode or else by the
+		/// product code of the size, and the ParametricSymbolRfaPath 2D symbol family), then
+		/// CreateFamily(productFamily, projDocTr) and sets newSymbol. The result is Failed, with an Error
+		/// message for the product id, when the database cannot be opened, the product is not in it, it has no
+		/// such size, or no symbol is made.
 		/// </summary>
 		public unsafe COperationResult CreateFamily(CProductDataSettings settings, Transaction projDocTr, ref FamilySymbol newSymbol)
 		{
@@ -158,20 +160,34 @@ namespace Welvidor.RevitCommonUtils
 					return result;
 				}
 				m_qb = &qb;
+				CQbProduct* product = NativeMethods.QB_getProduct(m_qb, settings.ProductID);
+				int partClassId = product == null ? -1 : QpdUtils.productPartClassId(product);
+				NativeXml.Free(product);
+				if (product == null)
+				{
+					result.addMessage(COperationResultMessage.MessageType.Error, settings.ProductID, "The product is not in the product database");
+					return result;
+				}
 				settings.GetProductDimensions();
-				string symbolName = string.IsNullOrEmpty(settings.ProductCode) ? settings.ProductID : settings.ProductCode;
+				string symbolName = settings.ProductCode ?? "";
 				StaticUtils.RemoveIllegalRevitCharacters(ref symbolName);
 				string rfaName = settings.RfaName;
 				if (rfaName != null)
 				{
 					StaticUtils.RemoveIllegalRfaCharacters(ref rfaName);
 				}
-				using (CProductFamily productFamily = CProductFamily.createProductFamily(m_qb, 0, settings.ProductID, settings.Width, settings.Height, rfaName, symbolName, settings.ParametricSymbolRfaPath, null, null))
+				using (CProductFamily productFamily = CProductFamily.createProductFamily(m_qb, partClassId, settings.ProductID, settings.Width, settings.Height, rfaName, symbolName, settings.ParametricSymbolRfaPath, null, null))
 				{
 					if (productFamily == null)
 					{
-						result.addMessage(COperationResultMessage.MessageType.Error, settings.ProductID, "The product is not in the product database");
+						result.addMessage(COperationResultMessage.MessageType.Error, settings.ProductID, "No product family of the product (part class " + partClassId + ", size " + settings.Width + " x " + settings.Height + ")");
 						return result;
+					}
+					if (string.IsNullOrEmpty(productFamily.symbolName))
+					{
+						string productCode = productFamily.qpdProductCode;
+						StaticUtils.RemoveIllegalRevitCharacters(ref productCode);
+						productFamily.symbolName = productCode;
 					}
 					newSymbol = CreateFamily(productFamily, projDocTr);
 				}

@@ -311,7 +311,9 @@ namespace Welvidor.RevitCommonUtils
             {
                 if (productFamily == null)
                 {
-                    StaticUtils.traceError(m_app, "CPluginFamilyCreator: no product family for the request's product");
+                    string productId = "";
+                    m_xmlParser.queryStringValue("//ProductID", ref productId);
+                    StaticUtils.traceError(m_app, "CPluginFamilyCreator: no product family of the product '" + productId + "' in the product database");
                     return null;
                 }
                 if (!overrideQModelParams(&qb, productFamily) || !overrideQModelBuildFlags(productFamily))

@@ -238,7 +238,8 @@ namespace Welvidor.RevitCommonUtils
 
         /// <summary>
         /// Sets the connector's size from the connection point (radius of a round, width and height of a
-        /// rectangular one) and its description to the connection type id.
+        /// rectangular one), its description and its QmdPrimitiveId (what RFA validation finds it by) to the
+        /// connection type id.
         /// </summary>
         unsafe static private void setSize(Document familyDoc, ConnectorElement connector, CQmrConnectionPoint* point, CRfaElement holder)
         {
@@ -252,6 +253,7 @@ namespace Welvidor.RevitCommonUtils
                 connector.Radius = CQmdToRfaUtils.ft(point->diameter) / 2;
             }
             connector.Description = Convert.ToString(point->id);
+            CQmdToRfaUtils.saveQmdPrimitiveIdToElement(connector, Convert.ToString(point->id));
         }
 
         /// <summary>

@@ -165,8 +165,8 @@ namespace Welvidor.RevitCommonUtils
                 {
                     return false;
                 }
-                string byClass = "PartClassIds/PartClassId/@PartClassId='" + m_partTypeID + "'";
-                string byCategory = "BuiltInCategories/BuiltInCategory/@BuiltInCategory='" + m_familyCategory + "'";
+                string byClass = "PartClassIds/PartClassId[@PartClassId='" + m_partTypeID + "']";
+                string byCategory = "BuiltInCategories/BuiltInCategory[@BuiltInCategory='" + m_familyCategory + "']";
                 XPathNavigator template = null;
                 foreach (string fit in new[] { byClass, byCategory, "not(PartClassIds/PartClassId)" })
                 {
@@ -207,7 +207,7 @@ namespace Welvidor.RevitCommonUtils
                 {
                     m_familyShiredParams[def.name] = def;
                 }
-                XPathNodeIterator parameters = xml.navigator.Select("/Templates/Parameter[BuiltInCategories/BuiltInCategory/@BuiltInCategory='" + m_familyCategory + "' or " + byClass + "]");
+                XPathNodeIterator parameters = xml.navigator.Select("/Templates/Parameter[BuiltInCategories/BuiltInCategory[@BuiltInCategory='" + m_familyCategory + "'] or " + byClass + "]");
                 while (parameters.MoveNext())
                 {
                     CParamDef def = new CParamDef();

@@ -36,7 +36,7 @@ namespace Welvidor.RevitCommonUtils
                 collectProductDataParameters(m_qb, productFamily, ref paramSet);
                 transaction.Commit();
             }
-            CQmodel* qm = string.IsNullOrEmpty(productFamily.qpdProductQmodelStr) ? null : NativeMethods.createQmodel(productFamily.qpdProductQmodelStr, (int)productFamily.qGeometryLevelForConversion, null);
+            CQmodel* qm = string.IsNullOrEmpty(productFamily.qpdProductQmodelStr) ? null : NativeMethods.createQmodel(productFamily.qpdProductQmodelStr, (int)productFamily.qGeometryLevelForConversion, productFamily.qmodelParamValues);
             if (qm != null)
             {
                 try

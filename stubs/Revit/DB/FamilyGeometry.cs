@@ -101,8 +101,8 @@ namespace Autodesk.Revit.DB
 		internal double m_endOffset;
 
 		public Sketch Sketch { get { return new Sketch { m_profile = Owned(m_profile), m_sketchPlane = (SketchPlane)m_document.GetElement(new ElementId(m_sketchPlaneId)) }; } }
-		public double StartOffset { get { return m_startOffset; } set { m_document.CheckModifiable(); m_startOffset = value; } }
-		public double EndOffset { get { return m_endOffset; } set { m_document.CheckModifiable(); m_endOffset = value; } }
+		public double StartOffset { get { return m_startOffset; } set { m_document.CheckModifiable(); m_startOffset = value; get_Parameter(BuiltInParameter.EXTRUSION_START_PARAM).SetInternal(value); } }
+		public double EndOffset { get { return m_endOffset; } set { m_document.CheckModifiable(); m_endOffset = value; get_Parameter(BuiltInParameter.EXTRUSION_END_PARAM).SetInternal(value); } }
 
 		internal override bool DependsOn(long id) { return m_sketchPlaneId == id; }
 	}
