@@ -785,6 +785,7 @@ namespace Welvidor.RevitCommonUtils.RFAValidation
                 text = "QMD Sweep: " + solidId;
                 m_lastError = "Qmd sweep is not found in Rfa";
                 m_result.addMessage(COperationResultMessage.MessageType.Error, text, m_lastError);
+                m_failedQmdPrimitives[QmrNative.getSolidId(qmrSolid)] = "Failed";
             }
             else
             {
