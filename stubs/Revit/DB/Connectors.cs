@@ -35,6 +35,14 @@ namespace Autodesk.Revit.DB
 		SupplyAir = 1,
 		ReturnAir = 2,
 		ExhaustAir = 3,
+		Data = 30,
+		PowerCircuit = 31,
+		Telephone = 32,
+		Security = 33,
+		FireAlarm = 34,
+		NurseCall = 35,
+		Controls = 36,
+		Communication = 37,
 	}
 
 	/// <summary>Sizes of connectors: width and height for rectangular and oval ones, radius for round ones.</summary>
