@@ -19,7 +19,7 @@ namespace RevitHost
 	{
 		private const string Usage =
 			"usage: RevitHost <add-in manifest .addin> [--command <class>] [--document <stand-in xml file>] [--view <view type>]\n" +
-			"                 [--pick x,y,z | --pick <element id>]... [--save <file>]";
+			"                 [--pick x,y,z | --pick <element id>]... [--save <file>] [--families]";
 
 		[STAThread]
 		private static int Main(string[] args)
@@ -30,6 +30,7 @@ namespace RevitHost
 				return 2;
 			}
 			string manifest = args[0], command = null, documentPath = null, savePath = null;
+			bool families = false;
 			ViewType viewType = ViewType.FloorPlan;
 			Application app = new Application();
 			for (int i = 1; i < args.Length; i += 2)
@@ -37,6 +38,7 @@ namespace RevitHost
 				string value = i + 1 < args.Length ? args[i + 1] : null;
 				switch (args[i])
 				{
+					case "--families": families = true; i--; break;
 					case "--command": command = value; break;
 					case "--document": documentPath = value; break;
 					case "--view": viewType = (ViewType)Enum.Parse(typeof(ViewType), value); break;
@@ -80,6 +82,9 @@ namespace RevitHost
 			foreach (Document d in app.m_documents.Where(d => d != doc))
 				Console.WriteLine("Open document: " + d.Title + (d.IsFamilyDocument ? " (family)" : ""));
 			Print(doc);
+			if (families)
+				foreach (Family family in doc.Elements<Family>().Where(f => f.m_familyData != null).ToList())
+					PrintFamily(doc.EditFamily(family));
 			if (savePath != null)
 				doc.SaveAs(savePath, new SaveAsOptions { OverwriteExistingFile = true });
 			return exitCode;
@@ -143,6 +148,40 @@ namespace RevitHost
 			}
 		}
 
+		/// <summary>A loaded family's document: its types with their values, then its elements.</summary>
+		private static void PrintFamily(Document family)
+		{
+			Console.WriteLine("Family document " + family.Title + ":");
+			FamilyManager manager = family.FamilyManager;
+			foreach (FamilyType type in manager.TypesList)
+				Console.WriteLine("  type \"" + type.Name + "\": " + string.Join(", ", manager.GetParameters().Where(type.HasValue).Select(p => p.Definition.Name + " = " + Value(type, p))));
+			foreach (FamilyParameter p in manager.GetParameters().Where(p => !string.IsNullOrEmpty(p.Formula)))
+				Console.WriteLine("  formula " + p.Definition.Name + " = " + p.Formula);
+			foreach (Element e in family.Elements<Element>().Where(e => !(e is ModelCurve) && !(e is SketchPlane)))
+			{
+				Parameter material = e is GenericForm ? e.get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM) : null;
+				Console.WriteLine("  " + Describe(e) + (material != null && material.AsElementId() != ElementId.InvalidElementId ? ", material " + material.AsValueString() : ""));
+			}
+			family.Close(false);
+		}
+
+		private static string Value(FamilyType type, FamilyParameter p)
+		{
+			switch (p.StorageType)
+			{
+				case StorageType.Double: return Units.Format(p.Definition.GetDataType(), type.AsDouble(p).Value);
+				case StorageType.Integer: return type.AsInteger(p).ToString();
+				case StorageType.ElementId: return type.AsElementId(p).ToString();
+				default: return type.AsString(p);
+			}
+		}
+
+		private static string Describe(CurveArrArray profile)
+		{
+			Func<double, string> mm = v => Units.Format(SpecTypeId.Length, v);
+			return string.Join(" | ", profile.Select(loop => string.Join(", ", loop.Select(c => c is Arc ? "arc r " + mm(((Arc)c).Radius) : c.GetType().Name.ToLower() + " " + mm(c.Length)))));
+		}
+
 		private static string Describe(Connector c)
 		{
 			Func<double, ForgeTypeId, string> show = (v, unit) => Math.Round(UnitUtils.ConvertFromInternalUnits(v, unit), 2).ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -160,6 +199,19 @@ namespace RevitHost
 			{
 				case Level level:
 					return text + " elevation " + level.Elevation;
+				case Extrusion extrusion:
+					return text + (extrusion.IsSolid ? " solid" : " void") + " profile [" + Describe(extrusion.Sketch.Profile) + "] from " + Units.Format(SpecTypeId.Length, extrusion.StartOffset) + " to " + Units.Format(SpecTypeId.Length, extrusion.EndOffset);
+				case Revolution revolution:
+					return text + (revolution.IsSolid ? " solid" : " void") + " profile [" + Describe(revolution.Sketch.Profile) + "] about " + revolution.m_axis.Direction;
+				case Blend blend:
+					return text + (blend.IsSolid ? " solid" : " void") + " bottom [" + Describe(blend.BottomProfile) + "] top [" + Describe(blend.TopProfile) + "]";
+				case Sweep sweep:
+					return text + (sweep.IsSolid ? " solid" : " void") + " profile [" + Describe(sweep.ProfileSketch.Profile) + "] path [" + Describe(sweep.PathSketch.Profile) + "]";
+				case ConnectorElement connector:
+					return text + " " + connector.Domain + " " + connector.SystemClassification + " " + connector.Shape + " " + (connector.Shape == ConnectorProfileType.Round ? "diameter " + Units.Format(SpecTypeId.Length, 2 * connector.Radius)
+						: Units.Format(SpecTypeId.Length, connector.Width) + " x " + Units.Format(SpecTypeId.Length, connector.Height)) + " at " + connector.Origin + " pointing " + connector.CoordinateSystem.BasisZ;
+				case Dimension dimension:
+					return text + (dimension.FamilyLabel == null ? "" : " label " + dimension.FamilyLabel.Definition.Name) + (dimension.IsLocked ? " locked" : "");
 				case TextNote note:
 					return text + " \"" + note.Text + "\" at " + note.Coord + " in view " + note.m_viewId;
 				case AssemblyInstance assembly:

@@ -236,8 +236,16 @@ namespace Autodesk.Revit.DB
 	{
 		internal List<Connector> m_connectors = new List<Connector>();
 
-		/// <summary>Mechanical equipment has a MechanicalEquipment model; the stand-in gives other instances none.</summary>
-		public MEPModel MEPModel { get { return m_categoryId == (long)BuiltInCategory.OST_MechanicalEquipment ? new MechanicalEquipment(this) : null; } }
+		/// <summary>Mechanical equipment has a MechanicalEquipment model, other instances with connectors (duct
+		/// accessories and fittings) a MechanicalFitting one; the stand-in gives the others none.</summary>
+		public MEPModel MEPModel
+		{
+			get
+			{
+				if (m_categoryId == (long)BuiltInCategory.OST_MechanicalEquipment) return new MechanicalEquipment(this);
+				return m_connectors.Count > 0 ? new MechanicalFitting(this) : null;
+			}
+		}
 
 		/// <summary>One connector per connector element of the family.</summary>
 		partial void AddFamilyContent(DocumentData familyData)
@@ -261,5 +269,10 @@ namespace Autodesk.Revit.DB.Mechanical
 	public class MechanicalEquipment : MEPModel
 	{
 		internal MechanicalEquipment(FamilyInstance owner) : base(owner) { }
+	}
+
+	public class MechanicalFitting : MEPModel
+	{
+		internal MechanicalFitting(FamilyInstance owner) : base(owner) { }
 	}
 }

@@ -101,6 +101,8 @@ namespace Autodesk.Revit.DB
 				foreach (FamilyParameter fp in data.m_family.m_parameters)
 				{
 					StoredValue value = type.Get(fp);
+					if (value != null && fp.m_storageType == StorageType.ElementId)
+						value = new StoredValue { m_elementId = ProjectMaterial(data, value.m_elementId) };
 					if (fp.m_isInstance)
 					{
 						if (value != null) symbol.m_instanceDefaults[fp.m_id] = value;
@@ -112,6 +114,21 @@ namespace Autodesk.Revit.DB
 				symbol.AddBuiltInParameters();
 			}
 			return true;
+		}
+
+		/// <summary>A family's material as Revit brings it into the project: the project's material of that name, made
+		/// as a copy of the family's when there is none. Ids of other elements (-1 included) stay as they are.</summary>
+		private long ProjectMaterial(DocumentData family, long id)
+		{
+			Material material = family.m_elements.OfType<Material>().FirstOrDefault(m => m.m_id == id);
+			if (material == null)
+				return id;
+			Material found = Elements<Material>().FirstOrDefault(m => m.m_name == material.m_name);
+			if (found != null)
+				return found.m_id;
+			Material copy = (Material)ObjectXml.Read(ObjectXml.Write(material));
+			copy.m_appearanceAssetId = -1;
+			return AddElement(copy).m_id;
 		}
 
 		/// <summary>Opens a copy of a loaded family as a family document.</summary>
