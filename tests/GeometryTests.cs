@@ -74,8 +74,8 @@ public class GeometryTests
 		Assert.Equal(2, e[3].Sketch.Profile.Size);
 		Assert.Equal(-350 * Mm, e[3].EndOffset, 9);
 		Assert.Equal(-700 * Mm, e[4].StartOffset, 9);
-		Assert.Equal(new[] { new[] { e[1].Id, e[2].Id }, new[] { e[3].Id, e[4].Id } },
-			doc.Elements<GeomCombination>().Select(g => g.AllMembers.Select(m => m.Id).ToArray()));
+		Assert.Equal(new[] { new[] { e[1].m_id, e[2].m_id }, new[] { e[3].m_id, e[4].m_id } },
+			doc.Elements<GeomCombination>().Select(g => g.m_memberIds.ToArray()));
 
 		ModelCurve curve = doc.Elements<ModelCurve>().Single(c => c.m_formId == -1);
 		Assert.Equal("Casing", curve.Subcategory.GraphicsStyleCategory.Name);

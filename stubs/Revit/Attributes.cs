@@ -17,16 +17,12 @@ namespace Autodesk.Revit.Attributes
 	[AttributeUsage(AttributeTargets.Class)]
 	public class TransactionAttribute : Attribute
 	{
-		public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-
-		public TransactionMode Mode { get; private set; }
+		public TransactionAttribute(TransactionMode mode) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public class RegenerationAttribute : Attribute
 	{
-		public RegenerationAttribute(RegenerationOption option) { Option = option; }
-
-		public RegenerationOption Option { get; private set; }
+		public RegenerationAttribute(RegenerationOption option) { }
 	}
 }

@@ -71,7 +71,6 @@ namespace Autodesk.Revit.DB
 		public string Text { get { return m_text; } set { m_document.CheckModifiable(); m_text = value; } }
 		public XYZ Coord { get { return m_coord; } set { m_document.CheckModifiable(); m_coord = value; } }
 		public TextElementType Symbol { get { return m_document.GetElement(GetTypeId()) as TextElementType; } }
-		public XYZ BaseDirection { get { return new XYZ(Math.Cos(m_rotation), Math.Sin(m_rotation), 0); } }
 
 		public void ChangeTypeId(ElementId typeId)
 		{

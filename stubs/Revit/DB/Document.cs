@@ -267,11 +267,6 @@ namespace Autodesk.Revit.DB
 
 		public TransactionStatus Commit()
 		{
-			return Commit(null);
-		}
-
-		public TransactionStatus Commit(FailureHandlingOptions options)
-		{
 			CheckStarted();
 			m_document.m_openTransactions--;
 			m_document.DropSnapshot();
@@ -385,9 +380,5 @@ namespace Autodesk.Revit.DB
 		{
 			if (m_status == TransactionStatus.Started) RollBack();
 		}
-	}
-
-	public class FailureHandlingOptions
-	{
 	}
 }

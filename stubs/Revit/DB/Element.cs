@@ -24,7 +24,6 @@ namespace Autodesk.Revit.DB
 		public ElementId Id { get { return new ElementId(m_id); } }
 		public Document Document { get { return m_document; } }
 		public string UniqueId { get { return m_uniqueId; } }
-		public bool IsValidObject { get { return !m_invalid && m_document != null; } }
 		public virtual string Name { get { return m_name; } set { m_document?.CheckModifiable(); m_name = value; } }
 		public ElementId LevelId { get { return new ElementId(m_levelId); } }
 		public Location Location { get { return m_location; } }

@@ -82,7 +82,6 @@ namespace Autodesk.Revit.DB
 		public Sketch BottomSketch { get { return new Sketch { m_profile = BottomProfile, m_sketchPlane = (SketchPlane)m_document.GetElement(new ElementId(m_sketchPlaneId)) }; } }
 		public Sketch TopSketch { get { return new Sketch { m_profile = TopProfile, m_sketchPlane = (SketchPlane)m_document.GetElement(new ElementId(m_topSketchPlaneId)) }; } }
 
-		public double TopOffset { get { return m_topOffset; } }
 		public double BottomOffset { get { return 0.0; } }
 
 		internal override List<PlanarFace> EndFaces()
@@ -131,8 +130,6 @@ namespace Autodesk.Revit.DB
 		public Sketch Sketch { get { return new Sketch { m_profile = Owned(m_profile), m_sketchPlane = (SketchPlane)m_document.GetElement(new ElementId(m_sketchPlaneId)) }; } }
 		/// <summary>The axis: the sketch line after the profile's.</summary>
 		public ModelLine Axis { get { return (ModelLine)m_document.GetElement(new ElementId(m_sketchCurveIds[m_sketchCurveIds.Count - 1])); } }
-		public double StartAngle { get { return m_startAngle; } }
-		public double EndAngle { get { return m_endAngle; } }
 	}
 
 	/// <summary>A sweep profile drawn as closed curve loops.</summary>
@@ -334,7 +331,6 @@ namespace Autodesk.Revit.DB
 
 		internal long m_labelId = -1;
 
-		public int NumMembers { get { return m_originalIds.Count + m_copiedIds.Count; } }
 
 		/// <summary>The family parameter that drives the number of members.</summary>
 		public FamilyParameter Label

@@ -112,15 +112,6 @@ namespace Autodesk.Revit.DB
 	{
 		internal List<long> m_memberIds = new List<long>();
 
-		public CombinableElementArray AllMembers
-		{
-			get
-			{
-				CombinableElementArray members = new CombinableElementArray();
-				foreach (long id in m_memberIds) members.Append((CombinableElement)m_document.GetElement(new ElementId(id)));
-				return members;
-			}
-		}
 
 		internal override bool DependsOn(long id) { return m_memberIds.Contains(id); }
 	}
@@ -173,8 +164,6 @@ namespace Autodesk.Revit.DB
 		}
 
 		public XYZ Center { get { return m_center; } }
-		public double RadiusX { get { return m_radiusX; } }
-		public double RadiusY { get { return m_radiusY; } }
 		public override bool IsCyclic { get { return true; } }
 
 		public override double Length

@@ -33,7 +33,6 @@ namespace Autodesk.Revit.DB
 		public XYZ CrossProduct(XYZ source) { return new XYZ(Y * source.Z - Z * source.Y, Z * source.X - X * source.Z, X * source.Y - Y * source.X); }
 		public double GetLength() { return Math.Sqrt(DotProduct(this)); }
 		public bool IsZeroLength() { return GetLength() < Tolerance; }
-		public bool IsUnitLength() { return Math.Abs(GetLength() - 1.0) < Tolerance; }
 		public double DistanceTo(XYZ source) { return Subtract(source).GetLength(); }
 
 		public XYZ Normalize()
@@ -104,20 +103,6 @@ namespace Autodesk.Revit.DB
 			return new Transform(OfPoint(right.Origin), OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ));
 		}
 
-		public Transform Inverse
-		{
-			get
-			{
-				// Rows of the inverse of the 3x3 part (general, not only for rotations).
-				XYZ a = BasisX, b = BasisY, c = BasisZ;
-				double det = a.DotProduct(b.CrossProduct(c));
-				XYZ r0 = b.CrossProduct(c).Divide(det), r1 = c.CrossProduct(a).Divide(det), r2 = a.CrossProduct(b).Divide(det);
-				Transform t = new Transform(XYZ.Zero, new XYZ(r0.X, r1.X, r2.X), new XYZ(r0.Y, r1.Y, r2.Y), new XYZ(r0.Z, r1.Z, r2.Z));
-				t.Origin = t.OfVector(Origin).Negate();
-				return t;
-			}
-		}
-
 		public static Transform CreateTranslation(XYZ vector)
 		{
 			return new Transform(vector, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
@@ -185,17 +170,8 @@ namespace Autodesk.Revit.DB
 			return new Plane(origin, x, y, x.CrossProduct(y));
 		}
 
-		public static Plane CreateByThreePoints(XYZ point1, XYZ point2, XYZ point3)
-		{
-			XYZ x = point2.Subtract(point1).Normalize();
-			XYZ n = x.CrossProduct(point3.Subtract(point1)).Normalize();
-			if (n.IsZeroLength())
-				throw new Autodesk.Revit.Exceptions.ArgumentException("The points are on one line.");
-			return new Plane(point1, x, n.CrossProduct(x), n);
-		}
-
 		/// <summary>Plane coordinates (u, v) of a point and its signed distance from the plane.</summary>
-		public void Project(XYZ point, out UV uv, out double distance)
+		internal void Project(XYZ point, out UV uv, out double distance)
 		{
 			XYZ d = point.Subtract(m_origin);
 			uv = new UV(d.DotProduct(m_xVec), d.DotProduct(m_yVec));
@@ -203,7 +179,7 @@ namespace Autodesk.Revit.DB
 		}
 	}
 
-	public class UV
+	internal class UV
 	{
 		public UV(double u, double v) { U = u; V = v; }
 

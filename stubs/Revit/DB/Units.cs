@@ -31,11 +31,8 @@ namespace Autodesk.Revit.DB
 
 		public static ForgeTypeId Feet { get { return U("feet"); } }
 		public static ForgeTypeId Millimeters { get { return U("millimeters"); } }
-		public static ForgeTypeId Meters { get { return U("meters"); } }
 		public static ForgeTypeId LitersPerSecond { get { return U("litersPerSecond"); } }
-		public static ForgeTypeId CubicMetersPerHour { get { return U("cubicMetersPerHour"); } }
 		public static ForgeTypeId Pascals { get { return U("pascals"); } }
-		public static ForgeTypeId Watts { get { return U("watts"); } }
 		public static ForgeTypeId Celsius { get { return U("celsius"); } }
 		public static ForgeTypeId Degrees { get { return U("degrees"); } }
 		public static ForgeTypeId DegreesMinutes { get { return U("degreesMinutes"); } }
@@ -84,7 +81,6 @@ namespace Autodesk.Revit.DB
 			return value / f.Scale - f.Offset;
 		}
 
-		public static bool IsUnit(ForgeTypeId unitTypeId) { return unitTypeId != null && unitTypeId.TypeId.StartsWith("autodesk.unit.unit:"); }
 
 		/// <summary>The spec as a type catalog header names it: e.g. LENGTH, HVAC_DUCT_SIZE, PIPING_PIPE_SIZE.</summary>
 		public static string GetTypeCatalogStringForSpec(ForgeTypeId specTypeId)
@@ -121,11 +117,8 @@ namespace Autodesk.Revit.DB
 		{
 			{ "feet", new Factor { Scale = 1.0, Symbol = "ft" } },
 			{ "millimeters", new Factor { Scale = 0.001 / Foot, Symbol = "mm" } },
-			{ "meters", new Factor { Scale = 1.0 / Foot, Symbol = "m" } },
 			{ "litersPerSecond", new Factor { Scale = 0.001 / (Foot * Foot * Foot), Symbol = "L/s" } },
-			{ "cubicMetersPerHour", new Factor { Scale = 1.0 / 3600.0 / (Foot * Foot * Foot), Symbol = "m³/h" } },
 			{ "pascals", new Factor { Scale = Foot, Symbol = "Pa" } },
-			{ "watts", new Factor { Scale = 1.0 / (Foot * Foot), Symbol = "W" } },
 			{ "celsius", new Factor { Scale = 1.0, Offset = 273.15, Symbol = "°C" } },
 			{ "degrees", new Factor { Scale = Math.PI / 180.0, Symbol = "°" } },
 			{ "degreesMinutes", new Factor { Scale = Math.PI / 180.0, Symbol = "°" } },

@@ -135,12 +135,10 @@ namespace Autodesk.Revit.UI
 		public PushButtonData(string name, string text, string assemblyName, string className) : base(name)
 		{
 			Text = text;
-			AssemblyName = assemblyName;
 			ClassName = className;
 		}
 
 		public string Text { get; set; }
-		public string AssemblyName { get; set; }
 		public string ClassName { get; set; }
 
 		internal override RibbonItem CreateItem() { return new PushButton(this); }
@@ -168,11 +166,9 @@ namespace Autodesk.Revit.UI
 
 		internal PushButton(PushButtonData data) : base(data.Name, data.Text)
 		{
-			AssemblyName = data.AssemblyName;
 			ClassName = data.ClassName;
 		}
 
-		public string AssemblyName { get; private set; }
 		public string ClassName { get; private set; }
 
 		public System.Windows.Media.ImageSource Image { get { return (System.Windows.Media.ImageSource)m_image; } set { m_image = value; } }
