@@ -199,22 +199,11 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// Runs the product family's own steps after the family is built (linkConnectors, connector
-        /// parameters, runPostRFACreationOperations without a Q-model) on m_familyDocument, in one
-        /// transaction. False when one fails.
+        /// The product family's own post steps, without a Q-model.
         /// </summary>
         protected override unsafe bool runPostHandlings()
         {
-            using (Transaction transaction = new Transaction(m_familyDocument, "Post handlings"))
-            {
-                transaction.Start();
-                bool result = m_currentProductFamily.linkConnectors();
-                m_currentProductFamily.setConnectorParams(m_familyDocument);
-                m_currentProductFamily.setConduitConnectorParams(m_familyDocument);
-                result = m_currentProductFamily.runPostRFACreationOperations(ref m_familyDocument, null) && result;
-                transaction.Commit();
-                return result;
-            }
+            return runPostHandlings(null);
         }
     }
 

@@ -147,22 +147,11 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// Runs the product family's own steps after the family is built (linkConnectors, connector
-        /// parameters, runPostRFACreationOperations with the type's Q-model), in one transaction. False when
-        /// one fails.
+        /// The product family's own post steps, with the type's Q-model.
         /// </summary>
         protected override unsafe bool runPostHandlings()
         {
-            using (Transaction transaction = new Transaction(m_familyDocument, "Post handlings"))
-            {
-                transaction.Start();
-                bool result = m_currentProductFamily.linkConnectors();
-                m_currentProductFamily.setConnectorParams(m_familyDocument);
-                m_currentProductFamily.setConduitConnectorParams(m_familyDocument);
-                result = m_currentProductFamily.runPostRFACreationOperations(ref m_familyDocument, m_updatedQmodel) && result;
-                transaction.Commit();
-                return result;
-            }
+            return runPostHandlings(m_updatedQmodel);
         }
 
         /// <summary>

@@ -288,5 +288,24 @@ namespace Welvidor.RevitCommonUtils
                     return type.AsString(familyParam);
             }
         }
+
+        /// <summary>
+        /// The product family's own steps after the family is built (linkConnectors, connector parameters,
+        /// runPostRFACreationOperations with the type's Q-model, null for a static family) on m_familyDocument,
+        /// in one transaction. False when one fails.
+        /// </summary>
+        protected unsafe bool runPostHandlings(CQmodel* qmodel)
+        {
+            using (Transaction transaction = new Transaction(m_familyDocument, "Post handlings"))
+            {
+                transaction.Start();
+                bool result = m_currentProductFamily.linkConnectors();
+                m_currentProductFamily.setConnectorParams(m_familyDocument);
+                m_currentProductFamily.setConduitConnectorParams(m_familyDocument);
+                result = m_currentProductFamily.runPostRFACreationOperations(ref m_familyDocument, qmodel) && result;
+                transaction.Commit();
+                return result;
+            }
+        }
     }
 }
