@@ -22,16 +22,8 @@ namespace Welvidor.RevitCommonUtils
         /// </summary>
         private unsafe void disposeUnmanaged()
         {
-            if (m_ductSize != null)
-            {
-                NativeXml.Free(m_ductSize);
-                m_ductSize = null;
-            }
-            if (m_airArrowSymbol != null)
-            {
-                NativeMethods.deleteSymbolModel(m_airArrowSymbol, 1);
-                m_airArrowSymbol = null;
-            }
+            freeProductItem(ref m_ductSize);
+            freeSymbolModel(ref m_airArrowSymbol);
         }
     }
 }

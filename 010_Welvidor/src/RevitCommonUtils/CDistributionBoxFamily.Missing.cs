@@ -15,11 +15,7 @@ namespace Welvidor.RevitCommonUtils
         /// </summary>
         private unsafe void disposeUnmanaged()
         {
-            if (m_dimensions != null)
-            {
-                NativeXml.Free(m_dimensions);
-                m_dimensions = null;
-            }
+            freeProductItem(ref m_dimensions);
         }
     }
 }

@@ -256,6 +256,30 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
+        /// Releases a native item read by readProductItem and clears the field that held it.
+        /// </summary>
+        protected static unsafe void freeProductItem<T>(ref T* item) where T : unmanaged
+        {
+            if (item != null)
+            {
+                NativeXml.Free(item);
+                item = null;
+            }
+        }
+
+        /// <summary>
+        /// Releases a 2D symbol model the family holds and clears the field that held it.
+        /// </summary>
+        protected static unsafe void freeSymbolModel(ref CMcSymbolModel* symbol)
+        {
+            if (symbol != null)
+            {
+                NativeMethods.deleteSymbolModel(symbol, 1);
+                symbol = null;
+            }
+        }
+
+        /// <summary>
         /// The product's item T (its CQpdDuctSize, CQpdSize, CMcSymbolModel element) read from qb, owned by the
         /// family; a zeroed one when the product has none and orEmpty is set, else null.
         /// </summary>
@@ -468,11 +492,7 @@ namespace Welvidor.RevitCommonUtils
         /// </summary>
         private unsafe void dtorCFanFamilyRaw()
         {
-            if (m_ductSize != null)
-            {
-                NativeXml.Free(m_ductSize);
-                m_ductSize = null;
-            }
+            freeProductItem(ref m_ductSize);
         }
     }
 
@@ -485,11 +505,7 @@ namespace Welvidor.RevitCommonUtils
 
         private unsafe void dtorCStdAhuFamilyRaw()
         {
-            if (m_ductSize != null)
-            {
-                NativeXml.Free(m_ductSize);
-                m_ductSize = null;
-            }
+            freeProductItem(ref m_ductSize);
         }
     }
 
@@ -515,16 +531,8 @@ namespace Welvidor.RevitCommonUtils
         /// </summary>
         private unsafe void dtorCAirTerminalFamilyRaw()
         {
-            if (m_ductSize != null)
-            {
-                NativeXml.Free(m_ductSize);
-                m_ductSize = null;
-            }
-            if (m_airArrowSymbol != null)
-            {
-                NativeMethods.deleteSymbolModel(m_airArrowSymbol, 1);
-                m_airArrowSymbol = null;
-            }
+            freeProductItem(ref m_ductSize);
+            freeSymbolModel(ref m_airArrowSymbol);
         }
     }
 
@@ -547,16 +555,8 @@ namespace Welvidor.RevitCommonUtils
 
         private unsafe void dtorCDuctComponentFamilyRaw()
         {
-            if (m_ductSize != null)
-            {
-                NativeXml.Free(m_ductSize);
-                m_ductSize = null;
-            }
-            if (m_dimensions != null)
-            {
-                NativeXml.Free(m_dimensions);
-                m_dimensions = null;
-            }
+            freeProductItem(ref m_ductSize);
+            freeProductItem(ref m_dimensions);
         }
     }
 
