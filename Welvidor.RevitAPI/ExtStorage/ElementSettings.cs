@@ -15,8 +15,8 @@ namespace Welvidor.RevitAPI.ExtStorage
 		public const string FieldName = "Settings";
 
 		protected readonly Autodesk.Revit.DB.Element m_element;
-		private readonly Schema m_schema;
-		private readonly IDictionary<string, string> m_values;
+		protected readonly Schema m_schema;
+		protected readonly IDictionary<string, string> m_values;
 
 		public ElementSettings(Autodesk.Revit.DB.Element element, Schema schema)
 		{

@@ -13,6 +13,36 @@ namespace Welvidor.RevitCommonUtils
             : base(elem, CSchemaFactory.GetSchema(CSchemaFactory.SchemaId_ElementSettings))
         {
         }
+
+        public Element Elem
+        {
+            get { return m_element; }
+        }
+
+        /// <summary>
+        /// True when no setting is set.
+        /// </summary>
+        public bool IsEmpty
+        {
+            get { return m_values.Count == 0; }
+        }
+
+        /// <summary>
+        /// Drops every setting and removes them from the element, in the caller's transaction.
+        /// </summary>
+        public void Reset()
+        {
+            m_values.Clear();
+            m_element.DeleteEntity(m_schema);
+        }
+
+        /// <summary>
+        /// Writes the settings to the element inside the caller's open transaction, which commits them.
+        /// </summary>
+        public void saveWithoutCommit()
+        {
+            SaveSettings();
+        }
     }
 
     /// <summary>

@@ -6,13 +6,10 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.Attributes;
 
 // BelviLix
-using Welvidor.STLNE;
-using Welvidor.STLNE.STXml;
 using Welvidor.RevitAPI;
 using Welvidor.RevitAPI.Element;
 using Welvidor.RevitAPI.Unit;
 
-using Welvidor.RevitCommonUtils.Logging;
 using Welvidor.RevitCommonUtils.Plugins;
 
 namespace Welvidor.RevitCommonUtils

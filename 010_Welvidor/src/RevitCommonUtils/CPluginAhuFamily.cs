@@ -1,13 +1,6 @@
 using System;
 using Autodesk.Revit.Exceptions;
-using Welvidor.RevitAPI.Unit.Application;
-using Welvidor.RevitAPI.Unit.ADT;
 using Welvidor.RevitAPI.Unit.ForgeSupport;
-using Welvidor.RevitAPI.Unit.APS;
-using Welvidor.RevitAPI.Unit.MagiSymbols;
-using Welvidor.RevitAPI.Unit.QPDSupport;
-using Welvidor.RevitAPI.Unit.QModelSupport;
-using Welvidor.RevitAPI.Unit.GModelSupport;
 using Autodesk.Revit.DB;
 using System.Collections.Generic;
 using System.Xml.XPath;

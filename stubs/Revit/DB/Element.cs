@@ -23,6 +23,7 @@ namespace Autodesk.Revit.DB
 
 		public ElementId Id { get { return new ElementId(m_id); } }
 		public Document Document { get { return m_document; } }
+		public bool IsValidObject { get { return !m_invalid; } }
 		public string UniqueId { get { return m_uniqueId; } }
 		public virtual string Name { get { return m_name; } set { m_document?.CheckModifiable(); m_name = value; } }
 		public ElementId LevelId { get { return new ElementId(m_levelId); } }

@@ -1,13 +1,21 @@
 // Stand-in for Revit's API (Autodesk.Revit.DB.ExtensibleStorage): not Revit, a plain in-memory model. Schemas are
 // kept for the session, as Revit does; an element keeps its entities, so they are saved with the document's XML
-// and undone by a rollback. Fields hold maps of strings.
+// and undone by a rollback. Fields hold text, whole numbers, maps of strings or arrays of bytes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using Autodesk.Revit.DB.ExtensibleStorage;
 
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
+	public enum AccessLevel
+	{
+		Public = 1,
+		Vendor = 2,
+		Application = 3
+	}
+
 	public class Schema
 	{
 		private static readonly Dictionary<Guid, Schema> s_schemas = new Dictionary<Guid, Schema>();
@@ -18,6 +26,10 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
 		public Guid GUID { get; private set; }
 		public string SchemaName { get; internal set; }
+		public string VendorId { get; internal set; }
+		public string Documentation { get; internal set; }
+		public AccessLevel ReadAccessLevel { get; internal set; }
+		public AccessLevel WriteAccessLevel { get; internal set; }
 
 		public static Schema Lookup(Guid guid)
 		{
@@ -40,6 +52,26 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public SchemaBuilder(Guid guid) { m_schema = new Schema(guid, ""); }
 
 		public void SetSchemaName(string schemaName) { m_schema.SchemaName = schemaName; }
+		public void SetVendorId(string vendorId) { m_schema.VendorId = vendorId; }
+		public void SetReadAccessLevel(AccessLevel readAccessLevel) { m_schema.ReadAccessLevel = readAccessLevel; }
+		public void SetWriteAccessLevel(AccessLevel writeAccessLevel) { m_schema.WriteAccessLevel = writeAccessLevel; }
+		public void SetDocumentation(string documentation) { m_schema.Documentation = documentation; }
+
+		public FieldBuilder AddSimpleField(string fieldName, Type fieldType)
+		{
+			if (fieldType != typeof(string) && fieldType != typeof(int))
+				throw new Autodesk.Revit.Exceptions.ArgumentException("The stand-in keeps simple fields of text or whole numbers only.");
+			m_schema.m_fields.Add(fieldName);
+			return new FieldBuilder();
+		}
+
+		public FieldBuilder AddArrayField(string fieldName, Type fieldType)
+		{
+			if (fieldType != typeof(byte))
+				throw new Autodesk.Revit.Exceptions.ArgumentException("The stand-in keeps arrays of bytes only.");
+			m_schema.m_fields.Add(fieldName);
+			return new FieldBuilder();
+		}
 
 		public FieldBuilder AddMapField(string fieldName, Type keyType, Type valueType)
 		{
@@ -55,6 +87,10 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 	public class FieldBuilder
 	{
 		internal FieldBuilder() { }
+
+		public string Documentation { get; private set; }
+
+		public FieldBuilder SetDocumentation(string documentation) { Documentation = documentation; return this; }
 	}
 
 	/// <summary>The values of one schema's fields on one element.</summary>
@@ -76,9 +112,16 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 			return m_values.FirstOrDefault(v => v.m_field == fieldName);
 		}
 
+		/// <summary>The field's value; a field never set gives its type's empty value ("", 0, no items).</summary>
 		public T Get<T>(string fieldName)
 		{
 			EntityValue v = Value(fieldName);
+			if (typeof(T) == typeof(string))
+				return (T)(object)(v == null || v.m_text == null ? "" : v.m_text);
+			if (typeof(T) == typeof(int))
+				return (T)(object)(v == null || v.m_text == null ? 0 : int.Parse(v.m_text, CultureInfo.InvariantCulture));
+			if (typeof(T) == typeof(IList<byte>))
+				return (T)(object)new List<byte>(v == null ? new List<byte>() : v.m_bytes);
 			return (T)(object)new Dictionary<string, string>(v == null ? new Dictionary<string, string>() : v.m_map);
 		}
 
@@ -87,7 +130,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 			EntityValue v = Value(fieldName);
 			if (v == null)
 				m_values.Add(v = new EntityValue { m_field = fieldName });
-			v.m_map = new Dictionary<string, string>((IDictionary<string, string>)value);
+			if (value is IDictionary<string, string> map)
+				v.m_map = new Dictionary<string, string>(map);
+			else if (value is IList<byte> bytes)
+				v.m_bytes = new List<byte>(bytes);
+			else
+				v.m_text = Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
 	}
 
@@ -95,6 +143,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 	{
 		internal string m_field;
 		internal Dictionary<string, string> m_map = new Dictionary<string, string>();
+		internal string m_text;
+		internal List<byte> m_bytes = new List<byte>();
 	}
 }
 
@@ -118,6 +168,13 @@ namespace Autodesk.Revit.DB
 				throw new Autodesk.Revit.Exceptions.ArgumentException("The entity is not valid.");
 			m_entities.RemoveAll(e => e.m_schemaId == entity.m_schemaId);
 			m_entities.Add((Entity)ObjectXml.Read(ObjectXml.Write(entity)));
+		}
+
+		/// <summary>Removes the element's entity of the schema; false when it had none.</summary>
+		public bool DeleteEntity(Schema schema)
+		{
+			m_document?.CheckModifiable();
+			return m_entities.RemoveAll(e => e.m_schemaId == schema.GUID) > 0;
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace Autodesk.Revit.ApplicationServices
 
 namespace Autodesk.Revit.UI.Selection
 {
-	public class Selection
+	public partial class Selection
 	{
 		private readonly Document m_document;
 

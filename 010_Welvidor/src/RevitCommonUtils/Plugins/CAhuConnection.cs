@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using Autodesk.Revit.DB;
 
 // BelviLix
-using Welvidor.STLNE.STXml;
 
 namespace Welvidor.RevitCommonUtils.Plugins
 {
