@@ -12,7 +12,7 @@ namespace BelviLix.Plugins.McRevClient
         /// Returns true on Success and false on Failed. Every other code throws, with the function
         /// text placed before the message when one is given.
         /// </summary>
-        public static bool VerifyBelviLixApiResult(int result, string function = "")
+        public static bool VerifyBelviLixApiResult(this int result, string function = "")
         {
             string errorMessage;
 

@@ -69,7 +69,7 @@ namespace Autodesk.Revit.ApplicationServices
 		}
 	}
 
-	public class ControlledApplication
+	public partial class ControlledApplication
 	{
 		private readonly Application m_application;
 

@@ -19,7 +19,7 @@ namespace RevitHost
 	{
 		private const string Usage =
 			"usage: RevitHost <add-in manifest .addin> [--command <class>] [--document <stand-in xml file>] [--view <view type>]\n" +
-			"                 [--pick x,y,z | --pick <element id>]... [--save <file>] [--families]";
+			"                 [--pick x,y,z | --pick <element id>]... [--save <file>] [--families] [--with-belvilix]";
 
 		[STAThread]
 		private static int Main(string[] args)
@@ -30,7 +30,7 @@ namespace RevitHost
 				return 2;
 			}
 			string manifest = args[0], command = null, documentPath = null, savePath = null;
-			bool families = false;
+			bool families = false, withBelviLix = false;
 			ViewType viewType = ViewType.FloorPlan;
 			Application app = new Application();
 			for (int i = 1; i < args.Length; i += 2)
@@ -39,6 +39,7 @@ namespace RevitHost
 				switch (args[i])
 				{
 					case "--families": families = true; i--; break;
+					case "--with-belvilix": withBelviLix = true; i--; break;
 					case "--command": command = value; break;
 					case "--document": documentPath = value; break;
 					case "--view": viewType = (ViewType)Enum.Parse(typeof(ViewType), value); break;
@@ -50,23 +51,31 @@ namespace RevitHost
 				}
 			}
 
-			XElement addins = XElement.Load(manifest);
-			string folder = Path.GetDirectoryName(Path.GetFullPath(manifest));
 			UIControlledApplication uiControlled = new UIControlledApplication(app);
 			List<Assembly> assemblies = new List<Assembly>();
-			foreach (XElement addin in addins.Elements("AddIn"))
+			List<string> manifests = new List<string> { manifest };
+			if (withBelviLix)
+				manifests.Insert(0, BelviLixManifest(app));
+			foreach (string manifestPath in manifests)
 			{
-				Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, (string)addin.Element("Assembly")));
-				assemblies.Add(assembly);
-				string className = (string)addin.Element("FullClassName");
-				Console.WriteLine("Add-in " + (string)addin.Element("Name") + ": " + (string)addin.Attribute("Type") + " " + className);
-				if ((string)addin.Attribute("Type") == "Application")
-					StartApplication(assembly, className, uiControlled);
-				else if (command == null)
-					command = className;
+				XElement addins = XElement.Load(manifestPath);
+				string folder = Path.GetDirectoryName(Path.GetFullPath(manifestPath));
+				foreach (XElement addin in addins.Elements("AddIn"))
+				{
+					Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, (string)addin.Element("Assembly")));
+					assemblies.Add(assembly);
+					string className = (string)addin.Element("FullClassName");
+					Console.WriteLine("Add-in " + (string)addin.Element("Name") + ": " + (string)addin.Attribute("Type") + " " + className);
+					if ((string)addin.Attribute("Type") == "Application")
+						StartApplication(app, assembly, className, uiControlled);
+					else if (command == null)
+						command = className;
+				}
 			}
+			uiControlled.ControlledApplication.RaiseApplicationInitialized();
 
 			Document doc = documentPath == null ? app.NewProject() : app.OpenDocumentFile(documentPath);
+			uiControlled.ControlledApplication.RaiseDocumentOpened(doc);
 			UIDocument uiDoc = new UIDocument(doc);
 			View view = doc.Elements<View>().FirstOrDefault(v => v.ViewType == viewType);
 			if (view != null)
@@ -87,14 +96,26 @@ namespace RevitHost
 					PrintFamily(doc.EditFamily(family));
 			if (savePath != null)
 				doc.SaveAs(savePath, new SaveAsOptions { OverwriteExistingFile = true });
+			uiControlled.ControlledApplication.RaiseDocumentClosed(doc);
 			return exitCode;
 		}
 
-		private static void StartApplication(Assembly assembly, string className, UIControlledApplication uiControlled)
+		/// <summary>
+		/// The "BelviLix for Revit" add-in's manifest, where Revit finds it: under the add-ins folder of this Revit
+		/// version in %ProgramData% (the environment variable ProgramData points it at this machine's folder).
+		/// </summary>
+		private static string BelviLixManifest(Application app)
+		{
+			string programData = Environment.GetEnvironmentVariable("ProgramData") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+			return Path.Combine(programData, "Autodesk", "Revit", "Addins", app.VersionNumber, "BelviLix.addin");
+		}
+
+		private static void StartApplication(Application app, Assembly assembly, string className, UIControlledApplication uiControlled)
 		{
 			try
 			{
 				IExternalApplication application = (IExternalApplication)assembly.CreateInstance(className, false);
+				app.m_loadedApplications.Add(application);
 				Console.WriteLine("OnStartup: " + application.OnStartup(uiControlled));
 			}
 			catch (Exception e)
