@@ -41,13 +41,14 @@ namespace BelviLix.Plugins.QPD
             return (string)root.Attribute("partClass") ?? (string)Products(root).FirstOrDefault()?.Attribute("partClass") ?? string.Empty;
         }
 
-        /// <summary>The family's Q-model (the CQmodel of its first product that has one) and its id; null when
-        /// no product has one.</summary>
+        /// <summary>The family's Q-model (the CQmodel of its family record, familyId, else of its first product
+        /// that has one) and its id; null when no product has one.</summary>
         public static MemoryStream GetFamilyModelStream(this MemoryStream qpd, out string modelId)
         {
             XElement root = Load(qpd);
             modelId = (string)root.Attribute("geometryModelId") ?? string.Empty;
-            XElement model = Products(root).Select(product => product.Element("CQmodel")).FirstOrDefault(m => m != null);
+            XElement model = Variant(root, (string)root.Attribute("familyId"))?.Element("CQmodel")
+                          ?? Products(root).Select(product => product.Element("CQmodel")).FirstOrDefault(m => m != null);
             return model == null ? null : new MemoryStream(Encoding.UTF8.GetBytes(model.ToString()));
         }
 
