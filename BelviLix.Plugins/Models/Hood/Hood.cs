@@ -43,6 +43,16 @@ namespace BelviLix.Plugins.Models.Hood
         [XmlIgnore]
         public MemoryStream SupplyModelStream { get; set; }
 
+        /// <summary>The names of the project's systems the user chose for the hood ("Not selected" or none for no
+        /// system).</summary>
+        public string SupplySystemName { get; set; } = string.Empty;
+
+        public string ExtractSystemName { get; set; } = string.Empty;
+
+        public string DrainageSystemName { get; set; } = string.Empty;
+
+        public string WaterSystemName { get; set; } = string.Empty;
+
         /// <summary>The systems the user chose for the hood's devices and connections.</summary>
         [XmlIgnore]
         public BelviLixProjectSystem ExtractSystem { get; set; }

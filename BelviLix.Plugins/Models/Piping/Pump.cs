@@ -15,6 +15,9 @@ namespace BelviLix.Plugins.Models.Piping
 
         public string SelectedVariantId { get; set; }
 
+        /// <summary>The product database (QPD) of the pump series, a file beside the selection.</summary>
+        public string DatabaseFileName { get; set; } = string.Empty;
+
         /// <summary>The temporary product database the pump is inserted from (QPDManager.OpenTempDb).</summary>
         [XmlIgnore]
         public string QpdTempFileName { get; set; }

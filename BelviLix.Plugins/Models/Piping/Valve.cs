@@ -23,6 +23,9 @@ namespace BelviLix.Plugins.Models.Piping
 
         public Actuator Actuator { get; set; }
 
+        /// <summary>The product database (QPD) of the valve series, a file beside the selection.</summary>
+        public string DatabaseFileName { get; set; } = string.Empty;
+
         /// <summary>The valve series' descriptions (the family's, QPD reader GetFamilyDescriptions).</summary>
         public string Descriptions { get; set; } = string.Empty;
 
@@ -133,6 +136,9 @@ namespace BelviLix.Plugins.Models.Piping
         public List<ActuatorVariant> Variants { get; set; } = new List<ActuatorVariant>();
 
         public string SelectedVariantId { get; set; }
+
+        /// <summary>The product database (QPD) of the actuator series, a file beside the selection.</summary>
+        public string DatabaseFileName { get; set; } = string.Empty;
 
         public ActuatorVariant GetSelectedVariant()
         {
