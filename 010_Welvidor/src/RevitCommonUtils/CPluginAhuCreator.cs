@@ -14,7 +14,7 @@ using Welvidor.RevitCommonUtils.Plugins;
 
 namespace Welvidor.RevitCommonUtils
 {
-    public class CPluginAhuCreator : CAhuFamilyCreatorBase
+    public partial class CPluginAhuCreator : CAhuFamilyCreatorBase
     {
         #region Private Members
 

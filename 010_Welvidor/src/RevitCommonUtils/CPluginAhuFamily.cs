@@ -8,7 +8,7 @@ using Welvidor.RevitCommonUtils.Plugins;
 
 namespace Welvidor.RevitCommonUtils
 {
-    public class CPluginAhuFamily : CProductFamily
+    public partial class CPluginAhuFamily : CProductFamily
     {
         protected System.Xml.XPath.XPathNavigator m_xmlBlock;
         protected Dictionary<int, string> m_connectorParamNames;

@@ -343,7 +343,7 @@ namespace Welvidor.RevitCommonUtils
         /// typeCatalogDataSet is set, the values are collected there for the type catalog. False, traced, when
         /// the product is not in qb or a value does not fit its parameter.
         /// </summary>
-        public unsafe bool setFamilyTypeParameters(CQbase* qb, Document familyDocument, FamilyType familyType)
+        public virtual unsafe bool setFamilyTypeParameters(CQbase* qb, Document familyDocument, FamilyType familyType)
         {
             CQbProduct* product = NativeMethods.QB_getProduct(qb, m_productId);
             if (product == null)

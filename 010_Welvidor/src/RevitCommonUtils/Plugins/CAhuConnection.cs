@@ -241,7 +241,7 @@ namespace Welvidor.RevitCommonUtils.Plugins
             return Math.Abs(dimension2) < 0.001;
         }
 
-        string getParameterName( String description )
+        internal string getParameterName( String description )
         {
             String Prefix;
             String cons_id;
