@@ -14,7 +14,6 @@ using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.Revit.AHU;
 using BelviLix.Plugins.Revit.Filters;
 using BelviLix.Plugins.Revit.Selections;
-using BelviLix.Plugins.Revit.Utils;
 using Newtonsoft.Json.Serialization;
 using Welvidor.RevitCommonUtils;
 using System;

@@ -65,6 +65,8 @@ namespace RevitHost
 					Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, (string)addin.Element("Assembly")));
 					assemblies.Add(assembly);
 					string className = (string)addin.Element("FullClassName");
+					if (manifestPath == manifest && addin.Element("AddInId") != null)
+						app.m_activeAddInId = new AddInId(new Guid((string)addin.Element("AddInId")));
 					Console.WriteLine("Add-in " + (string)addin.Element("Name") + ": " + (string)addin.Attribute("Type") + " " + className);
 					if ((string)addin.Attribute("Type") == "Application")
 						StartApplication(app, assembly, className, uiControlled);
@@ -84,7 +86,10 @@ namespace RevitHost
 
 			int exitCode = 0;
 			if (command != null)
+			{
 				exitCode = RunCommand(assemblies, command, new ExternalCommandData(uiApp));
+				Idle(app, uiApp);
+			}
 
 			foreach (string comment in app.m_journal)
 				Console.WriteLine("Journal: " + comment);
@@ -152,6 +157,26 @@ namespace RevitHost
 			if (!string.IsNullOrEmpty(message))
 				Console.WriteLine("Message: " + message);
 			return result == Result.Succeeded ? 0 : 1;
+		}
+
+		/// <summary>
+		/// What Revit does after a command: it runs a command the add-in posted (a detail line command draws lines
+		/// through the remaining picks) and raises Idling, a few times, as Revit does while the user is idle.
+		/// </summary>
+		private static void Idle(Application app, UIApplication uiApp)
+		{
+			for (int i = 0; i < 3; i++)
+			{
+				List<XYZ> points = app.m_postedCommand == null ? null : app.m_picks.Select(p => p.Split(',').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray())
+					.Where(v => v.Length == 3).Select(v => new XYZ(v[0], v[1], v[2])).ToList();
+				if (points != null)
+				{
+					app.m_picks.Clear();
+					Console.WriteLine("Posted command: detail lines through " + points.Count + " points");
+				}
+				uiApp.RunPostedCommand(points);
+				uiApp.RaiseIdling();
+			}
 		}
 
 		private static void Print(Document doc)

@@ -231,6 +231,7 @@ namespace Autodesk.Revit.DB
 		private readonly Document m_document;
 		private string m_name;
 		private TransactionStatus m_status = TransactionStatus.Uninitialized;
+		private long m_firstNewId;
 
 		public Transaction(Document document) : this(document, null) { }
 
@@ -261,6 +262,7 @@ namespace Autodesk.Revit.DB
 				throw new Autodesk.Revit.Exceptions.InvalidOperationException("Another transaction is already open in the document.");
 			m_document.PushSnapshot();
 			m_document.m_openTransactions++;
+			m_firstNewId = m_document.m_data.m_nextId;
 			m_status = TransactionStatus.Started;
 			return m_status;
 		}
@@ -268,6 +270,7 @@ namespace Autodesk.Revit.DB
 		public TransactionStatus Commit()
 		{
 			CheckStarted();
+			UpdaterRegistry.ElementsAdded(m_document, m_firstNewId);
 			m_document.m_openTransactions--;
 			m_document.DropSnapshot();
 			m_status = TransactionStatus.Committed;
