@@ -72,6 +72,7 @@ namespace RevitHost
 						command = className;
 				}
 			}
+			PrintRibbon(uiControlled);
 			uiControlled.ControlledApplication.RaiseApplicationInitialized();
 
 			Document doc = documentPath == null ? app.NewProject() : app.OpenDocumentFile(documentPath);
@@ -84,7 +85,10 @@ namespace RevitHost
 
 			int exitCode = 0;
 			if (command != null)
+			{
 				exitCode = RunCommand(assemblies, command, new ExternalCommandData(uiApp));
+				Console.WriteLine("Ribbon tabs after the command: " + Tabs());
+			}
 
 			foreach (string comment in app.m_journal)
 				Console.WriteLine("Journal: " + comment);
@@ -123,14 +127,27 @@ namespace RevitHost
 				// Under Mono the ribbon images (WPF ImageSource) can't be made: there is no WPF.
 				Console.WriteLine("OnStartup failed: " + e.GetType().Name + ": " + e.Message.Split('\n')[0]);
 			}
-			foreach (string tab in uiControlled.m_tabs)
+		}
+
+		/// <summary>The ribbon's tabs in order, each with its state.</summary>
+		private static string Tabs()
+		{
+			return string.Join(", ", Autodesk.Windows.ComponentManager.Ribbon.Tabs.Select(t => "\"" + t.Title + "\"" + (t.IsActive ? " (active)" : "")));
+		}
+
+		/// <summary>The ribbon: the tabs, and the panels and buttons of the tabs that have them.</summary>
+		private static void PrintRibbon(UIControlledApplication uiControlled)
+		{
+			Console.WriteLine("Ribbon tabs: " + Tabs());
+			foreach (Autodesk.Windows.RibbonTab tab in Autodesk.Windows.ComponentManager.Ribbon.Tabs.Where(t => uiControlled.GetRibbonPanels(t.Title).Any()))
 			{
-				Console.WriteLine("Ribbon tab \"" + tab + "\"");
-				foreach (RibbonPanel panel in uiControlled.GetRibbonPanels(tab))
+				Console.WriteLine("Ribbon tab \"" + tab.Title + "\"");
+				foreach (RibbonPanel panel in uiControlled.GetRibbonPanels(tab.Title))
 				{
-					Console.WriteLine("  panel \"" + panel.Title + "\" (" + panel.Name + ")");
-					foreach (PushButton button in panel.m_items.OfType<PushButton>())
-						Console.WriteLine("    button \"" + button.ItemText + "\" runs " + button.ClassName + "; tooltip \"" + button.ToolTip + "\"");
+					Console.WriteLine("  panel \"" + panel.Title + "\" (" + panel.Name + ")" + (panel.Visible ? "" : " hidden"));
+					foreach (RibbonItem item in panel.GetItems())
+						foreach (PushButton button in item is SplitButton split ? split.GetItems().Cast<PushButton>() : new[] { (PushButton)item })
+							Console.WriteLine("    " + (item is SplitButton ? "split button \"" + item.ItemText + "\" " : "") + "button \"" + button.ItemText + "\" runs " + button.ClassName + "; tooltip \"" + button.ToolTip + "\"");
 				}
 			}
 		}

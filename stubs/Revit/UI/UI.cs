@@ -64,7 +64,6 @@ namespace Autodesk.Revit.UI
 	public partial class UIControlledApplication
 	{
 		private readonly Autodesk.Revit.ApplicationServices.ControlledApplication m_controlledApplication;
-		internal readonly List<string> m_tabs = new List<string>();
 		internal readonly List<RibbonPanel> m_panels = new List<RibbonPanel>();
 
 		internal UIControlledApplication(Autodesk.Revit.ApplicationServices.Application application)
@@ -76,14 +75,14 @@ namespace Autodesk.Revit.UI
 
 		public void CreateRibbonTab(string tabName)
 		{
-			if (m_tabs.Contains(tabName))
+			if (HasTab(tabName))
 				throw new Autodesk.Revit.Exceptions.ArgumentException("Tab " + tabName + " already exists.");
-			m_tabs.Add(tabName);
+			Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Title = tabName });
 		}
 
 		public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
 		{
-			if (!m_tabs.Contains(tabName))
+			if (!HasTab(tabName))
 				throw new Autodesk.Revit.Exceptions.ArgumentException("Tab " + tabName + " does not exist.");
 			if (m_panels.Any(p => p.m_tab == tabName && p.Name == panelName))
 				throw new Autodesk.Revit.Exceptions.ArgumentException("Panel " + panelName + " already exists in tab " + tabName + ".");
@@ -98,7 +97,7 @@ namespace Autodesk.Revit.UI
 		}
 	}
 
-	public class RibbonPanel
+	public partial class RibbonPanel
 	{
 		internal readonly string m_tab;
 		internal readonly List<RibbonItem> m_items = new List<RibbonItem>();
@@ -130,7 +129,7 @@ namespace Autodesk.Revit.UI
 		internal abstract RibbonItem CreateItem();
 	}
 
-	public class PushButtonData : RibbonItemData
+	public partial class PushButtonData : RibbonItemData
 	{
 		public PushButtonData(string name, string text, string assemblyName, string className) : base(name)
 		{
@@ -144,7 +143,7 @@ namespace Autodesk.Revit.UI
 		internal override RibbonItem CreateItem() { return new PushButton(this); }
 	}
 
-	public abstract class RibbonItem
+	public abstract partial class RibbonItem
 	{
 		protected RibbonItem(string name, string text)
 		{
@@ -167,6 +166,11 @@ namespace Autodesk.Revit.UI
 		internal PushButton(PushButtonData data) : base(data.Name, data.Text)
 		{
 			ClassName = data.ClassName;
+			ToolTip = data.ToolTip;
+			LongDescription = data.LongDescription;
+			m_image = data.m_image;
+			m_largeImage = data.m_largeImage;
+			m_toolTipImage = data.m_toolTipImage;
 		}
 
 		public string ClassName { get; private set; }
