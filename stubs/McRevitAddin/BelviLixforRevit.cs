@@ -1,9 +1,9 @@
-// Stand-in for the "BelviLix for Revit" add-in (the maker's MEP add-in, another program): not that add-in. It serves
-// the add-in's API to the plug-ins: on start it registers the API's multi-server service in Revit's external-service
-// registry; a client that adds its server there and makes it active is granted access when it asks for the API
-// version served here, and denied otherwise. The products given to AddProductToDataset are kept in the project's
-// data set under a new id; StartProductInstallation is recorded on the product (the add-in's own placing of the
-// instances is not rebuilt); GetDataset answers the data set as XML. Each call writes a line to the console.
+// Stand-in for the "BelviLix for Revit" add-in (the maker's MEP add-in, another program): not that add-in. On start
+// it adds its ribbon tab "BelviLix" and registers its API's multi-server service in Revit's external-service registry;
+// a client that adds its server there and makes it active is granted access when it asks for the API version served
+// here, and denied otherwise. The products given to AddProductToDataset are kept in the project's data set under a
+// new id; StartProductInstallation is recorded on the product (the add-in's own placing of the instances is not
+// rebuilt); GetDataset answers the data set as XML. Each call writes a line to the console.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +27,7 @@ namespace Welvidor.BelviLix
 
 		public Result OnStartup(UIControlledApplication application)
 		{
+			application.CreateRibbonTab("BelviLix");
 			ExternalServiceRegistry.RegisterService(this);
 			return Result.Succeeded;
 		}
