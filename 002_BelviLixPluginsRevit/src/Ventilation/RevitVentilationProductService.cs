@@ -711,6 +711,26 @@ namespace BelviLix.Plugins.Revit.Ventilation
             }
         }
 
+        /// <summary>
+        /// The placed devices' duct connectors of the kind of the device's system (supply air inlets,
+        /// return and exhaust air outlets) join that system.
+        /// </summary>
+        public override void SetFamilyInstanceSystems()
+        {
+            try
+            {
+                MechanicalSystem system = RevitSystemsService.MechanicalSystemWithId(RevitDoc, systemId);
+                if (system == null)
+                    return;
+                FlowDirectionType flowDirection = system.SystemType == DuctSystemType.SupplyAir ? FlowDirectionType.In : FlowDirectionType.Out;
+                SetVentilationSystemsForInstances(FamilyInstances, systemId, system.SystemType, flowDirection);
+            }
+            catch
+            {
+                // ignored
+            }
+        }
+
         public List<Element> InstallBendSilencer(FamilySymbol famSymbol, FamilyInstance elbowDuct)
         {
             List<Element> elements = new List<Element>();

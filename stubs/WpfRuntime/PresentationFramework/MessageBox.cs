@@ -1,6 +1,6 @@
-// Stand-in for WPF's System.Windows.MessageBox (PresentationFramework) at run time under Mono: the box is written to
-// the console ("MessageBox: caption: text") and answered with its default button (the given default result, else OK
-// or Yes), as a user who presses Enter would. Not WPF.
+// Stand-in for WPF's System.Windows.MessageBox (PresentationFramework) at run time under Mono: the box is shown as a
+// WinForms message box with the same caption, text, buttons, icon and default button (a real dialog under Xvfb,
+// answered by the user, e.g. with xdotool), and its answer is mapped back. Not WPF.
 using System;
 
 namespace System.Windows
@@ -74,10 +74,21 @@ namespace System.Windows
 
 		public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult, MessageBoxOptions options)
 		{
-			Console.WriteLine("MessageBox: " + caption + ": " + messageBoxText);
-			if (defaultResult != MessageBoxResult.None)
-				return defaultResult;
-			return button == MessageBoxButton.YesNo || button == MessageBoxButton.YesNoCancel ? MessageBoxResult.Yes : MessageBoxResult.OK;
+			System.Windows.Forms.MessageBoxDefaultButton defaultButton = System.Windows.Forms.MessageBoxDefaultButton.Button1;
+			if (defaultResult == MessageBoxResult.No || defaultResult == MessageBoxResult.Cancel && button == MessageBoxButton.OKCancel)
+				defaultButton = System.Windows.Forms.MessageBoxDefaultButton.Button2;
+			else if (defaultResult == MessageBoxResult.Cancel && button == MessageBoxButton.YesNoCancel)
+				defaultButton = System.Windows.Forms.MessageBoxDefaultButton.Button3;
+			System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(messageBoxText, caption,
+				(System.Windows.Forms.MessageBoxButtons)(int)button, (System.Windows.Forms.MessageBoxIcon)(int)icon, defaultButton);
+			switch (result)
+			{
+				case System.Windows.Forms.DialogResult.OK: return MessageBoxResult.OK;
+				case System.Windows.Forms.DialogResult.Cancel: return MessageBoxResult.Cancel;
+				case System.Windows.Forms.DialogResult.Yes: return MessageBoxResult.Yes;
+				case System.Windows.Forms.DialogResult.No: return MessageBoxResult.No;
+				default: return MessageBoxResult.None;
+			}
 		}
 	}
 }
