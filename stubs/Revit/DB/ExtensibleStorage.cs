@@ -37,6 +37,9 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 			return s_schemas.TryGetValue(guid, out schema) ? schema : null;
 		}
 
+		/// <summary>The schema's field of the name; null when it has none.</summary>
+		public Field GetField(string fieldName) { return m_fields.Contains(fieldName) ? new Field(fieldName) : null; }
+
 		internal static Schema Register(Schema schema)
 		{
 			if (s_schemas.ContainsKey(schema.GUID))
@@ -84,6 +87,13 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public Schema Finish() { return Schema.Register(m_schema); }
 	}
 
+	public class Field
+	{
+		internal Field(string fieldName) { FieldName = fieldName; }
+
+		public string FieldName { get; private set; }
+	}
+
 	public class FieldBuilder
 	{
 		internal FieldBuilder() { }
@@ -93,14 +103,30 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public FieldBuilder SetDocumentation(string documentation) { Documentation = documentation; return this; }
 	}
 
-	/// <summary>The values of one schema's fields on one element.</summary>
-	public class Entity
+	/// <summary>The values of one schema's fields on one element. It keeps its schema's name and field names, so a
+	/// document read from its XML in a later session registers the schemas of its entities again.</summary>
+	public class Entity : IXmlLoaded
 	{
 		internal Guid m_schemaId;
+		internal string m_schemaName;
+		internal List<string> m_fields = new List<string>();
 		internal List<EntityValue> m_values = new List<EntityValue>();
 
 		public Entity() { }
-		public Entity(Schema schema) { m_schemaId = schema.GUID; }
+		public Entity(Schema schema) { m_schemaId = schema.GUID; m_schemaName = schema.SchemaName; m_fields.AddRange(schema.m_fields); }
+
+		void IXmlLoaded.OnXmlLoaded()
+		{
+			if (IsValid() && Schema.Lookup(m_schemaId) == null)
+			{
+				Schema schema = new Schema(m_schemaId, m_schemaName);
+				schema.m_fields.AddRange(m_fields);
+				Schema.Register(schema);
+			}
+		}
+
+		public T Get<T>(Field field) { return Get<T>(field.FieldName); }
+		public void Set<T>(Field field, T value) { Set(field.FieldName, value); }
 
 		public Schema Schema { get { return Schema.Lookup(m_schemaId); } }
 		public bool IsValid() { return m_schemaId != Guid.Empty; }
