@@ -65,6 +65,8 @@ namespace RevitHost
 					Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, (string)addin.Element("Assembly")));
 					assemblies.Add(assembly);
 					string className = (string)addin.Element("FullClassName");
+					if (manifestPath == manifest && addin.Element("AddInId") != null)
+						app.m_activeAddInId = new AddInId(new Guid((string)addin.Element("AddInId")));
 					Console.WriteLine("Add-in " + (string)addin.Element("Name") + ": " + (string)addin.Attribute("Type") + " " + className);
 					if ((string)addin.Attribute("Type") == "Application")
 						StartApplication(app, assembly, className, uiControlled);
@@ -72,6 +74,7 @@ namespace RevitHost
 						command = className;
 				}
 			}
+			PrintRibbon(uiControlled);
 			uiControlled.ControlledApplication.RaiseApplicationInitialized();
 
 			Document doc = documentPath == null ? app.NewProject() : app.OpenDocumentFile(documentPath);
@@ -84,7 +87,11 @@ namespace RevitHost
 
 			int exitCode = 0;
 			if (command != null)
+			{
 				exitCode = RunCommand(assemblies, command, new ExternalCommandData(uiApp));
+				Console.WriteLine("Ribbon tabs after the command: " + Tabs());
+				Idle(app, uiApp);
+			}
 
 			foreach (string comment in app.m_journal)
 				Console.WriteLine("Journal: " + comment);
@@ -123,14 +130,27 @@ namespace RevitHost
 				// Under Mono the ribbon images (WPF ImageSource) can't be made: there is no WPF.
 				Console.WriteLine("OnStartup failed: " + e.GetType().Name + ": " + e.Message.Split('\n')[0]);
 			}
-			foreach (string tab in uiControlled.m_tabs)
+		}
+
+		/// <summary>The ribbon's tabs in order, each with its state.</summary>
+		private static string Tabs()
+		{
+			return string.Join(", ", Autodesk.Windows.ComponentManager.Ribbon.Tabs.Select(t => "\"" + t.Title + "\"" + (t.IsActive ? " (active)" : "")));
+		}
+
+		/// <summary>The ribbon: the tabs, and the panels and buttons of the tabs that have them.</summary>
+		private static void PrintRibbon(UIControlledApplication uiControlled)
+		{
+			Console.WriteLine("Ribbon tabs: " + Tabs());
+			foreach (Autodesk.Windows.RibbonTab tab in Autodesk.Windows.ComponentManager.Ribbon.Tabs.Where(t => uiControlled.GetRibbonPanels(t.Title).Any()))
 			{
-				Console.WriteLine("Ribbon tab \"" + tab + "\"");
-				foreach (RibbonPanel panel in uiControlled.GetRibbonPanels(tab))
+				Console.WriteLine("Ribbon tab \"" + tab.Title + "\"");
+				foreach (RibbonPanel panel in uiControlled.GetRibbonPanels(tab.Title))
 				{
-					Console.WriteLine("  panel \"" + panel.Title + "\" (" + panel.Name + ")");
-					foreach (PushButton button in panel.m_items.OfType<PushButton>())
-						Console.WriteLine("    button \"" + button.ItemText + "\" runs " + button.ClassName + "; tooltip \"" + button.ToolTip + "\"");
+					Console.WriteLine("  panel \"" + panel.Title + "\" (" + panel.Name + ")" + (panel.Visible ? "" : " hidden"));
+					foreach (RibbonItem item in panel.GetItems())
+						foreach (PushButton button in item is SplitButton split ? split.GetItems().Cast<PushButton>() : new[] { (PushButton)item })
+							Console.WriteLine("    " + (item is SplitButton ? "split button \"" + item.ItemText + "\" " : "") + "button \"" + button.ItemText + "\" runs " + button.ClassName + "; tooltip \"" + button.ToolTip + "\"");
 				}
 			}
 		}
@@ -152,6 +172,26 @@ namespace RevitHost
 			if (!string.IsNullOrEmpty(message))
 				Console.WriteLine("Message: " + message);
 			return result == Result.Succeeded ? 0 : 1;
+		}
+
+		/// <summary>
+		/// What Revit does after a command: it runs a command the add-in posted (a detail line command draws lines
+		/// through the remaining picks) and raises Idling, a few times, as Revit does while the user is idle.
+		/// </summary>
+		private static void Idle(Application app, UIApplication uiApp)
+		{
+			for (int i = 0; i < 3; i++)
+			{
+				List<XYZ> points = app.m_postedCommand == null ? null : app.m_picks.Select(p => p.Split(',').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray())
+					.Where(v => v.Length == 3).Select(v => new XYZ(v[0], v[1], v[2])).ToList();
+				if (points != null)
+				{
+					app.m_picks.Clear();
+					Console.WriteLine("Posted command: detail lines through " + points.Count + " points");
+				}
+				uiApp.RunPostedCommand(points);
+				uiApp.RaiseIdling();
+			}
 		}
 
 		private static void Print(Document doc)
