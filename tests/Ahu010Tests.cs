@@ -74,6 +74,7 @@ public class Ahu010Tests
 		ConnectorElement connector = family.m_data.m_elements.OfType<ConnectorElement>().Single();
 		Assert.Equal(500.0, connector.Width * 304.8, 6);
 		Assert.True(connector.Origin.IsAlmostEqualTo(new XYZ(2000 / 304.8, 0, 0)));
+		Assert.Equal("Supply 1 Air flow", family.FamilyManager.GetAssociatedFamilyParameter(connector.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_PARAM)).Definition.Name);
 
 		FamilyInstance unit, silencer;
 		using (Transaction transaction = new Transaction(project, "Place"))
