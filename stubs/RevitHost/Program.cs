@@ -19,7 +19,7 @@ namespace RevitHost
 	{
 		private const string Usage =
 			"usage: RevitHost <add-in manifest .addin> [--command <class>] [--document <stand-in xml file>] [--view <view type>]\n" +
-			"                 [--pick x,y,z | --pick <element id>]... [--save <file>] [--families]";
+			"                 [--pick x,y,z | --pick <element id>]... [--save <file>] [--families] [--with-belvilix]";
 
 		[STAThread]
 		private static int Main(string[] args)
@@ -30,7 +30,7 @@ namespace RevitHost
 				return 2;
 			}
 			string manifest = args[0], command = null, documentPath = null, savePath = null;
-			bool families = false;
+			bool families = false, withBelviLix = false;
 			ViewType viewType = ViewType.FloorPlan;
 			Application app = new Application();
 			for (int i = 1; i < args.Length; i += 2)
@@ -39,6 +39,7 @@ namespace RevitHost
 				switch (args[i])
 				{
 					case "--families": families = true; i--; break;
+					case "--with-belvilix": withBelviLix = true; i--; break;
 					case "--command": command = value; break;
 					case "--document": documentPath = value; break;
 					case "--view": viewType = (ViewType)Enum.Parse(typeof(ViewType), value); break;
@@ -50,23 +51,34 @@ namespace RevitHost
 				}
 			}
 
-			XElement addins = XElement.Load(manifest);
-			string folder = Path.GetDirectoryName(Path.GetFullPath(manifest));
 			UIControlledApplication uiControlled = new UIControlledApplication(app);
 			List<Assembly> assemblies = new List<Assembly>();
-			foreach (XElement addin in addins.Elements("AddIn"))
+			List<string> manifests = new List<string> { manifest };
+			if (withBelviLix)
+				manifests.Insert(0, BelviLixManifest(app));
+			foreach (string manifestPath in manifests)
 			{
-				Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, (string)addin.Element("Assembly")));
-				assemblies.Add(assembly);
-				string className = (string)addin.Element("FullClassName");
-				Console.WriteLine("Add-in " + (string)addin.Element("Name") + ": " + (string)addin.Attribute("Type") + " " + className);
-				if ((string)addin.Attribute("Type") == "Application")
-					StartApplication(assembly, className, uiControlled);
-				else if (command == null)
-					command = className;
+				XElement addins = XElement.Load(manifestPath);
+				string folder = Path.GetDirectoryName(Path.GetFullPath(manifestPath));
+				foreach (XElement addin in addins.Elements("AddIn"))
+				{
+					Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, (string)addin.Element("Assembly")));
+					assemblies.Add(assembly);
+					string className = (string)addin.Element("FullClassName");
+					if (manifestPath == manifest && addin.Element("AddInId") != null)
+						app.m_activeAddInId = new AddInId(new Guid((string)addin.Element("AddInId")));
+					Console.WriteLine("Add-in " + (string)addin.Element("Name") + ": " + (string)addin.Attribute("Type") + " " + className);
+					if ((string)addin.Attribute("Type") == "Application")
+						StartApplication(app, assembly, className, uiControlled);
+					else if (command == null)
+						command = className;
+				}
 			}
+			PrintRibbon(uiControlled);
+			uiControlled.ControlledApplication.RaiseApplicationInitialized();
 
 			Document doc = documentPath == null ? app.NewProject() : app.OpenDocumentFile(documentPath);
+			uiControlled.ControlledApplication.RaiseDocumentOpened(doc);
 			UIDocument uiDoc = new UIDocument(doc);
 			View view = doc.Elements<View>().FirstOrDefault(v => v.ViewType == viewType);
 			if (view != null)
@@ -75,7 +87,11 @@ namespace RevitHost
 
 			int exitCode = 0;
 			if (command != null)
+			{
 				exitCode = RunCommand(assemblies, command, new ExternalCommandData(uiApp));
+				Console.WriteLine("Ribbon tabs after the command: " + Tabs());
+				Idle(app, uiApp);
+			}
 
 			foreach (string comment in app.m_journal)
 				Console.WriteLine("Journal: " + comment);
@@ -87,14 +103,26 @@ namespace RevitHost
 					PrintFamily(doc.EditFamily(family));
 			if (savePath != null)
 				doc.SaveAs(savePath, new SaveAsOptions { OverwriteExistingFile = true });
+			uiControlled.ControlledApplication.RaiseDocumentClosed(doc);
 			return exitCode;
 		}
 
-		private static void StartApplication(Assembly assembly, string className, UIControlledApplication uiControlled)
+		/// <summary>
+		/// The "BelviLix for Revit" add-in's manifest, where Revit finds it: under the add-ins folder of this Revit
+		/// version in %ProgramData% (the environment variable ProgramData points it at this machine's folder).
+		/// </summary>
+		private static string BelviLixManifest(Application app)
+		{
+			string programData = Environment.GetEnvironmentVariable("ProgramData") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+			return Path.Combine(programData, "Autodesk", "Revit", "Addins", app.VersionNumber, "BelviLix.addin");
+		}
+
+		private static void StartApplication(Application app, Assembly assembly, string className, UIControlledApplication uiControlled)
 		{
 			try
 			{
 				IExternalApplication application = (IExternalApplication)assembly.CreateInstance(className, false);
+				app.m_loadedApplications.Add(application);
 				Console.WriteLine("OnStartup: " + application.OnStartup(uiControlled));
 			}
 			catch (Exception e)
@@ -102,14 +130,27 @@ namespace RevitHost
 				// Under Mono the ribbon images (WPF ImageSource) can't be made: there is no WPF.
 				Console.WriteLine("OnStartup failed: " + e.GetType().Name + ": " + e.Message.Split('\n')[0]);
 			}
-			foreach (string tab in uiControlled.m_tabs)
+		}
+
+		/// <summary>The ribbon's tabs in order, each with its state.</summary>
+		private static string Tabs()
+		{
+			return string.Join(", ", Autodesk.Windows.ComponentManager.Ribbon.Tabs.Select(t => "\"" + t.Title + "\"" + (t.IsActive ? " (active)" : "")));
+		}
+
+		/// <summary>The ribbon: the tabs, and the panels and buttons of the tabs that have them.</summary>
+		private static void PrintRibbon(UIControlledApplication uiControlled)
+		{
+			Console.WriteLine("Ribbon tabs: " + Tabs());
+			foreach (Autodesk.Windows.RibbonTab tab in Autodesk.Windows.ComponentManager.Ribbon.Tabs.Where(t => uiControlled.GetRibbonPanels(t.Title).Any()))
 			{
-				Console.WriteLine("Ribbon tab \"" + tab + "\"");
-				foreach (RibbonPanel panel in uiControlled.GetRibbonPanels(tab))
+				Console.WriteLine("Ribbon tab \"" + tab.Title + "\"");
+				foreach (RibbonPanel panel in uiControlled.GetRibbonPanels(tab.Title))
 				{
-					Console.WriteLine("  panel \"" + panel.Title + "\" (" + panel.Name + ")");
-					foreach (PushButton button in panel.m_items.OfType<PushButton>())
-						Console.WriteLine("    button \"" + button.ItemText + "\" runs " + button.ClassName + "; tooltip \"" + button.ToolTip + "\"");
+					Console.WriteLine("  panel \"" + panel.Title + "\" (" + panel.Name + ")" + (panel.Visible ? "" : " hidden"));
+					foreach (RibbonItem item in panel.GetItems())
+						foreach (PushButton button in item is SplitButton split ? split.GetItems().Cast<PushButton>() : new[] { (PushButton)item })
+							Console.WriteLine("    " + (item is SplitButton ? "split button \"" + item.ItemText + "\" " : "") + "button \"" + button.ItemText + "\" runs " + button.ClassName + "; tooltip \"" + button.ToolTip + "\"");
 				}
 			}
 		}
@@ -131,6 +172,26 @@ namespace RevitHost
 			if (!string.IsNullOrEmpty(message))
 				Console.WriteLine("Message: " + message);
 			return result == Result.Succeeded ? 0 : 1;
+		}
+
+		/// <summary>
+		/// What Revit does after a command: it runs a command the add-in posted (a detail line command draws lines
+		/// through the remaining picks) and raises Idling, a few times, as Revit does while the user is idle.
+		/// </summary>
+		private static void Idle(Application app, UIApplication uiApp)
+		{
+			for (int i = 0; i < 3; i++)
+			{
+				List<XYZ> points = app.m_postedCommand == null ? null : app.m_picks.Select(p => p.Split(',').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray())
+					.Where(v => v.Length == 3).Select(v => new XYZ(v[0], v[1], v[2])).ToList();
+				if (points != null)
+				{
+					app.m_picks.Clear();
+					Console.WriteLine("Posted command: detail lines through " + points.Count + " points");
+				}
+				uiApp.RunPostedCommand(points);
+				uiApp.RaiseIdling();
+			}
 		}
 
 		private static void Print(Document doc)

@@ -6,18 +6,15 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.Attributes;
 
 // BelviLix
-using Welvidor.STLNE;
-using Welvidor.STLNE.STXml;
 using Welvidor.RevitAPI;
 using Welvidor.RevitAPI.Element;
 using Welvidor.RevitAPI.Unit;
 
-using Welvidor.RevitCommonUtils.Logging;
 using Welvidor.RevitCommonUtils.Plugins;
 
 namespace Welvidor.RevitCommonUtils
 {
-    public class CPluginAhuCreator : CAhuFamilyCreatorBase
+    public partial class CPluginAhuCreator : CAhuFamilyCreatorBase
     {
         #region Private Members
 

@@ -1,13 +1,6 @@
 using System;
 using Autodesk.Revit.Exceptions;
-using Welvidor.RevitAPI.Unit.Application;
-using Welvidor.RevitAPI.Unit.ADT;
 using Welvidor.RevitAPI.Unit.ForgeSupport;
-using Welvidor.RevitAPI.Unit.APS;
-using Welvidor.RevitAPI.Unit.MagiSymbols;
-using Welvidor.RevitAPI.Unit.QPDSupport;
-using Welvidor.RevitAPI.Unit.QModelSupport;
-using Welvidor.RevitAPI.Unit.GModelSupport;
 using Autodesk.Revit.DB;
 using System.Collections.Generic;
 using System.Xml.XPath;
@@ -15,7 +8,7 @@ using Welvidor.RevitCommonUtils.Plugins;
 
 namespace Welvidor.RevitCommonUtils
 {
-    public class CPluginAhuFamily : CProductFamily
+    public partial class CPluginAhuFamily : CProductFamily
     {
         protected System.Xml.XPath.XPathNavigator m_xmlBlock;
         protected Dictionary<int, string> m_connectorParamNames;
