@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -42,21 +41,35 @@ namespace BelviLix.Plugins.Application.ConnectionModule
         }
 
         /// <summary>
-        /// Runs the plug-in UI program on the configurator's address and waits for it. True when the user finished
-        /// (exit code 1), false when not, null when the program can't be started.
+        /// Runs the plug-in UI program on the configurator's address and waits for it (the user's session goes on with
+        /// continueSession even when the configurator's server starts the program). The user's selection is left in the
+        /// session folder (temp path/SessionGuid), with the data file named dataFileName. Returns the selection file's
+        /// path; null when the program is missing, the user cancels (exit code other than 1) or leaves no XML file.
         /// </summary>
-        protected bool? RunPluginUi(string address, string downloadUri, string localDataFilePath)
+        public string OpenConfigurator(string address, string dataFileName, bool continueSession, out bool? retVal)
         {
-            string argument = CustomerSpecificData.ServerInvokes == true ? string.Empty : "Continue";
+            retVal = false;
+            string uiPath = GetPluginUiPath();
+            if (!File.Exists(uiPath))
+                return null;
+
+            string sessionFolder = Path.Combine(CustomerSpecificData.GetApplicationTempFilePath(string.Empty),
+                CustomerSpecificData.SessionGuid.ToString());
+            if (Directory.Exists(sessionFolder))
+                Directory.Delete(sessionFolder, true);
+            Directory.CreateDirectory(sessionFolder);
+            string localDataFilePath = Path.Combine(sessionFolder, dataFileName);
+
+            string argument = continueSession || CustomerSpecificData.ServerInvokes != true ? "Continue" : string.Empty;
             var startInfo = new ProcessStartInfo
             {
                 CreateNoWindow = false,
                 UseShellExecute = false,
-                FileName = GetPluginUiPath(),
+                FileName = uiPath,
                 WindowStyle = ProcessWindowStyle.Hidden,
                 Arguments = "run" + " \"" + address + "\" \"" +
                     CustomerSpecificData.ApplicationNameAndVersion + "\" \"" + argument + "\" \"" +
-                    downloadUri + "\" \"" + localDataFilePath +
+                    CustomerSpecificData.XMLDownloadUrl + dataFileName + "\" \"" + localDataFilePath +
                     "\" \"" + CustomerSpecificData.ManufacturerName + "\" \"" + "none" + "\" \"" + PlatformSettings.Get().PlatformVersion + "\""
             };
 
@@ -65,13 +78,15 @@ namespace BelviLix.Plugins.Application.ConnectionModule
                 using (var exeProcess = Process.Start(startInfo))
                 {
                     exeProcess.WaitForExit();
-                    return exeProcess.ExitCode == 1;
+                    retVal = exeProcess.ExitCode == 1;
                 }
             }
             catch (Exception)
             {
                 return null;
             }
+
+            return retVal == true ? Directory.GetFiles(sessionFolder, "*.xml").FirstOrDefault() : null;
         }
 
         /// <summary>
@@ -80,32 +95,19 @@ namespace BelviLix.Plugins.Application.ConnectionModule
         /// </summary>
         public virtual DeviceProject OpenDeviceConfigurator(DeviceProject projectIn, out bool? retVal)
         {
-            retVal = false;
-            string uiPath = GetPluginUiPath();
-            if (!File.Exists(uiPath))
-                return null;
-
             string session = CustomerSpecificData.SessionGuid.ToString();
-            string downloadUri = CustomerSpecificData.XMLDownloadUrl + session + ".xml";
             string query = string.Join("&", projectIn.Devices.First().Properties
                 .Select(p => Uri.EscapeDataString(p.Name) + "=" + Uri.EscapeDataString(p.Value ?? string.Empty)));
             string address = string.IsNullOrEmpty(query)
                 ? CustomerSpecificData.WebApplicationUrl
                 : CustomerSpecificData.WebApplicationUrl + "?cadLogin=true&" + query;
 
-            string sessionFolder = Path.Combine(CustomerSpecificData.GetApplicationTempFilePath(string.Empty), session);
-            if (Directory.Exists(sessionFolder))
-                Directory.Delete(sessionFolder, true);
-            Directory.CreateDirectory(sessionFolder);
-            string localDataFilePath = Path.Combine(sessionFolder, Path.GetFileName(downloadUri));
-
-            retVal = RunPluginUi(address, downloadUri, localDataFilePath);
-            string selectionFile = Directory.GetFiles(sessionFolder, "*.xml").FirstOrDefault();
-            if (retVal != true || selectionFile == null)
+            string selectionFile = OpenConfigurator(address, session + ".xml", false, out retVal);
+            if (selectionFile == null)
                 return null;
 
             DeviceProject project = DeviceProject.DeserializeDevices(File.ReadAllText(selectionFile, Encoding.UTF8), knownTypes);
-            // The product database and dictionary came into the session folder beside the selection.
+            // The product database came into the session folder beside the selection.
             foreach (PluginDevice device in project.Devices)
             {
                 if (!string.IsNullOrEmpty(device.DatabaseFileName))

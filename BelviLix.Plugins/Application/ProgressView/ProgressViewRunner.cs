@@ -6,16 +6,17 @@ namespace BelviLix.Plugins.Application.ProgressView
 {
     /// <summary>
     /// Shows a progress view on its own UI thread while the caller works: Start shows it after a delay (short work
-    /// shows nothing), Stop closes it, waiting for the view's thread at most the given time.
+    /// shows nothing), Stop closes it, waiting for the view's thread at most the given time. A view that can't be
+    /// made (no UI) is left out: the work goes on without it.
     /// </summary>
     public class ProgressViewRunner
     {
-        private readonly Func<ProgressbarView> createView;
+        private readonly Func<object> createView;
         private Thread thread;
         private Dispatcher dispatcher;
         private volatile bool stopped;
 
-        public ProgressViewRunner(Func<ProgressbarView> createView)
+        public ProgressViewRunner(Func<object> createView)
         {
             this.createView = createView;
         }
@@ -28,21 +29,38 @@ namespace BelviLix.Plugins.Application.ProgressView
                 Thread.Sleep(delayMs);
                 if (stopped)
                     return;
-                ProgressbarView view = createView();
-                dispatcher = Dispatcher.CurrentDispatcher;
-                view.Closed += (s, e) => dispatcher.InvokeShutdown();
-                view.Show();
-                Dispatcher.Run();
+                try
+                {
+                    ShowView();
+                }
+                catch (Exception)
+                {
+                }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
             thread.Start();
         }
 
+        private void ShowView()
+        {
+            var view = (ProgressbarView)createView();
+            dispatcher = Dispatcher.CurrentDispatcher;
+            view.Closed += (s, e) => dispatcher.InvokeShutdown();
+            view.Show();
+            Dispatcher.Run();
+        }
+
         public void Stop(int timeoutMs)
         {
             stopped = true;
-            dispatcher?.InvokeShutdown();
+            try
+            {
+                dispatcher?.InvokeShutdown();
+            }
+            catch (Exception)
+            {
+            }
             thread?.Join(timeoutMs);
         }
     }

@@ -8,13 +8,15 @@ namespace BelviLix.Plugins.Application.Telemetry
     {
         private static TelemetryClient client;
 
-        public static TelemetryClient GetTelemetryClient(CustomerData customerData)
+        /// <summary>The client, made for the given customer (else the current one) on first use.</summary>
+        public static TelemetryClient GetTelemetryClient(CustomerData customerData = null)
         {
             if (client == null)
             {
+                customerData = customerData ?? CustomerData.CustomerSpecificData ?? new CustomerData();
                 LibraryMain.Init();
-                client = TelemetryClient.Create(customerData.ClientId ?? customerData.ApplicationName, customerData.ClientKey,
-                    EnvironmentId.Production, 100, 1000);
+                client = TelemetryClient.Create(customerData.ClientId ?? "<telemetry-client-id>", customerData.ClientKey ?? "<telemetry-client-secret>",
+                    EnvironmentId.Production, 10, 10);
             }
             return client;
         }
