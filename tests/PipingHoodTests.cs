@@ -52,7 +52,7 @@ public class PipingHoodTests
 		Assert.Equal("1.5", (string)Record(valve, "V-20").Elements("CQbValue").Single(v => (string)v.Attribute("name") == "weight").Attribute("value"));
 		Assert.Equal("H3V-20+ACT-24", valve.GetVariantProductCodeAll("V-20"));
 		Assert.Equal("H3V+ACT", valve.GetFamilyProductCodeAll());
-		Assert.Equal("Three-port valve, Actuator 24 V", valve.GetFamilyDescriptions());
+		Assert.Equal(new[] { "Three-port valve, Actuator 24 V" }, valve.GetFamilyDescriptions());
 		Assert.Equal(1, valve.GetFirstElectricalConnectionId());
 		Assert.Equal("24", (string)Record(valve, "V-15").Element("ElectricalConnection").Attribute("Voltage"));
 	}
@@ -104,7 +104,7 @@ public class PipingHoodTests
 	{
 		var pump = new Pump { QpdMemoryStream = Sample("pump-series.qpd"), SelectedVariantId = "P-25-60" };
 		pump.Variants.Add(new PumpVariant { ID = "P-25-40", ProductCodeAll = "CIRC 25-40" });
-		pump.Variants.Add(new PumpVariant { ID = "P-25-60", ProductCodeAll = "CIRC 25-60", Description = "Circulation pump 25-60", Weight = 3.2 });
+		pump.Variants.Add(new PumpVariant { ID = "P-25-60", ProductCodeAll = "CIRC 25-60", Descriptions = { "Circulation pump 25-60" }, Weight = 3.2 });
 		Assert.True(pump.ShouldCreateDatabase());
 
 		var manager = new QPDManager();

@@ -79,10 +79,7 @@ namespace BelviLix.Plugins.QPD
                 classId = 0;
                 return;
             }
-            string cid = Welvidor.RevitCommonUtils.QpdUtils.partClassIDToCID(Welvidor.RevitCommonUtils.QpdUtils.partClassNameToId((string)fetchedRecord.Attribute("partClass")));
-            classId = 0;
-            for (int i = cid.Length - 1; i >= 0; i--)
-                classId = (classId << 8) | cid[i];
+            classId = Welvidor.RevitCommonUtils.QpdUtils.partClassNameToId((string)fetchedRecord.Attribute("partClass")).ToQpdDictionaryClassId();
         }
 
         public bool CloseDatabase()
@@ -129,11 +126,11 @@ namespace BelviLix.Plugins.QPD
             var record = new XElement("CQbProduct",
                 new XAttribute("id", variant.ID),
                 new XAttribute("partClass", partClass),
-                new XAttribute("name", variant.Description ?? string.Empty),
+                new XAttribute("name", variant.GetDescriptionAll()),
                 new XAttribute("productCode", variant.ProductCodeAll ?? string.Empty));
             if (family?.Attribute("qmodelVersion") != null)
                 record.Add(new XAttribute(family.Attribute("qmodelVersion")));
-            QpdStreamReaders.SetValue(record, QpdStreamReaders.DescriptionValue, variant.Description ?? string.Empty);
+            QpdStreamReaders.SetValue(record, QpdStreamReaders.DescriptionValue, variant.GetDescriptionAll());
             QpdStreamReaders.SetValue(record, QpdStreamReaders.WeightValue, variant.Weight.ToString(CultureInfo.InvariantCulture));
 
             var size = new XElement("CQbSize", new XAttribute("id", variant.ID), new XAttribute("productCode", variant.ProductCodeAll ?? string.Empty));
@@ -350,7 +347,7 @@ namespace BelviLix.Plugins.QPD
         /// <summary>The target database whose family description is followed by the source family's.</summary>
         public static MemoryStream CombineFamilyDescriptions(MemoryStream source, MemoryStream target)
         {
-            string added = source.GetFamilyDescriptions();
+            string added = string.Join(" ", source.GetFamilyDescriptions());
             XElement root = QpdStreamReaders.Load(target);
             string description = (string)root.Attribute("description") ?? string.Empty;
             if (!string.IsNullOrEmpty(added))

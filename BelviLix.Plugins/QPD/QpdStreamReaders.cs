@@ -29,9 +29,9 @@ namespace BelviLix.Plugins.QPD
             return (string)Load(qpd).Attribute("productCode") ?? string.Empty;
         }
 
-        public static string GetFamilyDescriptions(this MemoryStream qpd)
+        public static List<string> GetFamilyDescriptions(this MemoryStream qpd)
         {
-            return (string)Load(qpd).Attribute("description") ?? string.Empty;
+            return Texts((string)Load(qpd).Attribute("description"));
         }
 
         /// <summary>The family's part class: the QPD's, else its first product's.</summary>
@@ -57,9 +57,9 @@ namespace BelviLix.Plugins.QPD
             return (string)Variant(qpd, variantId)?.Attribute("productCode") ?? string.Empty;
         }
 
-        public static string GetVariantDescriptions(this MemoryStream qpd, string variantId)
+        public static List<string> GetVariantDescriptions(this MemoryStream qpd, string variantId)
         {
-            return GetValue(Variant(qpd, variantId), DescriptionValue);
+            return Texts(GetValue(Variant(qpd, variantId), DescriptionValue));
         }
 
         /// <summary>The Q-model variable values of the variant: the params of its first size.</summary>
@@ -123,9 +123,26 @@ namespace BelviLix.Plugins.QPD
             else product.AddFirst(item);
         }
 
+        private static List<string> Texts(string text)
+        {
+            return string.IsNullOrEmpty(text) ? new List<string>() : new List<string> { text };
+        }
+
         private static XElement Variant(MemoryStream qpd, string variantId)
         {
             return Variant(Load(qpd), variantId);
+        }
+    }
+
+    public static partial class QpdExtensions
+    {
+        /// <summary>The sizing mode of the family in the product database: its family record's (familyId, else its
+        /// first product's); 0 when it gives none.</summary>
+        public static short GetFamilySizingMode(MemoryStream qpd)
+        {
+            XElement root = QpdStreamReaders.Load(qpd);
+            XElement family = QpdStreamReaders.Variant(root, (string)root.Attribute("familyId")) ?? QpdStreamReaders.Products(root).FirstOrDefault();
+            return (short?)(int?)family?.Attribute("sizingMode") ?? 0;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace BelviLix.Plugins.Application.Hood
         {
             try
             {
-                Models.Hood.Hood hood = ConfiguredProduct.Open<Models.Hood.Hood>(CustomerData, "hood", false, out string folder,
+                Models.Hood.Hood hood = ConfiguredProduct.Open<Models.Hood.Hood>("hood", false, out string folder,
                     ("supply", Names(supplySystems)), ("extract", Names(extractSystems)),
                     ("drainage", Names(drainageSystems)), ("water", Names(waterSystems)));
                 if (hood == null)

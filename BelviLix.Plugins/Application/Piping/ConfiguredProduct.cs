@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using BelviLix.Plugins.Application.ConnectionModule;
-using BelviLix.Plugins.Common;
+using BelviLix.Plugins.Models.CustomerData;
 using Welvidor.RevitCommonUtils;
 
 namespace BelviLix.Plugins.Application
@@ -16,10 +16,10 @@ namespace BelviLix.Plugins.Application
         /// kind and the values asked for), and the folder of its selection file; null when the configurator is
         /// cancelled.
         /// </summary>
-        public static T Open<T>(CustomerData customerData, string product, bool continueSession, out string folder, params (string Name, string Value)[] values) where T : class
+        public static T Open<T>(string product, bool continueSession, out string folder, params (string Name, string Value)[] values) where T : class
         {
             folder = null;
-            string address = customerData.CustomerSpecificData.WebApplicationUrl + "?product=" + product;
+            string address = CustomerData.CustomerSpecificData?.WebApplicationUrl + "?product=" + product;
             foreach (var (name, value) in values)
                 address += "&" + name + "=" + Uri.EscapeDataString(value ?? string.Empty);
 
@@ -38,13 +38,6 @@ namespace BelviLix.Plugins.Application
                 return null;
             string path = Path.Combine(folder, Path.GetFileName(fileName.Replace('\\', '/')));
             return File.Exists(path) ? path : null;
-        }
-
-        /// <summary>The product database the selection names; null for none.</summary>
-        public static MemoryStream ReadDatabase(string folder, string fileName)
-        {
-            string path = FilePath(folder, fileName);
-            return path == null ? null : new MemoryStream(File.ReadAllBytes(path));
         }
     }
 }

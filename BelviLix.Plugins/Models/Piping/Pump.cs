@@ -15,9 +15,6 @@ namespace BelviLix.Plugins.Models.Piping
 
         public string SelectedVariantId { get; set; }
 
-        /// <summary>The product database (QPD) of the pump series, a file beside the selection.</summary>
-        public string DatabaseFileName { get; set; } = string.Empty;
-
         /// <summary>The temporary product database the pump is inserted from (QPDManager.OpenTempDb).</summary>
         [XmlIgnore]
         public string QpdTempFileName { get; set; }
@@ -51,8 +48,6 @@ namespace BelviLix.Plugins.Models.Piping
 
         /// <summary>The unique id of the piping system the pump is placed in; empty for none.</summary>
         public string SystemUniqueId { get; set; } = string.Empty;
-
-        public string Description { get; set; } = string.Empty;
 
         /// <summary>The Q-model variable values of the variant ("name=value;…").</summary>
         public string GeometryModelParams { get; set; } = string.Empty;

@@ -23,11 +23,6 @@ namespace BelviLix.Plugins.Models.Piping
 
         public Actuator Actuator { get; set; }
 
-        /// <summary>The product database (QPD) of the valve series, a file beside the selection.</summary>
-        public string DatabaseFileName { get; set; } = string.Empty;
-
-        /// <summary>The valve series' descriptions (the family's, QPD reader GetFamilyDescriptions).</summary>
-        public string Descriptions { get; set; } = string.Empty;
 
         /// <summary>The part class name of the valve series.</summary>
         public string Class { get; set; } = string.Empty;
@@ -120,8 +115,6 @@ namespace BelviLix.Plugins.Models.Piping
 
     public class ValveVariant : ProductVariant
     {
-        public string Descriptions { get; set; } = string.Empty;
-
         public string Class { get; set; } = string.Empty;
 
         /// <summary>The Q-model variable values of the variant ("name=value;…").</summary>
@@ -137,8 +130,6 @@ namespace BelviLix.Plugins.Models.Piping
 
         public string SelectedVariantId { get; set; }
 
-        /// <summary>The product database (QPD) of the actuator series, a file beside the selection.</summary>
-        public string DatabaseFileName { get; set; } = string.Empty;
 
         public ActuatorVariant GetSelectedVariant()
         {
