@@ -4,7 +4,8 @@
 // In place of the configurator at <address> it asks, in an open-file dialog titled with that address, for the selection
 // file that the user prepared (the plug-in's own model XML of the product). It copies that file to the data file path,
 // and beside it every file next to the selection that the selection names (a product database, a DXF drawing, ...),
-// and exits 1. Cancel leaves everything as it was and exits 0.
+// and exits 1. Cancel leaves everything as it was and exits 0. The environment variable BELVILIX_PLUGIN_UI_FILE, when
+// set, gives the user's answer up front, as the host's --pick does: the selection file, or "cancel".
 using System;
 using System.IO;
 using System.Linq;
@@ -24,13 +25,13 @@ namespace PluginUi
 				return 2;
 			}
 			string address = args[1], dataFilePath = args[5];
-			string selection;
-			using (OpenFileDialog dialog = new OpenFileDialog { Title = address, Filter = "Selection files (*.xml)|*.xml|All files (*.*)|*.*" })
-			{
-				if (dialog.ShowDialog() != DialogResult.OK)
-					return 0;
-				selection = dialog.FileName;
-			}
+			string selection = Environment.GetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE");
+			if (string.IsNullOrEmpty(selection))
+				using (OpenFileDialog dialog = new OpenFileDialog { Title = address, Filter = "Selection files (*.xml)|*.xml|All files (*.*)|*.*" })
+					selection = dialog.ShowDialog() == DialogResult.OK ? dialog.FileName : "cancel";
+			if (selection == "cancel")
+				return 0;
+			selection = Path.GetFullPath(selection);
 			string dataFolder = Path.GetDirectoryName(Path.GetFullPath(dataFilePath));
 			Directory.CreateDirectory(dataFolder);
 			File.Copy(selection, dataFilePath, true);
