@@ -41,6 +41,14 @@ namespace Welvidor.RevitAPI.ExtStorage
 		}
 
 		/// <summary>
+		/// Removes the setting; nothing when it is not set.
+		/// </summary>
+		public void ClearValue(string name)
+		{
+			m_values.Remove(name);
+		}
+
+		/// <summary>
 		/// Writes the settings to the element, inside the caller's transaction.
 		/// </summary>
 		public void SaveSettings()

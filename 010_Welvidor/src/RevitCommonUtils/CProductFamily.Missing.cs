@@ -376,6 +376,7 @@ namespace Welvidor.RevitCommonUtils
                     }
                 }
             }
+            collectConnectorInfos();
             if (m_connectorInfoArray != null && m_connectorInfoArray.connectorInfoSet.Count > 0)
             {
                 CFamilySettings settings = new CFamilySettings(familyDocument.OwnerFamily);
@@ -384,6 +385,31 @@ namespace Welvidor.RevitCommonUtils
             }
             GC.KeepAlive(this);
             return result;
+        }
+
+        /// <summary>
+        /// The connector data of the family's connectors, in the order they were made (which is their index,
+        /// Connector.Id, on the family's instances).
+        /// </summary>
+        private void collectConnectorInfos()
+        {
+            if (m_connectorInfoArray == null || m_rfaConnectors == null)
+            {
+                return;
+            }
+            m_connectorInfoArray.connectorInfoSet.Clear();
+            for (int i = 0; i < m_rfaConnectors.Count; i++)
+            {
+                m_connectorInfoArray.connectorInfoSet.Add(connectorInfo(m_rfaConnectors[i], i));
+            }
+        }
+
+        /// <summary>
+        /// The connector data of one connector: its index and model connector type; on no circuit.
+        /// </summary>
+        protected virtual CConnectorInfo connectorInfo(CRevFamilyConnector rfaConnector, int connectorIndex)
+        {
+            return new CConnectorInfo { id = connectorIndex, qmdConnectorId = rfaConnector.qmdTypeID };
         }
 
         /// <summary>

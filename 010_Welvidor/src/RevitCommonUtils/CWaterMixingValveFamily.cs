@@ -13,7 +13,7 @@ namespace Welvidor.RevitCommonUtils
         /// secondary, and everything else gets neither. Example: 430 gets neither flag, even though
         /// connectionPointIdToType would call it waterCold.
         /// </summary>
-        protected CConnectorInfo connectorInfo(CRevFamilyConnector rfaConnector, int connectorIndex)
+        protected override CConnectorInfo connectorInfo(CRevFamilyConnector rfaConnector, int connectorIndex)
         {
             CConnectorInfo resultOfOperation = null;
             resultOfOperation = new CConnectorInfo();

@@ -34,6 +34,8 @@ namespace Autodesk.Revit.DB
 		OST_SketchLines = -2000045,
 		// The code casts -2000190 for the category of filled regions.
 		OST_FilledRegion = -2000190,
+		OST_DuctInsulations = -2008123,
+		OST_PipeInsulations = -2008122,
 	}
 
 	public enum BuiltInParameter
@@ -90,6 +92,8 @@ namespace Autodesk.Revit.DB
 		RBS_ELEC_VOLTAGE = -1290243,
 		RBS_ELEC_LOAD_CLASSIFICATION = -1290244,
 		MATERIAL_ID_PARAM = -1290300,
+		RBS_INSULATION_THICKNESS = -1290310,
+		RBS_PIPE_INSULATION_THICKNESS = -1290311,
 	}
 
 	/// <summary>The names Revit shows for the built-in categories the stand-in knows.</summary>
@@ -123,6 +127,8 @@ namespace Autodesk.Revit.DB
 			{ BuiltInCategory.OST_TextNotes, "Text Notes" },
 			{ BuiltInCategory.OST_SketchLines, "<Sketch>" },
 			{ BuiltInCategory.OST_FilledRegion, "Filled region" },
+			{ BuiltInCategory.OST_DuctInsulations, "Duct Insulations" },
+			{ BuiltInCategory.OST_PipeInsulations, "Pipe Insulations" },
 		};
 	}
 }
