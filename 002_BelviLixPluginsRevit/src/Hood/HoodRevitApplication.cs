@@ -17,24 +17,10 @@ using Image = System.Drawing.Image;
 
 using BelviLix.Plugins.Application.Hood;
 using BelviLix.Plugins.Common;
-using BelviLix.Plugins.Application.Helpers;
 using BelviLix.Plugins.Revit.Ribbon;
-using RibbonPanel = BelviLix.Plugins.Revit.Ribbon.RibbonApplication.RibbonPanel;
-using RibbonButton = BelviLix.Plugins.Revit.Ribbon.RibbonApplication.RibbonButton;
-using RibbonPulldown = BelviLix.Plugins.Revit.Ribbon.RibbonApplication.RibbonPulldown;
-using RibbonOrderTool = BelviLix.Plugins.Revit.Ribbon.RibbonApplication.RibbonOrderTool;
-using BelviLix.Plugins.Application.Services.Messaging;
-using BelviLix.Plugins.Models.Insulation;
-using BelviLix.Plugins.Application.Views.Hood.ExhaustHood.Dialog;
-using BelviLix.Plugins.Utilities.Common;
 using System.Reflection.Emit;
 using BelviLix.Plugins.Application.Telemetry;
 using BelviLix.Plugins.Models.Hood;
-using BelviLix.Plugins.Application.Utils;
-using BelviLix.Plugins.Application.Resources;
-using BelviLix.Plugins.Utilities.Window;
-using BelviLix.Plugins.Utilities.Views;
-using BelviLix.Plugins.Application.Tools;
 using BelviLix.Plugins.Models;
 
 namespace BelviLix.Plugins.Revit.Hood

@@ -1,5 +1,6 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 using BelviLix.Plugins.Application.ProgressView;
 using BelviLix.Plugins.Application.Views;

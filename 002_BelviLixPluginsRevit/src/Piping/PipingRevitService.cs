@@ -9,27 +9,18 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB.Plumbing;
 
-using BelviLix.Plugins.Db;
 using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Application;
 using BelviLix.Plugins.McRevClient;
-using BelviLix.Plugins.Utilities.UI;
-using BelviLix.Plugins.Utilities.Common;
-using BelviLix.Plugins.Application.Tools;
-using BelviLix.Plugins.Revit.Selections.Elements;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Application.Views;
-using BelviLix.Plugins.Application.Services.Messaging;
-using BelviLix.Plugins.Application.Views.Pipe.InsertDialog;
 using BelviLix.Plugins.Services;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.Common;
 using BelviLix.Plugins.Models.Piping;
 using BelviLix.Plugins.Application.ProductDesigner.Design;
 using BelviLix.Plugins.Revit.Selections;
 using BelviLix.Plugins.Revit.Filters;
-using BelviLix.Plugins.Utilities.Views;
 
 namespace BelviLix.Plugins.Revit.Piping
 {
