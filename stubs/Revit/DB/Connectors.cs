@@ -35,6 +35,12 @@ namespace Autodesk.Revit.DB
 		SupplyAir = 1,
 		ReturnAir = 2,
 		ExhaustAir = 3,
+		SupplyHydronic = 7,
+		ReturnHydronic = 8,
+		DomesticHotWater = 9,
+		DomesticColdWater = 10,
+		Sanitary = 11,
+		FireProtectWet = 19,
 		Data = 30,
 		PowerCircuit = 31,
 		Telephone = 32,
@@ -133,7 +139,7 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>A connector of a placed instance: its family connector's values, its position following the instance.</summary>
-	public class Connector
+	public partial class Connector
 	{
 		internal XYZ m_origin;
 		internal XYZ m_basisX;
@@ -151,10 +157,10 @@ namespace Autodesk.Revit.DB
 		internal string m_description;
 		/// <summary>The id of the MEP system the connector belongs to, -1 for none; systems set it (they are not written yet).</summary>
 		internal long m_mepSystemId = -1;
-		[System.NonSerialized] internal FamilyInstance m_owner;
+		[System.NonSerialized] internal Element m_owner;
 
 		public Element Owner { get { return m_owner; } }
-		public ConnectorManager ConnectorManager { get { return new ConnectorManager(m_owner); } }
+		public ConnectorManager ConnectorManager { get { return m_owner is MEPCurve curve ? curve.ConnectorManager : new ConnectorManager((FamilyInstance)m_owner); } }
 		public MEPSystem MEPSystem { get { return m_mepSystemId == -1 ? null : m_owner.Document.GetElement(new ElementId(m_mepSystemId)) as MEPSystem; } }
 
 		public Transform CoordinateSystem
@@ -166,11 +172,11 @@ namespace Autodesk.Revit.DB
 				local.BasisX = m_basisX;
 				local.BasisY = m_basisY;
 				local.BasisZ = m_basisZ;
-				return m_owner.GetTransform().Multiply(local);
+				return OwnerTransform.Multiply(local);
 			}
 		}
 
-		public XYZ Origin { get { return m_owner.GetTransform().OfPoint(m_origin); } }
+		public XYZ Origin { get { return OwnerTransform.OfPoint(m_origin); } }
 		public Domain Domain { get { return m_domain; } }
 		public DuctSystemType DuctSystemType { get { return (DuctSystemType)(int)m_classification; } }
 		public ConnectorProfileType Shape { get { return m_shape; } }
@@ -196,9 +202,11 @@ namespace Autodesk.Revit.DB
 
 	public class ConnectorManager
 	{
-		private readonly FamilyInstance m_owner;
+		private readonly Element m_owner;
+		private readonly List<Connector> m_connectors;
 
-		internal ConnectorManager(FamilyInstance owner) { m_owner = owner; }
+		internal ConnectorManager(FamilyInstance owner) { m_owner = owner; m_connectors = owner.m_connectors; }
+		internal ConnectorManager(MEPCurve owner) { m_owner = owner; m_connectors = owner.m_connectors; }
 
 		public Element Owner { get { return m_owner; } }
 
@@ -207,7 +215,7 @@ namespace Autodesk.Revit.DB
 			get
 			{
 				ConnectorSet set = new ConnectorSet();
-				foreach (Connector c in m_owner.m_connectors)
+				foreach (Connector c in m_connectors)
 				{
 					c.m_owner = m_owner;
 					set.Insert(c);
@@ -264,6 +272,9 @@ namespace Autodesk.Revit.DB.Mechanical
 		SupplyAir = 1,
 		ReturnAir = 2,
 		ExhaustAir = 3,
+		OtherAir = 4,
+		Fitting = 5,
+		Global = 6,
 	}
 
 	public class MechanicalEquipment : MEPModel
