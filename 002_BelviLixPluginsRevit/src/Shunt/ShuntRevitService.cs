@@ -671,7 +671,8 @@ namespace BelviLix.Plugins.Revit.Shunt
                 ProductID = shunt.ProductId,
                 VariantID = shunt.ProductId,
                 SizingMode = shunt.SizingMode,
-                RfaName = newRfaName
+                RfaName = newRfaName,
+                Dictionary = Path.Combine(assemblyPath, RevitProductServiceBase.DatabaseDictionaryFile)
             };
             var result = familyCreator.CreateFamily(settings, transaction, ref familySymbol);
             if (result.result == COperationResult.ResultType.Error)
