@@ -202,14 +202,12 @@ namespace BelviLix.Plugins.QPD
         #region Valve and actuator combination
 
         /// <summary>
-        /// The product's database with the family id and every variant's id set to their product codes; the
+        /// The product's database with every variant's id (and the family record's) set to its product code; the
         /// product's variants (and its selected one) take the same ids.
         /// </summary>
         public static MemoryStream SetFamilyAndVariantIdsWithProductCodeAll(DBCommon product)
         {
             XElement root = QpdStreamReaders.Load(product.QpdMemoryStream);
-            if (root.Attribute("productCode") != null)
-                root.SetAttributeValue("familyId", (string)root.Attribute("productCode"));
 
             var variants = product is Valve valve ? valve.Variants.Cast<ProductVariant>().ToList()
                          : product is Actuator actuator ? actuator.Variants.Cast<ProductVariant>().ToList()
@@ -223,6 +221,8 @@ namespace BelviLix.Plugins.QPD
                 if (string.IsNullOrEmpty(code))
                     continue;
                 record.SetAttributeValue("id", code);
+                if ((string)root.Attribute("familyId") == id)
+                    root.SetAttributeValue("familyId", code);
                 foreach (XElement size in record.Elements("CQbSize").Where(s => (string)s.Attribute("id") == id))
                     size.SetAttributeValue("id", code);
                 foreach (ProductVariant variant in variants.Where(item => item.ID == id))
