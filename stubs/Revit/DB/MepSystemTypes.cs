@@ -17,14 +17,17 @@ namespace Autodesk.Revit.DB.Electrical
 
 namespace Autodesk.Revit.DB.Plumbing
 {
+	/// <summary>The kind of a piping system; a piping system type's classification has the same number.</summary>
 	public enum PipeSystemType
 	{
 		UndefinedSystemType = 0,
-		SupplyHydronic = 1,
-		ReturnHydronic = 2,
-		DomesticHotWater = 3,
-		DomesticColdWater = 4,
-		Sanitary = 5,
 		OtherPipe = 6,
+		SupplyHydronic = 7,
+		ReturnHydronic = 8,
+		DomesticHotWater = 9,
+		DomesticColdWater = 10,
+		Sanitary = 11,
+		Vent = 12,
+		FireProtectWet = 19,
 	}
 }
