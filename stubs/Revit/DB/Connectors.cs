@@ -134,6 +134,7 @@ namespace Autodesk.Revit.DB
 				m_pressureDrop = get_Parameter(BuiltInParameter.RBS_PRESSURE_DROP).AsDouble(),
 				m_flowDirection = (FlowDirectionType)get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM).AsInteger(),
 				m_description = Description,
+				m_pipeSystemType = m_pipeSystemType,
 			};
 		}
 	}

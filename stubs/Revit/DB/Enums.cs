@@ -28,6 +28,7 @@ namespace Autodesk.Revit.DB
 		OST_DuctCurves = -2008000,
 		OST_DuctFitting = -2008010,
 		OST_PipeCurves = -2008044,
+		OST_PipingSystem = -2008043,
 		OST_PipeFitting = -2008049,
 		OST_PipeAccessory = -2008055,
 		OST_PlumbingFixtures = -2001160,
@@ -102,6 +103,7 @@ namespace Autodesk.Revit.DB
 		MATERIAL_ID_PARAM = -1290300,
 		RBS_INSULATION_THICKNESS = -1290310,
 		RBS_PIPE_INSULATION_THICKNESS = -1290311,
+		RBS_PIPE_FLOW_PARAM = -1140230,
 	}
 
 	/// <summary>The names Revit shows for the built-in categories the stand-in knows.</summary>
@@ -130,6 +132,7 @@ namespace Autodesk.Revit.DB
 			{ BuiltInCategory.OST_DuctCurves, "Ducts" },
 			{ BuiltInCategory.OST_DuctFitting, "Duct Fittings" },
 			{ BuiltInCategory.OST_PipeCurves, "Pipes" },
+			{ BuiltInCategory.OST_PipingSystem, "Piping Systems" },
 			{ BuiltInCategory.OST_PipeFitting, "Pipe Fittings" },
 			{ BuiltInCategory.OST_PipeAccessory, "Pipe Accessories" },
 			{ BuiltInCategory.OST_PlumbingFixtures, "Plumbing Fixtures" },

@@ -23,6 +23,17 @@ namespace Autodesk.Revit.DB
 
 		public ConnectorType ConnectorType { get { return m_connectorType; } }
 
+		/// <summary>The family's pipe system type for an instance's connector, else the type of its piping system.</summary>
+		internal Plumbing.PipeSystemType m_pipeSystemType;
+
+		/// <summary>The connector's index on its owner.</summary>
+		public int Id { get { return m_owner is MEPCurve curve ? curve.m_connectors.IndexOf(this) : ((FamilyInstance)m_owner).m_connectors.IndexOf(this); } }
+
+		public Plumbing.PipeSystemType PipeSystemType
+		{
+			get { return m_pipeSystemType != Plumbing.PipeSystemType.UndefinedSystemType ? m_pipeSystemType : (MEPSystem as Plumbing.PipingSystem)?.SystemType ?? Plumbing.PipeSystemType.UndefinedSystemType; }
+		}
+
 		internal Transform OwnerTransform { get { return (m_owner as FamilyInstance)?.GetTransform() ?? Transform.Identity; } }
 	}
 
@@ -154,14 +165,53 @@ namespace Autodesk.Revit.DB.Plumbing
 
 	public class PipingSystem : MEPSystem
 	{
+		internal PipingSystem() { m_categoryId = (long)BuiltInCategory.OST_PipingSystem; }
+
+		/// <summary>A piping system of the type (a PipingSystemType), named name.</summary>
+		public static PipingSystem Create(Document document, ElementId pipingSystemTypeId, string name)
+		{
+			document.CheckModifiable();
+			if (!(document.GetElement(pipingSystemTypeId) is PipingSystemType))
+				throw new Autodesk.Revit.Exceptions.ArgumentException("The type is no piping system type.");
+			return document.AddElement(new PipingSystem { m_typeId = pipingSystemTypeId.Value, m_name = name });
+		}
+
 		public PipeSystemType SystemType
 		{
 			get { return (PipeSystemType)(int)((PipingSystemType)m_document.GetElement(GetTypeId())).SystemClassification; }
 		}
 	}
 
+	public class PipeType : MEPCurveType
+	{
+		internal PipeType() { m_categoryId = (long)BuiltInCategory.OST_PipeCurves; }
+
+		/// <summary>A pipe type (the stand-in's way to have one in a project).</summary>
+		public static PipeType Create(Document document, string name)
+		{
+			return document.AddElement(new PipeType { m_name = name });
+		}
+	}
+
 	public class Pipe : MEPCurve
 	{
 		internal Pipe() { m_categoryId = (long)BuiltInCategory.OST_PipeCurves; }
+
+		/// <summary>A pipe of the type from start to end in the piping system type's system (its size DN 25 until set;
+		/// the stand-in's pipes are in the system whose type is systemTypeId, the first when there are several).</summary>
+		public static Pipe Create(Document document, ElementId systemTypeId, ElementId pipeTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)
+		{
+			document.CheckModifiable();
+			Pipe pipe = new Pipe { m_typeId = pipeTypeId.Value };
+			pipe.Place(document, levelId, startPoint, endPoint, Domain.DomainPiping, ConnectorProfileType.Round, 25 / 304.8, 0);
+			pipe.SetFlow(BuiltInParameter.RBS_PIPE_FLOW_PARAM, SpecTypeId.Flow, 0);
+			PipingSystem system = document.Elements<PipingSystem>().FirstOrDefault(s => s.m_typeId == systemTypeId.Value);
+			if (system != null)
+			{
+				pipe.m_mepSystemId = system.m_id;
+				foreach (Connector c in pipe.m_connectors) c.m_mepSystemId = system.m_id;
+			}
+			return pipe;
+		}
 	}
 }

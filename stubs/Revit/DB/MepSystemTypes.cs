@@ -20,11 +20,12 @@ namespace Autodesk.Revit.DB.Plumbing
 	public enum PipeSystemType
 	{
 		UndefinedSystemType = 0,
-		SupplyHydronic = 1,
-		ReturnHydronic = 2,
-		DomesticHotWater = 3,
-		DomesticColdWater = 4,
-		Sanitary = 5,
-		OtherPipe = 6,
+		// The numbers of the piping system classifications (MEPSystemClassification).
+		SupplyHydronic = 7,
+		ReturnHydronic = 8,
+		DomesticHotWater = 9,
+		DomesticColdWater = 10,
+		Sanitary = 11,
+		OtherPipe = 16,
 	}
 }

@@ -63,7 +63,7 @@ namespace Autodesk.Revit.DB
 			m_document.CheckModifiable();
 			foreach (Connector c in connectors)
 			{
-				if (c.Domain != Domain.DomainHvac)
+				if (c.Domain != (this is Plumbing.PipingSystem ? Domain.DomainPiping : Domain.DomainHvac))
 					throw new Autodesk.Revit.Exceptions.ArgumentException("The connector's domain does not fit the system.");
 				m_members.Add(Join(c));
 			}
