@@ -41,7 +41,7 @@ namespace BelviLix.Plugins.Revit
 		//
 		// Returns:
 		//     Downloaded 2D symbol file path.
-		public static string Download2DSymbolRfaFile(string rfaFilename, string seriesId, Application revitApp, string pluginName)
+		public static string Download2DSymbolRfaFile(string rfaFilename, string seriesId, Autodesk.Revit.ApplicationServices.Application revitApp, string pluginName)
 		{
 			try
 			{

@@ -5,13 +5,12 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models.CustomerData;
-using BelviLix.Util;
 
 namespace BelviLix.Plugins.Revit
 {
   public static class RevitAdditionalParameters
   {
-    public static void SetAdditionalParameters(Document familyDocument, Application revitApp, List<FamilyType> familyTypes, string symbolName, List<KeyValueItem> additionalProps)
+    public static void SetAdditionalParameters(Document familyDocument, Autodesk.Revit.ApplicationServices.Application revitApp, List<FamilyType> familyTypes, string symbolName, List<KeyValueItem> additionalProps)
     {
       string original = null;
       try

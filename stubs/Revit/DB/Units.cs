@@ -37,6 +37,34 @@ namespace Autodesk.Revit.DB
 		public static ForgeTypeId Degrees { get { return U("degrees"); } }
 		public static ForgeTypeId DegreesMinutes { get { return U("degreesMinutes"); } }
 		public static ForgeTypeId General { get { return U("general"); } }
+		public static ForgeTypeId Meters { get { return U("meters"); } }
+		public static ForgeTypeId SquareMeters { get { return U("squareMeters"); } }
+		public static ForgeTypeId CubicMeters { get { return U("cubicMeters"); } }
+		public static ForgeTypeId Liters { get { return U("liters"); } }
+		public static ForgeTypeId Kilograms { get { return U("kilograms"); } }
+		public static ForgeTypeId KilogramsPerCubicMeter { get { return U("kilogramsPerCubicMeter"); } }
+		public static ForgeTypeId Watts { get { return U("watts"); } }
+		public static ForgeTypeId Kelvin { get { return U("kelvin"); } }
+		public static ForgeTypeId Kilopascals { get { return U("kilopascals"); } }
+		public static ForgeTypeId Megapascals { get { return U("megapascals"); } }
+		public static ForgeTypeId Bars { get { return U("bars"); } }
+		public static ForgeTypeId Atmospheres { get { return U("atmospheres"); } }
+		public static ForgeTypeId PoundsForcePerSquareInch { get { return U("poundsForcePerSquareInch"); } }
+		public static ForgeTypeId MillimetersOfWaterColumn { get { return U("millimetersOfWaterColumn"); } }
+		public static ForgeTypeId MillimetersOfMercury { get { return U("millimetersOfMercury"); } }
+		public static ForgeTypeId MetersOfWaterColumn { get { return U("metersOfWaterColumn"); } }
+		public static ForgeTypeId InchesOfWater60DegreesFahrenheit { get { return U("inchesOfWater60DegreesFahrenheit"); } }
+		public static ForgeTypeId InchesOfMercury32DegreesFahrenheit { get { return U("inchesOfMercury32DegreesFahrenheit"); } }
+		public static ForgeTypeId FeetOfWater39_2DegreesFahrenheit { get { return U("feetOfWater39_2DegreesFahrenheit"); } }
+		public static ForgeTypeId CubicMetersPerSecond { get { return U("cubicMetersPerSecond"); } }
+		public static ForgeTypeId CubicMetersPerHour { get { return U("cubicMetersPerHour"); } }
+		public static ForgeTypeId CubicFeetPerMinute { get { return U("cubicFeetPerMinute"); } }
+		public static ForgeTypeId CubicFeetPerHour { get { return U("cubicFeetPerHour"); } }
+		public static ForgeTypeId LitersPerMinute { get { return U("litersPerMinute"); } }
+		public static ForgeTypeId UsGallonsPerMinute { get { return U("usGallonsPerMinute"); } }
+		public static ForgeTypeId UsGallonsPerHour { get { return U("usGallonsPerHour"); } }
+		public static ForgeTypeId Fahrenheit { get { return U("fahrenheit"); } }
+		public static ForgeTypeId Rankine { get { return U("rankine"); } }
 	}
 
 	public static class SpecTypeId
@@ -50,6 +78,13 @@ namespace Autodesk.Revit.DB
 		public static ForgeTypeId PipeSize { get { return new ForgeTypeId("autodesk.spec.aec.piping:pipeSize-2.0.0"); } }
 		public static ForgeTypeId AirFlow { get { return new ForgeTypeId("autodesk.spec.aec.hvac:airFlow-2.0.0"); } }
 		public static ForgeTypeId HvacPressure { get { return new ForgeTypeId("autodesk.spec.aec.hvac:pressure-2.0.0"); } }
+		public static ForgeTypeId Area { get { return S("area"); } }
+		public static ForgeTypeId Volume { get { return S("volume"); } }
+		public static ForgeTypeId Mass { get { return new ForgeTypeId("autodesk.spec.aec.structural:mass-2.0.0"); } }
+		public static ForgeTypeId Flow { get { return new ForgeTypeId("autodesk.spec.aec.piping:flow-2.0.0"); } }
+		public static ForgeTypeId PipingPressure { get { return new ForgeTypeId("autodesk.spec.aec.piping:pressure-2.0.0"); } }
+		public static ForgeTypeId PipingTemperature { get { return new ForgeTypeId("autodesk.spec.aec.piping:temperature-2.0.0"); } }
+		public static ForgeTypeId PipingDensity { get { return new ForgeTypeId("autodesk.spec.aec.piping:density-2.0.0"); } }
 
 		public static class String
 		{
@@ -123,6 +158,34 @@ namespace Autodesk.Revit.DB
 			{ "degrees", new Factor { Scale = Math.PI / 180.0, Symbol = "°" } },
 			{ "degreesMinutes", new Factor { Scale = Math.PI / 180.0, Symbol = "°" } },
 			{ "general", new Factor { Scale = 1.0, Symbol = "" } },
+			{ "meters", new Factor { Scale = 1.0 / Foot, Symbol = "m" } },
+			{ "squareMeters", new Factor { Scale = 1.0 / (Foot * Foot), Symbol = "m²" } },
+			{ "cubicMeters", new Factor { Scale = 1.0 / (Foot * Foot * Foot), Symbol = "m³" } },
+			{ "liters", new Factor { Scale = 0.001 / (Foot * Foot * Foot), Symbol = "L" } },
+			{ "kilograms", new Factor { Scale = 1.0, Symbol = "kg" } },
+			{ "kilogramsPerCubicMeter", new Factor { Scale = Foot * Foot * Foot, Symbol = "kg/m³" } },
+			{ "watts", new Factor { Scale = 1.0 / (Foot * Foot), Symbol = "W" } },
+			{ "kelvin", new Factor { Scale = 1.0, Symbol = "K" } },
+			{ "kilopascals", new Factor { Scale = 1000.0 * Foot, Symbol = "kPa" } },
+			{ "megapascals", new Factor { Scale = 1e6 * Foot, Symbol = "MPa" } },
+			{ "bars", new Factor { Scale = 1e5 * Foot, Symbol = "bar" } },
+			{ "atmospheres", new Factor { Scale = 101325.0 * Foot, Symbol = "atm" } },
+			{ "poundsForcePerSquareInch", new Factor { Scale = 6894.757293168 * Foot, Symbol = "psi" } },
+			{ "millimetersOfWaterColumn", new Factor { Scale = 9.80665 * Foot, Symbol = "mmH2O" } },
+			{ "millimetersOfMercury", new Factor { Scale = 133.322387415 * Foot, Symbol = "mmHg" } },
+			{ "metersOfWaterColumn", new Factor { Scale = 9806.65 * Foot, Symbol = "mH2O" } },
+			{ "inchesOfWater60DegreesFahrenheit", new Factor { Scale = 248.84 * Foot, Symbol = "inH2O" } },
+			{ "inchesOfMercury32DegreesFahrenheit", new Factor { Scale = 3386.38 * Foot, Symbol = "inHg" } },
+			{ "feetOfWater39_2DegreesFahrenheit", new Factor { Scale = 2988.98 * Foot, Symbol = "ftH2O" } },
+			{ "cubicMetersPerSecond", new Factor { Scale = 1.0 / (Foot * Foot * Foot), Symbol = "m³/s" } },
+			{ "cubicMetersPerHour", new Factor { Scale = 1.0 / (3600.0 * Foot * Foot * Foot), Symbol = "m³/h" } },
+			{ "cubicFeetPerMinute", new Factor { Scale = 1.0 / 60.0, Symbol = "CFM" } },
+			{ "cubicFeetPerHour", new Factor { Scale = 1.0 / 3600.0, Symbol = "CFH" } },
+			{ "litersPerMinute", new Factor { Scale = 0.001 / (60.0 * Foot * Foot * Foot), Symbol = "L/min" } },
+			{ "usGallonsPerMinute", new Factor { Scale = 0.003785411784 / (60.0 * Foot * Foot * Foot), Symbol = "GPM" } },
+			{ "usGallonsPerHour", new Factor { Scale = 0.003785411784 / (3600.0 * Foot * Foot * Foot), Symbol = "GPH" } },
+			{ "fahrenheit", new Factor { Scale = 5.0 / 9.0, Offset = 459.67, Symbol = "°F" } },
+			{ "rankine", new Factor { Scale = 5.0 / 9.0, Symbol = "°R" } },
 		};
 
 		private static readonly Dictionary<string, ForgeTypeId> s_display = new Dictionary<string, ForgeTypeId>
@@ -132,6 +195,13 @@ namespace Autodesk.Revit.DB
 			{ SpecTypeId.AirFlow.TypeId, UnitTypeId.LitersPerSecond },
 			{ SpecTypeId.HvacPressure.TypeId, UnitTypeId.Pascals },
 			{ SpecTypeId.Angle.TypeId, UnitTypeId.Degrees },
+			{ SpecTypeId.Area.TypeId, UnitTypeId.SquareMeters },
+			{ SpecTypeId.Volume.TypeId, UnitTypeId.CubicMeters },
+			{ SpecTypeId.Mass.TypeId, UnitTypeId.Kilograms },
+			{ SpecTypeId.Flow.TypeId, UnitTypeId.LitersPerSecond },
+			{ SpecTypeId.PipingPressure.TypeId, UnitTypeId.Kilopascals },
+			{ SpecTypeId.PipingTemperature.TypeId, UnitTypeId.Celsius },
+			{ SpecTypeId.PipingDensity.TypeId, UnitTypeId.KilogramsPerCubicMeter },
 		};
 
 		/// <summary>camelCase as UPPER_SNAKE_CASE; "spec.float64" (a spec of the autodesk.spec space) as FLOAT64.</summary>
