@@ -17,17 +17,17 @@ namespace Autodesk.Revit.DB.Electrical
 
 namespace Autodesk.Revit.DB.Plumbing
 {
-	/// <summary>The kind of a piping system; a piping system type's classification has the same number.</summary>
 	public enum PipeSystemType
 	{
 		UndefinedSystemType = 0,
-		OtherPipe = 6,
+		// The numbers of the piping system classifications (MEPSystemClassification).
 		SupplyHydronic = 7,
 		ReturnHydronic = 8,
 		DomesticHotWater = 9,
 		DomesticColdWater = 10,
 		Sanitary = 11,
 		Vent = 12,
+		OtherPipe = 16,
 		FireProtectWet = 19,
 	}
 }
