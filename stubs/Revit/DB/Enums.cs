@@ -122,7 +122,6 @@ namespace Autodesk.Revit.DB
 		MATERIAL_ID_PARAM = -1290300,
 		RBS_INSULATION_THICKNESS = -1290310,
 		RBS_PIPE_INSULATION_THICKNESS = -1290311,
-		RBS_PIPE_FLOW_PARAM = -1140230,
 	}
 
 	/// <summary>The names Revit shows for the built-in categories the stand-in knows.</summary>

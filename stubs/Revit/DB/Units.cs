@@ -33,10 +33,6 @@ namespace Autodesk.Revit.DB
 		public static ForgeTypeId Millimeters { get { return U("millimeters"); } }
 		public static ForgeTypeId LitersPerSecond { get { return U("litersPerSecond"); } }
 		public static ForgeTypeId Pascals { get { return U("pascals"); } }
-		public static ForgeTypeId Kilopascals { get { return U("kilopascals"); } }
-		public static ForgeTypeId Meters { get { return U("meters"); } }
-		public static ForgeTypeId SquareMeters { get { return U("squareMeters"); } }
-		public static ForgeTypeId Liters { get { return U("liters"); } }
 		public static ForgeTypeId Celsius { get { return U("celsius"); } }
 		public static ForgeTypeId Degrees { get { return U("degrees"); } }
 		public static ForgeTypeId DegreesMinutes { get { return U("degreesMinutes"); } }
@@ -81,7 +77,6 @@ namespace Autodesk.Revit.DB
 		public static ForgeTypeId DuctSize { get { return new ForgeTypeId("autodesk.spec.aec.hvac:ductSize-2.0.0"); } }
 		public static ForgeTypeId PipeSize { get { return new ForgeTypeId("autodesk.spec.aec.piping:pipeSize-2.0.0"); } }
 		public static ForgeTypeId AirFlow { get { return new ForgeTypeId("autodesk.spec.aec.hvac:airFlow-2.0.0"); } }
-		public static ForgeTypeId Flow { get { return new ForgeTypeId("autodesk.spec.aec.piping:flow-2.0.0"); } }
 		public static ForgeTypeId HvacPressure { get { return new ForgeTypeId("autodesk.spec.aec.hvac:pressure-2.0.0"); } }
 		public static ForgeTypeId Area { get { return S("area"); } }
 		public static ForgeTypeId Volume { get { return S("volume"); } }
@@ -159,10 +154,6 @@ namespace Autodesk.Revit.DB
 			{ "millimeters", new Factor { Scale = 0.001 / Foot, Symbol = "mm" } },
 			{ "litersPerSecond", new Factor { Scale = 0.001 / (Foot * Foot * Foot), Symbol = "L/s" } },
 			{ "pascals", new Factor { Scale = Foot, Symbol = "Pa" } },
-			{ "kilopascals", new Factor { Scale = 1000 * Foot, Symbol = "kPa" } },
-			{ "meters", new Factor { Scale = 1.0 / Foot, Symbol = "m" } },
-			{ "squareMeters", new Factor { Scale = 1.0 / (Foot * Foot), Symbol = "m²" } },
-			{ "liters", new Factor { Scale = 0.001 / (Foot * Foot * Foot), Symbol = "L" } },
 			{ "celsius", new Factor { Scale = 1.0, Offset = 273.15, Symbol = "°C" } },
 			{ "degrees", new Factor { Scale = Math.PI / 180.0, Symbol = "°" } },
 			{ "degreesMinutes", new Factor { Scale = Math.PI / 180.0, Symbol = "°" } },
@@ -202,7 +193,6 @@ namespace Autodesk.Revit.DB
 			{ SpecTypeId.Length.TypeId, UnitTypeId.Millimeters },
 			{ SpecTypeId.DuctSize.TypeId, UnitTypeId.Millimeters },
 			{ SpecTypeId.AirFlow.TypeId, UnitTypeId.LitersPerSecond },
-			{ SpecTypeId.Flow.TypeId, UnitTypeId.LitersPerSecond },
 			{ SpecTypeId.HvacPressure.TypeId, UnitTypeId.Pascals },
 			{ SpecTypeId.Angle.TypeId, UnitTypeId.Degrees },
 			{ SpecTypeId.Area.TypeId, UnitTypeId.SquareMeters },
