@@ -8,6 +8,8 @@ using System.Linq;
 using System.Xml.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Mechanical;
+using Autodesk.Revit.DB.Plumbing;
 using BelviLix.Plugins.Application.ProductDesigner.Design;
 using BelviLix.Plugins.Models.Piping;
 using BelviLix.Plugins.QPD;
@@ -24,6 +26,39 @@ public class PipingHoodTests
 			if (File.Exists(path) || Directory.Exists(path)) return path;
 		}
 		throw new FileNotFoundException(relative);
+	}
+
+	/// <summary>
+	/// A project with a heating supply pipe (DN 25 along x at y = 10 ft, 9 ft up; 0.65 l/s, 24 kPa) in the system
+	/// "Heating supply 1" (water, 60 °C), the systems "Drainage 1" and "Domestic cold water 1", and the air systems
+	/// "Supply air 1" and "Exhaust air 1"; the host runs use it saved as samples/piping/project-with-pipe-and-air-systems.xml.
+	/// </summary>
+	internal static Document ProjectWithSystems(Application app, out Pipe pipe)
+	{
+		Document project = app.NewProject();
+		using (Transaction transaction = new Transaction(project, "Systems"))
+		{
+			transaction.Start();
+			FluidType water = project.AddElement(new FluidType { m_name = "Water" });
+			PipingSystem Piping(string type, MEPSystemClassification classification, double celsius, string name)
+			{
+				PipingSystemType systemType = project.AddElement(new PipingSystemType { m_name = type, m_classification = classification, m_fluidTypeId = water.m_id, m_fluidTemperature = celsius + 273.15 });
+				return PipingSystem.Create(project, systemType.Id, name);
+			}
+			PipingSystem heating = Piping("Heating supply", MEPSystemClassification.SupplyHydronic, 60, "Heating supply 1");
+			Piping("Sanitary", MEPSystemClassification.Sanitary, 20, "Drainage 1");
+			Piping("Domestic cold water", MEPSystemClassification.DomesticColdWater, 10, "Domestic cold water 1");
+			foreach (var (type, classification, name) in new[] { ("Supply air", MEPSystemClassification.SupplyAir, "Supply air 1"), ("Exhaust air", MEPSystemClassification.ExhaustAir, "Exhaust air 1") })
+			{
+				MechanicalSystemType systemType = project.AddElement(new MechanicalSystemType { m_name = type, m_classification = classification });
+				project.AddElement(new MechanicalSystem { m_name = name, m_typeId = systemType.m_id });
+			}
+			pipe = Pipe.Create(project, heating.GetTypeId(), PipeType.Create(project, "Steel").Id, project.Elements<Level>().First().Id, new XYZ(0, 10, 9), new XYZ(20, 10, 9));
+			pipe.SetFlow(BuiltInParameter.RBS_PIPE_FLOW_PARAM, SpecTypeId.Flow, UnitUtils.ConvertToInternalUnits(0.65, UnitTypeId.LitersPerSecond));
+			pipe.AddBuiltIn(BuiltInParameter.RBS_PIPE_TOTAL_PRESSURE_LOSS, "Pressure Drop", StorageType.Double, SpecTypeId.PipingPressure).SetInternal(UnitUtils.ConvertToInternalUnits(24000, UnitTypeId.Pascals));
+			transaction.Commit();
+		}
+		return project;
 	}
 
 	private static MemoryStream Sample(string name)
