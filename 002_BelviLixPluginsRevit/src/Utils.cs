@@ -5,24 +5,11 @@ using Welvidor.RevitCommonUtils;
 namespace BelviLix.Plugins.Revit
 {
     /// <summary>
-    /// Pipe system kinds of the plug-in and the product XML that is stored on the air device families.
+    /// The plug-in's pipe system kinds (of the framework's Utils) and the product XML that is stored on the air
+    /// device families.
     /// </summary>
-    public static class Utils
+    public class Utils : BelviLix.Plugins.Utils
     {
-        public enum PipeSystemType
-        {
-            Undefined,
-            Undefined_PST,
-            HydronicWater,
-            HeatingHydronic,
-            ChilledWater,
-            Supply,
-            ONEPIPESYSTEM,
-            TWOPIPESYSTEM,
-            FOURPIPESYSTEM,
-            FOURPIPECOAXIALSYSTEM
-        }
-
         /// <summary>The device (climate beam, fan coil, silencer keep their kind) as the plug-in's model XML.</summary>
         public static string SerializeProductToXml(AirDevice product)
         {

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace BelviLix.Plugins.Models.Ventilation
+{
+    /// <summary>
+    /// An air device (terminal, duct accessory, climate beam, fan coil) as the configurator gives it:
+    /// the product with its variants; the selected variant is the one inserted.
+    /// </summary>
+    [XmlInclude(typeof(ClimateBeam))]
+    [XmlInclude(typeof(FanCoil))]
+    [XmlInclude(typeof(Silencer))]
+    public class AirDevice : DBCommon
+    {
+        public List<AirDeviceVariant> Variants { get; set; } = new List<AirDeviceVariant>();
+
+        /// <summary>Id of the selected variant; empty selects the first variant.</summary>
+        public string SelectedVariantId { get; set; }
+
+        /// <summary>True when the user may pick a family symbol in the insert view (no family of the product yet).</summary>
+        public bool AllowSymbolSelection { get; set; }
+
+        public string GetSelectedVariantId()
+        {
+            if (!string.IsNullOrEmpty(SelectedVariantId))
+                return SelectedVariantId;
+            return Variants.Count > 0 ? Variants[0].ID : null;
+        }
+
+        public AirDeviceVariant GetSelectedVariant() => GetVariantById(GetSelectedVariantId());
+
+        public AirDeviceVariant GetVariantById(string id) => Variants.Find(variant => variant != null && variant.ID == id);
+
+        public string GetSelectedVariantProductCodeAll() => GetSelectedVariant()?.ProductCodeAll;
+    }
+}

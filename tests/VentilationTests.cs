@@ -1,0 +1,75 @@
+// Ventilation and spaces (002 Ventilation/*, Spaces/*, the room outline's updater and idling handler) and the rules
+// they rest on: the product XML on the families, room settings, the systems selection.
+using System.Collections.Generic;
+using System.Linq;
+using BelviLix.Plugins.Application.Ventilation;
+using BelviLix.Plugins.Application.ViewModels;
+using BelviLix.Plugins.Common;
+using BelviLix.Plugins.Models.Spaces;
+using BelviLix.Plugins.Models.Ventilation;
+using Xunit;
+using Utils = BelviLix.Plugins.Revit.Utils;
+
+public class VentilationTests
+{
+	[Fact]
+	public void ProductXmlOnTheFamilyKeepsTheKindOfDeviceAndItsVariants()
+	{
+		var fanCoil = new FanCoil { ID = "FCU", ProductCodeAll = "FCU-20", ClassId = 0x435346 };
+		fanCoil.Variants.Add(new FanCoilVariant { ID = "v1", ProductCodeAll = "FCU-20-1", AirFlow = 55.5f, HeatingPower = 1200, DrainageSystemId = "D1" });
+		fanCoil.Variants.Add(new AirDeviceVariant { ID = "v2", ProductCodeAll = "FCU-20-2", LockDp = true });
+
+		AirDevice back = Utils.DeserializeToProduct(Utils.SerializeProductToXml(fanCoil));
+
+		Assert.IsType<FanCoil>(back);
+		Assert.Equal(new[] { "v1", "v2" }, back.Variants.Select(v => v.ID));
+		var first = Assert.IsType<FanCoilVariant>(back.Variants[0]);
+		Assert.Equal(1200, first.HeatingPower);
+		Assert.Equal("D1", first.DrainageSystemId);
+		Assert.True(back.Variants[1].LockDp);
+		Assert.Equal("FCU-20-1", back.GetSelectedVariantProductCodeAll());
+		// What another product kind stored on a family is not an air device.
+		Assert.Null(Utils.DeserializeToProduct("<AdditionalVentilationDevice><ClassId>4477761</ClassId></AdditionalVentilationDevice>"));
+	}
+
+	[Fact]
+	public void RoomSettingsKeepWhatTheRoomsAgreeOnAndFallBackWhereTheyDiffer()
+	{
+		var defaults = new RoomSettings { RoomHeight = 2700 };
+		var rooms = new List<RoomSettings>
+		{
+			new RoomSettings { RoomHeight = 3000, MaxSoundLevel = 30, MaxAirVelocity = 0.2 },
+			null, // a room whose settings could not be read
+			new RoomSettings { RoomHeight = 3000, MaxSoundLevel = 40, MaxAirVelocity = 0.2 },
+		};
+
+		RoomSettings common = defaults.Validate(rooms);
+
+		Assert.Equal(3000, common.RoomHeight);
+		Assert.Equal(0.2, common.MaxAirVelocity);
+		Assert.Equal(defaults.MaxSoundLevel, common.MaxSoundLevel);
+		Assert.Same(defaults, defaults.Validate(new List<RoomSettings>()));
+	}
+
+	[Fact]
+	public void SystemsSelectionListsEachKindAndStartsAtTheDefaults()
+	{
+		var systems = new List<BelviLixProjectSystem>
+		{
+			new BelviLixProjectSystem("S1", "Supply 1", MagiDefines.EWA_SystemType.SupplyAir, Utils.PipeSystemType.Undefined),
+			new BelviLixProjectSystem("S2", "Supply 2", MagiDefines.EWA_SystemType.SupplyAir, Utils.PipeSystemType.Undefined),
+			new BelviLixProjectSystem("E1", "Exhaust 1", MagiDefines.EWA_SystemType.Exhaust, Utils.PipeSystemType.Undefined),
+			new BelviLixProjectSystem("H1", "Heating 1", MagiDefines.EWA_SystemType.Heating_Supply, Utils.PipeSystemType.HydronicWater),
+			new BelviLixProjectSystem("R1", "Return 1", MagiDefines.EWA_SystemType.Heating_Return, Utils.PipeSystemType.HydronicWater),
+		};
+		var defaults = new Dictionary<PluginSystemTypes, string> { { PluginSystemTypes.Supply, "S2" }, { PluginSystemTypes.Extract, "missing" } };
+
+		var viewModel = new VentilationSystemsSelectionViewModel(defaults, systems);
+
+		Assert.Equal(new[] { "S1", "S2" }, viewModel.VentilationSupplySystems.Select(s => s.ID));
+		Assert.Equal("S2", viewModel.SelectedVentilationSupplySystem.ID);
+		Assert.Equal("E1", viewModel.SelectedVentilationExtractSystem.ID);
+		Assert.Equal("H1", viewModel.SelectedCoolingSupplySystem.ID);
+		Assert.Equal("R1", viewModel.SelectedHeatingReturnSystem.ID);
+	}
+}
