@@ -1,3 +1,4 @@
+using System.Windows;
 using BelviLix.Plugins.Revit.UI.ViewModels;
 
 namespace BelviLix.Plugins.Revit.UI.Views;
@@ -12,5 +13,13 @@ public partial class RevitInstallView
     {
         DataContext = revitInstallViewModel;
         InitializeComponent();
+    }
+
+    /// <summary>
+    /// OK confirms the install (the button is enabled only when the view model can install).
+    /// </summary>
+    private void OkButton_Click(object sender, RoutedEventArgs e)
+    {
+        DialogResult = true;
     }
 }

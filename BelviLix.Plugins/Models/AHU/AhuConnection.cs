@@ -147,6 +147,19 @@ namespace BelviLix.Plugins.Models.AHU
             return EWA_SystemType.Invalid_System_Type;
         }
 
+        /// <summary>
+        /// The liquid a pipe connection carries (heating or chilled water); a duct carries none.
+        /// </summary>
+        public Utils.PipeSystemType GetPipeSystemType()
+        {
+            var type = (SystemType ?? string.Empty).ToLower();
+            if (type.StartsWith("heating_"))
+                return Utils.PipeSystemType.HeatingHydronic;
+            if (type.StartsWith("cooling_"))
+                return Utils.PipeSystemType.ChilledWater;
+            return Utils.PipeSystemType.Undefined_PST;
+        }
+
         public static List<Type> GetKnownTypes()
         {
             return new List<Type> { typeof(AhuConnection) };

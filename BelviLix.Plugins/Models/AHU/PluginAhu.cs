@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.MainPart;
+using BelviLix.Plugins.Statistics;
 
 namespace BelviLix.Plugins.Models.AHU
 {
@@ -13,7 +14,7 @@ namespace BelviLix.Plugins.Models.AHU
     /// (the plug-in's model XML, read with XmlSerializer). The platform classes derive from it and
     /// place it in the drawing; here it holds the data and the rules that need no drawing.
     /// </summary>
-    public class PluginAhu
+    public class PluginAhu : IStatistics
     {
         /// <summary>
         /// Two values closer than this count as equal (mm, l/s).
@@ -35,7 +36,7 @@ namespace BelviLix.Plugins.Models.AHU
             GmModel = new GmModel();
             AdditionalParams = new List<KeyValueItem>();
             CustomerData = new global::BelviLix.Plugins.Models.CustomerData.CustomerData();
-            UpdateAction = UpdateActions.NewAHU;
+            UpdateAction = UpdateActions.NoUpdate;
             Selected = true;
         }
 
@@ -102,6 +103,16 @@ namespace BelviLix.Plugins.Models.AHU
         public static List<Type> GetKnownTypes()
         {
             return new List<Type> { typeof(PluginAhu), typeof(AhuConnection) };
+        }
+
+        public string StatisticsProductClass()
+        {
+            return IsComponent ? "AHU component" : "AHU";
+        }
+
+        public string StatisticsCustomClass()
+        {
+            return Name;
         }
 
         #region Platform hooks
