@@ -211,7 +211,7 @@ namespace BelviLix.Plugins.Application.AHU
         public void UpdateStatistics(PluginAhu ahu)
         {
             IStatistics statistics = ahu;
-            TelemetryFactory.GetTelemetryClient().AddEvent("BELVILIXPLUGIN_INSERT_PRODUCT", new
+            TelemetryFactory.GetTelemetryClient(CustomerData).AddEvent("BELVILIXPLUGIN_INSERT_PRODUCT", new
             {
                 ProductClass = statistics.StatisticsProductClass(),
                 CustomClass = statistics.StatisticsCustomClass(),

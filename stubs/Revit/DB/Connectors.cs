@@ -133,7 +133,7 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>A connector of a placed instance: its family connector's values, its position following the instance.</summary>
-	public class Connector
+	public partial class Connector
 	{
 		internal XYZ m_origin;
 		internal XYZ m_basisX;
