@@ -74,10 +74,10 @@ namespace BelviLix.Plugins.Application.ViewModels
 
         public BelviLixProjectSystem SelectedSystem
         {
-            get => Systems.FirstOrDefault(s => !s.IsDummy && s.ID == Connection.SystemID);
+            get => Systems.FirstOrDefault(s => !string.IsNullOrEmpty(s.ID) && s.ID == Connection.SystemID);
             set
             {
-                Connection.SystemID = value == null || value.IsDummy ? string.Empty : value.ID;
+                Connection.SystemID = value?.ID ?? string.Empty;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedSystem)));
                 owner.SelectionChanged();
             }
