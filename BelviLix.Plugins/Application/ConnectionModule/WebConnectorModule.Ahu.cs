@@ -48,15 +48,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
             var query = Encoding.UTF8.GetString(viewModel.GetPostData(false));
             viewModel.Address = CustomerSpecificData.WebApplicationUrl + (string.IsNullOrEmpty(query) ? string.Empty : "?" + query);
 
-            retVal = false;
-            if (!File.Exists(GetPluginUiPath()))
-                return null;
-            var sessionFolder = Path.Combine(CustomerSpecificData.GetApplicationTempFilePath(string.Empty), CustomerSpecificData.SessionGuid.ToString());
-            if (Directory.Exists(sessionFolder))
-                Directory.Delete(sessionFolder, true);
-            Directory.CreateDirectory(sessionFolder);
-            retVal = RunPluginUi(viewModel.Address, viewModel.DownloadUri, Path.Combine(sessionFolder, Path.GetFileName(viewModel.DownloadUri)));
-            var selectionFile = Directory.GetFiles(sessionFolder, "*.xml").FirstOrDefault();
+            var selectionFile = OpenConfigurator(viewModel.Address, Path.GetFileName(viewModel.DownloadUri), false, out retVal);
             if (retVal != true || selectionFile == null)
                 return null;
             return ReadDimensioningResult(File.ReadAllText(selectionFile), projectIn);
