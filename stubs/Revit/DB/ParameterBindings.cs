@@ -52,6 +52,8 @@ namespace Autodesk.Revit.DB
 			{ "HVAC_AIR_FLOW", SpecTypeId.AirFlow },
 			{ "HVAC_PRESSURE", SpecTypeId.HvacPressure },
 			{ "HVAC_DUCT_SIZE", SpecTypeId.DuctSize },
+			{ "PIPING_FLOW", SpecTypeId.Flow },
+			{ "PIPING_PRESSURE", SpecTypeId.PipingPressure },
 		};
 
 		private readonly DefinitionGroups m_groups = new DefinitionGroups();
