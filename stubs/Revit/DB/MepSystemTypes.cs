@@ -26,6 +26,8 @@ namespace Autodesk.Revit.DB.Plumbing
 		DomesticHotWater = 9,
 		DomesticColdWater = 10,
 		Sanitary = 11,
+		Vent = 12,
 		OtherPipe = 16,
+		FireProtectWet = 19,
 	}
 }
