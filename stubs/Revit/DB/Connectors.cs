@@ -180,10 +180,10 @@ namespace Autodesk.Revit.DB
 		public Domain Domain { get { return m_domain; } }
 		public DuctSystemType DuctSystemType { get { return (DuctSystemType)(int)m_classification; } }
 		public ConnectorProfileType Shape { get { return m_shape; } }
-		public double Width { get { return ConnectorSize.Get(m_shape, m_width, false); } }
-		public double Height { get { return ConnectorSize.Get(m_shape, m_height, false); } }
-		public double Radius { get { return ConnectorSize.Get(m_shape, m_radius, true); } }
-		public double Flow { get { return m_flow; } }
+		public double Width { get { return ConnectorSize.Get(m_shape, m_owner is MEPCurve curve ? curve.Width : m_width, false); } }
+		public double Height { get { return ConnectorSize.Get(m_shape, m_owner is MEPCurve curve ? curve.Height : m_height, false); } }
+		public double Radius { get { return ConnectorSize.Get(m_shape, m_owner is MEPCurve curve ? curve.Diameter / 2 : m_radius, true); } }
+		public double Flow { get { return m_owner is MEPCurve curve ? curve.Flow : m_flow; } }
 		public double PressureDrop { get { return m_pressureDrop; } }
 		public FlowDirectionType AssignedFlowDirection { get { return m_flowDirection; } }
 		public string Description { get { return m_description; } }

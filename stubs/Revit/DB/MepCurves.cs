@@ -48,6 +48,8 @@ namespace Autodesk.Revit.DB
 		public MEPSystem MEPSystem { get { return m_mepSystemId == -1 ? null : m_document.GetElement(new ElementId(m_mepSystemId)) as MEPSystem; } }
 
 		public double Diameter { get { return Size(BuiltInParameter.RBS_CURVE_DIAMETER_PARAM); } }
+		/// <summary>The flow through the curve (its flow parameter), cubic feet per second.</summary>
+		internal double Flow { get { return (get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_PARAM) ?? get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_PARAM))?.AsDouble() ?? 0; } }
 		public double Width { get { return Size(BuiltInParameter.RBS_CURVE_WIDTH_PARAM); } }
 		public double Height { get { return Size(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM); } }
 
@@ -85,11 +87,10 @@ namespace Autodesk.Revit.DB
 			document.AddElement(this);
 		}
 
-		/// <summary>The flow (cubic feet per second) of the curve and of its connectors.</summary>
+		/// <summary>The flow parameter (cubic feet per second), which its connectors show.</summary>
 		internal void SetFlow(BuiltInParameter flowParameter, ForgeTypeId spec, double flow)
 		{
 			AddBuiltIn(flowParameter, "Flow", StorageType.Double, spec).SetInternal(flow);
-			foreach (Connector c in m_connectors) c.m_flow = flow;
 		}
 	}
 
@@ -163,5 +164,52 @@ namespace Autodesk.Revit.DB.Plumbing
 	public class Pipe : MEPCurve
 	{
 		internal Pipe() { m_categoryId = (long)BuiltInCategory.OST_PipeCurves; }
+	}
+}
+
+namespace Autodesk.Revit.Creation
+{
+	using System.Linq;
+	using Autodesk.Revit.DB;
+
+	public partial class Document
+	{
+		/// <summary>
+		/// An elbow (a duct fitting of the project's elbow family, part type 5) where the two ducts' connectors
+		/// meet: its end connectors lie on theirs, pointing back along the ducts, with their size.
+		/// </summary>
+		public FamilyInstance NewElbowFitting(Connector connector1, Connector connector2)
+		{
+			m_document.CheckModifiable();
+			Family family = m_document.Elements<Family>().FirstOrDefault(f => f.m_familyCategoryId == (long)BuiltInCategory.OST_DuctFitting && f.m_name == "Elbow");
+			if (family == null)
+			{
+				family = m_document.AddElement(new Family { m_name = "Elbow", m_familyCategoryId = (long)BuiltInCategory.OST_DuctFitting, m_categoryId = (long)BuiltInCategory.OST_DuctFitting,
+					m_familyData = new DocumentData { m_title = "Elbow", m_isFamilyDocument = true, m_family = new FamilyData() } });
+				family.AddBuiltIn(BuiltInParameter.FAMILY_CONTENT_PART_TYPE, "Part Type", StorageType.Integer, SpecTypeId.Int.Integer, true).SetInternal(5);
+				m_document.AddElement(new FamilySymbol { m_name = "Standard", m_familyId = family.m_id, m_categoryId = family.m_categoryId, m_isActive = true });
+			}
+			FamilySymbol symbol = m_document.Elements<FamilySymbol>().First(s => s.m_familyId == family.m_id);
+			XYZ corner = connector1.Origin;
+			FamilyInstance elbow = new FamilyInstance
+			{
+				m_typeId = symbol.m_id,
+				m_categoryId = symbol.m_categoryId,
+				m_levelId = connector1.Owner.m_levelId,
+				m_location = new LocationPoint(corner),
+			};
+			foreach (Connector duct in new[] { connector1, connector2 })
+			{
+				bool round = duct.Shape == ConnectorProfileType.Round;
+				XYZ back = duct.CoordinateSystem.BasisZ.Negate();
+				elbow.m_connectors.Add(new Connector
+				{
+					m_origin = duct.Origin.Subtract(corner), m_basisZ = back, m_basisX = duct.CoordinateSystem.BasisX, m_basisY = back.CrossProduct(duct.CoordinateSystem.BasisX),
+					m_domain = duct.m_domain, m_shape = duct.m_shape, m_flow = duct.Flow, m_owner = elbow,
+					m_radius = round ? duct.Radius : 0, m_width = round ? 0 : duct.Width, m_height = round ? 0 : duct.Height,
+				});
+			}
+			return m_document.AddElement(elbow);
+		}
 	}
 }

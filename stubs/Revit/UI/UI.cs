@@ -47,7 +47,6 @@ namespace Autodesk.Revit.UI
 	public partial class UIDocument
 	{
 		private readonly Document m_document;
-		internal long m_activeViewId = -1;
 
 		public UIDocument(Document document) { m_document = document; }
 
@@ -56,8 +55,8 @@ namespace Autodesk.Revit.UI
 
 		public View ActiveView
 		{
-			get { return m_document.GetElement(new ElementId(m_activeViewId)) as View; }
-			set { m_activeViewId = value.Id.Value; }
+			get { return m_document.ActiveView; }
+			set { m_document.m_activeViewId = value.Id.Value; }
 		}
 	}
 
