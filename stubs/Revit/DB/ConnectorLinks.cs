@@ -1,25 +1,14 @@
 // Stand-in for Revit's API (connections between MEP connectors): not Revit. A connector keeps the connectors it is
-// joined to as (owner element id, connector index) pairs, both ways, saved with the document. Every connector of a
-// family instance is an end connector.
+// joined to as (owner element id, connector index) pairs, both ways, saved with the document.
 using System.Collections.Generic;
 using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-	public enum ConnectorType
-	{
-		Invalid = 0,
-		End = 1,
-		Curve = 2,
-		Physical = 19,
-		Logical = 100,
-	}
-
 	public partial class Connector
 	{
 		internal List<SystemConnector> m_links = new List<SystemConnector>();
 
-		public ConnectorType ConnectorType { get { return ConnectorType.End; } }
 		public bool IsConnected { get { return !AllRefs.IsEmpty; } }
 
 		/// <summary>The connectors joined to this one.</summary>
@@ -31,9 +20,11 @@ namespace Autodesk.Revit.DB
 				foreach (SystemConnector link in m_links)
 				{
 					// A joined element deleted since then no longer counts.
-					if (!(m_owner.Document.GetElement(new ElementId(link.m_ownerId)) is FamilyInstance owner))
+					Element owner = m_owner.Document.GetElement(new ElementId(link.m_ownerId));
+					List<Connector> connectors = (owner as FamilyInstance)?.m_connectors ?? (owner as MEPCurve)?.m_connectors;
+					if (connectors == null)
 						continue;
-					Connector c = owner.m_connectors[link.m_index];
+					Connector c = connectors[link.m_index];
 					c.m_owner = owner;
 					set.Insert(c);
 				}
@@ -44,19 +35,17 @@ namespace Autodesk.Revit.DB
 		public void ConnectTo(Connector connector)
 		{
 			m_owner.Document.CheckModifiable();
-			if (m_links.Any(l => l.m_ownerId == connector.m_owner.m_id && l.m_index == connector.Index))
+			if (m_links.Any(l => l.m_ownerId == connector.m_owner.Id.Value && l.m_index == connector.Id))
 				return;
-			m_links.Add(new SystemConnector { m_ownerId = connector.m_owner.m_id, m_index = connector.Index });
-			connector.m_links.Add(new SystemConnector { m_ownerId = m_owner.m_id, m_index = Index });
+			m_links.Add(new SystemConnector { m_ownerId = connector.m_owner.Id.Value, m_index = connector.Id });
+			connector.m_links.Add(new SystemConnector { m_ownerId = m_owner.Id.Value, m_index = Id });
 		}
 
 		public void DisconnectFrom(Connector connector)
 		{
 			m_owner.Document.CheckModifiable();
-			m_links.RemoveAll(l => l.m_ownerId == connector.m_owner.m_id && l.m_index == connector.Index);
-			connector.m_links.RemoveAll(l => l.m_ownerId == m_owner.m_id && l.m_index == Index);
+			m_links.RemoveAll(l => l.m_ownerId == connector.m_owner.Id.Value && l.m_index == connector.Id);
+			connector.m_links.RemoveAll(l => l.m_ownerId == m_owner.Id.Value && l.m_index == Id);
 		}
-
-		private int Index { get { return m_owner.m_connectors.IndexOf(this); } }
 	}
 }
