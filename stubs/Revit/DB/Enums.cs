@@ -45,6 +45,7 @@ namespace Autodesk.Revit.DB
 		OST_FilledRegion = -2000190,
 		OST_DuctInsulations = -2008123,
 		OST_PipeInsulations = -2008122,
+		OST_Walls = -2000011,
 	}
 
 	public enum BuiltInParameter
@@ -166,6 +167,7 @@ namespace Autodesk.Revit.DB
 			{ BuiltInCategory.OST_FilledRegion, "Filled region" },
 			{ BuiltInCategory.OST_DuctInsulations, "Duct Insulations" },
 			{ BuiltInCategory.OST_PipeInsulations, "Pipe Insulations" },
+			{ BuiltInCategory.OST_Walls, "Walls" },
 		};
 	}
 }
