@@ -25,7 +25,7 @@ namespace BelviLix.Plugins.Revit.AHU
         #region Properties
 
         public McRevApiClient McRevApi { get; set; }
-        protected Application RevitApp { get; set; }
+        protected Autodesk.Revit.ApplicationServices.Application RevitApp { get; set; }
 
         #endregion
 
@@ -33,7 +33,7 @@ namespace BelviLix.Plugins.Revit.AHU
         /// Must be called before any document work, since the constructor leaves the application
         /// and document unset.
         /// </summary>
-        public void Initialize(Application revitApplication, UIDocument revitUiDocument)
+        public void Initialize(Autodesk.Revit.ApplicationServices.Application revitApplication, UIDocument revitUiDocument)
         {
             RevitApp = revitApplication;
             uiDocument = revitUiDocument;

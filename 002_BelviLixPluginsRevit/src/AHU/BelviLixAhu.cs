@@ -7,9 +7,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
-using BelviLix.Plugins.Properties;
 using Welvidor.RevitCommonUtils;
-using BelviLix.Plugins.Utilities;
 
 namespace BelviLix.Plugins.Revit.AHU
 {

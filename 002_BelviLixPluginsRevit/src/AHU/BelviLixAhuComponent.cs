@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Autodesk.Revit.DB;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
-using BelviLix.Plugins.Properties;
 using Welvidor.RevitCommonUtils;
 
 

@@ -226,7 +226,7 @@ namespace Autodesk.Revit.DB
 		Proceed = 6,
 	}
 
-	public class Transaction : IDisposable
+	public partial class Transaction : IDisposable
 	{
 		private readonly Document m_document;
 		private string m_name;
@@ -271,6 +271,7 @@ namespace Autodesk.Revit.DB
 		{
 			CheckStarted();
 			UpdaterRegistry.ElementsAdded(m_document, m_firstNewId);
+			PreprocessFailures();
 			m_document.m_openTransactions--;
 			m_document.DropSnapshot();
 			m_status = TransactionStatus.Committed;
@@ -286,6 +287,8 @@ namespace Autodesk.Revit.DB
 			m_status = TransactionStatus.RolledBack;
 			return m_status;
 		}
+
+		partial void PreprocessFailures();
 
 		private void CheckStarted()
 		{

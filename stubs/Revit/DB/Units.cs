@@ -25,7 +25,7 @@ namespace Autodesk.Revit.DB
 		public static bool operator !=(ForgeTypeId a, ForgeTypeId b) { return !(a == b); }
 	}
 
-	public static class UnitTypeId
+	public static partial class UnitTypeId
 	{
 		private static ForgeTypeId U(string name) { return new ForgeTypeId("autodesk.unit.unit:" + name + "-1.0.1"); }
 
@@ -160,6 +160,7 @@ namespace Autodesk.Revit.DB
 			{ "general", new Factor { Scale = 1.0, Symbol = "" } },
 			{ "meters", new Factor { Scale = 1.0 / Foot, Symbol = "m" } },
 			{ "squareMeters", new Factor { Scale = 1.0 / (Foot * Foot), Symbol = "m²" } },
+			{ "acres", new Factor { Scale = 43560.0, Symbol = "ac" } },
 			{ "cubicMeters", new Factor { Scale = 1.0 / (Foot * Foot * Foot), Symbol = "m³" } },
 			{ "liters", new Factor { Scale = 0.001 / (Foot * Foot * Foot), Symbol = "L" } },
 			{ "kilograms", new Factor { Scale = 1.0, Symbol = "kg" } },
