@@ -6,20 +6,10 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-	public enum ConnectorType
-	{
-		Invalid = 0,
-		End = 1,
-		Curve = 2,
-		Physical = 19,
-		Logical = 100,
-	}
-
 	public partial class Connector
 	{
 		internal List<SystemConnector> m_links = new List<SystemConnector>();
 
-		public ConnectorType ConnectorType { get { return ConnectorType.End; } }
 		public bool IsConnected { get { return !AllRefs.IsEmpty; } }
 
 		/// <summary>The connectors joined to this one.</summary>
@@ -57,6 +47,6 @@ namespace Autodesk.Revit.DB
 			connector.m_links.RemoveAll(l => l.m_ownerId == m_owner.m_id && l.m_index == Index);
 		}
 
-		private int Index { get { return m_owner.m_connectors.IndexOf(this); } }
+		private int Index { get { return Id; } }
 	}
 }
