@@ -1,7 +1,7 @@
 namespace BelviLix.Plugins
 {
     /// <summary>Kinds shared by the plug-ins and their platform parts.</summary>
-    public class Utils
+    public partial class Utils
     {
         /// <summary>Kind of a liquid system (and of the pipe connection of a heating or cooling device).</summary>
         public enum PipeSystemType

@@ -8,7 +8,7 @@ using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models.Spaces;
 using BelviLix.Plugins.Models.Ventilation;
 using Xunit;
-using Utils = BelviLix.Plugins.Revit.Utils;
+using Utils = BelviLix.Plugins.Utils;
 
 public class VentilationTests
 {

@@ -2,15 +2,11 @@ using System;
 using BelviLix.Plugins.Models.Ventilation;
 using Welvidor.RevitCommonUtils;
 
-namespace BelviLix.Plugins.Revit
+namespace BelviLix.Plugins
 {
-    /// <summary>
-    /// The plug-in's pipe system kinds (of the framework's Utils) and the product XML that is stored on the air
-    /// device families.
-    /// </summary>
-    public class Utils : BelviLix.Plugins.Utils
+    public partial class Utils
     {
-        /// <summary>The device (climate beam, fan coil, silencer keep their kind) as the plug-in's model XML.</summary>
+        /// <summary>The device (climate beam, fan coil, silencer keep their kind) as the plug-in's model XML, as stored on its family.</summary>
         public static string SerializeProductToXml(AirDevice product)
         {
             return CXmlSerializeUtils.SerializeObject<AirDevice>(product, null);
