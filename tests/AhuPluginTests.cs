@@ -1,0 +1,122 @@
+// The AHU add-ins below their WPF views (parts 004, 005, 006, 008 on the framework's AHU side and 002's AHU folder): the
+// selection file a command reads, the dimensioning software's run through the plug-in UI program, the unit's inputs
+// from the picked ductwork, the pairing and validation rules, the unit's drawing.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Media.Media3D;
+using BelviLix.Plugins.Application.AHU;
+using BelviLix.Plugins.Application.ViewModels;
+using BelviLix.Plugins.Common;
+using BelviLix.Plugins.Models.AHU;
+using BelviLix.Plugins.Models.CustomerData;
+using Xunit;
+
+public class AhuPluginTests
+{
+	private static string Repo(string relative)
+	{
+		for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+		{
+			string path = Path.Combine(d.FullName, relative);
+			if (File.Exists(path) || Directory.Exists(path)) return path;
+		}
+		throw new FileNotFoundException(relative);
+	}
+
+	private static CustomerData Customer(string manufacturer)
+	{
+		CustomerData customer = CustomerData.CreateCustomerData(manufacturer, "<customer-id>", manufacturer + " AHU test " + Guid.NewGuid().ToString("N"),
+			"1.0", "app", "dimensioning", "<product-key>", null, null);
+		PlatformSettings.Set(new PlatformSettings { Platform = "Revit", PlatformVersion = "2026" });
+		return customer;
+	}
+
+	private static AhuConnection Duct(string systemType, string id, double flow, double pressureDrop)
+	{
+		AhuConnection c = new AhuConnection(id, systemType, "S" + id, 600, 400, new Point3D(), new Vector3D(), new Vector3D(), "duct")
+			{ SystemTypeID = id, ConnectionStatus = true };
+		c.Qv_ls = flow;
+		c.Dp_Pa = pressureDrop;
+		return c;
+	}
+
+	private static PluginAhu Unit(string name, params AhuConnection[] connections)
+	{
+		PluginAhu unit = new PluginAhu { Name = name, PressureRiseSupply = 400, PressureRiseExtract = 300 };
+		unit.Connections.AddRange(connections);
+		return unit;
+	}
+
+	[Fact]
+	public void PickedDuctSystemsBecomeTheUnitsConnectionsForTheDimensioningSoftware()
+	{
+		AirSides sides = new AirSides();
+		sides.AddSystem("sup", MagiDefines.EWA_SystemType.EWAS_Supply, 1500, 120);
+		sides.AddSystem("sup", MagiDefines.EWA_SystemType.EWAS_Supply, 1400, 180);
+		sides.AddSystem("out", MagiDefines.EWA_SystemType.EWAS_OutdoorAir, 1500, 60);
+		sides.AddSystem("ext", MagiDefines.EWA_SystemType.EWAS_Extract, 1450, 150);
+		sides.AddSystem("other", MagiDefines.EWA_SystemType.Heating_Supply, 1, 1);
+		PluginAhu separate = new PluginAhu();
+		separate.SetConfiguratorInputValues(sides, true);
+		PluginAhu combined = new PluginAhu();
+		combined.SetConfiguratorInputValues(sides, false);
+
+		Assert.Equal(new[] { "supply 221 sup 1500 180", "outdoor 231 out 1500 60", "extract 241 ext 1450 150" },
+			separate.Connections.Select(c => c.SystemType + " " + c.SystemTypeID + " " + c.SystemID + " " + c.Qv_ls + " " + c.Dp_Pa).ToArray());
+		Assert.Equal(new[] { 240.0, 0.0, 150.0 }, combined.Connections.Select(c => c.Dp_Pa).ToArray());
+	}
+
+	[Fact]
+	public void UnitsArePairedByTheAirStreamsTheyServe()
+	{
+		PluginAhu supplyUnit = Unit("supply", Duct("supply", "221", 1, 1), Duct("outdoor", "231", 1, 1));
+		PluginAhu extractUnit = Unit("extract", Duct("extract", "241", 1, 1), Duct("exhaust", "251", 1, 1));
+		List<PluginAhu> returned = new List<PluginAhu> { Unit("new supply", Duct("supply", "222", 1, 1)), Unit("new extract", Duct("extract", "242", 1, 1), Duct("exhaust", "252", 1, 1)) };
+
+		Assert.Equal("new supply", AhuPluginApplication.FindPairBySystemType(supplyUnit, returned).Name);
+		Assert.Equal("new extract", AhuPluginApplication.FindPairBySystemType(extractUnit, returned).Name);
+		Assert.Same(returned[0], AhuPluginApplication.FindPairBySystemType(new PluginAhu(), returned.Take(1).ToList()));
+		Assert.Null(AhuPluginApplication.FindPairBySystemType(new PluginAhu(), returned));
+	}
+
+	/// <summary>A unit whose ductwork is measured: airflow and pressure drop per connection number.</summary>
+	private class MeasuredUnit : PluginAhu
+	{
+		public readonly Dictionary<string, double> Flows = new Dictionary<string, double>();
+		public readonly Dictionary<string, double> Drops = new Dictionary<string, double>();
+
+		public override double GetAirflowFromDuct(AhuConnection connection) { return Flows[connection.SystemTypeID]; }
+		public override double GetPressureDropFromDuct(AhuConnection connection, double pressureDrop) { return Math.Max(pressureDrop, Drops[connection.SystemTypeID]); }
+	}
+
+	[Fact]
+	public void ValidationWarnsOfAirflowAndPressureTheUnitIsNotDimensionedFor()
+	{
+		MeasuredUnit unit = new MeasuredUnit { Name = "AHU 1", PressureRiseSupply = 400, PressureRiseExtract = 300 };
+		unit.Connections.AddRange(new[] { Duct("supply", "221", 1500, 180), Duct("outdoor", "231", 1500, 60), Duct("extract", "241", 1450, 150), Duct("exhaust", "251", 1450, 50) });
+		unit.Connections[3].ConnectionStatus = false;
+		unit.CalculateDpMinMaxLimits();
+		unit.Connections[2].Properties.GetProperty("DpMax_pa").Value = "100";
+		unit.Flows["221"] = 1500.3; unit.Flows["231"] = 1500; unit.Flows["241"] = 1300;
+		unit.Drops["221"] = 380; unit.Drops["231"] = 60; unit.Drops["241"] = 150;
+
+		List<string> perSide = unit.Validate(Customer("Solribex"), false);
+		List<string> perConnection = unit.Validate(Customer("Solribex"), true);
+
+		Assert.Equal(new[] { "Extract 241: the ductwork airflow is 1300 l/s, the unit AHU 1 is dimensioned for 1450 l/s.",
+			"The supply side ductwork needs 440 Pa, the unit AHU 1 gives 400 Pa." }, perSide.ToArray());
+		Assert.Equal(new[] { "Extract 241: the ductwork airflow is 1300 l/s, the unit AHU 1 is dimensioned for 1450 l/s.",
+			"Extract 241: the ductwork pressure drop 150 Pa is outside 0…100 Pa of the unit AHU 1." }, perConnection.ToArray());
+	}
+
+	[Fact]
+	public void WebApplicationGetsTheUnitsValuesAsFormData()
+	{
+		WebApplicationViewModel viewModel = new WebApplicationViewModel { AirFlowSupply_ls = "1500", PressureDropSupply_Pa = "120", PostAction = "open", AhuID = "A 1", SpecialName = "lang", SpecialValue = "en" };
+
+		Assert.Equal("airFlowSupply=1500&pressureDropSupply=120&postAction=open&ahuId=A%201&lang=en", Encoding.UTF8.GetString(viewModel.GetPostData(false)));
+	}
+}
