@@ -18,6 +18,13 @@ namespace Autodesk.Revit.DB
 			return this;
 		}
 
+		/// <summary>The id of the first element that passes, InvalidElementId when none does.</summary>
+		public ElementId FirstElementId()
+		{
+			Element first = m_elements.FirstOrDefault();
+			return first == null ? ElementId.InvalidElementId : first.Id;
+		}
+
 		public IEnumerator<Element> GetEnumerator() { return m_elements.GetEnumerator(); }
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
 	}
