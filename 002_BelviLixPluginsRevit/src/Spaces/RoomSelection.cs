@@ -4,7 +4,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 using BelviLix.Plugins.Models.CustomerData;
-using BelviLix.Plugins.Models.ExceptionManagement;
 using BelviLix.Plugins.Revit.Selections;
 using BelviLix.Plugins.Services;
 

@@ -13,7 +13,6 @@ using Autodesk.Revit.DB.Structure;
 using System.Windows.Media.Media3D;
 using Autodesk.Revit.Creation;
 using Welvidor.RevitCommonUtils;
-using BelviLix.Plugins.Revit.PiecesMaterials;
 using System.Windows;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Application.ProgressView;
@@ -23,6 +22,7 @@ using BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Application.Ventilation;
 using BelviLix.Plugins.Extensions;
+using BelviLix.Plugins.Revit.Selections;
 
 namespace BelviLix.Plugins.Revit.Spaces
 {

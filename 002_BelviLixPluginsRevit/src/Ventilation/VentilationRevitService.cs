@@ -63,7 +63,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
             {
                 var productItemId = airDevice.ID;
                 var result = McRevApi.AddProductToDataset(airDevice.QpdMemoryStream, airDevice.ClassId.ToQpdSrvClassId(), airDevice.DeviceType,
-                                                          ref productItemId, airDevice.GetDatasetDialogProperties());
+                                                          ref productItemId, BelviLixMgr.GetDatasetDialogProperties(airDevice));
                 result.VerifyBelviLixApiResult("Add product to dataset.");
             }
         }
@@ -283,7 +283,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
         {
             var productItemId = airDevice.ID;
             var result = McRevApi.AddProductToDataset(airDevice.QpdMemoryStream, airDevice.ClassId.ToQpdSrvClassId(), airDevice.DeviceType,
-                                                      ref productItemId, airDevice.GetDatasetDialogProperties());
+                                                      ref productItemId, BelviLixMgr.GetDatasetDialogProperties(airDevice));
             if (!result.VerifyBelviLixApiResult("Add product to dataset."))
                 return false;
 

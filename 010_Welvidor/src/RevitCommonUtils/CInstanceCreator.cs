@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
@@ -96,6 +97,70 @@ namespace Welvidor.RevitCommonUtils
             {
                 ElementTransformUtils.RotateElement(doc, instance.Id, Line.CreateUnbound(origin, normal), angle);
             }
+            return true;
+        }
+
+        /// <summary>
+        /// Turns the instance by angle (radians) about the axis through its location point. Runs in the caller's
+        /// transaction. Returns false when the axis has no length.
+        /// </summary>
+        public static bool rotateInstance(FamilyInstance instance, XYZ axis, double angle)
+        {
+            if (axis.IsZeroLength())
+            {
+                return false;
+            }
+            XYZ origin = ((LocationPoint)instance.Location).Point;
+            ElementTransformUtils.RotateElement(instance.Document, instance.Id, Line.CreateUnbound(origin, axis), angle);
+            return true;
+        }
+
+        /// <summary>
+        /// Turns the instance about its location point so that its first two duct connectors point as the two given
+        /// connectors do (those of a bend the instance is put into): first the plane of its connectors onto the plane
+        /// of theirs, then its first connector onto the first one. Returns false when either pair does not span a
+        /// plane.
+        /// </summary>
+        public static bool rotateInstance(FamilyInstance instance, List<Connector> connectors)
+        {
+            List<Connector> own = instance.MEPModel?.ConnectorManager?.Connectors.Cast<Connector>().Where(c => c.Domain == Domain.DomainHvac).ToList();
+            if (connectors == null || connectors.Count < 2 || own == null || own.Count < 2)
+            {
+                return false;
+            }
+            XYZ targetNormal = connectors[0].CoordinateSystem.BasisZ.CrossProduct(connectors[1].CoordinateSystem.BasisZ);
+            XYZ ownNormal = own[0].CoordinateSystem.BasisZ.CrossProduct(own[1].CoordinateSystem.BasisZ);
+            if (targetNormal.IsZeroLength() || ownNormal.IsZeroLength())
+            {
+                return false;
+            }
+            XYZ axis = ownNormal.CrossProduct(targetNormal);
+            if (!axis.IsZeroLength())
+            {
+                rotateInstance(instance, axis, ownNormal.AngleTo(targetNormal));
+            }
+            else if (ownNormal.DotProduct(targetNormal) < 0)
+            {
+                rotateInstance(instance, own[0].CoordinateSystem.BasisZ, Math.PI);
+            }
+            XYZ first = instance.MEPModel.ConnectorManager.Connectors.Cast<Connector>().First(c => c.Domain == Domain.DomainHvac).CoordinateSystem.BasisZ;
+            double angle = first.AngleOnPlaneTo(connectors[0].CoordinateSystem.BasisZ, targetNormal.Normalize());
+            if (Math.Abs(angle) > 1e-9)
+            {
+                rotateInstance(instance, targetNormal, angle);
+            }
+            return true;
+        }
+
+        /// <summary>Moves the instance so that its location point is at point. Runs in the caller's transaction.</summary>
+        public static bool moveTo(FamilyInstance instance, XYZ point)
+        {
+            LocationPoint location = instance.Location as LocationPoint;
+            if (location == null)
+            {
+                return false;
+            }
+            ElementTransformUtils.MoveElement(instance.Document, instance.Id, point - location.Point);
             return true;
         }
     }

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Xml.Serialization;
+using BelviLix.Plugins.QPD;
 
 namespace BelviLix.Plugins.Models.Ventilation
 {
@@ -32,5 +34,12 @@ namespace BelviLix.Plugins.Models.Ventilation
         public AirDeviceVariant GetVariantById(string id) => Variants.Find(variant => variant != null && variant.ID == id);
 
         public string GetSelectedVariantProductCodeAll() => GetSelectedVariant()?.ProductCodeAll;
+
+        /// <summary>The temporary database made of the product's database for its insertion.</summary>
+        [XmlIgnore]
+        public string QpdTempFileName { get; set; }
+
+        /// <summary>The product's geometry model (Q-model) from its database; null when it has none.</summary>
+        public MemoryStream GetModelStream() => QpdMemoryStream?.GetFamilyModelStream(out _);
     }
 }

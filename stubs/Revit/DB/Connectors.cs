@@ -49,6 +49,10 @@ namespace Autodesk.Revit.DB
 		NurseCall = 35,
 		Controls = 36,
 		Communication = 37,
+		OtherAir = 4,
+		DataCircuit = Data,
+		PowerBalanced = 40,
+		PowerUnBalanced = 41,
 	}
 
 	/// <summary>Sizes of connectors: width and height for rectangular and oval ones, radius for round ones.</summary>
@@ -177,7 +181,11 @@ namespace Autodesk.Revit.DB
 			}
 		}
 
-		public XYZ Origin { get { return OwnerTransform.OfPoint(m_origin); } }
+		public XYZ Origin
+		{
+			get { return OwnerTransform.OfPoint(m_origin); }
+			set { m_owner.Document.CheckModifiable(); m_origin = OwnerTransform.Inverse.OfPoint(value); }
+		}
 		public Domain Domain { get { return m_domain; } }
 		public DuctSystemType DuctSystemType { get { return (DuctSystemType)(int)m_classification; } }
 		public ConnectorProfileType Shape { get { return m_shape; } }

@@ -117,7 +117,7 @@ namespace Autodesk.Revit.DB
 		public virtual string FamilyName { get { return ""; } }
 	}
 
-	public class Level : Element
+	public partial class Level : Element
 	{
 		internal double m_elevation;
 

@@ -77,7 +77,7 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-	public class MechanicalSystem : MEPSystem
+	public partial class MechanicalSystem : MEPSystem
 	{
 		internal MechanicalSystem() { m_categoryId = (long)BuiltInCategory.OST_DuctSystem; }
 	}
