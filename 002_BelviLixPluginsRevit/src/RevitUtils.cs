@@ -289,7 +289,7 @@ namespace BelviLix.Plugins.Revit
 
                                 // When the parameter can't be read, classId stays 0, so that type
                                 // only matches when partClassId is 0.
-                                elementParameters.tryGetValue(CFamilyParamId.PartClassId, ref classId);
+                                elementParameters.tryGetValue(CParamId.PartTypeId, ref classId);
                                 if (classId == partClassId)
                                 {
                                     condition = false;
@@ -1386,7 +1386,7 @@ namespace BelviLix.Plugins.Revit
                         var elementParameters = new CElementParameters(symbol);
                         int classId = 0;
 
-                        elementParameters.tryGetValue(CFamilyParamId.PartClassId, ref classId);
+                        elementParameters.tryGetValue(CParamId.PartTypeId, ref classId);
                         if (classId != partClassId)
                         {
                             return false;

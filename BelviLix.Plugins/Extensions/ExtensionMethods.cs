@@ -23,6 +23,12 @@ namespace BelviLix.Plugins.Extensions
             return string.Join(separator, fields, 0, Math.Max(1, 4 - type));
         }
 
+        /// <summary>True when the two values differ by the tolerance at most.</summary>
+        public static bool IsApproximatelyEqualTo(this double value, double other, double tolerance)
+        {
+            return Math.Abs(value - other) <= tolerance;
+        }
+
         /// <summary>A bitmap (e.g. a resource image) as an image source of the UI.</summary>
         public static ImageSource ToImageSource(this Bitmap bitmap)
         {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Mechanical;
+using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.DB.Structure;
 
 namespace Welvidor.RevitAPI.Element
@@ -34,6 +36,48 @@ namespace Welvidor.RevitAPI.Element
 		{
 			return new FilteredElementCollector(document).OfCategory(category).OfType<View>().Where(v => v.ViewType == viewType).ToList();
 		}
+
+		/// <summary>
+		/// The duct systems whose system type is of the classification.
+		/// </summary>
+		public static List<MechanicalSystem> MechanicalSystems(Document document, DuctSystemType systemType)
+		{
+			return ElementIterGeneric.Elements<MechanicalSystem>(document)
+				.Where(s => document.GetElement(s.GetTypeId()) is MechanicalSystemType t && (int)t.SystemClassification == (int)systemType).ToList();
+		}
+
+		/// <summary>
+		/// The piping systems of the piping system type.
+		/// </summary>
+		public static List<PipingSystem> PipingSystems(Document document, ElementId systemTypeId)
+		{
+			return ElementIterGeneric.Elements<PipingSystem>(document).Where(s => s.GetTypeId() == systemTypeId).ToList();
+		}
+
+		/// <summary>
+		/// The piping system types of the classification.
+		/// </summary>
+		public static IEnumerable<PipingSystemType> PipingSystemTypes(Document document, MEPSystemClassification classification)
+		{
+			return ElementIterGeneric.Elements<PipingSystemType>(document).Where(t => t.SystemClassification == classification);
+		}
+
+		/// <summary>
+		/// The loaded family of the category with the name; null when there is none.
+		/// </summary>
+		public static Family Family(Document document, BuiltInCategory category, string name)
+		{
+			return ElementIterGeneric.Elements<Family>(document).FirstOrDefault(f => f.FamilyCategory?.Id.Value == (long)category && f.Name == name);
+		}
+
+		/// <summary>
+		/// The types of the family (of the category).
+		/// </summary>
+		public static List<FamilySymbol> FamilySymbols(Document document, BuiltInCategory category, ElementId familyId)
+		{
+			return ElementIterGeneric.Elements<FamilySymbol>(document)
+				.Where(s => s.Family.Id == familyId && s.Category?.Id.Value == (long)category).ToList();
+		}
 	}
 
 	/// <summary>
@@ -45,6 +89,14 @@ namespace Welvidor.RevitAPI.Element
 		{
 			return new FilteredElementCollector(document).OfClass(typeof(T)).Cast<T>().ToList();
 		}
+
+		/// <summary>
+		/// A collector of the document's elements of the class, to be filtered further.
+		/// </summary>
+		public static FilteredElementCollector ElementsCollector<T>(this Document document) where T : Autodesk.Revit.DB.Element
+		{
+			return new FilteredElementCollector(document).OfClass(typeof(T));
+		}
 	}
 
 	/// <summary>
@@ -55,7 +107,7 @@ namespace Welvidor.RevitAPI.Element
 		/// <summary>
 		/// The family's types, in the order they were made.
 		/// </summary>
-		public static IList<FamilySymbol> Symbols(this Family family)
+		public static List<FamilySymbol> Symbols(this Family family)
 		{
 			return family.GetFamilySymbolIds().OrderBy(id => id.Value).Select(id => (FamilySymbol)family.Document.GetElement(id)).ToList();
 		}

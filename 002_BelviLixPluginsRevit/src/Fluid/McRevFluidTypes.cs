@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.ExtensibleStorage;
 using Welvidor.RevitAPI;
 using Welvidor.RevitAPI.Element;
 using Welvidor.RevitAPI.ExtStorage;

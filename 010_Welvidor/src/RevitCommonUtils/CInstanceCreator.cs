@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
@@ -98,5 +99,74 @@ namespace Welvidor.RevitCommonUtils
             }
             return true;
         }
-    }
+    
+        /// <summary>
+        /// Turns the instance about the axis through its location point by the angle (radians).
+        /// </summary>
+        public static bool rotateInstance(FamilyInstance instance, XYZ axis, double angle)
+        {
+            if (axis == null || axis.IsZeroLength())
+            {
+                return false;
+            }
+            XYZ origin = ((LocationPoint)instance.Location).Point;
+            ElementTransformUtils.RotateElement(instance.Document, instance.Id, Line.CreateUnbound(origin, axis), angle);
+            return true;
+        }
+
+        /// <summary>
+        /// Turns the instance about its location point so that its two end connectors point along the
+        /// two target connectors (the first end along the first target). False when the instance or the
+        /// targets have not two ends that span a plane.
+        /// </summary>
+        public static bool rotateInstance(FamilyInstance instance, List<Connector> targets)
+        {
+            List<Connector> ends = instance.MEPModel?.ConnectorManager.Connectors.Cast<Connector>().Where(c => c.ConnectorType == ConnectorType.End).ToList();
+            if (targets == null || targets.Count != 2 || ends == null || ends.Count != 2)
+            {
+                return false;
+            }
+            XYZ targetNormal = targets[0].CoordinateSystem.BasisZ.CrossProduct(targets[1].CoordinateSystem.BasisZ);
+            XYZ normal = ends[0].CoordinateSystem.BasisZ.CrossProduct(ends[1].CoordinateSystem.BasisZ);
+            if (targetNormal.IsZeroLength() || normal.IsZeroLength())
+            {
+                return false;
+            }
+            XYZ axis = normal.CrossProduct(targetNormal);
+            if (!axis.IsZeroLength())
+            {
+                rotateInstance(instance, axis, normal.AngleTo(targetNormal));
+            }
+            else if (normal.DotProduct(targetNormal) < 0)
+            {
+                rotateInstance(instance, ends[0].CoordinateSystem.BasisZ, Math.PI);
+            }
+            instance.Document.Regenerate();
+            XYZ first = instance.MEPModel.ConnectorManager.Connectors.Cast<Connector>().First(c => c.ConnectorType == ConnectorType.End).CoordinateSystem.BasisZ;
+            double angle = first.AngleOnPlaneTo(targets[0].CoordinateSystem.BasisZ.Negate(), targetNormal.Normalize());
+            return Math.Abs(angle) < 1e-9 || rotateInstance(instance, targetNormal, angle);
+        }
+
+        /// <summary>
+        /// Moves the instance so that its location point is at the point.
+        /// </summary>
+        public static bool moveTo(FamilyInstance instance, XYZ point)
+        {
+            LocationPoint location = instance.Location as LocationPoint;
+            if (location == null || point == null)
+            {
+                return false;
+            }
+            ElementTransformUtils.MoveElement(instance.Document, instance.Id, point.Subtract(location.Point));
+            return true;
+        }
+
+        /// <summary>
+        /// The point moved along the direction by the distance.
+        /// </summary>
+        public static XYZ move(XYZ point, XYZ direction, double distance)
+        {
+            return point.Add(direction.Normalize().Multiply(distance));
+        }
+}
 }

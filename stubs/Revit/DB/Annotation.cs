@@ -199,6 +199,7 @@ namespace Autodesk.Revit.DB
 	/// <summary>A curve element: a model curve or a detail curve.</summary>
 	public abstract class CurveElement : Element
 	{
+		public Curve GeometryCurve { get { return (this as DetailCurve)?.GeometryCurve ?? (this as ModelCurve)?.GeometryCurve; } }
 	}
 
 	/// <summary>A curve drawn in one view; a filled region's boundary curves belong to it (m_regionId).</summary>

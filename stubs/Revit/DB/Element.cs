@@ -129,6 +129,8 @@ namespace Autodesk.Revit.DB
 		}
 
 		public double Elevation { get { return m_elevation; } set { m_document?.CheckModifiable(); m_elevation = value; } }
+		/// <summary>The elevation from the project's base point (the stand-in's project base point is at 0).</summary>
+		public double ProjectElevation { get { return m_elevation; } }
 
 		public static Level Create(Document document, double elevation)
 		{
