@@ -2,28 +2,11 @@ using System;
 using BelviLix.Plugins.Models.Ventilation;
 using Welvidor.RevitCommonUtils;
 
-namespace BelviLix.Plugins.Revit
+namespace BelviLix.Plugins
 {
-    /// <summary>
-    /// Pipe system kinds of the plug-in and the product XML that is stored on the air device families.
-    /// </summary>
-    public static class Utils
+    public partial class Utils
     {
-        public enum PipeSystemType
-        {
-            Undefined,
-            Undefined_PST,
-            HydronicWater,
-            HeatingHydronic,
-            ChilledWater,
-            Supply,
-            ONEPIPESYSTEM,
-            TWOPIPESYSTEM,
-            FOURPIPESYSTEM,
-            FOURPIPECOAXIALSYSTEM
-        }
-
-        /// <summary>The device (climate beam, fan coil, silencer keep their kind) as the plug-in's model XML.</summary>
+        /// <summary>The device (climate beam, fan coil, silencer keep their kind) as the plug-in's model XML, as stored on its family.</summary>
         public static string SerializeProductToXml(AirDevice product)
         {
             return CXmlSerializeUtils.SerializeObject<AirDevice>(product, null);
