@@ -99,14 +99,13 @@ namespace Welvidor.RevitCommonUtils
             }
             return true;
         }
-
+    
         /// <summary>
-        /// Turns the instance by angle (radians) about the axis through its location point. Runs in the caller's
-        /// transaction. Returns false when the axis has no length.
+        /// Turns the instance about the axis through its location point by the angle (radians).
         /// </summary>
         public static bool rotateInstance(FamilyInstance instance, XYZ axis, double angle)
         {
-            if (axis.IsZeroLength())
+            if (axis == null || axis.IsZeroLength())
             {
                 return false;
             }
@@ -116,52 +115,58 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// Turns the instance about its location point so that its first two duct connectors point as the two given
-        /// connectors do (those of a bend the instance is put into): first the plane of its connectors onto the plane
-        /// of theirs, then its first connector onto the first one. Returns false when either pair does not span a
-        /// plane.
+        /// Turns the instance about its location point so that its two end connectors point along the
+        /// two target connectors (the first end along the first target). False when the instance or the
+        /// targets have not two ends that span a plane.
         /// </summary>
-        public static bool rotateInstance(FamilyInstance instance, List<Connector> connectors)
+        public static bool rotateInstance(FamilyInstance instance, List<Connector> targets)
         {
-            List<Connector> own = instance.MEPModel?.ConnectorManager?.Connectors.Cast<Connector>().Where(c => c.Domain == Domain.DomainHvac).ToList();
-            if (connectors == null || connectors.Count < 2 || own == null || own.Count < 2)
+            List<Connector> ends = instance.MEPModel?.ConnectorManager.Connectors.Cast<Connector>().Where(c => c.ConnectorType == ConnectorType.End).ToList();
+            if (targets == null || targets.Count != 2 || ends == null || ends.Count != 2)
             {
                 return false;
             }
-            XYZ targetNormal = connectors[0].CoordinateSystem.BasisZ.CrossProduct(connectors[1].CoordinateSystem.BasisZ);
-            XYZ ownNormal = own[0].CoordinateSystem.BasisZ.CrossProduct(own[1].CoordinateSystem.BasisZ);
-            if (targetNormal.IsZeroLength() || ownNormal.IsZeroLength())
+            XYZ targetNormal = targets[0].CoordinateSystem.BasisZ.CrossProduct(targets[1].CoordinateSystem.BasisZ);
+            XYZ normal = ends[0].CoordinateSystem.BasisZ.CrossProduct(ends[1].CoordinateSystem.BasisZ);
+            if (targetNormal.IsZeroLength() || normal.IsZeroLength())
             {
                 return false;
             }
-            XYZ axis = ownNormal.CrossProduct(targetNormal);
+            XYZ axis = normal.CrossProduct(targetNormal);
             if (!axis.IsZeroLength())
             {
-                rotateInstance(instance, axis, ownNormal.AngleTo(targetNormal));
+                rotateInstance(instance, axis, normal.AngleTo(targetNormal));
             }
-            else if (ownNormal.DotProduct(targetNormal) < 0)
+            else if (normal.DotProduct(targetNormal) < 0)
             {
-                rotateInstance(instance, own[0].CoordinateSystem.BasisZ, Math.PI);
+                rotateInstance(instance, ends[0].CoordinateSystem.BasisZ, Math.PI);
             }
-            XYZ first = instance.MEPModel.ConnectorManager.Connectors.Cast<Connector>().First(c => c.Domain == Domain.DomainHvac).CoordinateSystem.BasisZ;
-            double angle = first.AngleOnPlaneTo(connectors[0].CoordinateSystem.BasisZ, targetNormal.Normalize());
-            if (Math.Abs(angle) > 1e-9)
-            {
-                rotateInstance(instance, targetNormal, angle);
-            }
-            return true;
+            instance.Document.Regenerate();
+            XYZ first = instance.MEPModel.ConnectorManager.Connectors.Cast<Connector>().First(c => c.ConnectorType == ConnectorType.End).CoordinateSystem.BasisZ;
+            double angle = first.AngleOnPlaneTo(targets[0].CoordinateSystem.BasisZ.Negate(), targetNormal.Normalize());
+            return Math.Abs(angle) < 1e-9 || rotateInstance(instance, targetNormal, angle);
         }
 
-        /// <summary>Moves the instance so that its location point is at point. Runs in the caller's transaction.</summary>
+        /// <summary>
+        /// Moves the instance so that its location point is at the point.
+        /// </summary>
         public static bool moveTo(FamilyInstance instance, XYZ point)
         {
             LocationPoint location = instance.Location as LocationPoint;
-            if (location == null)
+            if (location == null || point == null)
             {
                 return false;
             }
-            ElementTransformUtils.MoveElement(instance.Document, instance.Id, point - location.Point);
+            ElementTransformUtils.MoveElement(instance.Document, instance.Id, point.Subtract(location.Point));
             return true;
         }
-    }
+
+        /// <summary>
+        /// The point moved along the direction by the distance.
+        /// </summary>
+        public static XYZ move(XYZ point, XYZ direction, double distance)
+        {
+            return point.Add(direction.Normalize().Multiply(distance));
+        }
+}
 }

@@ -1,6 +1,5 @@
-// Stand-in for Revit's API (what the ventilation products use of MEP connectors and systems: flow direction and
-// assigned flow of a connector, removing connectors from a system, a duct system's type, a level's project
-// elevation, changing an instance's type, transition fittings): not Revit.
+// Stand-in for Revit's API (what the ventilation products use of MEP connectors and systems: the assigned flow of a
+// connector, a duct system's type, changing an instance's type, transition fittings): not Revit.
 using System.Linq;
 using Autodesk.Revit.DB.Mechanical;
 
@@ -18,9 +17,6 @@ namespace Autodesk.Revit.DB
 		internal double m_assignedFlow;
 		internal DuctFlowConfigurationType m_ductFlowConfiguration;
 
-		/// <summary>The flow direction of the connector (in = air enters the element).</summary>
-		public FlowDirectionType Direction { get { return m_flowDirection; } }
-
 		public double AssignedFlow
 		{
 			get { return m_assignedFlow; }
@@ -32,26 +28,6 @@ namespace Autodesk.Revit.DB
 			get { return m_ductFlowConfiguration; }
 			set { m_owner.Document.CheckModifiable(); m_ductFlowConfiguration = value; }
 		}
-	}
-
-	public partial class MEPSystem
-	{
-		/// <summary>The connectors leave the system.</summary>
-		public void Remove(ConnectorSet connectors)
-		{
-			m_document.CheckModifiable();
-			foreach (Connector c in connectors)
-			{
-				int index = ((FamilyInstance)c.Owner).m_connectors.IndexOf(c);
-				m_members.RemoveAll(m => m.m_ownerId == c.Owner.m_id && m.m_index == index);
-				c.m_mepSystemId = -1;
-			}
-		}
-	}
-
-	public partial class Level
-	{
-		public double ProjectElevation { get { return m_elevation; } }
 	}
 
 	public partial class FamilyInstance
