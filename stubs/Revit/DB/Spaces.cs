@@ -92,6 +92,19 @@ namespace Autodesk.Revit.DB.Mechanical
 		public double DesignCoolingLoad { get { return m_designCoolingLoad; } set { m_document.CheckModifiable(); m_designCoolingLoad = value; } }
 		public double DesignHeatingLoad { get { return m_designHeatingLoad; } set { m_document.CheckModifiable(); m_designHeatingLoad = value; } }
 
+		/// <summary>The box of the outline from the level up to the unbounded height (the view is not used); null without an outline.</summary>
+		public BoundingBoxXYZ get_BoundingBox(View view)
+		{
+			if (m_boundary.Count == 0)
+				return null;
+			double bottom = Level == null ? 0 : Level.Elevation;
+			return new BoundingBoxXYZ
+			{
+				Min = new XYZ(m_boundary.Min(p => p.X), m_boundary.Min(p => p.Y), bottom),
+				Max = new XYZ(m_boundary.Max(p => p.X), m_boundary.Max(p => p.Y), bottom + m_unboundedHeight)
+			};
+		}
+
 		/// <summary>One loop: a line from each corner to the next, the last back to the first.</summary>
 		public IList<IList<BoundarySegment>> GetBoundarySegments(SpatialElementBoundaryOptions options)
 		{
