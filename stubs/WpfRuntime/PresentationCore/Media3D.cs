@@ -26,6 +26,26 @@ namespace System.Windows.Media.Media3D
 		{
 			return new Point3D(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
 		}
+
+		public static bool operator ==(Point3D a, Point3D b)
+		{
+			return a.X == b.X && a.Y == b.Y && a.Z == b.Z;
+		}
+
+		public static bool operator !=(Point3D a, Point3D b)
+		{
+			return !(a == b);
+		}
+
+		public override bool Equals(object o)
+		{
+			return o is Point3D p && this == p;
+		}
+
+		public override int GetHashCode()
+		{
+			return X.GetHashCode() ^ Y.GetHashCode() ^ Z.GetHashCode();
+		}
 	}
 
 	public struct Vector3D
