@@ -8,7 +8,6 @@ using BelviLix.Plugins.McRevClient;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
 using BelviLix.Plugins.Models.Device;
-using BelviLix.Plugins.Models.Extensions;
 using BelviLix.Plugins.Models.Piping;
 using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.Revit.AHU;
@@ -21,7 +20,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media.Media3D;
 using System.Xml.Linq;
-using MagiDefines = eWorkAutodesk.AHU.UserInterface.MagiDefines;
+using MagiDefines = BelviLix.Plugins.Common.MagiDefines;
 using PipeSystemType = Autodesk.Revit.DB.Plumbing.PipeSystemType;
 
 namespace BelviLix.Plugins.Revit
@@ -636,7 +635,7 @@ namespace BelviLix.Plugins.Revit
             return new List<ProductProperty>()
             {
                 new ProductProperty(
-                    ProductPropertyTypeEnum.PREDEFINE_AIRFLOW,
+                    ProductPropertyTypeEnum.Flow,
                     airflow)
             };
         }
@@ -653,7 +652,7 @@ namespace BelviLix.Plugins.Revit
             if (variant.AirFlow > 0)
             {
                 string airFlow = Convert.ToInt64(Math.Round(variant.AirFlow, MidpointRounding.AwayFromZero)).ToString();
-                productProperties.Add(new ProductProperty(ProductPropertyTypeEnum.PREDEFINE_AIRFLOW, airFlow));
+                productProperties.Add(new ProductProperty(ProductPropertyTypeEnum.Flow, airFlow));
             }
 
             productProperties.AddRange(GetPowers(variant.HeatingPower, variant.CoolingPower));
@@ -686,13 +685,13 @@ namespace BelviLix.Plugins.Revit
             if (heatingPower > 0)
             {
                 string heatingPowerDefinedByUser = heatingPower.ToString("F0");
-                powers.Add(new ProductProperty(ProductPropertyTypeEnum.PREDEFINE_HEATPOWER, heatingPowerDefinedByUser));
+                powers.Add(new ProductProperty(ProductPropertyTypeEnum.Power, heatingPowerDefinedByUser));
             }
 
             if (coolingPower > 0)
             {
                 string coolingPowerDefinedByUser = coolingPower.ToString("F0");
-                powers.Add(new ProductProperty(ProductPropertyTypeEnum.PREDEFINE_COOLPOWER, coolingPowerDefinedByUser));
+                powers.Add(new ProductProperty(ProductPropertyTypeEnum.PowerCooling, coolingPowerDefinedByUser));
             }
 
             return powers;
@@ -710,28 +709,28 @@ namespace BelviLix.Plugins.Revit
             {
                 var coolingSupply = RevitSystemsService.MepSystemTypeWithId(document, coolingSupplyId);
                 if (coolingSupply != null)
-                    plumbingSystems.Add(new ProductProperty(ProductPropertyTypeEnum.PREDEFINE_COOLINGSUPPLY, coolingSupply.ToString()));
+                    plumbingSystems.Add(new ProductProperty(ProductPropertyTypeEnum.SystemTypeCoolingSupply, coolingSupply.ToString()));
             }
 
             if (!string.IsNullOrEmpty(coolingReturnId))
             {
                 var coolingReturn = RevitSystemsService.MepSystemTypeWithId(document, coolingReturnId);
                 if (coolingReturn != null)
-                    plumbingSystems.Add(new ProductProperty(ProductPropertyTypeEnum.PREDEFINE_COOLINGRETURN, coolingReturn.ToString()));
+                    plumbingSystems.Add(new ProductProperty(ProductPropertyTypeEnum.SystemTypeCoolingReturn, coolingReturn.ToString()));
             }
 
             if (!string.IsNullOrEmpty(heatingSupplyId))
             {
                 var heatingSupply = RevitSystemsService.MepSystemTypeWithId(document, heatingSupplyId);
                 if (heatingSupply != null)
-                    plumbingSystems.Add(new ProductProperty(ProductPropertyTypeEnum.PREDEFINE_HEATINGSUPPLY, heatingSupply.ToString()));
+                    plumbingSystems.Add(new ProductProperty(ProductPropertyTypeEnum.SystemTypeHeatingSupply, heatingSupply.ToString()));
             }
 
             if (!string.IsNullOrEmpty(heatingReturnId))
             {
                 var heatingReturn = RevitSystemsService.MepSystemTypeWithId(document, heatingReturnId);
                 if (heatingReturn != null)
-                    plumbingSystems.Add(new ProductProperty(ProductPropertyTypeEnum.PREDEFINE_HEATINGRETURN, heatingReturn.ToString()));
+                    plumbingSystems.Add(new ProductProperty(ProductPropertyTypeEnum.SystemTypeHeatingReturn, heatingReturn.ToString()));
             }
 
             return plumbingSystems;

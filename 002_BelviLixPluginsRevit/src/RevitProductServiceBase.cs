@@ -13,7 +13,6 @@ using BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.Revit.CreateFamily;
-using BelviLix.Plugins.Revit.Entities;
 using BelviLix.Plugins.Revit.Ventilation;
 using Welvidor.RevitAPI.Element;
 using Welvidor.RevitCommonUtils;

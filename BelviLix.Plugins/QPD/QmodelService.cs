@@ -9,7 +9,7 @@ namespace BelviLix.Plugins.QPD
     /// <summary>A connection point of a product's Q-model: place (mm), outward direction, a normal to it, diameter (mm).</summary>
     public class ConnectionPort
     {
-        public short Id { get; set; }
+        public short ID { get; set; }
         public Point3D Position { get; set; }
         public Vector3D Direction { get; set; }
         public Vector3D Normal { get; set; }
@@ -39,7 +39,7 @@ namespace BelviLix.Plugins.QPD
                         normal.Normalize();
                         ports.Add(new ConnectionPort
                         {
-                            Id = point->id,
+                            ID = point->id,
                             Position = new Point3D(point->x, point->y, point->z),
                             Direction = direction,
                             Normal = normal,
@@ -61,12 +61,12 @@ namespace BelviLix.Plugins.QPD
 
         public List<ConnectionPort> GetConnectionPortsDomesticColdWater()
         {
-            return ports.FindAll(p => CGmModelBuilder.connectionPointIdToType(p.Id) == connectionPointType.waterCold);
+            return ports.FindAll(p => CGmModelBuilder.connectionPointIdToType(p.ID) == connectionPointType.waterCold);
         }
 
         public List<ConnectionPort> GetConnectionPortsSewer()
         {
-            return ports.FindAll(p => CGmModelBuilder.connectionPointIdToType(p.Id) == connectionPointType.sewer);
+            return ports.FindAll(p => CGmModelBuilder.connectionPointIdToType(p.ID) == connectionPointType.sewer);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Welvidor.RevitAPI.Element
 		/// <summary>
 		/// The elements of the category.
 		/// </summary>
-		public static List<Autodesk.Revit.DB.Element> Elements(Document document, BuiltInCategory category)
+		public static List<Autodesk.Revit.DB.Element> Elements(this Document document, BuiltInCategory category)
 		{
 			return new FilteredElementCollector(document).OfCategory(category).ToList();
 		}

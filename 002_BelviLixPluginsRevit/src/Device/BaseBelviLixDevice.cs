@@ -12,7 +12,6 @@ using Autodesk.Revit.UI;
 using BelviLix.Plugins.Models.AHU;
 using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.QPD;
-using BelviLix.Plugins.Revit.Configuration;
 using BelviLix.Plugins.Revit.Selections;
 using Welvidor.RevitCommonUtils;
 
