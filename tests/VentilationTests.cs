@@ -2,16 +2,70 @@
 // they rest on: the product XML on the families, room settings, the systems selection.
 using System.Collections.Generic;
 using System.Linq;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
 using BelviLix.Plugins.Application.Ventilation;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models.Spaces;
 using BelviLix.Plugins.Models.Ventilation;
+using BelviLix.Plugins.Revit;
+using BelviLix.Plugins.Revit.Spaces;
+using BelviLix.Plugins.Services;
 using Xunit;
 using Utils = BelviLix.Plugins.Utils;
 
 public class VentilationTests
 {
+	private static UIApplication OnPlan(Document project)
+	{
+		var uiDoc = new UIDocument(project) { ActiveView = project.Elements<ViewPlan>().First() };
+		return new UIApplication(project.Application) { m_activeUIDocument = uiDoc };
+	}
+
+	private static List<XYZ> Points(params double[] xy)
+	{
+		var points = new List<XYZ>();
+		for (int i = 0; i < xy.Length; i += 2)
+			points.Add(new XYZ(xy[i], xy[i + 1], 0));
+		return points;
+	}
+
+	[Fact]
+	public void DrawnOutlineReachesTheRoomJobThroughTheUpdaterAndTheIdlingHandler()
+	{
+		Document project = new Application().NewProject();
+		UIApplication uiApp = OnPlan(project);
+		List<Element> lines = null;
+		RoomSelectionType? selectionType = null;
+		double height = 0;
+
+		RoomSelection.PolygonDraw(new ExternalCommandData(uiApp), (type, elements, roomHeight) => { selectionType = type; lines = elements; height = roomHeight; }, 2700);
+		// What Revit does after the command: the posted line tool draws the outline, then Revit idles.
+		uiApp.RunPostedCommand(Points(0, 0, 10, 0, 10, 8, 0, 8, 0, 0));
+		uiApp.RaiseIdling();
+		Assert.Null(lines); // the first idle after the command is passed over
+		uiApp.RaiseIdling();
+
+		Assert.Equal(RoomSelectionType.FromModelElements, selectionType);
+		Assert.Equal(2700, height);
+		Assert.Equal(4, lines.Count);
+		Assert.All(lines, line => Assert.IsType<DetailLine>(line));
+		// The handler and the updater are gone: more lines and idles reach nobody.
+		Assert.False(UpdaterRegistry.IsUpdaterRegistered(new CustomUpdater(uiApp.ActiveAddInId).GetUpdaterId()));
+		lines = null;
+		using (var transaction = new Transaction(project, "More lines"))
+		{
+			transaction.Start();
+			project.Create.NewDetailCurve(uiApp.ActiveUIDocument.ActiveView, Line.CreateBound(XYZ.Zero, new XYZ(5, 5, 0)));
+			transaction.Commit();
+		}
+		uiApp.RaiseIdling();
+		Assert.Null(lines);
+		Assert.Empty(new CustomUpdater(uiApp.ActiveAddInId).GetCollectedElements());
+	}
+
 	[Fact]
 	public void ProductXmlOnTheFamilyKeepsTheKindOfDeviceAndItsVariants()
 	{

@@ -1,5 +1,5 @@
 // Stand-in for Revit's API (what the ventilation products use of MEP connectors and systems: the assigned flow of a
-// connector, a duct system's type, changing an instance's type, transition fittings): not Revit.
+// connector, a duct system's type, changing an instance's type, detail lines and transition fittings in a project): not Revit.
 using System.Linq;
 using Autodesk.Revit.DB.Mechanical;
 
@@ -62,6 +62,12 @@ namespace Autodesk.Revit.Creation
 
 	public partial class Document
 	{
+		/// <summary>A detail line (or arc) of the bound curve in the view, as in a family.</summary>
+		public DetailCurve NewDetailCurve(View view, Curve geometryCurve)
+		{
+			return new FamilyItemFactory(m_document).NewDetailCurve(view, geometryCurve);
+		}
+
 		/// <summary>
 		/// A transition fitting comes from the routing preferences of the duct type; the stand-in's projects have no
 		/// transition fitting family, so none can be made (Revit refuses the same way).

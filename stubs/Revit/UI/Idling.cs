@@ -61,7 +61,7 @@ namespace Autodesk.Revit.UI
 			{
 				transaction.Start();
 				for (int i = 1; i < points.Count; i++)
-					new Autodesk.Revit.Creation.FamilyItemFactory(doc).NewDetailCurve(ActiveUIDocument.ActiveView, Line.CreateBound(points[i - 1], points[i]));
+					doc.Create.NewDetailCurve(ActiveUIDocument.ActiveView, Line.CreateBound(points[i - 1], points[i]));
 				transaction.Commit();
 			}
 			return true;
