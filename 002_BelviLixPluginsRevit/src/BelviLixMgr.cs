@@ -260,7 +260,7 @@ namespace BelviLix.Plugins.Revit
                 }
 
                 string basePath = year <= 2026
-                    ? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
+                    ? Environment.GetEnvironmentVariable("ProgramData") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
                     : Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
 
                 string mcRevitPath = System.IO.Path.Combine(basePath,
