@@ -499,11 +499,11 @@ namespace BelviLix.Plugins.Revit.Hood
 
             global::Autodesk.Revit.DB.Mechanical.MechanicalSystem selectedSystem = null;
 
-            // An id that cannot be parsed, or that is not positive, leaves the device unconnected.
-            // Single throws unless exactly one mechanical system has this id.
-            if (long.TryParse(ventilationSystemId, out var value) && value > 0)
+            // The project systems are known by their unique ids (RevitSystemsService); an empty id ("Not
+            // selected") or one of no mechanical system leaves the device unconnected.
+            if (!string.IsNullOrEmpty(ventilationSystemId))
             {
-                var ahuSystem = systems.Single(system => system.Id.ElementIdValue() == value);
+                var ahuSystem = systems.FirstOrDefault(system => system.UniqueId == ventilationSystemId);
                 selectedSystem = ahuSystem as global::Autodesk.Revit.DB.Mechanical.MechanicalSystem;
             }
 

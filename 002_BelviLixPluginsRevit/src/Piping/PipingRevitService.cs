@@ -525,7 +525,7 @@ namespace BelviLix.Plugins.Revit.Piping
                                                                   product.ClassId.ToQpdSrvClassId(),
                                                                   product.DeviceType,
                                                                   ref productItemId,
-                                                                  product.GetDatasetDialogProperties());
+                                                                  BelviLixMgr.GetDatasetDialogProperties(product));
                 if(!revitMgcResult.VerifyBelviLixApiResult("Add product to dataset."))
                     return false;
 
