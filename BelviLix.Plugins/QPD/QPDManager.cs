@@ -112,10 +112,10 @@ namespace BelviLix.Plugins.QPD
         }
 
         /// <summary>
-        /// Writes the record of the pump's selected variant: its id, product code and description, its weight,
-        /// one size with its Q-model parameters, and the models of the pump series (the family record of the
-        /// database, its familyId, else its first product) with the variant's parameters; the pump then holds the
-        /// database.
+        /// Writes the record of the pump's selected variant: its id, product code and description, its weight and
+        /// product page (URL), one size with its Q-model parameters, and the models of the pump series (the family
+        /// record of the database, its familyId, else its first product) with the variant's parameters; the pump
+        /// then holds the database.
         /// </summary>
         public void CreatePumpRecords(Pump pump)
         {
@@ -132,6 +132,8 @@ namespace BelviLix.Plugins.QPD
                 record.Add(new XAttribute(family.Attribute("qmodelVersion")));
             QpdStreamReaders.SetValue(record, QpdStreamReaders.DescriptionValue, variant.GetDescriptionAll());
             QpdStreamReaders.SetValue(record, QpdStreamReaders.WeightValue, variant.Weight.ToString(CultureInfo.InvariantCulture));
+            if (variant.WebLinks.Count > 0)
+                QpdStreamReaders.SetValue(record, QpdStreamReaders.UrlValue, variant.GetWebLinkAll());
 
             var size = new XElement("CQbSize", new XAttribute("id", variant.ID), new XAttribute("productCode", variant.ProductCodeAll ?? string.Empty));
             XElement familySize = family?.Element("CQbSize");

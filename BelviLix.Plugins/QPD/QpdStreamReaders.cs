@@ -17,6 +17,8 @@ namespace BelviLix.Plugins.QPD
     {
         public const string DescriptionValue = "description_short";
         public const string WeightValue = "weight";
+        /// <summary>The product page; the family type's URL.</summary>
+        public const string UrlValue = "URL";
         public const string ElectricalConnection = "ElectricalConnection";
 
         public static List<string> GetVariantIds(this MemoryStream qpd)
