@@ -12,6 +12,10 @@ using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models.AHU;
 using BelviLix.Plugins.Models.CustomerData;
+using BelviLix.Plugins.DorsaNia.ConnectionModule;
+using BelviLix.Plugins.QPD;
+using BelviLix.Plugins.Revit.AHU;
+using BelviLix.Plugins.TalneFen.ConnectionModule;
 using Xunit;
 
 public class AhuPluginTests
@@ -32,6 +36,14 @@ public class AhuPluginTests
 			"1.0", "app", "dimensioning", "<product-key>", null, null);
 		PlatformSettings.Set(new PlatformSettings { Platform = "Revit", PlatformVersion = "2026" });
 		return customer;
+	}
+
+	/// <summary>The known types the add-ins give their connector and import (006, 008).</summary>
+	private static List<Type> KnownTypes()
+	{
+		List<Type> knownTypes = AhuProject.GetKnownTypes();
+		knownTypes.AddRange(BelviLixAhu.GetKnownTypes());
+		return knownTypes;
 	}
 
 	private static AhuConnection Duct(string systemType, string id, double flow, double pressureDrop)
@@ -110,6 +122,83 @@ public class AhuPluginTests
 			"The supply side ductwork needs 440 Pa, the unit AHU 1 gives 400 Pa." }, perSide.ToArray());
 		Assert.Equal(new[] { "Extract 241: the ductwork airflow is 1300 l/s, the unit AHU 1 is dimensioned for 1450 l/s.",
 			"Extract 241: the ductwork pressure drop 150 Pa is outside 0…100 Pa of the unit AHU 1." }, perConnection.ToArray());
+	}
+
+	[Fact]
+	public void SelectionFileOfTheImportIsReadWithItsDrawing()
+	{
+		CustomerData customer = Customer("Solribex");
+		AhuProject project = AhuPluginApplication.ReadSelectionFile(Repo("samples/ahu/solribex-unit.xml"), customer, KnownTypes());
+
+		Assert.Equal("Solribex project", project.ID);
+		BelviLixAhu unit = Assert.IsType<BelviLixAhu>(project.Ahus.Single());
+		Assert.Equal("Solribex AHU", unit.MagiPartType);
+		Assert.Same(customer, unit.CustomerData);
+		Assert.Equal(new[] { "221", "231", "241", "251" }, unit.Connections.Select(c => c.SystemTypeID).ToArray());
+		Assert.IsType<BelviLixAhuConnection>(unit.Connections[0]);
+		Assert.Equal(3000.0, unit.Connections[0].PositionInMainPartCS.X);
+		BelviLixAhuComponent silencer = Assert.IsType<BelviLixAhuComponent>(unit.Childs.Single());
+		Assert.True(silencer.IsComponent);
+		Assert.Equal("400", unit.Connections[0].Properties.GetProperty("DpMax_pa").Value);
+		string drawing = customer.GetApplicationTempFilePath(Path.Combine(customer.SessionGuid.ToString(), "solribex-unit.dxf"));
+		Assert.Equal(customer.SessionGuid + "\\solribex-unit.dxf", unit.DxfFileName);
+
+		int nodes = 0;
+		string model = null;
+		Assert.True(new DxfService(drawing).CreateGmModel(ref nodes, ref model));
+		Assert.Equal(5, nodes);
+		Assert.Contains("<qmd_circle x=\"1500\" y=\"0\" z=\"500\"", Encoding.UTF8.GetString(Convert.FromBase64String(model)));
+		customer.DxfConverterSettings.DrawCircles = false;
+		Assert.True(new DxfService(drawing).CreateGmModel(ref nodes, ref model));
+		Assert.Equal(4, nodes);
+		Assert.False(new DxfService(drawing + ".missing").CreateGmModel(ref nodes, ref model));
+	}
+
+	/// <summary>Runs a connector with the plug-in UI program answered up front (a selection file, or "cancel").</summary>
+	private static AhuProject RunConnector(Func<AhuProject> run, string answer)
+	{
+		Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI", Repo("stubs/PluginUi/bin/Debug/PluginUi.exe"));
+		Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", answer);
+		try
+		{
+			return run();
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", null);
+			Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI", null);
+		}
+	}
+
+	[Fact]
+	public void DimensioningSoftwareSelectionComesBackAsTheProjectsUnits()
+	{
+		CustomerData customer = Customer("Solribex");
+		TalneFenWebConnectorModule talneFen = new TalneFenWebConnectorModule(KnownTypes());
+		AhuProject sent = new AhuProject();
+		sent.Ahus.Add(Unit("placeholder", Duct("supply", "221", 1500, 120), Duct("extract", "241", 1450, 150)));
+		bool? done = null;
+		AhuProject project = RunConnector(() => talneFen.OpenDimensioningSoftware(sent, ConnectionMode.InsertAHU, out done), Repo("samples/ahu/solribex-unit.xml"));
+
+		Assert.True(done);
+		BelviLixAhu unit = Assert.IsType<BelviLixAhu>(project.Ahus.Single());
+		Assert.Equal("Solribex AHU 1500", unit.Name);
+		Assert.Equal("Solribex project", unit.ParentID);
+		Assert.Equal("Solribex", unit.Vendor);
+		Assert.Equal(customer.SessionGuid + "\\solribex-unit.dxf", unit.DxfFileName);
+		Assert.True(File.Exists(customer.GetApplicationTempFilePath(Path.Combine(customer.SessionGuid.ToString(), "solribex-unit.dxf"))));
+		Assert.Equal("300", unit.Connections.Single(c => c.SystemTypeID == "241").Properties.GetProperty("DpMax_pa").Value);
+
+		Assert.Null(RunConnector(() => talneFen.OpenDimensioningSoftware(sent, ConnectionMode.UpdateAHU, out done), "cancel"));
+		Assert.False(done);
+
+		Customer("Dorritor");
+		DorsaNiaWebConnectorModule dorsaNia = new DorsaNiaWebConnectorModule("Dorritor ASTRA", KnownTypes());
+		project = RunConnector(() => dorsaNia.OpenDimensioningSoftware(sent, ConnectionMode.Insert, out done), Repo("samples/ahu/dorritor-unit.xml"));
+		Assert.True(done);
+		Assert.Equal("ASTRA project", project.ID);
+		Assert.Equal(string.Empty, project.Ahus.Single().DxfFileName);
+		Assert.Equal("Dorritor", project.Ahus.Single().Vendor);
 	}
 
 	[Fact]

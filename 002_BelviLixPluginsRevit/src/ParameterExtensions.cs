@@ -97,7 +97,7 @@ public static class ParameterExtensions
     /// <param name="unitType">Type string.</param>
     /// <param name="extDefDataType">ForgeTypeId of Revit value type, i.e. SpecTypeId.Area.</param>
     /// <returns>UnitTypeId object or null.</returns>
-    public static ForgeTypeId GetParameterUnitType(string unitType, ForgeTypeId extDefDataType)
+    public static ForgeTypeId GetParameterUnitType(this string unitType, ForgeTypeId extDefDataType)
     {
         // Null is treated as empty, so it falls to the default branch instead of throwing in the
         // switch.

@@ -6,7 +6,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using BelviLix.Plugins.Application.AHU;
-using BelviLix.Plugins.Application.Ribbon;
 using BelviLix.Plugins.Application.Telemetry;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Application.Views;
@@ -55,7 +54,7 @@ namespace BelviLix.Plugins.Revit.UI
                 UiApp = application;
                 // Fills the static Revit handles by reference; the settings read on the next line
                 // and the DocumentOpened handler depend on revitUiApp set here.
-                RevitUtils.GetRevitAppsAndDoc(application, ref revitUiApp, ref revitApp, ref revitUiDoc);
+                RevitUtils.GetRevitAppsAndDoc(application, out revitUiApp, out revitApp, out revitUiDoc);
                 base.PlatformSettings = PlatformSettings.Set(RevitUtils.ReadRevitPlatformSettings(revitUiApp));
 
                 application.ControlledApplication.DocumentOpened += DocumentOpened;
@@ -552,7 +551,7 @@ namespace BelviLix.Plugins.Revit.UI
         private void DocumentOpened(object sender, DocumentOpenedEventArgs args)
         {
             // A failed or cancelled open leaves the stored document unchanged.
-            if (args.Status != RevitAPIPostEventStatus.Succeeded)
+            if (args.Status != RevitAPIEventStatus.Succeeded)
                 return;
 
             revitUiDoc = revitUiApp.ActiveUIDocument;

@@ -5,7 +5,6 @@ using BelviLix.Plugins.Application.DorsaNia.Controls;
 using BelviLix.Plugins.Models.AHU;
 using Qdraw;
 using System.IO;
-using BelviLix.Plugins.DorsaNia.Controls;
 
 namespace BelviLix.Plugins.Revit.UI.ViewModels
 {

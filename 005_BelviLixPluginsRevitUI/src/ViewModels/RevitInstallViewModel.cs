@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using BelviLix.Plugins.Revit.UI.Views;
 using BelviLix.Plugins.Application.ViewModels;
+using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models.AHU;
 using BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.QPD;
