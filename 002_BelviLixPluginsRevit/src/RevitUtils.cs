@@ -104,7 +104,7 @@ namespace BelviLix.Plugins.Revit
         /// <summary>
         /// Needs an open transaction; Revit also deletes elements that depend on this one.
         /// </summary>
-        public static void DeleteFamilyInstance(UIDocument uiDoc, ElementId elementId)
+        public static void DeleteFamilyInstance(this UIDocument uiDoc, ElementId elementId)
         {
             uiDoc.Document.Delete(elementId);
         }
@@ -252,7 +252,7 @@ namespace BelviLix.Plugins.Revit
         /// otherwise it tries rfaName_0001, rfaName_0002, and so on until a name is free or one of
         /// its types has the same part class id.
         /// </summary>
-        public static string RenameRfa(UIDocument uiDoc, string rfaName, uint partClassId)
+        public static string RenameRfa(this UIDocument uiDoc, string rfaName, uint partClassId)
         {
             string newRfaName = rfaName;
             bool validationResult = ValidateRfaFileName(uiDoc, rfaName, partClassId);
@@ -1263,7 +1263,7 @@ namespace BelviLix.Plugins.Revit
         /// <summary>
         /// The default of 0 builds an id with value 0, which is not InvalidElementId.
         /// </summary>
-        public static ElementId NewElementId(long value = 0) => new ElementId(value);
+        public static ElementId NewElementId(this long value) => new ElementId(value);
 
         #region General Revit API usages
 

@@ -155,9 +155,9 @@ namespace BelviLix.Plugins.Revit.Device
             // any other type it is passed through unchanged.
             xmlData = ValidateXmlData(xmlData);
 
-            // These values are written to the instance parameters further down and are never
-            // changed before that, so every instance receives zeros.
-            double flowRateLs = 0;
+            // The flow is the one read from the duct or bend the device is placed on; the other
+            // values have no source here and are written as zeros.
+            double flowRateLs = Properties.GetPropertyValue<double>("AirFlow_ls");
             double outputKw = 0;
             double shutOffPowerW = 0;
             double minFlowRateLs = 0;

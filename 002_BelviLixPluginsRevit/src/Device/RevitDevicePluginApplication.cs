@@ -187,7 +187,7 @@ namespace BelviLix.Plugins.Revit.Device
         private void DocumentOpened(object sender, Autodesk.Revit.DB.Events.DocumentOpenedEventArgs args)
         {
             // Check that the document has been opened without any error
-            if (args.Status != Autodesk.Revit.DB.Events.RevitAPIPostEventStatus.Succeeded)
+            if (args.Status != Autodesk.Revit.DB.Events.RevitAPIEventStatus.Succeeded)
             {
                 return;
             }

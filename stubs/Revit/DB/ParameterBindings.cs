@@ -54,6 +54,7 @@ namespace Autodesk.Revit.DB
 			{ "HVAC_DUCT_SIZE", SpecTypeId.DuctSize },
 			{ "PIPING_FLOW", SpecTypeId.Flow },
 			{ "PIPING_PRESSURE", SpecTypeId.PipingPressure },
+			{ "HVAC_POWER", SpecTypeId.HvacPower },
 		};
 
 		private readonly DefinitionGroups m_groups = new DefinitionGroups();

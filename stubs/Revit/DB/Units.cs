@@ -78,6 +78,7 @@ namespace Autodesk.Revit.DB
 		public static ForgeTypeId PipeSize { get { return new ForgeTypeId("autodesk.spec.aec.piping:pipeSize-2.0.0"); } }
 		public static ForgeTypeId AirFlow { get { return new ForgeTypeId("autodesk.spec.aec.hvac:airFlow-2.0.0"); } }
 		public static ForgeTypeId HvacPressure { get { return new ForgeTypeId("autodesk.spec.aec.hvac:pressure-2.0.0"); } }
+		public static ForgeTypeId HvacPower { get { return new ForgeTypeId("autodesk.spec.aec.hvac:power-2.0.0"); } }
 		public static ForgeTypeId Area { get { return S("area"); } }
 		public static ForgeTypeId Volume { get { return S("volume"); } }
 		public static ForgeTypeId Mass { get { return new ForgeTypeId("autodesk.spec.aec.structural:mass-2.0.0"); } }
@@ -201,6 +202,7 @@ namespace Autodesk.Revit.DB
 			{ SpecTypeId.Mass.TypeId, UnitTypeId.Kilograms },
 			{ SpecTypeId.Flow.TypeId, UnitTypeId.LitersPerSecond },
 			{ SpecTypeId.PipingPressure.TypeId, UnitTypeId.Kilopascals },
+			{ SpecTypeId.HvacPower.TypeId, UnitTypeId.Watts },
 			{ SpecTypeId.PipingTemperature.TypeId, UnitTypeId.Celsius },
 			{ SpecTypeId.PipingDensity.TypeId, UnitTypeId.KilogramsPerCubicMeter },
 		};
