@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.CustomerData;
-using BelviLix.Plugins.Models.Extensions;
 using BelviLix.Plugins.Models.Provision;
 using Newtonsoft.Json;
 

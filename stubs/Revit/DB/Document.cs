@@ -299,7 +299,13 @@ namespace Autodesk.Revit.DB
 		public void Dispose()
 		{
 			if (m_status == TransactionStatus.Started) RollBack();
+			m_disposed = true;
 		}
+
+		private bool m_disposed;
+
+		/// <summary>False once the transaction is disposed.</summary>
+		public bool IsValidObject { get { return !m_disposed; } }
 	}
 
 	public class SubTransaction : IDisposable
@@ -385,6 +391,13 @@ namespace Autodesk.Revit.DB
 		public void Dispose()
 		{
 			if (m_status == TransactionStatus.Started) RollBack();
+			m_disposed = true;
 		}
+
+		private bool m_disposed;
+
+		/// <summary>False once the group is disposed.</summary>
+		public bool IsValidObject { get { return !m_disposed; } }
+		public bool HasStarted() { return m_status == TransactionStatus.Started; }
 	}
 }
