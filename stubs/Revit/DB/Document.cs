@@ -386,7 +386,6 @@ namespace Autodesk.Revit.DB
 			return m_status = TransactionStatus.RolledBack;
 		}
 
-		public bool HasStarted() { return m_status == TransactionStatus.Started; }
 		public TransactionStatus GetStatus() { return m_status; }
 
 		public void Dispose()

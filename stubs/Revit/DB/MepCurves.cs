@@ -264,36 +264,3 @@ namespace Autodesk.Revit.Creation
 	}
 }
 
-namespace Autodesk.Revit.Creation
-{
-	using System.Collections.Generic;
-	using Autodesk.Revit.DB;
-	using Autodesk.Revit.DB.Structure;
-
-	/// <summary>What one new family instance is to be: its place, type, level and structural kind.</summary>
-	public class FamilyInstanceCreationData
-	{
-		internal readonly XYZ m_location;
-		internal readonly FamilySymbol m_symbol;
-		internal readonly Level m_level;
-
-		public FamilyInstanceCreationData(XYZ location, FamilySymbol symbol, Level level, StructuralType structuralType)
-		{
-			m_location = location;
-			m_symbol = symbol;
-			m_level = level;
-		}
-	}
-
-	public partial class Document
-	{
-		/// <summary>The instances, one per creation data; their ids.</summary>
-		public ICollection<ElementId> NewFamilyInstances2(List<FamilyInstanceCreationData> dataList)
-		{
-			List<ElementId> ids = new List<ElementId>();
-			foreach (FamilyInstanceCreationData data in dataList)
-				ids.Add(NewFamilyInstance(data.m_location, data.m_symbol, data.m_level, StructuralType.NonStructural).Id);
-			return ids;
-		}
-	}
-}
