@@ -16,7 +16,7 @@ using BelviLix.Plugins.Services;
 using Xunit;
 using Utils = BelviLix.Plugins.Utils;
 
-public class VentilationTests
+public partial class VentilationTests
 {
 	private static UIApplication OnPlan(Document project)
 	{

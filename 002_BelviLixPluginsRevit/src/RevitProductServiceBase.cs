@@ -850,7 +850,7 @@ namespace BelviLix.Plugins.Revit
                     int currClassId = 0;
                     // This is the class id stamped on symbols, compared against the one converted
                     // from the product in the constructor.
-                    paramUtil.tryGetValue<int>(CParamId.PARAM_GENERIC_CLASS_ID, ref currClassId);
+                    paramUtil.tryGetValue<int>(CParamId.PartTypeId, ref currClassId);
                     // One symbol with a different class id is enough to reject the name. If the
                     // parameter can't be read, currClassId stays 0 and counts as a mismatch unless
                     // partClassId is also 0.
@@ -879,7 +879,7 @@ namespace BelviLix.Plugins.Revit
                     var familySymbol = RevitUiDoc.Document.GetElement(familySymbolId);
                     var paramUtil = new CElementParameters(familySymbol);
                     int currClassId = 0;
-                    paramUtil.tryGetValue<int>(CParamId.PARAM_GENERIC_CLASS_ID, ref currClassId);
+                    paramUtil.tryGetValue<int>(CParamId.PartTypeId, ref currClassId);
                     if (currClassId == partClassId)
                     {
                         return true;

@@ -710,18 +710,19 @@ namespace BelviLix.Plugins.Revit.Ventilation
         }
 
         /// <summary>
-        /// The placed devices' duct connectors of the kind of the device's system (supply air inlets,
-        /// return and exhaust air outlets) join that system.
+        /// The placed devices' duct connectors of the kind of the device's system (supply, return or
+        /// exhaust air, in the flow direction the device's family gives them) join that system.
         /// </summary>
         public override void SetFamilyInstanceSystems()
         {
             try
             {
                 MechanicalSystem system = RevitSystemsService.MechanicalSystemWithId(RevitDoc, systemId);
-                if (system == null)
+                Connector connector = FamilyInstances.Where(i => i != null).SelectMany(i => i.MEPModel.ConnectorManager.Connectors.Cast<Connector>())
+                    .FirstOrDefault(c => c.Domain == Domain.DomainHvac && c.DuctSystemType == system?.SystemType);
+                if (connector == null)
                     return;
-                FlowDirectionType flowDirection = system.SystemType == DuctSystemType.SupplyAir ? FlowDirectionType.In : FlowDirectionType.Out;
-                SetVentilationSystemsForInstances(FamilyInstances, systemId, system.SystemType, flowDirection);
+                SetVentilationSystemsForInstances(FamilyInstances, systemId, system.SystemType, connector.Direction);
             }
             catch
             {

@@ -178,6 +178,9 @@ namespace Autodesk.Revit.DB
 				AddBuiltIn(BuiltInParameter.IS_VISIBLE_PARAM, "Visible", StorageType.Integer, SpecTypeId.Boolean.YesNo).SetInternal(1);
 			if (m_levelId != -1)
 				AddBuiltIn(BuiltInParameter.FAMILY_LEVEL_PARAM, "Level", StorageType.ElementId, null, true).SetInternal(new ElementId(m_levelId));
+			// An instance on a level of a project stands at an offset from it.
+			if (m_levelId != -1 && !m_document.IsFamilyDocument && Location is LocationPoint point)
+				AddBuiltIn(BuiltInParameter.RBS_OFFSET_PARAM, "Offset", StorageType.Double, SpecTypeId.Length).SetInternal(point.Point.Z - ((Level)m_document.GetElement(new ElementId(m_levelId))).Elevation);
 			// An air terminal's air flow is a parameter of the instance.
 			if (m_categoryId == (long)BuiltInCategory.OST_DuctTerminal)
 				AddBuiltIn(BuiltInParameter.RBS_DUCT_FLOW_PARAM, "Flow", StorageType.Double, SpecTypeId.AirFlow);
