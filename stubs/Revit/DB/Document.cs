@@ -305,6 +305,11 @@ namespace Autodesk.Revit.DB
 			if (m_status == TransactionStatus.Started) RollBack();
 			m_disposed = true;
 		}
+
+		private bool m_disposed;
+
+		/// <summary>False once the transaction is disposed.</summary>
+		public bool IsValidObject { get { return !m_disposed; } }
 	}
 
 	public class SubTransaction : IDisposable
@@ -385,12 +390,20 @@ namespace Autodesk.Revit.DB
 			return m_status = TransactionStatus.RolledBack;
 		}
 
+		public bool HasStarted() { return m_status == TransactionStatus.Started; }
 		public TransactionStatus GetStatus() { return m_status; }
 		public bool HasStarted() { return m_status == TransactionStatus.Started; }
 
 		public void Dispose()
 		{
 			if (m_status == TransactionStatus.Started) RollBack();
+			m_disposed = true;
 		}
+
+		private bool m_disposed;
+
+		/// <summary>False once the group is disposed.</summary>
+		public bool IsValidObject { get { return !m_disposed; } }
+		public bool HasStarted() { return m_status == TransactionStatus.Started; }
 	}
 }
