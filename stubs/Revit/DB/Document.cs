@@ -232,7 +232,6 @@ namespace Autodesk.Revit.DB
 		private string m_name;
 		private TransactionStatus m_status = TransactionStatus.Uninitialized;
 		private long m_firstNewId;
-		private bool m_disposed;
 
 		public Transaction(Document document) : this(document, null) { }
 
@@ -296,9 +295,6 @@ namespace Autodesk.Revit.DB
 			if (m_status != TransactionStatus.Started)
 				throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has not been started.");
 		}
-
-		/// <summary>False once the transaction object is disposed.</summary>
-		public bool IsValidObject { get { return !m_disposed; } }
 
 		public void Dispose()
 		{
@@ -390,9 +386,7 @@ namespace Autodesk.Revit.DB
 			return m_status = TransactionStatus.RolledBack;
 		}
 
-		public bool HasStarted() { return m_status == TransactionStatus.Started; }
 		public TransactionStatus GetStatus() { return m_status; }
-		public bool HasStarted() { return m_status == TransactionStatus.Started; }
 
 		public void Dispose()
 		{

@@ -58,38 +58,10 @@ namespace Autodesk.Revit.DB.Mechanical
 
 namespace Autodesk.Revit.Creation
 {
-	using System.Collections.Generic;
 	using Autodesk.Revit.DB;
-	using Autodesk.Revit.DB.Structure;
-
-	/// <summary>What one instance of NewFamilyInstances2 is made of: its point, type, level and structural type.</summary>
-	public class FamilyInstanceCreationData
-	{
-		internal readonly XYZ m_location;
-		internal readonly FamilySymbol m_symbol;
-		internal readonly Level m_level;
-		internal readonly StructuralType m_structuralType;
-
-		public FamilyInstanceCreationData(XYZ location, FamilySymbol symbol, Level level, StructuralType structuralType)
-		{
-			m_location = location;
-			m_symbol = symbol;
-			m_level = level;
-			m_structuralType = structuralType;
-		}
-	}
 
 	public partial class Document
 	{
-		/// <summary>The instances of the creation data, in their order.</summary>
-		public ICollection<ElementId> NewFamilyInstances2(List<FamilyInstanceCreationData> dataList)
-		{
-			List<ElementId> ids = new List<ElementId>();
-			foreach (FamilyInstanceCreationData data in dataList)
-				ids.Add(NewFamilyInstance(data.m_location, data.m_symbol, data.m_level, data.m_structuralType).Id);
-			return ids;
-		}
-
 		/// <summary>A detail line (or arc) of the bound curve in the view, as in a family.</summary>
 		public DetailCurve NewDetailCurve(View view, Curve geometryCurve)
 		{
