@@ -10,6 +10,10 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
+using Autodesk.Revit.UI;
+using BelviLix.Plugins.Application.Piping;
+using BelviLix.Plugins.Models.CustomerData;
+using BelviLix.Plugins.Revit.Piping;
 using BelviLix.Plugins.Application.ProductDesigner.Design;
 using BelviLix.Plugins.Models.Piping;
 using BelviLix.Plugins.QPD;
@@ -154,5 +158,52 @@ public class PipingHoodTests
 		Assert.Equal("CIRC 25-60", symbol.Name);
 		manager.DeleteDB(pump.QpdTempFileName);
 		Assert.False(File.Exists(pump.QpdTempFileName));
+	}
+
+	private static UIDocument OnPlan(Document project)
+	{
+		return new UIDocument(project) { ActiveView = project.Elements<ViewPlan>().First() };
+	}
+
+	/// <summary>Runs the job with the plug-in UI program answered up front (a selection file, or "cancel").</summary>
+	private static void Configured(string answer, Action job)
+	{
+		Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI", Repo("stubs/PluginUi/bin/Debug/PluginUi.exe"));
+		Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", answer);
+		try
+		{
+			job();
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", null);
+			Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI", null);
+		}
+	}
+
+	/// <summary>The piping application as the customer's add-in starts it (its service made at start-up) and
+	/// as a command makes it.</summary>
+	private static PipingRevitApplication StartPiping(UIDocument uiDoc)
+	{
+		CustomerData.CreateCustomerData("Ventora", "<customer-id>", "Ventora piping", "1.0", "<application-id>", "Ventora piping configurator", "<product-key>", "<telemetry-client-id>", "<telemetry-client-secret>").WebApplicationUrl = "http://localhost/ventora/piping";
+		BelviLix.Plugins.Application.Piping.PipingApplication.PipingService = new PipingRevitService(new UIControlledApplication(uiDoc.Document.Application));
+		var application = new PipingRevitApplication();
+		application.InitCommand(new ExternalCommandData(new UIApplication(uiDoc.Document.Application) { m_activeUIDocument = uiDoc }));
+		return application;
+	}
+
+	[Fact]
+	public void PumpForThePickedPipeIsMadeFromItsDatabaseAndPlacedInThePipesSystem()
+	{
+		Application app = new Application();
+		Document project = ProjectWithSystems(app, out Pipe pipe);
+		UIDocument uiDoc = OnPlan(project);
+		app.m_picks.Enqueue(pipe.Id.ToString());
+		app.m_picks.Enqueue("5,5,0");
+		Configured(Repo("samples/piping/pump.xml"), () => StartPiping(uiDoc).CommandInsertPumpProduct());
+
+		FamilyInstance pump = project.Elements<FamilyInstance>().Single();
+		Assert.Equal(("CIRC", "CIRC 25-60"), (pump.Symbol.Family.Name, pump.Symbol.Name));
+		Assert.Equal(new XYZ(5, 5, 0).ToString(), ((LocationPoint)pump.Location).Point.ToString());
 	}
 }
