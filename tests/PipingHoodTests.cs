@@ -13,6 +13,8 @@ using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
 using BelviLix.Plugins.Application.Piping;
 using BelviLix.Plugins.Models.CustomerData;
+using BelviLix.Plugins.Common;
+using BelviLix.Plugins.Revit;
 using BelviLix.Plugins.Revit.Piping;
 using BelviLix.Plugins.Application.ProductDesigner.Design;
 using BelviLix.Plugins.Models.Piping;
@@ -195,6 +197,7 @@ public class PipingHoodTests
 	[Fact]
 	public void PumpForThePickedPipeIsMadeFromItsDatabaseAndPlacedInThePipesSystem()
 	{
+		DateTime started = DateTime.UtcNow;
 		Application app = new Application();
 		Document project = ProjectWithSystems(app, out Pipe pipe);
 		UIDocument uiDoc = OnPlan(project);
@@ -205,5 +208,25 @@ public class PipingHoodTests
 		FamilyInstance pump = project.Elements<FamilyInstance>().Single();
 		Assert.Equal(("CIRC", "CIRC 25-60"), (pump.Symbol.Family.Name, pump.Symbol.Name));
 		Assert.Equal(new XYZ(5, 5, 0).ToString(), ((LocationPoint)pump.Location).Point.ToString());
+		Assert.Equal("300 mm", pump.LookupParameter("Offset").AsValueString());
+		Assert.Equal("http://localhost/ventora/piping-configurator/products/CIRC-25-60", pump.Symbol.get_Parameter(BuiltInParameter.ALL_MODEL_URL).AsString());
+		Assert.All(pump.MEPModel.ConnectorManager.Connectors.Cast<Connector>(), c => Assert.Equal("Heating supply 1", c.MEPSystem.Name));
+		Assert.Empty(Directory.GetFiles(Path.Combine(Path.GetTempPath(), "BelviLixQpd")).Where(f => File.GetLastWriteTimeUtc(f) > started));
+	}
+
+	[Fact]
+	public void PickedPipeGivesItsSystemFlowAndPressureAndEscGivesNothing()
+	{
+		Application app = new Application();
+		Document project = ProjectWithSystems(app, out Pipe pipe);
+		var service = new PipingRevitService();
+		service.Initialize(app, OnPlan(project));
+		var systems = RevitSystemsService.GetHeatingAndCoolingSystems(project, true);
+		app.m_picks.Enqueue(pipe.Id.ToString());
+
+		PumpPipeworkData data = service.ReadPumpPipeData(systems);
+		Assert.Equal((pipe.MEPSystem.UniqueId, MagiDefines.EWA_SystemType.System_Heating), (data.SystemUniqueId, data.PumpSystemType));
+		Assert.Equal((0.65, 24.0, 60.0), (Math.Round(data.Flow, 6), Math.Round(data.PressureDrop, 6), Math.Round(data.SupplyTemp, 6)));
+		Assert.Null(service.ReadPumpPipeData(systems));
 	}
 }
