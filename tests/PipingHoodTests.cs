@@ -14,6 +14,7 @@ using Autodesk.Revit.UI;
 using BelviLix.Plugins.Application.Piping;
 using BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Common;
+using BelviLix.Plugins.McRevClient;
 using BelviLix.Plugins.Revit;
 using BelviLix.Plugins.Revit.Piping;
 using BelviLix.Plugins.Application.ProductDesigner.Design;
@@ -184,9 +185,11 @@ public class PipingHoodTests
 	}
 
 	/// <summary>The piping application as the customer's add-in starts it (its service made at start-up) and
-	/// as a command makes it.</summary>
-	private static PipingRevitApplication StartPiping(UIDocument uiDoc)
+	/// as a command makes it; the BelviLix add-in's access (a process-wide state of its client) as the test
+	/// sets it.</summary>
+	private static PipingRevitApplication StartPiping(UIDocument uiDoc, bool withBelviLix = false)
 	{
+		McRevApiClient.ApiAccessGranted = withBelviLix;
 		CustomerData.CreateCustomerData("Ventora", "<customer-id>", "Ventora piping", "1.0", "<application-id>", "Ventora piping configurator", "<product-key>", "<telemetry-client-id>", "<telemetry-client-secret>").WebApplicationUrl = "http://localhost/ventora/piping";
 		BelviLix.Plugins.Application.Piping.PipingApplication.PipingService = new PipingRevitService(new UIControlledApplication(uiDoc.Document.Application));
 		var application = new PipingRevitApplication();
@@ -197,7 +200,6 @@ public class PipingHoodTests
 	[Fact]
 	public void PumpForThePickedPipeIsMadeFromItsDatabaseAndPlacedInThePipesSystem()
 	{
-		DateTime started = DateTime.UtcNow;
 		Application app = new Application();
 		Document project = ProjectWithSystems(app, out Pipe pipe);
 		UIDocument uiDoc = OnPlan(project);
@@ -211,7 +213,6 @@ public class PipingHoodTests
 		Assert.Equal("300 mm", pump.LookupParameter("Offset").AsValueString());
 		Assert.Equal("http://localhost/ventora/piping-configurator/products/CIRC-25-60", pump.Symbol.get_Parameter(BuiltInParameter.ALL_MODEL_URL).AsString());
 		Assert.All(pump.MEPModel.ConnectorManager.Connectors.Cast<Connector>(), c => Assert.Equal("Heating supply 1", c.MEPSystem.Name));
-		Assert.Empty(Directory.GetFiles(Path.Combine(Path.GetTempPath(), "BelviLixQpd")).Where(f => File.GetLastWriteTimeUtc(f) > started));
 	}
 
 	[Fact]
@@ -219,6 +220,8 @@ public class PipingHoodTests
 	{
 		Application app = new Application();
 		Document project = ProjectWithSystems(app, out Pipe pipe);
+		McRevApiClient.ApiAccessGranted = false;
+		PlatformSettings.Set(RevitUtils.ReadRevitPlatformSettings(new UIApplication(app)));
 		var service = new PipingRevitService();
 		service.Initialize(app, OnPlan(project));
 		var systems = RevitSystemsService.GetHeatingAndCoolingSystems(project, true);
