@@ -62,6 +62,27 @@ public class DeviceTests
 	}
 
 	[Fact]
+	public void CancelInTheConfiguratorLeavesTheProjectAsItWas()
+	{
+		UIDocument uiDoc = DuctAndBend(DuctId.ToString(), "8,0,8.858267717");
+		int elements = uiDoc.Document.Elements<Element>().Count();
+		Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI", Repo("stubs/PluginUi/bin/Debug/PluginUi.exe"));
+		Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", "cancel");
+		try
+		{
+			string message = "";
+			Result result = new InsertDevice().Execute(new ExternalCommandData(new UIApplication(uiDoc.Document.Application) { m_activeUIDocument = uiDoc }), ref message, new ElementSet());
+
+			Assert.Equal(Result.Cancelled, result);
+			Assert.Equal(elements, uiDoc.Document.Elements<Element>().Count());
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", null);
+		}
+	}
+
+	[Fact]
 	public void DuctGivesItsDiameterAndFlowAndBendIsTheElementToReplace()
 	{
 		CustomerData customer = new CustomerData { ApplicationName = "Test" };
