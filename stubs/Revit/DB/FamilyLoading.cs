@@ -140,6 +140,8 @@ namespace Autodesk.Revit.DB
 				throw new Autodesk.Revit.Exceptions.ArgumentException("The family is not editable.");
 			Document doc = new Document(Application, Copy(loadedFamily.m_familyData));
 			doc.m_data.m_title = loadedFamily.Name;
+			// The family document's own family carries the loaded family's name, which loading it back finds.
+			doc.OwnerFamily.m_name = loadedFamily.Name;
 			Application.m_documents.Add(doc);
 			return doc;
 		}

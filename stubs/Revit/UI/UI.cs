@@ -65,9 +65,13 @@ namespace Autodesk.Revit.UI
 		private readonly Autodesk.Revit.ApplicationServices.ControlledApplication m_controlledApplication;
 		internal readonly List<RibbonPanel> m_panels = new List<RibbonPanel>();
 
+		/// <summary>The session's UI application (Revit keeps it in this field; add-ins read it by reflection).</summary>
+		internal readonly UIApplication m_uiapplication;
+
 		internal UIControlledApplication(Autodesk.Revit.ApplicationServices.Application application)
 		{
 			m_controlledApplication = new Autodesk.Revit.ApplicationServices.ControlledApplication(application);
+			m_uiapplication = new UIApplication(application);
 		}
 
 		public Autodesk.Revit.ApplicationServices.ControlledApplication ControlledApplication { get { return m_controlledApplication; } }
