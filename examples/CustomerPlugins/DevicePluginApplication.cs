@@ -62,11 +62,7 @@ namespace CustomerPlugins.RevitApplication
 
       try
       {
-        RibbonPanel panel = this.GetPluginRibbonPanel(application);
-        // Blank placeholder images (the manufacturer's art is not part of the example).
-        this.AddPluginButton(Assembly.GetExecutingAssembly(), panel, RevitCommandInsertDevice, InsertDevice.ClassName,
-          new Bitmap(32, 32).ToImageSource(), new Bitmap(16, 16).ToImageSource(),
-          "Inserts a device, selected in the configurator, into a duct or bend.");
+        this.CreatePluginRibbon(application);
       }
       catch (Exception ex)
       {
@@ -75,6 +71,23 @@ namespace CustomerPlugins.RevitApplication
       }
 
       return Result.Succeeded;
+    }
+
+    /// <summary>
+    /// The manufacturer's panel on the Add-Ins tab with the device button.
+    /// </summary>
+    private void CreatePluginRibbon(UIControlledApplication application)
+    {
+      RibbonPanel panel = this.GetPluginRibbonPanel(application);
+      this.AddDeviceButton(panel);
+    }
+
+    private void AddDeviceButton(RibbonPanel panel)
+    {
+      // Blank placeholder images (the manufacturer's art is not part of the example).
+      this.AddPluginButton(Assembly.GetExecutingAssembly(), panel, RevitCommandInsertDevice, InsertDevice.ClassName,
+        new Bitmap(32, 32).ToImageSource(), new Bitmap(16, 16).ToImageSource(),
+        "Inserts a device, selected in the configurator, into a duct or bend.");
     }
 
     /// <summary>

@@ -41,7 +41,16 @@ namespace Autodesk.Revit.UI
 		public UIApplication(Autodesk.Revit.ApplicationServices.Application application) { m_application = application; }
 
 		public Autodesk.Revit.ApplicationServices.Application Application { get { return m_application; } }
-		public UIDocument ActiveUIDocument { get { return m_activeUIDocument; } }
+		/// <summary>The document the user works in: the one set for a command, else the last project opened.</summary>
+		public UIDocument ActiveUIDocument
+		{
+			get
+			{
+				if (m_activeUIDocument != null) return m_activeUIDocument;
+				Document project = m_application.m_documents.LastOrDefault(d => !d.IsFamilyDocument);
+				return project == null ? null : new UIDocument(project);
+			}
+		}
 	}
 
 	public partial class UIDocument
@@ -63,11 +72,14 @@ namespace Autodesk.Revit.UI
 	public partial class UIControlledApplication
 	{
 		private readonly Autodesk.Revit.ApplicationServices.ControlledApplication m_controlledApplication;
+		/// <summary>The application's UI side, as Revit keeps it in this private field (add-ins reach it by reflection).</summary>
+		private readonly UIApplication m_uiapplication;
 		internal readonly List<RibbonPanel> m_panels = new List<RibbonPanel>();
 
 		internal UIControlledApplication(Autodesk.Revit.ApplicationServices.Application application)
 		{
 			m_controlledApplication = new Autodesk.Revit.ApplicationServices.ControlledApplication(application);
+			m_uiapplication = new UIApplication(application);
 		}
 
 		public Autodesk.Revit.ApplicationServices.ControlledApplication ControlledApplication { get { return m_controlledApplication; } }
