@@ -78,14 +78,12 @@ namespace RevitHost
 			uiControlled.ControlledApplication.RaiseApplicationInitialized();
 
 			Document doc = documentPath == null ? app.NewProject() : app.OpenDocumentFile(documentPath);
+			uiControlled.ControlledApplication.RaiseDocumentOpened(doc);
 			UIDocument uiDoc = new UIDocument(doc);
 			View view = doc.Elements<View>().FirstOrDefault(v => v.ViewType == viewType);
 			if (view != null)
 				uiDoc.ActiveView = view;
-			// The session's UI application (the add-ins may keep it from start-up) shows the opened document.
-			UIApplication uiApp = uiControlled.m_uiapplication;
-			uiApp.m_activeUIDocument = uiDoc;
-			uiControlled.ControlledApplication.RaiseDocumentOpened(doc);
+			UIApplication uiApp = new UIApplication(app) { m_activeUIDocument = uiDoc };
 
 			int exitCode = 0;
 			if (command != null)

@@ -76,9 +76,6 @@ namespace Autodesk.Revit.UI
 		private readonly UIApplication m_uiapplication;
 		internal readonly List<RibbonPanel> m_panels = new List<RibbonPanel>();
 
-		/// <summary>The session's UI application (Revit keeps it in this field; add-ins read it by reflection).</summary>
-		internal readonly UIApplication m_uiapplication;
-
 		internal UIControlledApplication(Autodesk.Revit.ApplicationServices.Application application)
 		{
 			m_controlledApplication = new Autodesk.Revit.ApplicationServices.ControlledApplication(application);
