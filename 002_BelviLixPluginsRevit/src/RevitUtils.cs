@@ -1261,7 +1261,7 @@ namespace BelviLix.Plugins.Revit
         #endregion
 
         /// <summary>
-        /// The default of 0 builds an id with value 0, which is not InvalidElementId.
+        /// A value of 0 builds an id with value 0, which is not InvalidElementId.
         /// </summary>
         public static ElementId NewElementId(this long value) => new ElementId(value);
 
