@@ -18,6 +18,7 @@ using BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Provision;
 using BelviLix.Plugins.Models.Shunt;
 using BelviLix.Plugins.Revit;
+using BelviLix.Plugins.Revit.ProvisionForVoid;
 using BelviLix.Plugins.Revit.Shunt;
 using Newtonsoft.Json;
 using Welvidor.RevitAPI.ExtStorage;
@@ -49,7 +50,7 @@ public class ShuntProvisionTests
 		return new UIDocument(project) { ActiveView = project.Elements<ViewPlan>().First() };
 	}
 
-	private static void Customer()
+	internal static void Customer()
 	{
 		CustomerData.CreateCustomerData("Ventora", "<customer-id>", "Ventora tests", "1.0.0.0", "<application-id>", "configurator",
 			"<product-key>", "<telemetry-client-id>", "<telemetry-client-secret>");
@@ -245,5 +246,196 @@ public class ShuntProvisionTests
 		Assert.Equal(100, valve.CalcMinPressureDropWithKv(0.5), 9);
 		Assert.Equal(400, valve.CalcMaxPressureDropWithKv(0.5), 9);
 		Assert.Equal(0, new BalancingValve().CalcMinPressureDropWithKv(0.5));
+	}
+
+	// ---- provisions for void and fire seals ----
+
+	private static readonly ForgeTypeId Group = new ForgeTypeId("autodesk.parameter.group:mechanical-1.0.0");
+
+	/// <summary>
+	/// A concrete wall along Y at x = 10 ft (300 mm thick), crossed at 5 ft height by a round duct with 50 mm insulation
+	/// (y = 0) and a pipe (y = 3 ft); a round horizontal provision for void in the wall around each of them, made for
+	/// the wall and its duct or pipe.
+	/// </summary>
+	internal static Document ProvisionProject(Application app)
+	{
+		Document doc = app.NewProject();
+		Document family = app.NewFamilyDocument(GeometryTests.Template());
+		using (Transaction t = new Transaction(family, "Provision for void family"))
+		{
+			t.Start();
+			family.OwnerFamily.FamilyCategory = Category.GetCategory(family, BuiltInCategory.OST_MechanicalEquipment);
+			FamilyManager manager = family.FamilyManager;
+			FamilyParameter partType = manager.AddParameter("magiPartTypeId", Group, SpecTypeId.Int.Integer, false);
+			foreach (string name in new[] { "ImpDiameter", "ImpLength", "RohaRadius" })
+				manager.AddParameter(new ExternalDefinition(name, SharedGuid(name), SpecTypeId.Length), Group, true);
+			foreach (string name in new[] { "MC_PROV_VOID_OWNER", "MC_CTRL_STATUS", "MC_FIRE_RATING_ID", "MC_REAL_ID", "MC_REAL_ID2", "AutomaticProvision" })
+				manager.AddParameter(new ExternalDefinition(name, SharedGuid(name), SpecTypeId.String.Text), Group, true);
+			manager.AddParameter(new ExternalDefinition("MC_PROVISION_LOCKED", SharedGuid("MC_PROVISION_LOCKED"), SpecTypeId.Int.Integer), Group, true);
+			manager.NewType("Round");
+			manager.Set(partType, 852);
+			family.OwnerFamily.Name = "Provision for void round";
+			t.Commit();
+		}
+
+		Family pfvFamily = family.LoadFamily(doc);
+		using (Transaction t = new Transaction(doc, "Wall, duct, pipe and provisions"))
+		{
+			t.Start();
+			var settings = new PFVFamilySettings(pfvFamily) { FamilyVersion = "3", FamilyType = PFVFamilySettings.FamilyTypes.RoundHorizontal };
+			settings.SaveSettings();
+			FamilySymbol pfvSymbol = pfvFamily.GetFamilySymbolIds().Select(id => (FamilySymbol)doc.GetElement(id)).First(symbol => symbol.Name == "Round");
+			pfvSymbol.Activate();
+
+			Level level = doc.Elements<Level>().First();
+			ElementId concrete = Material.Create(doc, "Concrete C30/37");
+			var material = (Material)doc.GetElement(concrete);
+			material.MaterialCategory = "Concrete";
+			material.MaterialClass = "Concrete";
+			material.StructuralAssetId = PropertySetElement.Create(doc, new StructuralAsset("Concrete", StructuralAssetClass.Concrete)
+				{ Density = UnitUtils.ConvertToInternalUnits(2400, UnitTypeId.KilogramsPerCubicMeter) }).Id;
+			Wall wall = Wall.Create(doc, Line.CreateBound(new XYZ(10, -10, 0), new XYZ(10, 10, 0)), WallType.Create(doc, "Concrete 300", concrete).Id, level.Id, 10, 0, false, true);
+
+			var ductSystem = doc.AddElement(new MechanicalSystemType { m_name = "Supply air", m_classification = MEPSystemClassification.SupplyAir });
+			Duct duct = Duct.Create(doc, ductSystem.Id, DuctType.Create(doc, "Round duct", ConnectorProfileType.Round).Id, level.Id, new XYZ(0, 0, 5), new XYZ(20, 0, 5));
+			DuctInsulation.Create(doc, duct.Id, doc.AddElement(new DuctInsulationType { m_name = "Mineral wool 50" }).Id, 50 / 304.8);
+			var pipeSystem = doc.AddElement(new PipingSystemType { m_name = "Heating supply", m_classification = MEPSystemClassification.SupplyHydronic });
+			Pipe pipe = Pipe.Create(doc, pipeSystem.Id, PipeType.Create(doc, "Steel").Id, level.Id, new XYZ(0, 3, 5), new XYZ(20, 3, 5));
+
+			foreach (var (mep, diameter, y) in new (Element, double, double)[] { (duct, 400, 0), (pipe, 100, 3) })
+			{
+				FamilyInstance pfv = doc.Create.NewFamilyInstance(new XYZ(10 - 150 / 304.8, y, 5), pfvSymbol, level, StructuralType.NonStructural);
+				pfv.LookupParameter("ImpDiameter").Set(diameter / 304.8);
+				pfv.LookupParameter("ImpLength").Set(300 / 304.8);
+				pfv.LookupParameter("MC_PROV_VOID_OWNER").Set("HVAC");
+				pfv.LookupParameter("MC_CTRL_STATUS").Set("Approved");
+				pfv.LookupParameter("MC_FIRE_RATING_ID").Set("EI60");
+				pfv.LookupParameter("AutomaticProvision").Set("Yes");
+				pfv.AddBuiltIn(BuiltInParameter.RBS_GEOM_ELEVATION, "Elevation from Level", StorageType.Double, SpecTypeId.Length).SetInternal(5.0);
+				var source = new PFVElementSourceSettings(pfv) { Source = new PFVSource(new[] { wall.UniqueId }, new[] { mep.UniqueId }) };
+				source.SaveSettings();
+			}
+			t.Commit();
+		}
+		return doc;
+	}
+
+	internal static ProvisionRevitService ProvisionService(Application app, Document doc)
+	{
+		var service = new ProvisionRevitService();
+		service.Initialize(new UIApplication(app) { m_activeUIDocument = OnPlan(doc) });
+		return service;
+	}
+
+	internal static List<FamilyInstance> Provisions(Document doc)
+	{
+		return doc.Elements<FamilyInstance>().Where(i => i.Symbol.Family.Name == "Provision for void round").ToList();
+	}
+
+	[Fact]
+	public void PickedProvisionsAreReadWithTheirSizeCentreAndTheElementsTheyWereMadeFor()
+	{
+		Customer();
+		Application app = new Application();
+		Document doc = ProvisionProject(app);
+		List<FamilyInstance> pfvs = Provisions(doc);
+		app.m_picks.Enqueue(pfvs[0].Id.ToString());
+		app.m_picks.Enqueue(pfvs[1].Id.ToString());
+
+		ProvisionForVoids provisions = ProvisionService(app, doc).GetProvisions();
+
+		Assert.Equal(2, provisions.Count);
+		BelviLix.Plugins.Models.Provision.ProvisionForVoid duct = provisions[0];
+		Assert.Equal("Horizontal", duct.Type);
+		Assert.Equal(400, duct.Size.DiameterMm);
+		Assert.Equal(300, duct.Size.LengthMm);
+		Assert.Equal("EI60", duct.FireRating);
+		Assert.True(duct.Automatic);
+		Assert.Equal(3048.0, duct.LocationMm.X);
+		Assert.Equal(1, duct.Direction.X);
+		MepElement mep = duct.MepElements.Single();
+		Assert.Equal("OST_DuctCurves", mep.Category);
+		Assert.Equal(250, mep.Size.DiameterMm);
+		Assert.Equal(50, mep.Insulation.ThicknessMm);
+		Assert.Equal(3048.0, mep.LocationMm.X);
+		Assert.Equal(90, mep.AngleDeg);
+		Assert.Equal(2400, duct.StructuralElements.Single().StructuralAsset.DensityKgM3, 6);
+		Assert.Null(provisions[1].MepElements.Single().Insulation);
+	}
+
+	[Fact]
+	public void PickingNothingGivesNoProvisions()
+	{
+		Customer();
+		Application app = new Application();
+		Document doc = ProvisionProject(app);
+		Assert.Null(ProvisionService(app, doc).GetProvisions());
+	}
+
+	internal static ProvisionProducts FireSeals(Document doc)
+	{
+		ProvisionProducts products;
+		using (var reader = new StreamReader(Sample(Path.Combine("provision", "fire-seals.xml"))))
+			products = (ProvisionProducts)new XmlSerializer(typeof(ProvisionProducts)).Deserialize(reader);
+		List<FamilyInstance> pfvs = Provisions(doc);
+		for (int i = 0; i < products.Count; i++)
+			products.Products[i].UniqueId = pfvs[i].UniqueId;
+		foreach (FamilyInfo info in products.FamilyInfo)
+			info.FilePath = Sample(Path.Combine("provision", info.FilePath));
+		return products;
+	}
+
+	[Fact]
+	public void FireSealsArePlacedInTheProvisionsWithTheirSizeParametersAndProvisionData()
+	{
+		Customer();
+		Application app = new Application();
+		Document doc = ProvisionProject(app);
+		ProvisionRevitService service = ProvisionService(app, doc);
+		List<FamilyInstance> pfvs = Provisions(doc);
+		app.m_picks.Enqueue(pfvs[0].Id.ToString());
+		app.m_picks.Enqueue(pfvs[1].Id.ToString());
+		ProvisionForVoids provisions = service.GetProvisions();
+
+		Dictionary<string, string> inserted = service.InsertProvisionProducts(false, provisions, FireSeals(doc), false);
+
+		// One entry per family, with the type of its last product.
+		Assert.Equal("FSC-100-300", inserted["Ventora fire seal round"]);
+		List<FamilyInstance> seals = doc.Elements<FamilyInstance>().Where(i => i.Symbol.Family.Name == "Ventora fire seal round").ToList();
+		Assert.Equal(2, seals.Count);
+		FamilyInstance seal = seals[0];
+		Assert.Equal("FSC-400-300", seal.Symbol.Name);
+		Assert.Equal(300, Value(seal, "Length", UnitTypeId.Millimeters), 6);
+		Assert.Equal(350, Value(seal, "DiameterInner", UnitTypeId.Millimeters), 6);
+		Assert.Equal("FSC-400-300", seal.LookupParameter("Fire seal product code").AsString());
+		// The seal's middle is the provision's: half its length further along the provision's axis.
+		Assert.Equal(10, ((LocationPoint)seal.Location).Point.X, 6);
+		// The provision takes the seal's size, relation and status, and is locked.
+		Assert.Equal(200, UnitUtils.ConvertFromInternalUnits(pfvs[0].LookupParameter("RohaRadius").AsDouble(), UnitTypeId.Millimeters), 6);
+		Assert.Equal("FSC-400-300", pfvs[0].LookupParameter("MC_REAL_ID").AsString());
+		Assert.Equal("Sealed", pfvs[0].LookupParameter("MC_REAL_ID2").AsString());
+		Assert.Equal(1, pfvs[0].LookupParameter("MC_PROVISION_LOCKED").AsInteger());
+
+		var metadata = JsonConvert.DeserializeObject<BelviLix.Plugins.Models.Provision.ProvisionForVoid>(seal.GetMetaData(CustomerSpecificData.XRecordApplicationName));
+		Assert.Equal(pfvs[0].UniqueId, metadata.UniqueId);
+		Assert.Equal(ProvisionInterface.Magi, metadata.MepElements.Single().Interface);
+		Assert.Equal(50, metadata.MepElements.Single().Insulation.ThicknessMm);
+	}
+
+	[Fact]
+	public void FireSealShapeFollowsTheSizesItsProductGives()
+	{
+		ProvisionProduct Seal(bool mep, ProvisionProductSize size) { return new ProvisionProduct { IsMepProduct = mep, IsReservationProduct = !mep, Size = size }; }
+		var round = Seal(true, new ProvisionProductSize { LengthMm = 300, DiameterInnerMm = 350, DiameterOuterMm = 400 });
+		Assert.True(round.IsValidCircular);
+		Assert.False(round.IsValidRectangularCircular);
+		Assert.True(Seal(false, new ProvisionProductSize { LengthMm = 300, DiameterOuterMm = 400 }).IsValidCircularRes);
+		var split = new ProvisionProductSize { LengthMm = 300, WidthInnerMm = 400, WidthOuterMm = 500, HeightInnerTopMm = 100, HeightInnerBottomMm = 100, HeightOuterTopMm = 150, HeightOuterBottomMm = 150 };
+		Assert.True(Seal(true, split).IsValidRectangular);
+		Assert.True(Seal(false, split).IsValidRectangularRes);
+		Assert.False(Seal(true, split).IsValidRectangularLegacy);
+		Assert.True(Seal(true, new ProvisionProductSize { LengthMm = 300, WidthInnerMm = 400, HeightInnerMm = 200, WidthOuterMm = 500, HeightOuterMm = 300 }).IsValidRectangularLegacy);
+		Assert.True(Seal(true, new ProvisionProductSize { LengthMm = 300, DiameterInnerMm = 110, WidthOuterMm = 300, HeightOuterMm = 300, HeightOuterTopMm = 150, HeightOuterBottomMm = 150 }).IsValidRectangularCircular);
+		Assert.False(Seal(true, new ProvisionProductSize { DiameterInnerMm = 350, DiameterOuterMm = 400 }).IsValidCircular);
 	}
 }

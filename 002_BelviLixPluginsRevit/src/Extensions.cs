@@ -535,6 +535,11 @@ public static class Extensions
         return elementId.Value;
     }
 
+    public static long Value(this BuiltInCategory category)
+    {
+        return (long)category;
+    }
+
     public static BuiltInCategory BuiltInCategoryValue(this Element element)
     {
         if (element is Family family) return family.FamilyCategory.BuiltInCategory;

@@ -192,9 +192,8 @@ namespace BelviLix.Plugins.Revit.ProvisionForVoid
                         // CreateFamilyInstance has filled FamilyInstances.
                         SaveProvisionMetaDataToProduct(provision, elementKey);
                         installed++;
-                        // Add throws on a duplicate family name. With two products sharing a
-                        // family, that exception rolls back the whole group.
-                        installedProducts.Add(FamilyName, containedTypeName);
+                        // One entry per family: the type of its last product.
+                        installedProducts[FamilyName] = containedTypeName;
                     }
 
                     // Assimilate merges all inner transactions into one undo step. It runs before

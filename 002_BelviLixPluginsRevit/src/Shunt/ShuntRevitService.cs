@@ -471,7 +471,6 @@ namespace BelviLix.Plugins.Revit.Shunt
 
                             // In the replace path, family creation, placement and parameters all
                             // share one transaction, which is committed after they are all done.
-                            familySymbol.Activate();
                             var elementData = new List<FamilyInstanceCreationData>() { new (location.Location, familySymbol, level, StructuralType.NonStructural) };
                             var elementIds = revitDoc.Document.Create.NewFamilyInstances2(elementData);
                             // The document is regenerated so that the new instance has valid
@@ -673,7 +672,7 @@ namespace BelviLix.Plugins.Revit.Shunt
                 VariantID = shunt.ProductId,
                 SizingMode = shunt.SizingMode,
                 RfaName = newRfaName,
-                Dictionary = Path.Combine(assemblyPath, "Magiqpd.ddq")
+                Dictionary = Path.Combine(assemblyPath, RevitProductServiceBase.DatabaseDictionaryFile)
             };
             var result = familyCreator.CreateFamily(settings, transaction, ref familySymbol);
             if (result.result == COperationResult.ResultType.Error)

@@ -140,6 +140,8 @@ namespace Autodesk.Revit.DB
 				throw new Autodesk.Revit.Exceptions.ArgumentException("The family is not editable.");
 			Document doc = new Document(Application, Copy(loadedFamily.m_familyData));
 			doc.m_data.m_title = loadedFamily.Name;
+			// The family document's own family has the loaded family's name, so loading it back updates that family.
+			doc.OwnerFamily.m_name = loadedFamily.Name;
 			Application.m_documents.Add(doc);
 			return doc;
 		}
