@@ -7,6 +7,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Media.Media3D;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Mechanical;
+using Autodesk.Revit.UI;
 using BelviLix.Plugins.Application.AHU;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Common;
@@ -14,6 +18,7 @@ using BelviLix.Plugins.Models.AHU;
 using BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.DorsaNia.ConnectionModule;
 using BelviLix.Plugins.QPD;
+using BelviLix.Plugins.Revit;
 using BelviLix.Plugins.Revit.AHU;
 using BelviLix.Plugins.TalneFen.ConnectionModule;
 using Xunit;
@@ -199,6 +204,64 @@ public class AhuPluginTests
 		Assert.Equal("ASTRA project", project.ID);
 		Assert.Equal(string.Empty, project.Ahus.Single().DxfFileName);
 		Assert.Equal("Dorritor", project.Ahus.Single().Vendor);
+	}
+
+	/// <summary>The project with a supply, return, outdoor and exhaust air system, on its floor plan.</summary>
+	private static UIDocument ProjectWithDuctSystems(Application app)
+	{
+		Document project = app.OpenDocumentFile(Repo("samples/project-with-duct-systems.xml"));
+		return new UIDocument(project) { ActiveView = project.Elements<ViewPlan>().First() };
+	}
+
+	/// <summary>The project's duct systems as the platform offers them to the install dialog.</summary>
+	private static List<BelviLixProjectSystem> Systems(Document project)
+	{
+		Dictionary<string, MagiDefines.EWA_SystemType> kinds = new Dictionary<string, MagiDefines.EWA_SystemType>
+		{
+			{ "Supply Air 1", MagiDefines.EWA_SystemType.EWAS_Supply }, { "Outdoor Air 1", MagiDefines.EWA_SystemType.EWAS_OutdoorAir },
+			{ "Return Air 1", MagiDefines.EWA_SystemType.EWAS_Extract }, { "Exhaust Air 1", MagiDefines.EWA_SystemType.EWAS_Exhaust },
+		};
+		return project.Elements<MechanicalSystem>().Select(m => new BelviLixProjectSystem(m.UniqueId, m.Name, kinds[m.Name], BelviLix.Plugins.Utils.PipeSystemType.Undefined_PST)).ToList();
+	}
+
+	/// <summary>The unit of the selection file, confirmed in the install dialog with each connection joined to its system.</summary>
+	private static BelviLixAhu ConfirmedUnit(Application app, UIDocument uiDoc, CustomerData customer)
+	{
+		AhuProject project = AhuPluginApplication.ReadSelectionFile(Repo("samples/ahu/solribex-unit.xml"), customer, KnownTypes());
+		InstallViewModel dialog = new InstallViewModel(PluginPlatform.Revit, Systems(uiDoc.Document), project, InstallViewMode.Import, true, true);
+		Assert.False(dialog.CanInstall);
+		foreach (ConnectionSystemViewModel connection in dialog.AhusAndComponentsVM[0].Connections)
+			connection.SelectedSystem = connection.Systems.Single();
+		Assert.True(dialog.CanInstall);
+		BelviLixAhu unit = (BelviLixAhu)dialog.AhusAndComponentsVM[0].Ahu;
+		unit.AddRevitCommandData(uiDoc, app);
+		return unit;
+	}
+
+	[Fact]
+	public void SelectedUnitIsInstalledWithItsComponentJoinedToTheDuctSystems()
+	{
+		Application app = new Application();
+		UIDocument uiDoc = ProjectWithDuctSystems(app);
+		BelviLixAhu unit = ConfirmedUnit(app, uiDoc, Customer("Solribex"));
+		app.m_picks.Enqueue("0,0,0");
+		app.m_picks.Enqueue("20,0,0");
+
+		Assert.True(unit.Install());
+
+		Document project = uiDoc.Document;
+		FamilyInstance placed = unit.Instance;
+		Assert.Equal("SOL-1500", placed.Symbol.Name);
+		Assert.Equal("400 Pa", placed.LookupParameter("Pressure rise, supply").AsValueString());
+		Assert.Equal("1500 L/s", placed.LookupParameter("Supply 1 Air flow").AsValueString());
+		foreach (MechanicalSystem system in project.Elements<MechanicalSystem>())
+			Assert.Equal(placed.Id, system.BaseEquipmentConnector.Owner.Id);
+		FamilyInstance silencer = project.Elements<FamilyInstance>().Single(i => i.Symbol.Name.StartsWith("SIL-600x400"));
+		Assert.Equal(silencer.Id, ((BelviLixAhuComponent)unit.Childs.Single()).ComponentId);
+		Assert.Equal("900 mm", silencer.LookupParameter("Length").AsString());
+		BelviLixAhu stored = XmlSerializeUtils.DeserializeObject<BelviLixAhu>(Welvidor.RevitCommonUtils.CPluginAhuCreator.getXmlData(placed), BelviLixAhu.GetKnownTypes().ToArray());
+		Assert.Equal("Solribex AHU 1500", stored.Name);
+		Assert.Equal("NOT IN USE", stored.SystemID);
 	}
 
 	[Fact]
