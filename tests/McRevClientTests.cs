@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.UI;
 using BelviLix.Plugins.McRevClient;
+using BelviLix.Plugins.Revit;
 using Welvidor.BelviLix;
 using Xunit;
 
@@ -66,5 +67,30 @@ public class McRevClientTests
 		Assert.False(McRevErrorCode.Failed.VerifyBelviLixApiResult());
 		Assert.Equal("Product class not supported by BelviLix.", Assert.Throws<Exception>(() => McRevErrorCode.ProductClassNotSupported.VerifyBelviLixApiResult()).Message);
 		Assert.Equal("Add product to dataset. Unknown result from BelviLix.", Assert.Throws<Exception>(() => 99.VerifyBelviLixApiResult(McRevApiUtils.ApiFunctionAddToDataset)).Message);
+	}
+
+	[Fact]
+	public void TheBelviLixAddinCountsAsLoadedWhenItsManifestNamesALoadedAssembly()
+	{
+		string programData = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		string addins = Path.Combine(programData, "Autodesk", "Revit", "Addins", "2026");
+		Directory.CreateDirectory(addins);
+		Func<string, string> manifest = assembly => "<RevitAddIns><AddIn Type=\"Application\"><Assembly>" + assembly + "</Assembly></AddIn></RevitAddIns>";
+		string saved = Environment.GetEnvironmentVariable("ProgramData");
+		try
+		{
+			Environment.SetEnvironmentVariable("ProgramData", programData);
+			Assert.False(BelviLixMgr.IsMcRevitLoaded("2026"));
+			File.WriteAllText(Path.Combine(addins, "BelviLix.addin"), manifest(typeof(BelviLixforRevit).Assembly.Location));
+			Assert.True(BelviLixMgr.IsMcRevitLoaded("2026"));
+			Assert.False(BelviLixMgr.IsMcRevitLoaded("2026.1"));
+			File.WriteAllText(Path.Combine(addins, "BelviLix.addin"), manifest(Path.Combine(programData, "McRevitAddin.dll")));
+			Assert.False(BelviLixMgr.IsMcRevitLoaded("2026"));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("ProgramData", saved);
+			Directory.Delete(programData, true);
+		}
 	}
 }
