@@ -57,6 +57,7 @@ public class DeviceTests
 		}
 		finally
 		{
+			Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI", null);
 			Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", null);
 		}
 	}
@@ -78,6 +79,7 @@ public class DeviceTests
 		}
 		finally
 		{
+			Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI", null);
 			Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", null);
 		}
 	}
