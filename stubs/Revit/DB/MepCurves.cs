@@ -263,3 +263,4 @@ namespace Autodesk.Revit.Creation
 		}
 	}
 }
+
