@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using BelviLix.Plugins.Application.ConnectionModule;
 using BelviLix.Plugins.Application.Telemetry;
@@ -220,6 +222,43 @@ namespace BelviLix.Plugins.Application.AHU
                 Application = CustomerData?.ApplicationName,
                 Platform = PlatformSettings?.Platform
             });
+        }
+
+        /// <summary>
+        /// The version of the add-in's assembly (the one of T).
+        /// </summary>
+        public string GetAssemblyPluginVersion<T>()
+        {
+            return typeof(T).Assembly.GetName().Version.ToString();
+        }
+
+        /// <summary>
+        /// The add-in's application id: its assembly's GUID, else the stable GUID of T.
+        /// </summary>
+        public string GetApplicationId<T>()
+        {
+            return typeof(T).Assembly.GetCustomAttribute<GuidAttribute>()?.Value ?? typeof(T).GUID.ToString();
+        }
+
+        /// <summary>
+        /// The add-in's telemetry client id, as its assembly's metadata "ClientId" gives it (null without).
+        /// </summary>
+        public string GetClientId<T>()
+        {
+            return Metadata<T>("ClientId");
+        }
+
+        /// <summary>
+        /// The add-in's telemetry client key, as its assembly's metadata "ClientKey" gives it (null without).
+        /// </summary>
+        public string GetClientKey<T>()
+        {
+            return Metadata<T>("ClientKey");
+        }
+
+        private static string Metadata<T>(string key)
+        {
+            return typeof(T).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == key)?.Value;
         }
 
         /// <summary>

@@ -444,7 +444,7 @@ namespace TalneFenBelviLixPlugin.RevitApplication
         {
           Id = "7bd7c825d4d145feac16b32b03aaa81b",
           Text = RevitCommandValidateAhu,
-          ClassName = Loader == null ? ValidateAhu.ClassName : ValidateAhu.LoaderClassName,
+          ClassName = Loader == null ? global::TalneFenBelviLixPlugin.RevitApplication.ValidateAhu.ClassName : global::TalneFenBelviLixPlugin.RevitApplication.ValidateAhu.LoaderClassName,
           LargeImage = BelviLix.Plugins.Revit.TalneFen.Properties.Resources.Validate32x32,
           SmallImage = BelviLix.Plugins.Revit.TalneFen.Properties.Resources.Validate16x16,
           ToolTip = "Validate Solribex air handling unit",
