@@ -16,7 +16,9 @@ using BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.McRevClient;
 using BelviLix.Plugins.Revit;
+using BelviLix.Plugins.Revit.Hood;
 using BelviLix.Plugins.Revit.Piping;
+using BelviLix.Plugins.Application.Hood;
 using BelviLix.Plugins.Application.ProductDesigner.Design;
 using BelviLix.Plugins.Models.Piping;
 using BelviLix.Plugins.QPD;
@@ -231,5 +233,33 @@ public class PipingHoodTests
 		Assert.Equal((pipe.MEPSystem.UniqueId, MagiDefines.EWA_SystemType.System_Heating), (data.SystemUniqueId, data.PumpSystemType));
 		Assert.Equal((0.65, 24.0, 60.0), (Math.Round(data.Flow, 6), Math.Round(data.PressureDrop, 6), Math.Round(data.SupplyTemp, 6)));
 		Assert.Null(service.ReadPumpPipeData(systems));
+	}
+
+	[Fact]
+	public void HoodBecomesItsDevicesAtThePickedFrameInOneAssemblyAndEscLeavesNothing()
+	{
+		Application app = new Application();
+		Document project = ProjectWithSystems(app, out _);
+		UIDocument uiDoc = OnPlan(project);
+		CustomerData.CreateCustomerData("Ventora", "<customer-id>", "Ventora hoods", "1.0", "<application-id>", "Ventora hood configurator", "<product-key>", "<telemetry-client-id>", "<telemetry-client-secret>").WebApplicationUrl = "http://localhost/ventora/hood";
+		HoodApplication.HoodService = new HoodRevitService(new UIControlledApplication(app));
+		var hood = new HoodRevitApplication();
+		hood.InitCommand(new ExternalCommandData(new UIApplication(app) { m_activeUIDocument = uiDoc }));
+		int before = project.Elements<Element>().Count();
+		Configured(Repo("samples/hood/hood.xml"), () => hood.CommandInsert());
+		Assert.Equal(before, project.Elements<Element>().Count());
+
+		app.m_picks.Enqueue("10,20,0");
+		Configured(Repo("samples/hood/hood.xml"), () => hood.CommandInsert());
+
+		Assert.DoesNotContain(project.Elements<Family>(), f => f.Name == "HoodFrame");
+		var devices = project.Elements<FamilyInstance>().ToList();
+		Assert.Equal(new[] { "KH-M1-E : HX-EXT-250", "KH-M1-S : HX-SUP-200", "KH-M2-E : HX-EXT-250" }, devices.Select(d => d.Symbol.Family.Name + " : " + d.Symbol.Name));
+		Assert.Equal(new[] { 600.0, 600, 1800 }, devices.Select(d => Math.Round((((LocationPoint)d.Location).Point.X - 10) * 304.8, 6)));
+		Assert.Equal(new[] { "2600 mm", "2600 mm", "2600 mm" }, devices.Select(d => d.LookupParameter("Offset").AsValueString()));
+		Assert.Equal(new[] { "350 L/s", "300 L/s", "350 L/s" }, devices.Select(d => d.LookupParameter("Flow").AsValueString()));
+		AssemblyInstance assembly = project.Elements<AssemblyInstance>().Single();
+		Assert.Equal("KH-2400", assembly.Name);
+		Assert.Equal(devices.Select(d => d.Id.Value), assembly.GetMemberIds().Select(id => id.Value).OrderBy(id => id));
 	}
 }

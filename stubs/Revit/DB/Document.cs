@@ -98,7 +98,11 @@ namespace Autodesk.Revit.DB
 			if (e == null)
 				throw new Autodesk.Revit.Exceptions.ArgumentException("The element does not exist in the document.");
 			List<ElementId> deleted = new List<ElementId>();
-			foreach (Element d in m_data.m_elements.Where(x => x == e || x.DependsOn(e.m_id)).ToList())
+			// What depends on a deleted element goes with it, and so on: a family's types, a type's instances.
+			List<Element> doomed = new List<Element> { e };
+			for (int i = 0; i < doomed.Count; i++)
+				doomed.AddRange(m_data.m_elements.Where(x => !doomed.Contains(x) && (x.DependsOn(doomed[i].m_id) || x.m_typeId == doomed[i].m_id)));
+			foreach (Element d in doomed)
 			{
 				m_data.m_elements.Remove(d);
 				m_byId.Remove(d.m_id);
