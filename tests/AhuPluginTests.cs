@@ -117,15 +117,16 @@ public class AhuPluginTests
 		unit.Connections[3].ConnectionStatus = false;
 		unit.CalculateDpMinMaxLimits();
 		unit.Connections[2].Properties.GetProperty("DpMax_pa").Value = "100";
-		unit.Flows["221"] = 1500.3; unit.Flows["231"] = 1500; unit.Flows["241"] = 1300;
+		unit.Connections.ForEach(c => { c.Properties.SetPropertyValue("AirFlowMin_ls", "Air flow min", 1400, "l/s"); c.Properties.SetPropertyValue("AirFlowMax_ls", "Air flow max", 1600, "l/s"); });
+		unit.Flows["221"] = 1600.3; unit.Flows["231"] = 1500; unit.Flows["241"] = 1300;
 		unit.Drops["221"] = 380; unit.Drops["231"] = 60; unit.Drops["241"] = 150;
 
 		List<string> perSide = unit.Validate(Customer("Solribex"), false);
 		List<string> perConnection = unit.Validate(Customer("Solribex"), true);
 
-		Assert.Equal(new[] { "Extract 241: the ductwork airflow is 1300 l/s, the unit AHU 1 is dimensioned for 1450 l/s.",
+		Assert.Equal(new[] { "Extract 241: the ductwork airflow 1300 l/s is outside 1400…1600 l/s of the unit AHU 1.",
 			"The supply side ductwork needs 440 Pa, the unit AHU 1 gives 400 Pa." }, perSide.ToArray());
-		Assert.Equal(new[] { "Extract 241: the ductwork airflow is 1300 l/s, the unit AHU 1 is dimensioned for 1450 l/s.",
+		Assert.Equal(new[] { "Extract 241: the ductwork airflow 1300 l/s is outside 1400…1600 l/s of the unit AHU 1.",
 			"Extract 241: the ductwork pressure drop 150 Pa is outside 0…100 Pa of the unit AHU 1." }, perConnection.ToArray());
 	}
 
@@ -262,6 +263,71 @@ public class AhuPluginTests
 		BelviLixAhu stored = XmlSerializeUtils.DeserializeObject<BelviLixAhu>(Welvidor.RevitCommonUtils.CPluginAhuCreator.getXmlData(placed), BelviLixAhu.GetKnownTypes().ToArray());
 		Assert.Equal("Solribex AHU 1500", stored.Name);
 		Assert.Equal("NOT IN USE", stored.SystemID);
+	}
+
+	/// <summary>The unit installed into the project, with a duct drawn from each of its four openings in the opening's
+	/// system; the supply duct carries the given airflow, the others what the unit was dimensioned for.</summary>
+	private static BelviLixAhu InstalledAndConnected(Application app, UIDocument uiDoc, CustomerData customer, double supplyFlow)
+	{
+		BelviLixAhu unit = ConfirmedUnit(app, uiDoc, customer);
+		app.m_picks.Enqueue("0,0,0");
+		app.m_picks.Enqueue("20,0,0");
+		Assert.True(unit.Install());
+		unit.SetComponentIds();
+		Document project = uiDoc.Document;
+		using (Transaction transaction = new Transaction(project, "Draw ducts"))
+		{
+			transaction.Start();
+			DuctType type = DuctType.Create(project, "Rectangular", ConnectorProfileType.Rectangular);
+			foreach (Connector opening in unit.Instance.MEPModel.ConnectorManager.Connectors)
+			{
+				MEPSystem system = opening.MEPSystem;
+				Autodesk.Revit.DB.Mechanical.Duct duct = Autodesk.Revit.DB.Mechanical.Duct.Create(project, system.GetTypeId(), type.Id, project.Elements<Level>().First().Id, opening.Origin, opening.Origin.Add(opening.CoordinateSystem.BasisZ.Multiply(3)));
+				Connector end = duct.ConnectorManager.Connectors.Cast<Connector>().OrderBy(c => c.Origin.DistanceTo(opening.Origin)).First();
+				end.ConnectTo(opening);
+				ConnectorSet members = new ConnectorSet();
+				foreach (Connector c in duct.ConnectorManager.Connectors) members.Insert(c);
+				system.Add(members);
+				double flow = system.Name == "Supply Air 1" ? supplyFlow : system.Name.StartsWith("Return") || system.Name.StartsWith("Exhaust") ? 1450 : 1500;
+				duct.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_PARAM).Set(UnitUtils.ConvertToInternalUnits(flow, UnitTypeId.LitersPerSecond));
+			}
+			transaction.Commit();
+		}
+		return unit;
+	}
+
+	[Fact]
+	public void ValidateChecksThePlacedUnitAgainstItsDuctwork()
+	{
+		Application app = new Application();
+		UIDocument uiDoc = ProjectWithDuctSystems(app);
+		CustomerData customer = Customer("Solribex");
+		BelviLixAhu unit = InstalledAndConnected(app, uiDoc, customer, 1000);
+
+		Assert.True(unit.IsConnectedToDucts());
+		Assert.True(unit.IsCalculated());
+		Assert.Equal(new[] { "Supply 221: the ductwork airflow 1000 l/s is outside 1200…1800 l/s of the unit Solribex AHU 1500." }, unit.Validate(customer, false).ToArray());
+		Assert.Equal(1000.0, unit.Connections.Single(c => c.SystemTypeID == "221").Qv_ls, 6);
+		Assert.Equal("Supply Air 1", unit.Connections.Single(c => c.SystemTypeID == "221").Name);
+	}
+
+	[Fact]
+	public void ViewReadsTheUnitBackFromThePickedInstance()
+	{
+		Application app = new Application();
+		UIDocument uiDoc = ProjectWithDuctSystems(app);
+		CustomerData customer = Customer("Solribex");
+		BelviLixAhu installed = InstalledAndConnected(app, uiDoc, customer, 1600);
+		app.m_picks.Enqueue(installed.Instance.Id.Value.ToString());
+
+		BaseBelviLixAhu unit = BelviLixMgr.SelectBelviLixAhuOrComponent(app, uiDoc, "Select Solribex air handling unit", false, customer, true).Single();
+
+		Assert.Equal(installed.Instance.Id, unit.Instance.Id);
+		Assert.Equal("Solribex AHU 1500", unit.Name);
+		Assert.Equal("Silencer", unit.Childs.Single().Name);
+		Assert.Equal(1600.0, unit.Connections.Single(c => c.SystemTypeID == "221").Qv_ls, 6);
+		Assert.True(unit.CopyConnectionSystems(unit));
+		Assert.Equal(uiDoc.Document.Elements<MechanicalSystem>().Single(m => m.Name == "Supply Air 1").UniqueId, unit.Connections.Single(c => c.SystemTypeID == "221").SystemID);
 	}
 
 	[Fact]

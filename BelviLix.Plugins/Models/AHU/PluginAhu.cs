@@ -336,9 +336,10 @@ namespace BelviLix.Plugins.Models.AHU
         }
 
         /// <summary>
-        /// Compares the ductwork with what the unit was dimensioned for and returns one text per
-        /// difference: airflow per connection, and the external pressure drop per connection
-        /// (separate inlet and outlet) or per side against the unit's pressure rise.
+        /// Compares the ductwork with what the unit takes and returns one text per difference: the
+        /// airflow of each connection against the unit's range (AirFlowMin_ls…AirFlowMax_ls), and the
+        /// external pressure drop per connection against DpMin_pa…DpMax_pa (separate inlet and outlet)
+        /// or per side against the unit's pressure rise.
         /// </summary>
         public List<string> Validate(global::BelviLix.Plugins.Models.CustomerData.CustomerData customerData, bool separateAndOutletValidation)
         {
@@ -348,11 +349,12 @@ namespace BelviLix.Plugins.Models.AHU
             foreach (var connection in ducts)
             {
                 var ductFlow = GetAirflowFromDuct(connection);
-                var unitFlow = connection.Qv_ls;
-                if (Math.Abs(ductFlow - unitFlow) > Tolerance)
+                var minFlow = connection.Properties.GetProperty("AirFlowMin_ls")?.GetValue<double>();
+                var maxFlow = connection.Properties.GetProperty("AirFlowMax_ls")?.GetValue<double>();
+                if ((minFlow.HasValue && ductFlow < minFlow.Value - Tolerance) || (maxFlow.HasValue && ductFlow > maxFlow.Value + Tolerance))
                     warnings.Add(string.Format(CultureInfo.InvariantCulture,
-                        "{0}: the ductwork airflow is {1:0.#} l/s, the unit {2} is dimensioned for {3:0.#} l/s.",
-                        Describe(connection), ductFlow, Name, unitFlow));
+                        "{0}: the ductwork airflow {1:0.#} l/s is outside {2:0.#}…{3:0.#} l/s of the unit {4}.",
+                        Describe(connection), ductFlow, minFlow ?? 0.0, maxFlow ?? 0.0, Name));
 
                 if (!separateAndOutletValidation)
                     continue;

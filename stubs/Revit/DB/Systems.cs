@@ -20,14 +20,17 @@ namespace Autodesk.Revit.DB
 
 		private Connector Resolve(SystemConnector c)
 		{
-			return ((FamilyInstance)m_document.GetElement(new ElementId(c.m_ownerId))).m_connectors[c.m_index];
+			Element owner = m_document.GetElement(new ElementId(c.m_ownerId));
+			return ((owner as FamilyInstance)?.m_connectors ?? ((MEPCurve)owner).m_connectors)[c.m_index];
 		}
 
+		/// <summary>The connector joins the system (a duct or pipe joins it with its connector).</summary>
 		private SystemConnector Join(Connector connector)
 		{
-			FamilyInstance owner = (FamilyInstance)connector.Owner;
 			connector.m_mepSystemId = m_id;
-			return new SystemConnector { m_ownerId = owner.m_id, m_index = owner.m_connectors.IndexOf(connector) };
+			if (connector.Owner is MEPCurve curve)
+				curve.m_mepSystemId = m_id;
+			return new SystemConnector { m_ownerId = connector.Owner.Id.Value, m_index = connector.Id };
 		}
 
 		/// <summary>The connector of the system's base equipment (the unit that feeds it), null when it has none.</summary>
@@ -37,7 +40,7 @@ namespace Autodesk.Revit.DB
 			{
 				if (m_baseEquipment == null) return null;
 				Connector c = Resolve(m_baseEquipment);
-				c.m_owner = (FamilyInstance)m_document.GetElement(new ElementId(m_baseEquipment.m_ownerId));
+				c.m_owner = m_document.GetElement(new ElementId(m_baseEquipment.m_ownerId));
 				return c;
 			}
 			set
