@@ -191,9 +191,16 @@ public class PipingHoodTests
 	/// sets it.</summary>
 	private static PipingRevitApplication StartPiping(UIDocument uiDoc, bool withBelviLix = false)
 	{
-		McRevApiClient.ApiAccessGranted = withBelviLix;
-		CustomerData.CreateCustomerData("Ventora", "<customer-id>", "Ventora piping", "1.0", "<application-id>", "Ventora piping configurator", "<product-key>", "<telemetry-client-id>", "<telemetry-client-secret>").WebApplicationUrl = "http://localhost/ventora/piping";
-		BelviLix.Plugins.Application.Piping.PipingApplication.PipingService = new PipingRevitService(new UIControlledApplication(uiDoc.Document.Application));
+		McRevApiClient.ApiAccessGranted = false;
+		CustomerData customer = CustomerData.CreateCustomerData("Ventora", "<customer-id>", "Ventora piping", "1.0", "<application-id>", "Ventora piping configurator", "<product-key>", "<telemetry-client-id>", "<telemetry-client-secret>");
+		customer.WebApplicationUrl = "http://localhost/ventora/piping";
+		customer.UseBelviLixDataSetDialog = true;
+		if (withBelviLix)
+			McRevClientTests.StartBelviLix();
+		var uiControlled = new UIControlledApplication(uiDoc.Document.Application);
+		BelviLix.Plugins.Application.Piping.PipingApplication.PipingService = new PipingRevitService(uiControlled);
+		uiControlled.ControlledApplication.RaiseApplicationInitialized();
+		uiControlled.ControlledApplication.RaiseDocumentOpened(uiDoc.Document);
 		var application = new PipingRevitApplication();
 		application.InitCommand(new ExternalCommandData(new UIApplication(uiDoc.Document.Application) { m_activeUIDocument = uiDoc }));
 		return application;
@@ -261,5 +268,24 @@ public class PipingHoodTests
 		AssemblyInstance assembly = project.Elements<AssemblyInstance>().Single();
 		Assert.Equal("KH-2400", assembly.Name);
 		Assert.Equal(devices.Select(d => d.Id.Value), assembly.GetMemberIds().Select(id => id.Value).OrderBy(id => id));
+	}
+
+	[Fact]
+	public void WithTheBelviLixAddInThePumpGoesToItsDataSet()
+	{
+		Application app = new Application();
+		Document project = ProjectWithSystems(app, out Pipe pipe);
+		UIDocument uiDoc = OnPlan(project);
+		app.m_picks.Enqueue(pipe.Id.ToString());
+		PipingRevitApplication piping = StartPiping(uiDoc, true);
+		Configured(Repo("samples/piping/pump.xml"), () => piping.CommandInsertPumpProduct());
+
+		Assert.Empty(project.Elements<FamilyInstance>());
+		MemoryStream dataset = null;
+		Assert.True(((PipingRevitService)BelviLix.Plugins.Application.Piping.PipingApplication.PipingService).McRevApi.GetDataset(ref dataset).VerifyBelviLixApiResult());
+		XElement product = XElement.Load(dataset).Elements("Product").Last();
+		Assert.Equal("Pump", (string)product.Attribute("DeviceType"));
+		Assert.Equal("P-25-60", (string)product.Element("Installation").Attribute("VariantId"));
+		Assert.Equal("CIRC 25-60", new MemoryStream(Convert.FromBase64String((string)product.Element("Qpd"))).GetVariantProductCodeAll("P-25-60"));
 	}
 }
