@@ -20,6 +20,7 @@ using BelviLix.Plugins.DorsaNia.ConnectionModule;
 using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.Revit;
 using BelviLix.Plugins.Revit.AHU;
+using BelviLix.Plugins.Revit.UI;
 using BelviLix.Plugins.TalneFen.ConnectionModule;
 using Xunit;
 
@@ -328,6 +329,27 @@ public class AhuPluginTests
 		Assert.Equal(1600.0, unit.Connections.Single(c => c.SystemTypeID == "221").Qv_ls, 6);
 		Assert.True(unit.CopyConnectionSystems(unit));
 		Assert.Equal(uiDoc.Document.Elements<MechanicalSystem>().Single(m => m.Name == "Supply Air 1").UniqueId, unit.Connections.Single(c => c.SystemTypeID == "221").SystemID);
+	}
+
+	[Fact]
+	public void UpdateOfAnUnchangedUnitTakesTheNewDataOnThePlacedUnit()
+	{
+		Application app = new Application();
+		UIDocument uiDoc = ProjectWithDuctSystems(app);
+		CustomerData customer = Customer("Solribex");
+		BelviLixAhu installed = InstalledAndConnected(app, uiDoc, customer, 1500);
+		RevitAhuPluginApplication application = new RevitAhuPluginApplication { CustomerData = customer };
+		application.InitCommand(new ExternalCommandData(new UIApplication(app) { m_activeUIDocument = uiDoc }));
+		AhuProject sent = application.CommandUpdateAhu(new List<BaseBelviLixAhu> { installed }, customer, true);
+		AhuProject returned = AhuPluginApplication.ReadSelectionFile(Repo("samples/ahu/solribex-unit.xml"), customer, KnownTypes());
+		returned.Ahus[0].PressureRiseSupply = 450;
+
+		application.CommandUpdateAhuPost(sent, returned, customer);
+
+		FamilyInstance unit = uiDoc.Document.Elements<FamilyInstance>().Single(i => i.Symbol.Name.StartsWith("SOL-1500"));
+		Assert.Equal(installed.Instance.Id, unit.Id);
+		Assert.Equal("450 Pa", unit.LookupParameter("Pressure rise, supply").AsValueString());
+		Assert.Equal(UpdateActions.RevitParameterUpdate, returned.Ahus[0].UpdateAction);
 	}
 
 	[Fact]
