@@ -112,8 +112,8 @@ namespace BelviLix.Plugins.QPD
         }
 
         /// <summary>
-        /// Writes the record of the pump's selected variant: its id, product code and description, its weight and
-        /// product page (URL), one size with its Q-model parameters, and the models of the pump series (the family
+        /// Writes the record of the pump's selected variant: the series' record values (e.g. its manufacturer), its
+        /// id, product code and description, its weight and product page (URL), one size with its Q-model parameters, and the models of the pump series (the family
         /// record of the database, its familyId, else its first product) with the variant's parameters; the pump
         /// then holds the database.
         /// </summary>
@@ -130,6 +130,8 @@ namespace BelviLix.Plugins.QPD
                 new XAttribute("productCode", variant.ProductCodeAll ?? string.Empty));
             if (family?.Attribute("qmodelVersion") != null)
                 record.Add(new XAttribute(family.Attribute("qmodelVersion")));
+            if (family != null)
+                record.Add(family.Elements("CQbValue").Select(value => new XElement(value)));
             QpdStreamReaders.SetValue(record, QpdStreamReaders.DescriptionValue, variant.GetDescriptionAll());
             QpdStreamReaders.SetValue(record, QpdStreamReaders.WeightValue, variant.Weight.ToString(CultureInfo.InvariantCulture));
             if (variant.WebLinks.Count > 0)
