@@ -21,6 +21,8 @@ using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.Revit;
 using BelviLix.Plugins.Revit.AHU;
 using BelviLix.Plugins.Revit.UI;
+using BelviLix.Plugins.McRevClient;
+using BelviLix.Plugins.Updater;
 using BelviLix.Plugins.TalneFen.ConnectionModule;
 using Xunit;
 
@@ -350,6 +352,40 @@ public class AhuPluginTests
 		Assert.Equal(installed.Instance.Id, unit.Id);
 		Assert.Equal("450 Pa", unit.LookupParameter("Pressure rise, supply").AsValueString());
 		Assert.Equal(UpdateActions.RevitParameterUpdate, returned.Ahus[0].UpdateAction);
+	}
+
+	[Fact]
+	public void StartRegistersTheAhuServiceWithTheBelviLixAddIn()
+	{
+		McRevClientTests.StartBelviLix();
+		CustomerData customer = Customer("Solribex");
+		UIControlledApplication uiApp = new UIControlledApplication(new Application());
+		RevitAhuPluginApplication application = new RevitAhuPluginApplication { CustomerData = customer };
+
+		Assert.Equal(Result.Succeeded, application.OnStartup(uiApp));
+		uiApp.ControlledApplication.RaiseApplicationInitialized();
+
+		Assert.Same(application.AhuService, AhuPluginApplication.AhuService);
+		Assert.True(McRevApiClient.ApiAccessGranted);
+		string productId = "ahu-1";
+		Assert.True(application.AhuService.McRevApi.AddProductToDataset(new MemoryStream(new byte[] { 1 }), 5461072, "AHU", ref productId, "<attributes/>").VerifyBelviLixApiResult());
+	}
+
+	[Fact]
+	public void UpdateCheckFindsNoNewerVersionOnTheUpdateServerAndTheCommandGoesOn()
+	{
+		Environment.SetEnvironmentVariable(Updater.ServerSetting, new Uri(Repo("stubs/UpdateServer")).AbsoluteUri);
+		try
+		{
+			Updater updater = new Updater(AppDomain.CurrentDomain.BaseDirectory, "mcrev", "TalneFen BelviLix Cloud Plugin for Revit", "TalneFen", false);
+			Assert.Equal(new Version(1, 0, 0, 0), updater.GetLatest().Version);
+			Assert.False(new RevitAhuPluginApplication().CheckForUpdates(updater));
+			Assert.Null(new Updater(AppDomain.CurrentDomain.BaseDirectory, "mcrev", "No such plug-in", "TalneFen", false).GetLatest());
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable(Updater.ServerSetting, null);
+		}
 	}
 
 	[Fact]
