@@ -12,6 +12,7 @@ using BelviLix.Plugins.Models.Spaces;
 using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.Revit;
 using BelviLix.Plugins.Revit.Spaces;
+using BelviLix.Plugins.Revit.Ventilation;
 using BelviLix.Plugins.Services;
 using Xunit;
 using Utils = BelviLix.Plugins.Utils;
@@ -125,5 +126,26 @@ public partial class VentilationTests
 		Assert.Equal("E1", viewModel.SelectedVentilationExtractSystem.ID);
 		Assert.Equal("H1", viewModel.SelectedCoolingSupplySystem.ID);
 		Assert.Equal("R1", viewModel.SelectedHeatingReturnSystem.ID);
+	}
+}
+
+public partial class VentilationTests
+{
+	[Fact]
+	public void ConfiguredAirDeviceIsMadeAFamilyAndPlacedAtThePickedPoint()
+	{
+		Document project = new Application().OpenDocumentFile(Sample("project-with-spaces.xml"));
+		Services(project, out VentilationRevitService ventilation);
+		AirDevice device = Answer("spaces-answer.xml").AirDevices[0];
+		device.SelectedVariantId = "DIF-160";
+		project.Application.m_picks.Enqueue("10,5,9");
+
+		Assert.Equal("DIF-160-600", ventilation.InsertAirDevice(device, false, null, "system-supply-air-1", true));
+
+		FamilyInstance placed = project.Elements<FamilyInstance>().Single(i => i.Symbol.Family.Name == "DIF");
+		Assert.Equal("DIF-160-600", placed.Symbol.Name);
+		Assert.True(new XYZ(10, 5, 9).IsAlmostEqualTo(((LocationPoint)placed.Location).Point));
+		Assert.Equal(80, placed.GetAirFlow(out _), 3);
+		Assert.Equal("system-supply-air-1", placed.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Single().MEPSystem.UniqueId);
 	}
 }

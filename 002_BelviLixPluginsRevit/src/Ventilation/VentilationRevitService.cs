@@ -239,6 +239,9 @@ namespace BelviLix.Plugins.Revit.Ventilation
             {
                 if (!string.IsNullOrEmpty(systemId))
                     airDevice.GetSelectedVariant().SystemId = systemId;
+                // Only the selected variant becomes a family type, unless all chosen variants are inserted.
+                if (!withVariants)
+                    airDevice.Variants.ForEach(variant => variant.IncludeInProject = variant.ID == airDevice.GetSelectedVariantId());
 
                 CreateTempDatabase(ref airDevice);
 

@@ -23,8 +23,8 @@ namespace BelviLix.Plugins.Models.Ventilation
         public List<KeyValueItem> AdditionalProperties { get; set; } = new List<KeyValueItem>();
         public List<KeyValueItem> AdditionalInstanceProperties { get; set; } = new List<KeyValueItem>();
 
-        /// <summary>Chosen in the insert view to be made a family type of the project.</summary>
-        public bool IncludeInProject { get; set; } = true;
+        /// <summary>To be made a family type of the project (chosen in the configurator or the insert view).</summary>
+        public bool IncludeInProject { get; set; }
 
         public bool AddToProject() => IncludeInProject;
     }
