@@ -181,7 +181,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
                             var symbol = GetFamilySymbol(FamilyName, variant.ProductCodeAll);
 
                             if (symbol != null)
-                                symbol.SetModelModel(variant.ProductCodeAll);
+                                SetSymbolModel(symbol, variant.ProductCodeAll);
                         }
 
                         success = CreateFamilyInstances(ref statusMsg, oneInstanceOnly);
@@ -461,7 +461,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
                         var symbol = GetFamilySymbol(FamilyName, variant.ProductCodeAll);
 
                         if (symbol != null)
-                            symbol.SetModelModel(variant.ProductCodeAll);
+                            SetSymbolModel(symbol, variant.ProductCodeAll);
 
                         view.UpdateProgress(++progress);
                     }
@@ -1288,7 +1288,26 @@ namespace BelviLix.Plugins.Revit.Ventilation
             }
 
             FamilySymbol symbol = GetFamilySymbol(FamilyName, variant.ProductCodeAll);
-            symbol.SetModelModel(variant.ProductCodeAll);
+            SetSymbolModel(symbol, variant.ProductCodeAll);
+        }
+
+        /// <summary>
+        /// The project type's model parameter; the project is changed in a transaction of its own when none
+        /// is open (the callers have only the family document's or none).
+        /// </summary>
+        private void SetSymbolModel(FamilySymbol symbol, string model)
+        {
+            if (RevitDoc.IsModifiable)
+            {
+                symbol.SetModelModel(model);
+                return;
+            }
+            using (Transaction modelTransaction = new Transaction(RevitDoc, "Set model of " + symbol.Name))
+            {
+                modelTransaction.Start();
+                symbol.SetModelModel(model);
+                modelTransaction.Commit();
+            }
         }
 
         /// <summary>
