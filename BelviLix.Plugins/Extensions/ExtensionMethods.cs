@@ -1,9 +1,8 @@
 using System;
 using System.Drawing;
-using System.IO;
 using BelviLix.Plugins.QPD;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
+using BelviLix.Plugins.Application.Converters;
 using Welvidor.RevitCommonUtils;
 
 namespace BelviLix.Plugins.Extensions
@@ -32,18 +31,7 @@ namespace BelviLix.Plugins.Extensions
         /// <summary>A bitmap (e.g. a resource image) as an image source of the UI.</summary>
         public static ImageSource ToImageSource(this Bitmap bitmap)
         {
-            using (var stream = new MemoryStream())
-            {
-                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-                stream.Position = 0;
-                var image = new BitmapImage();
-                image.BeginInit();
-                image.CacheOption = BitmapCacheOption.OnLoad;
-                image.StreamSource = stream;
-                image.EndInit();
-                image.Freeze();
-                return image;
-            }
+            return BitmapToImageSource.Convert(bitmap);
         }
     }
 }
