@@ -389,6 +389,35 @@ public class AhuPluginTests
 	}
 
 	[Fact]
+	public void ReplaceOfAChangedUnitPutsTheNewUnitWhereTheOldOneStood()
+	{
+		Application app = new Application();
+		UIDocument uiDoc = ProjectWithDuctSystems(app);
+		CustomerData customer = Customer("Solribex");
+		BelviLixAhu installed = InstalledAndConnected(app, uiDoc, customer, 1500);
+		ElementId oldId = installed.Instance.Id;
+		XYZ oldPoint = ((LocationPoint)installed.Instance.Location).Point;
+		AhuProject returned = AhuPluginApplication.ReadSelectionFile(Repo("samples/ahu/solribex-unit.xml"), customer, KnownTypes());
+		PluginAhu changed = returned.Ahus[0];
+		changed.Width = 1400;
+
+		Assert.Same(changed, AhuPluginApplication.FindPairBySystemType(installed, returned.Ahus));
+		Assert.False(installed.Compare(changed));
+		// What the update dialog's OK does with a modified pair (005 OpenUpdateDialog), then its install.
+		changed.UpdateAction = UpdateActions.Modify;
+		installed.Replace(changed);
+		((BelviLixAhu)changed).AddRevitCommandData(uiDoc, app);
+		RevitAhuPluginApplication application = new RevitAhuPluginApplication { CustomerData = customer };
+		Assert.True(application.InstallProduct(changed));
+
+		FamilyInstance unit = ((BelviLixAhu)changed).Instance;
+		Assert.NotEqual(oldId, unit.Id);
+		Assert.Null(uiDoc.Document.GetElement(oldId));
+		Assert.True(((LocationPoint)unit.Location).Point.IsAlmostEqualTo(oldPoint));
+		Assert.Equal(unit.Id, uiDoc.Document.Elements<MechanicalSystem>().Single(m => m.Name == "Supply Air 1").BaseEquipmentConnector.Owner.Id);
+	}
+
+	[Fact]
 	public void WebApplicationGetsTheUnitsValuesAsFormData()
 	{
 		WebApplicationViewModel viewModel = new WebApplicationViewModel { AirFlowSupply_ls = "1500", PressureDropSupply_Pa = "120", PostAction = "open", AhuID = "A 1", SpecialName = "lang", SpecialValue = "en" };

@@ -38,7 +38,8 @@ namespace Autodesk.Revit.DB
 		{
 			get
 			{
-				if (m_baseEquipment == null) return null;
+				// A base equipment deleted since then has left the system.
+				if (m_baseEquipment == null || m_document.GetElement(new ElementId(m_baseEquipment.m_ownerId)) == null) return null;
 				Connector c = Resolve(m_baseEquipment);
 				c.m_owner = m_document.GetElement(new ElementId(m_baseEquipment.m_ownerId));
 				return c;
