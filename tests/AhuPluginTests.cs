@@ -21,6 +21,8 @@ using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.Revit;
 using BelviLix.Plugins.Revit.AHU;
 using BelviLix.Plugins.Revit.UI;
+using BelviLix.Plugins.McRevClient;
+using BelviLix.Plugins.Updater;
 using BelviLix.Plugins.TalneFen.ConnectionModule;
 using Xunit;
 
@@ -350,6 +352,69 @@ public class AhuPluginTests
 		Assert.Equal(installed.Instance.Id, unit.Id);
 		Assert.Equal("450 Pa", unit.LookupParameter("Pressure rise, supply").AsValueString());
 		Assert.Equal(UpdateActions.RevitParameterUpdate, returned.Ahus[0].UpdateAction);
+	}
+
+	[Fact]
+	public void StartRegistersTheAhuServiceWithTheBelviLixAddIn()
+	{
+		McRevClientTests.StartBelviLix();
+		CustomerData customer = Customer("Solribex");
+		UIControlledApplication uiApp = new UIControlledApplication(new Application());
+		RevitAhuPluginApplication application = new RevitAhuPluginApplication { CustomerData = customer };
+
+		Assert.Equal(Result.Succeeded, application.OnStartup(uiApp));
+		uiApp.ControlledApplication.RaiseApplicationInitialized();
+
+		Assert.Same(application.AhuService, AhuPluginApplication.AhuService);
+		Assert.True(McRevApiClient.ApiAccessGranted);
+		string productId = "ahu-1";
+		Assert.True(application.AhuService.McRevApi.AddProductToDataset(new MemoryStream(new byte[] { 1 }), 5461072, "AHU", ref productId, "<attributes/>").VerifyBelviLixApiResult());
+	}
+
+	[Fact]
+	public void UpdateCheckFindsNoNewerVersionOnTheUpdateServerAndTheCommandGoesOn()
+	{
+		Environment.SetEnvironmentVariable(Updater.ServerSetting, new Uri(Repo("stubs/UpdateServer")).AbsoluteUri);
+		try
+		{
+			Updater updater = new Updater(AppDomain.CurrentDomain.BaseDirectory, "mcrev", "TalneFen BelviLix Cloud Plugin for Revit", "TalneFen", false);
+			Assert.Equal(new Version(1, 0, 0, 0), updater.GetLatest().Version);
+			Assert.False(new RevitAhuPluginApplication().CheckForUpdates(updater));
+			Assert.Null(new Updater(AppDomain.CurrentDomain.BaseDirectory, "mcrev", "No such plug-in", "TalneFen", false).GetLatest());
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable(Updater.ServerSetting, null);
+		}
+	}
+
+	[Fact]
+	public void ReplaceOfAChangedUnitPutsTheNewUnitWhereTheOldOneStood()
+	{
+		Application app = new Application();
+		UIDocument uiDoc = ProjectWithDuctSystems(app);
+		CustomerData customer = Customer("Solribex");
+		BelviLixAhu installed = InstalledAndConnected(app, uiDoc, customer, 1500);
+		ElementId oldId = installed.Instance.Id;
+		XYZ oldPoint = ((LocationPoint)installed.Instance.Location).Point;
+		AhuProject returned = AhuPluginApplication.ReadSelectionFile(Repo("samples/ahu/solribex-unit.xml"), customer, KnownTypes());
+		PluginAhu changed = returned.Ahus[0];
+		changed.Width = 1400;
+
+		Assert.Same(changed, AhuPluginApplication.FindPairBySystemType(installed, returned.Ahus));
+		Assert.False(installed.Compare(changed));
+		// What the update dialog's OK does with a modified pair (005 OpenUpdateDialog), then its install.
+		changed.UpdateAction = UpdateActions.Modify;
+		installed.Replace(changed);
+		((BelviLixAhu)changed).AddRevitCommandData(uiDoc, app);
+		RevitAhuPluginApplication application = new RevitAhuPluginApplication { CustomerData = customer };
+		Assert.True(application.InstallProduct(changed));
+
+		FamilyInstance unit = ((BelviLixAhu)changed).Instance;
+		Assert.NotEqual(oldId, unit.Id);
+		Assert.Null(uiDoc.Document.GetElement(oldId));
+		Assert.True(((LocationPoint)unit.Location).Point.IsAlmostEqualTo(oldPoint));
+		Assert.Equal(unit.Id, uiDoc.Document.Elements<MechanicalSystem>().Single(m => m.Name == "Supply Air 1").BaseEquipmentConnector.Owner.Id);
 	}
 
 	[Fact]

@@ -1,0 +1,86 @@
+// The products-in-spaces job below the insert-products view (a WPF window): the picked MEP spaces become the plug-in's
+// spaces, the configurator's answer is placed, updated and deleted through SpaceRevitService and VentilationRevitService.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using BelviLix.Plugins.Common;
+using BelviLix.Plugins.Models;
+using BelviLix.Plugins.Models.CustomerData;
+using BelviLix.Plugins.Models.Spaces;
+using BelviLix.Plugins.Models.Ventilation;
+using BelviLix.Plugins.Revit;
+using BelviLix.Plugins.Revit.Spaces;
+using BelviLix.Plugins.Revit.Ventilation;
+using BelviLix.Plugins.Services;
+using Xunit;
+
+public partial class VentilationTests
+{
+	private static string Sample(string name)
+	{
+		string folder = Path.GetDirectoryName(typeof(VentilationTests).Assembly.Location);
+		while (!Directory.Exists(Path.Combine(folder, "samples")))
+			folder = Path.GetDirectoryName(folder);
+		return Path.Combine(folder, "samples", name);
+	}
+
+	/// <summary>The plug-in's services on a project, as VentilationRevitApplication's start and InitCommand set them up.</summary>
+	private static SpaceRevitService Services(Document project, out VentilationRevitService ventilation)
+	{
+		CustomerData.CreateCustomerData("Example", "<customer-id>", "Example Ventilation", "1.0", "example-ventilation", "Configurator", "<product-key>", "", "");
+		PlatformSettings.Set(new PlatformSettings());
+		UIApplication uiApp = OnPlan(project);
+		ventilation = new VentilationRevitService(new UIControlledApplication(project.Application));
+		ventilation.Initialize(project.Application, uiApp.ActiveUIDocument);
+		var spaces = new SpaceRevitService(ventilation);
+		spaces.Initialize(new ExternalCommandData(uiApp), new BelviLix.Plugins.Application.BasePluginApplication());
+		return spaces;
+	}
+
+	private static SpaceProject Answer(string name)
+	{
+		using (var reader = new StreamReader(Sample("ventilation/" + name)))
+		{
+			var answer = (SpaceProject)new XmlSerializer(typeof(SpaceProject)).Deserialize(reader);
+			answer.AirDevices.ForEach(d => d.QpdFileName = Sample("ventilation/" + d.QpdFileName));
+			return answer;
+		}
+	}
+
+
+	[Fact]
+	public void ProductsOfTheConfiguratorArePlacedInThePickedSpaces()
+	{
+		Document project = new Application().OpenDocumentFile(Sample("project-with-spaces.xml"));
+		SpaceRevitService spaces = Services(project, out VentilationRevitService ventilation);
+		project.Application.m_picks.Enqueue("116");
+		project.Application.m_picks.Enqueue("117");
+
+		SpaceProject picked = spaces.SpaceSelection("Select spaces", false, RoomSelectionType.PolygonalSpace, 0, SupportedRoomShapes.All);
+
+		Assert.Equal(new[] { "Office 101", "Meeting 102" }, picked.SpaceList.Select(s => s.Name));
+		Assert.Equal(120, picked.SpaceList[0].SupplyAirFlow, 3);
+		Assert.Equal(4, picked.SpaceList[0].Curves.Count);
+
+		SpaceProject answer = Answer("spaces-answer.xml");
+		foreach (Space space in answer.SpaceList)
+			foreach (ProductInstance instance in space.ProductInstances)
+				Assert.Equal(instance.VariantId == "DIF-125" ? "DIF-125-600" : "DIF-160-600",
+					spaces.PlaceAirDevice(picked.SpaceList.First(s => s.Id == space.Id), answer.AirDevices[0], instance, ventilation));
+
+		List<FamilyInstance> placed = project.Elements<FamilyInstance>().Where(i => i.Symbol.Family.Name == "DIF").ToList();
+		Assert.Equal(3, placed.Count);
+		FamilyInstance first = placed.First(i => ((LocationPoint)i.Location).Point.X < 6);
+		Assert.Equal("DIF-125-600", first.Symbol.Name);
+		Assert.Equal(1500 / 304.8, ((LocationPoint)first.Location).Point.X, 6);
+		Assert.Equal(2700, first.GetOffset(out _), 3);
+		Assert.Equal(60, first.GetAirFlow(out _), 3);
+		Assert.Equal("system-supply-air-1", first.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Single().MEPSystem.UniqueId);
+		Assert.IsType<AirDevice>(BelviLix.Plugins.Utils.DeserializeToProduct(first.Symbol.Family.GetMetaData(CustomerSpecificData.XRecordVariableName)));
+	}
+
+}
