@@ -1,5 +1,5 @@
 // Stand-in for Revit's API (MEP spaces: SpatialElement, Mechanical.Space, boundary segments, the space of a
-// family instance; the project information element): not Revit. A space keeps its outline as the corner points
+// family instance; the project information element; the level a plan view shows): not Revit. A space keeps its outline as the corner points
 // of one closed loop on its level, its unbounded height and its design values in internal units.
 using System.Collections.Generic;
 using System.Linq;
@@ -33,6 +33,15 @@ namespace Autodesk.Revit.DB
 				XYZ point = (Location as LocationPoint)?.Point;
 				return point == null ? null : m_document.Elements<Autodesk.Revit.DB.Mechanical.Space>().FirstOrDefault(s => s.Contains(point));
 			}
+		}
+	}
+
+	public partial class ViewPlan
+	{
+		/// <summary>A plan view names the level it shows.</summary>
+		internal override void OnAdded()
+		{
+			AddBuiltIn(BuiltInParameter.PLAN_VIEW_LEVEL, "Associated Level", StorageType.String, null, true).SetInternal(GenLevel.Name);
 		}
 	}
 
