@@ -201,6 +201,9 @@ public class PipingHoodTests
 		BelviLix.Plugins.Application.Piping.PipingApplication.PipingService = new PipingRevitService(uiControlled);
 		uiControlled.ControlledApplication.RaiseApplicationInitialized();
 		uiControlled.ControlledApplication.RaiseDocumentOpened(uiDoc.Document);
+		// The BelviLix add-in stays registered for the process once a test started it; without it, no access.
+		if (!withBelviLix)
+			McRevApiClient.ApiAccessGranted = false;
 		var application = new PipingRevitApplication();
 		application.InitCommand(new ExternalCommandData(new UIApplication(uiDoc.Document.Application) { m_activeUIDocument = uiDoc }));
 		return application;
