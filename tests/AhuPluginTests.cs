@@ -418,6 +418,32 @@ public class AhuPluginTests
 	}
 
 	[Fact]
+	public void OpeningLeftWithoutASystemIsClosedWithAPlug()
+	{
+		Application app = new Application();
+		UIDocument uiDoc = ProjectWithDuctSystems(app);
+		CustomerData customer = Customer("Solribex");
+		AhuProject project = AhuPluginApplication.ReadSelectionFile(Repo("samples/ahu/solribex-unit.xml"), customer, KnownTypes());
+		InstallViewModel dialog = new InstallViewModel(PluginPlatform.Revit, Systems(uiDoc.Document), project, InstallViewMode.Insert, false, true);
+		foreach (ConnectionSystemViewModel connection in dialog.AhusAndComponentsVM[0].Connections.Where(c => c.Connection.SystemType != "exhaust"))
+			connection.SelectedSystem = connection.Systems.Single();
+		dialog.AhusAndComponentsVM[0].Connections.Single(c => c.Connection.SystemType == "exhaust").SelectedSystem = null;
+		Assert.True(dialog.CanInstall);
+		BelviLixAhu unit = (BelviLixAhu)dialog.AhusAndComponentsVM[0].Ahu;
+		unit.AddRevitCommandData(uiDoc, app);
+		app.m_picks.Enqueue("0,0,0");
+		app.m_picks.Enqueue("20,0,0");
+
+		Assert.True(unit.Install());
+
+		FamilyInstance plug = uiDoc.Document.Elements<FamilyInstance>().Single(i => i.Symbol.FamilyName == BelviLix.AHU.Plug.FamilyName);
+		Connector exhaust = unit.Instance.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Single(c => c.DuctSystemType == DuctSystemType.ExhaustAir);
+		Assert.True(new BelviLix.AHU.Plug().IsPlugged(exhaust));
+		Assert.True(plug.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Single().IsConnected);
+		Assert.Null(uiDoc.Document.Elements<MechanicalSystem>().Single(m => m.Name == "Exhaust Air 1").BaseEquipmentConnector);
+	}
+
+	[Fact]
 	public void WebApplicationGetsTheUnitsValuesAsFormData()
 	{
 		WebApplicationViewModel viewModel = new WebApplicationViewModel { AirFlowSupply_ls = "1500", PressureDropSupply_Pa = "120", PostAction = "open", AhuID = "A 1", SpecialName = "lang", SpecialValue = "en" };

@@ -78,6 +78,8 @@ namespace BelviLix.Plugins.Application.ViewModels
             set
             {
                 Connection.SystemID = value?.ID ?? string.Empty;
+                // An opening without a system of the project is not led on: the install closes it with a plug.
+                Connection.ConnectionStatus = !string.IsNullOrEmpty(Connection.SystemID);
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedSystem)));
                 owner.SelectionChanged();
             }
