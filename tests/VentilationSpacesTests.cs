@@ -84,3 +84,50 @@ public partial class VentilationTests
 	}
 
 }
+
+public partial class VentilationTests
+{
+	private static VentilationRevitApplication Application(Document project)
+	{
+		var application = new VentilationRevitApplication();
+		application.InitCommand(new ExternalCommandData(OnPlan(project)));
+		return application;
+	}
+
+	[Fact]
+	public void ConfiguratorProjectLinkIsKeptOnTheProjectInformation()
+	{
+		Document project = new Application().NewProject();
+		VentilationRevitApplication application = Application(project);
+		string storage = System.Guid.NewGuid().ToString();
+
+		Assert.False(application.GetSelectionToolCADProjectLink(new BelviLix.Plugins.Application.Ventilation.CADSelToolProjectLink { StorageGuid = storage }));
+		Assert.True(application.LinkSelectionToolProjectToCADProject(new BelviLix.Plugins.Application.Ventilation.CADSelToolProjectLink { StorageGuid = storage, ProjectId = "VS-1", ProjectExternalId = "ext-1" }));
+		var read = new BelviLix.Plugins.Application.Ventilation.CADSelToolProjectLink { StorageGuid = storage };
+
+		Assert.True(application.GetSelectionToolCADProjectLink(read));
+		Assert.Equal("VS-1", read.ProjectId);
+		Assert.Equal("ext-1", read.ProjectExternalId);
+	}
+
+	[Fact]
+	public void RoomSettingsOfTheRoomElementsAreMerged()
+	{
+		Document project = new Application().OpenDocumentFile(Sample("project-with-spaces.xml"));
+		Services(project, out _);
+		VentilationRevitApplication application = Application(project);
+		using (var transaction = new Transaction(project, "Room settings"))
+		{
+			transaction.Start();
+			project.GetElement("space-office-101").SetMetaData(RevitUtils.GetElementDataKeyForRoomSettings(), XmlSerializeUtils.SerializeObject(new RoomSettings { RoomHeight = 3000, MaxSoundLevel = 30 }));
+			project.GetElement("space-meeting-102").SetMetaData(RevitUtils.GetElementDataKeyForRoomSettings(), XmlSerializeUtils.SerializeObject(new RoomSettings { RoomHeight = 3000, MaxSoundLevel = 40 }));
+			transaction.Commit();
+		}
+
+		RoomSettings settings = application.GetRoomSettings(new List<string> { "space-office-101", "space-meeting-102" });
+
+		Assert.Equal(3000, settings.RoomHeight);
+		Assert.Equal(new RoomSettings().MaxSoundLevel, settings.MaxSoundLevel);
+		Assert.Null(application.GetRoomSettings(new List<string> { "no-such-room" }));
+	}
+}
