@@ -128,7 +128,8 @@ namespace RevitHost
 			catch (Exception e)
 			{
 				// Under Mono the ribbon images (WPF ImageSource) can't be made: there is no WPF.
-				Console.WriteLine("OnStartup failed: " + e.GetType().Name + ": " + e.Message.Split('\n')[0]);
+				Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+				Console.WriteLine("OnStartup failed: " + inner.GetType().Name + ": " + inner.Message.Split('\n')[0]);
 			}
 		}
 
@@ -163,11 +164,22 @@ namespace RevitHost
 				Console.WriteLine("Command " + className + " not found");
 				return 1;
 			}
-			IExternalCommand cmd = (IExternalCommand)Activator.CreateInstance(type);
 			string message = "";
 			ElementSet elements = new ElementSet();
 			Console.WriteLine("Running " + className);
-			Result result = cmd.Execute(data, ref message, elements);
+			Result result;
+			try
+			{
+				IExternalCommand cmd = (IExternalCommand)Activator.CreateInstance(type);
+				result = cmd.Execute(data, ref message, elements);
+			}
+			catch (Exception e)
+			{
+				// As Revit: an exception out of the command fails it, and the user is told which.
+				Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+				Console.WriteLine("Command threw " + inner.GetType().Name + ": " + inner.Message.Split('\n')[0]);
+				result = Result.Failed;
+			}
 			Console.WriteLine("Result " + result);
 			if (!string.IsNullOrEmpty(message))
 				Console.WriteLine("Message: " + message);
