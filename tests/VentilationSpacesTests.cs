@@ -131,3 +131,41 @@ public partial class VentilationTests
 		Assert.Null(application.GetRoomSettings(new List<string> { "no-such-room" }));
 	}
 }
+
+public partial class VentilationTests
+{
+	[Fact]
+	public void SecondRunUpdatesAndDeletesThePlacedDevicesAsTheConfiguratorSays()
+	{
+		Document project = new Application().OpenDocumentFile(Sample("project-with-spaces.xml"));
+		SpaceRevitService spaces = Services(project, out VentilationRevitService ventilation);
+		project.Application.m_picks.Enqueue("116");
+		SpaceProject picked = spaces.SpaceSelection("Select spaces", false, RoomSelectionType.PolygonalSpace, 0, SupportedRoomShapes.All);
+		SpaceProject answer = Answer("spaces-answer.xml");
+		foreach (ProductInstance instance in answer.SpaceList[0].ProductInstances)
+			spaces.PlaceAirDevice(picked.SpaceList[0], answer.AirDevices[0], instance, ventilation);
+
+		// The second run reads the placed devices back from the space...
+		project.Application.m_picks.Enqueue("116");
+		SpaceProject second = spaces.SpaceSelection("Select spaces", false, RoomSelectionType.PolygonalSpace, 0, SupportedRoomShapes.All);
+		List<AirDeviceInstance> placed = second.SpaceList[0].ProductInstances.Cast<AirDeviceInstance>().OrderBy(i => i.Position.X).ToList();
+		Assert.Equal(2, placed.Count);
+		Assert.Equal(new[] { "DIF-125", "DIF-125" }, placed.Select(i => i.VariantId));
+		Assert.Equal("system-supply-air-1", placed[0].SystemId);
+		Assert.Equal(60, placed[0].AirFlow, 3);
+
+		// ...and the configurator's answer updates the first to the larger variant and deletes the second.
+		AirDevice device = second.AirDevices.Single();
+		device.Variants.Add(answer.AirDevices[0].Variants.Single(v => v.ID == "DIF-160"));
+		device.QpdFileName = answer.AirDevices[0].QpdFileName;
+		var update = new AirDeviceInstance { Id = placed[0].Id, VariantId = "DIF-160", AirFlow = 75, PressureDrop = 22, SystemId = placed[0].SystemId, Operation = ProductInstance.OperationType.Update };
+		Assert.Equal("DIF-160-600", spaces.UpdateDevice(placed[0], update, device, ventilation, second.SpaceList[0]));
+		Assert.True(spaces.DeleteDevice(second.SpaceList[0], placed[1]));
+		Assert.False(spaces.DeleteDevice(second.SpaceList[0], placed[1]));
+
+		FamilyInstance left = project.Elements<FamilyInstance>().Single(i => i.Symbol.Family.Name == "DIF");
+		Assert.Equal(placed[0].Id, left.UniqueId);
+		Assert.Equal("DIF-160-600", left.Symbol.Name);
+		Assert.Equal(75, left.GetAirFlow(out _), 3);
+	}
+}

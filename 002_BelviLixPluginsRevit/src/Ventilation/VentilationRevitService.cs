@@ -314,11 +314,11 @@ namespace BelviLix.Plugins.Revit.Ventilation
             return true;
         }
 
-        /// <summary>The supply or return air system of the element's first inlet duct connector; empty when none.</summary>
+        /// <summary>The supply or return air system of the element's first such duct connector; empty when none.</summary>
         private static string GetDuctSystemId(FamilyInstance familyInstance)
         {
             var connector = familyInstance.MEPModel?.ConnectorManager?.Connectors.Cast<Connector>()
-                .FirstOrDefault(c => c.Domain == Domain.DomainHvac && c.Direction != FlowDirectionType.Out &&
+                .FirstOrDefault(c => c.Domain == Domain.DomainHvac && c.MEPSystem != null &&
                                      (c.DuctSystemType == DuctSystemType.SupplyAir || c.DuctSystemType == DuctSystemType.ReturnAir));
             return connector?.MEPSystem?.UniqueId ?? string.Empty;
         }
