@@ -23,6 +23,7 @@ using BelviLix.Plugins.Application.ProductDesigner.Design;
 using BelviLix.Plugins.Models.Piping;
 using BelviLix.Plugins.QPD;
 using Welvidor.RevitCommonUtils;
+using BelviLix.Plugins.Models;
 using Xunit;
 
 public class PipingHoodTests
@@ -102,7 +103,7 @@ public class PipingHoodTests
 	}
 
 	[Fact]
-	public void ActuatorModelIsNestedOnTheValvePlaneAndTheFamilyIsMadeOfIt()
+	public void ActuatorModelIsNestedOnTheValvePlaneAndBecomesTheFamilysModel()
 	{
 		MemoryStream valveQpd = Sample("valve-h3v.qpd"), actuatorQpd = Sample("actuator-24v.qpd");
 		QPDManager.GetGeometryModelParameters(valveQpd, "V-20", out var valveParams);
@@ -123,8 +124,6 @@ public class PipingHoodTests
 
 		MemoryStream qpd = QPDManager.SetGeometryModelToFamily(combined, valveQpd, Guid.NewGuid().ToQmdId());
 		Assert.Equal(32, XDocument.Load(new MemoryStream(qpd.ToArray())).Root.Attribute("geometryModelId").Value.Length);
-		FamilySymbol symbol = MakeFamily(new Application().NewProject(), qpd, "V-20", "H3V-20");
-		Assert.Equal(("H3V-20", "H3V-20"), (symbol.Family.Name, symbol.Name));
 	}
 
 	private static FamilySymbol MakeFamily(Document project, MemoryStream qpd, string productId, string rfaName)
@@ -290,5 +289,45 @@ public class PipingHoodTests
 		Assert.Equal("Pump", (string)product.Attribute("DeviceType"));
 		Assert.Equal("P-25-60", (string)product.Element("Installation").Attribute("VariantId"));
 		Assert.Equal("CIRC 25-60", new MemoryStream(Convert.FromBase64String((string)product.Element("Qpd"))).GetVariantProductCodeAll("P-25-60"));
+	}
+
+	/// <summary>
+	/// Insert a valve with its actuator, below the insert dialog (a WPF window, which Mono can't make): the
+	/// configured valve (samples/piping/valve.xml) combined with its actuator as PipingRevitService.InsertValveAndActuator
+	/// does it, then inserted as its ProductToRevit does.
+	/// </summary>
+	[Fact]
+	public void ValveWithItsActuatorBecomesOneFamilyPlacedAtThePick()
+	{
+		Valve valve = CXmlSerializeUtils.DeserializeObject<Valve>(File.ReadAllText(Repo("samples/piping/valve.xml")), new Type[0]);
+		valve.QpdFileName = Repo("samples/piping/" + valve.QpdFileName);
+		valve.Actuator.QpdFileName = Repo("samples/piping/" + valve.Actuator.QpdFileName);
+		Assert.False(valve.ShouldCreateDatabase());
+		valve.QpdMemoryStream = QPDManager.SetFamilyAndVariantIdsWithProductCodeAll(valve);
+		valve.Actuator.QpdMemoryStream = QPDManager.SetFamilyAndVariantIdsWithProductCodeAll(valve.Actuator);
+		Assert.True(valve.CombineModels(out List<MemoryStream> models));
+		Assert.True(valve.CombineData());
+		MemoryStream actuator = valve.Actuator.QpdMemoryStream;
+		string valveId = valve.GetSelectedVariant().ID, actuatorId = valve.Actuator.GetSelectedVariantId();
+		Assert.Equal(("H3V-20", "ACT-24"), (valveId, actuatorId));
+		MemoryStream qpd = QPDManager.CopyGeometryModelParameterValues(new Dictionary<string, string> { { "H", "HPC1" }, { "ECE", "ECE1" }, { "DCE", "DCE1" } }, actuator, actuatorId, valve.QpdMemoryStream);
+		QPDManager.GetGeometryModelParameters(qpd, valveId, out var valveParams);
+		QPDManager.GetGeometryModelParameters(actuator, actuatorId, out var actuatorParams);
+		MemoryStream combined = CompositeQmodelService.CombineModels(new QmdMainModel(models[0], valveParams, valve.GetDesignPlaneVariables()),
+			new List<QmdSubModel> { new QmdSubModel(models[1], actuatorParams, valve.Actuator.GetSelectedVariant().GetSubModelFlags(), QmdSubModelPlatforms.Mc | QmdSubModelPlatforms.Rvt) });
+		qpd = QPDManager.SetGeometryModelToFamily(combined, qpd, Guid.NewGuid().ToQmdId());
+		qpd = QPDManager.CombineProductCodes(actuator, actuatorId, QPDManager.CombineWeights(actuator, actuatorId, qpd));
+		valve.QpdMemoryStream = qpd;
+		valve.ProductCodeAll = qpd.GetFamilyProductCodeAll();
+		valve.GetSelectedVariant().ProductCodeAll = qpd.GetVariantProductCodeAll(valveId);
+
+		Application app = new Application();
+		Document project = ProjectWithSystems(app, out _);
+		app.m_picks.Enqueue("3,4,0");
+		Assert.True(new RevitPipingProductService(app, OnPlan(project), valve, string.Empty).AddProduct(out _, false));
+
+		FamilyInstance placed = project.Elements<FamilyInstance>().Single();
+		Assert.Equal(("H3V+ACT", "H3V-20+ACT-24"), (placed.Symbol.Family.Name, placed.Symbol.Name));
+		Assert.Equal(new XYZ(3, 4, 0).ToString(), ((LocationPoint)placed.Location).Point.ToString());
 	}
 }
