@@ -3,7 +3,6 @@
 // XML and the instance ids kept on the elements.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
 using Autodesk.Revit.ApplicationServices;
@@ -16,16 +15,6 @@ using Xunit;
 
 public class Ahu010Tests
 {
-	private static string Repo(string relative)
-	{
-		for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
-		{
-			string path = Path.Combine(d.FullName, relative);
-			if (File.Exists(path) || Directory.Exists(path)) return path;
-		}
-		throw new FileNotFoundException(relative);
-	}
-
 	private static string Model(string gmModelXml)
 	{
 		return Convert.ToBase64String(Encoding.UTF8.GetBytes(gmModelXml));
@@ -55,7 +44,7 @@ public class Ahu010Tests
 
 	private static List<FamilySymbol> Install(Application app, Document project, string xml)
 	{
-		return new CPluginAhuCreator(app, project, Repo("FamilyTemplates"), xml).CreateFamilies();
+		return new CPluginAhuCreator(app, project, FamilyCreatorTests.Repo("FamilyTemplates"), xml).CreateFamilies();
 	}
 
 	[Fact]

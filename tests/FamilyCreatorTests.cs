@@ -14,7 +14,7 @@ using Xunit;
 
 public class FamilyCreatorTests
 {
-	private static string Repo(string relative)
+	internal static string Repo(string relative)
 	{
 		for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
 		{
@@ -91,6 +91,22 @@ public class FamilyCreatorTests
 		Assert.Equal(300.0, connectors[1].Width * 304.8, 6);
 		Assert.True(connectors[1].CoordinateSystem.BasisZ.IsAlmostEqualTo(XYZ.BasisX));
 		Assert.Equal(COperationResult.ResultType.Success, new RFAValidationManager(app).ValidateFamily(symbol.Family).result);
+	}
+
+	[Fact]
+	public void StaticAirTerminalTakesSupplyAirIn()
+	{
+		string qpd = Path.GetTempFileName();
+		File.WriteAllText(qpd, "<QPD dictionary='BelviLix' version='2.0'><CQbProduct id='DIF' partClass='dSupplyType' productCode='DIF-160'><CGmModel>"
+			+ "<qmd_cyl nz='1' diameter='300' height='50'/><qmd_connectionpoint id='221' locR='50' locTheta='0' dirTheta='0' dim1='160'/></CGmModel></CQbProduct></QPD>");
+		Application app = new Application();
+		Document project = app.NewProject();
+		FamilySymbol symbol = CreateByRequest(app, project, Request(qpd, "<QPDClass><Name>dSupplyType</Name></QPDClass>", "DIF", ""));
+		File.Delete(qpd);
+
+		Assert.Equal(BuiltInCategory.OST_DuctTerminal, ElemId.GetCategoryValue(symbol.Family.FamilyCategory.Id));
+		ConnectorElement connector = project.EditFamily(symbol.Family).m_data.m_elements.OfType<ConnectorElement>().Single();
+		Assert.Equal((int)FlowDirectionType.In, connector.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM).AsInteger());
 	}
 
 	[Fact]

@@ -101,7 +101,8 @@ namespace Welvidor.RevitCommonUtils
         /// The family connector of a connection point of the static model: its discipline and system by the
         /// connection point's type id (CGmModelBuilder.connectionPointIdToType); sizes Dim1 (round: the
         /// diameter; rectangular: the width) and Dim2 (the height, 0 for round connections), mm; outdoor and
-        /// extract air and return water flow in. Null for an id of no known type (traced).
+        /// extract air and return water flow in (the other way round at an air terminal). Null for an id of no
+        /// known type (traced).
         /// </summary>
         private CRevFamilyConnector familyConnector(CMagiConnector magiConnector)
         {
@@ -190,6 +191,11 @@ namespace Welvidor.RevitCommonUtils
                 default:
                     StaticUtils.traceError(m_app, "CFamilyBuilderStatic::familyConnector: connection point " + magiConnector.ConTypeID + " is of no known type");
                     return null;
+            }
+            // An air terminal is the other end of the duct: supply air flows into it, extract air out of it.
+            if (connector.mepDiscipline == CMepDiscipline.mdDuct && m_currentProductFamily.builtInCategory == BuiltInCategory.OST_DuctTerminal)
+            {
+                flow = flow == FlowDirectionType.In ? FlowDirectionType.Out : FlowDirectionType.In;
             }
             if (flow != FlowDirectionType.Bidirectional)
             {
