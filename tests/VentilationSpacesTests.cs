@@ -84,3 +84,88 @@ public partial class VentilationTests
 	}
 
 }
+
+public partial class VentilationTests
+{
+	private static VentilationRevitApplication Application(Document project)
+	{
+		var application = new VentilationRevitApplication();
+		application.InitCommand(new ExternalCommandData(OnPlan(project)));
+		return application;
+	}
+
+	[Fact]
+	public void ConfiguratorProjectLinkIsKeptOnTheProjectInformation()
+	{
+		Document project = new Application().NewProject();
+		VentilationRevitApplication application = Application(project);
+		string storage = System.Guid.NewGuid().ToString();
+
+		Assert.False(application.GetSelectionToolCADProjectLink(new BelviLix.Plugins.Application.Ventilation.CADSelToolProjectLink { StorageGuid = storage }));
+		Assert.True(application.LinkSelectionToolProjectToCADProject(new BelviLix.Plugins.Application.Ventilation.CADSelToolProjectLink { StorageGuid = storage, ProjectId = "VS-1", ProjectExternalId = "ext-1" }));
+		var read = new BelviLix.Plugins.Application.Ventilation.CADSelToolProjectLink { StorageGuid = storage };
+
+		Assert.True(application.GetSelectionToolCADProjectLink(read));
+		Assert.Equal("VS-1", read.ProjectId);
+		Assert.Equal("ext-1", read.ProjectExternalId);
+	}
+
+	[Fact]
+	public void RoomSettingsOfTheRoomElementsAreMerged()
+	{
+		Document project = new Application().OpenDocumentFile(Sample("project-with-spaces.xml"));
+		Services(project, out _);
+		VentilationRevitApplication application = Application(project);
+		using (var transaction = new Transaction(project, "Room settings"))
+		{
+			transaction.Start();
+			project.GetElement("space-office-101").SetMetaData(RevitUtils.GetElementDataKeyForRoomSettings(), XmlSerializeUtils.SerializeObject(new RoomSettings { RoomHeight = 3000, MaxSoundLevel = 30 }));
+			project.GetElement("space-meeting-102").SetMetaData(RevitUtils.GetElementDataKeyForRoomSettings(), XmlSerializeUtils.SerializeObject(new RoomSettings { RoomHeight = 3000, MaxSoundLevel = 40 }));
+			transaction.Commit();
+		}
+
+		RoomSettings settings = application.GetRoomSettings(new List<string> { "space-office-101", "space-meeting-102" });
+
+		Assert.Equal(3000, settings.RoomHeight);
+		Assert.Equal(new RoomSettings().MaxSoundLevel, settings.MaxSoundLevel);
+		Assert.Null(application.GetRoomSettings(new List<string> { "no-such-room" }));
+	}
+}
+
+public partial class VentilationTests
+{
+	[Fact]
+	public void SecondRunUpdatesAndDeletesThePlacedDevicesAsTheConfiguratorSays()
+	{
+		Document project = new Application().OpenDocumentFile(Sample("project-with-spaces.xml"));
+		SpaceRevitService spaces = Services(project, out VentilationRevitService ventilation);
+		project.Application.m_picks.Enqueue("116");
+		SpaceProject picked = spaces.SpaceSelection("Select spaces", false, RoomSelectionType.PolygonalSpace, 0, SupportedRoomShapes.All);
+		SpaceProject answer = Answer("spaces-answer.xml");
+		foreach (ProductInstance instance in answer.SpaceList[0].ProductInstances)
+			spaces.PlaceAirDevice(picked.SpaceList[0], answer.AirDevices[0], instance, ventilation);
+
+		// The second run reads the placed devices back from the space...
+		project.Application.m_picks.Enqueue("116");
+		SpaceProject second = spaces.SpaceSelection("Select spaces", false, RoomSelectionType.PolygonalSpace, 0, SupportedRoomShapes.All);
+		List<AirDeviceInstance> placed = second.SpaceList[0].ProductInstances.Cast<AirDeviceInstance>().OrderBy(i => i.Position.X).ToList();
+		Assert.Equal(2, placed.Count);
+		Assert.Equal(new[] { "DIF-125", "DIF-125" }, placed.Select(i => i.VariantId));
+		Assert.Equal("system-supply-air-1", placed[0].SystemId);
+		Assert.Equal(60, placed[0].AirFlow, 3);
+
+		// ...and the configurator's answer updates the first to the larger variant and deletes the second.
+		AirDevice device = second.AirDevices.Single();
+		device.Variants.Add(answer.AirDevices[0].Variants.Single(v => v.ID == "DIF-160"));
+		device.QpdFileName = answer.AirDevices[0].QpdFileName;
+		var update = new AirDeviceInstance { Id = placed[0].Id, VariantId = "DIF-160", AirFlow = 75, PressureDrop = 22, SystemId = placed[0].SystemId, Operation = ProductInstance.OperationType.Update };
+		Assert.Equal("DIF-160-600", spaces.UpdateDevice(placed[0], update, device, ventilation, second.SpaceList[0]));
+		Assert.True(spaces.DeleteDevice(second.SpaceList[0], placed[1]));
+		Assert.False(spaces.DeleteDevice(second.SpaceList[0], placed[1]));
+
+		FamilyInstance left = project.Elements<FamilyInstance>().Single(i => i.Symbol.Family.Name == "DIF");
+		Assert.Equal(placed[0].Id, left.UniqueId);
+		Assert.Equal("DIF-160-600", left.Symbol.Name);
+		Assert.Equal(75, left.GetAirFlow(out _), 3);
+	}
+}
