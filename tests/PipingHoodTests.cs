@@ -41,7 +41,8 @@ public class PipingHoodTests
 	/// <summary>
 	/// A project with a heating supply pipe (DN 25 along x at y = 10 ft, 9 ft up; 0.65 l/s, 24 kPa) in the system
 	/// "Heating supply 1" (water, 60 °C), the systems "Drainage 1" and "Domestic cold water 1", and the air systems
-	/// "Supply air 1" and "Exhaust air 1"; the host runs use it saved as samples/piping/project-with-pipe-and-air-systems.xml.
+	/// "Supply air 1" and "Exhaust air 1", and a 3D view; the host runs use it saved as
+	/// samples/piping/project-with-pipe-and-air-systems.xml.
 	/// </summary>
 	internal static Document ProjectWithSystems(Application app, out Pipe pipe)
 	{
@@ -66,6 +67,7 @@ public class PipingHoodTests
 			pipe = Pipe.Create(project, heating.GetTypeId(), PipeType.Create(project, "Steel").Id, project.Elements<Level>().First().Id, new XYZ(0, 10, 9), new XYZ(20, 10, 9));
 			pipe.SetFlow(BuiltInParameter.RBS_PIPE_FLOW_PARAM, SpecTypeId.Flow, UnitUtils.ConvertToInternalUnits(0.65, UnitTypeId.LitersPerSecond));
 			pipe.AddBuiltIn(BuiltInParameter.RBS_PIPE_TOTAL_PRESSURE_LOSS, "Pressure Drop", StorageType.Double, SpecTypeId.PipingPressure).SetInternal(UnitUtils.ConvertToInternalUnits(24000, UnitTypeId.Pascals));
+			project.AddElement(new View3D { m_name = "{3D}" });
 			transaction.Commit();
 		}
 		return project;
