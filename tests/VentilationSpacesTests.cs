@@ -169,3 +169,38 @@ public partial class VentilationTests
 		Assert.Equal(75, left.GetAirFlow(out _), 3);
 	}
 }
+
+public partial class VentilationTests
+{
+	[Fact]
+	public void InstancesPlacedWhileTheDynamicModelUpdaterIsRegisteredAreCollected()
+	{
+		Document project = new Application().OpenDocumentFile(Sample("project-with-spaces.xml"));
+		Services(project, out VentilationRevitService ventilation);
+		project.Application.m_picks.Enqueue("5,5,9");
+		ventilation.InsertAirDevice(Answer("spaces-answer.xml").AirDevices[0], false, null, null, true);
+		FamilySymbol symbol = project.Elements<FamilySymbol>().Single(s => s.Name == "DIF-125-600");
+		UIDocument uiDoc = OnPlan(project).ActiveUIDocument;
+		var updater = new DynamicModelUpdater(uiDoc.Application.ActiveAddInId);
+		FamilyInstance Place(double x)
+		{
+			using (var transaction = new Transaction(project, "Place"))
+			{
+				transaction.Start();
+				FamilyInstance instance = project.Create.NewFamilyInstance(new XYZ(x, 5, 9), symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+				transaction.Commit();
+				return instance;
+			}
+		}
+
+		updater.Register(project, BuiltInCategory.OST_DuctTerminal);
+		FamilyInstance placed = Place(15);
+		List<Element> collected = updater.GetCollectedElements();
+		updater.UnRegister();
+		Place(20);
+
+		Assert.Equal(new[] { placed.Id }, collected.Select(e => e.Id));
+		Assert.Single(updater.GetCollectedElements());
+		Assert.False(UpdaterRegistry.IsUpdaterRegistered(updater.GetUpdaterId()));
+	}
+}
