@@ -33,7 +33,6 @@ namespace Autodesk.Revit.DB
 		}
 
 		public void SetSectionBox(BoundingBoxXYZ box) { m_document.CheckModifiable(); m_sectionBox = box; }
-		public BoundingBoxXYZ GetSectionBox() { return m_sectionBox; }
 		public bool IsSectionBoxActive { get { return m_isSectionBoxActive; } set { m_document.CheckModifiable(); m_isSectionBoxActive = value; } }
 	}
 
