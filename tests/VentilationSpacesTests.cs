@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using BelviLix.Plugins.Application.Ventilation;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.CustomerData;
@@ -202,5 +203,54 @@ public partial class VentilationTests
 		Assert.Equal(new[] { placed.Id }, collected.Select(e => e.Id));
 		Assert.Single(updater.GetCollectedElements());
 		Assert.False(UpdaterRegistry.IsUpdaterRegistered(updater.GetUpdaterId()));
+	}
+}
+
+public partial class VentilationTests
+{
+	[Fact]
+	public void ClosedDrawnOutlineGoesToTheConfiguratorAsOneRoomAndItsLinesAreRemoved()
+	{
+		Document project = new Application().NewProject();
+		Services(project, out VentilationRevitService ventilation);
+		var application = new VentilationRevitApplication();
+		UIApplication uiApp = OnPlan(project);
+		// As the application's start sets them up.
+		VentilationApplication.VentilationService = ventilation;
+		VentilationApplication.SpaceService = new SpaceRevitService(ventilation);
+		application.InitCommand(new ExternalCommandData(uiApp));
+		application.CustomerData = CustomerData.CustomerSpecificData;
+		application.CustomerData.SessionGuid = System.Guid.NewGuid();
+		var lines = new List<Element>();
+		using (var transaction = new Transaction(project, "Outline"))
+		{
+			transaction.Start();
+			List<XYZ> corners = Points(0, 0, 20, 0, 20, 13, 0, 13, 0, 0);
+			for (int i = 1; i < corners.Count; i++)
+				lines.Add(project.Create.NewDetailCurve(uiApp.ActiveUIDocument.ActiveView, Line.CreateBound(corners[i - 1], corners[i])));
+			transaction.Commit();
+		}
+		application.RoomSelectionElements = lines;
+		System.Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI", Path.Combine(Path.GetDirectoryName(Sample("")), "stubs/PluginUi/bin/Debug/PluginUi.exe"));
+		System.Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", "cancel");
+		try
+		{
+			application.ViewRoom(RoomSelectionType.SystemBoundaryLines, 2700);
+		}
+		finally
+		{
+			System.Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI", null);
+			System.Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", null);
+		}
+
+		Assert.Empty(project.Elements<DetailLine>());
+		string rooms = application.CustomerData.GetApplicationTempFilePath(application.CustomerData.SessionGuid + ".rooms");
+		using (var reader = new StreamReader(rooms))
+		{
+			var sent = (SpaceProject)new XmlSerializer(typeof(SpaceProject)).Deserialize(reader);
+			Assert.Single(sent.SpaceList);
+			Assert.Equal(4, sent.SpaceList[0].Curves.Count);
+			Assert.Equal(2700, sent.SpaceList[0].Height);
+		}
 	}
 }
