@@ -47,7 +47,8 @@ namespace BelviLix.Plugins.Revit
 			{
 				// The download address is built from the Revit version and the series id, so each
 				// Revit release and series reads its own folder on the product server.
-				string url = "https://www.welvidor.fi/product/qpd/";
+				// The product server is a setting, BELVILIX_PRODUCT_SERVER, that points at this machine.
+				string url = (Environment.GetEnvironmentVariable("BELVILIX_PRODUCT_SERVER") ?? "http://localhost") + "/product/qpd/";
 				string text = rfaFilename + ".rfa";
 				url += $"rfa2d_r{revitApp.VersionNumber}/{seriesId}/{text}";
 				WebClient webClient = new WebClient();
