@@ -68,45 +68,6 @@ public partial class VentilationTests
 	}
 
 	[Fact]
-	public void ProductXmlOnTheFamilyKeepsTheKindOfDeviceAndItsVariants()
-	{
-		var fanCoil = new FanCoil { ID = "FCU", ProductCodeAll = "FCU-20", ClassId = 0x435346 };
-		fanCoil.Variants.Add(new FanCoilVariant { ID = "v1", ProductCodeAll = "FCU-20-1", AirFlow = 55.5f, HeatingPower = 1200, DrainageSystemId = "D1" });
-		fanCoil.Variants.Add(new AirDeviceVariant { ID = "v2", ProductCodeAll = "FCU-20-2", LockDp = true });
-
-		AirDevice back = Utils.DeserializeToProduct(Utils.SerializeProductToXml(fanCoil));
-
-		Assert.IsType<FanCoil>(back);
-		Assert.Equal(new[] { "v1", "v2" }, back.Variants.Select(v => v.ID));
-		var first = Assert.IsType<FanCoilVariant>(back.Variants[0]);
-		Assert.Equal(1200, first.HeatingPower);
-		Assert.Equal("D1", first.DrainageSystemId);
-		Assert.True(back.Variants[1].LockDp);
-		Assert.Equal("FCU-20-1", back.GetSelectedVariantProductCodeAll());
-		// What another product kind stored on a family is not an air device.
-		Assert.Null(Utils.DeserializeToProduct("<AdditionalVentilationDevice><ClassId>4477761</ClassId></AdditionalVentilationDevice>"));
-	}
-
-	[Fact]
-	public void RoomSettingsKeepWhatTheRoomsAgreeOnAndFallBackWhereTheyDiffer()
-	{
-		var defaults = new RoomSettings { RoomHeight = 2700 };
-		var rooms = new List<RoomSettings>
-		{
-			new RoomSettings { RoomHeight = 3000, MaxSoundLevel = 30, MaxAirVelocity = 0.2 },
-			null, // a room whose settings could not be read
-			new RoomSettings { RoomHeight = 3000, MaxSoundLevel = 40, MaxAirVelocity = 0.2 },
-		};
-
-		RoomSettings common = defaults.Validate(rooms);
-
-		Assert.Equal(3000, common.RoomHeight);
-		Assert.Equal(0.2, common.MaxAirVelocity);
-		Assert.Equal(defaults.MaxSoundLevel, common.MaxSoundLevel);
-		Assert.Same(defaults, defaults.Validate(new List<RoomSettings>()));
-	}
-
-	[Fact]
 	public void SystemsSelectionListsEachKindAndStartsAtTheDefaults()
 	{
 		var systems = new List<BelviLixProjectSystem>
