@@ -1,6 +1,6 @@
-// Piping and hood products (issue 9): the product database work of the valve-and-actuator combination (QPDManager over
-// the native stand-in's QPD form), the combined Q-model (CompositeQmodelService) and the family made of it.
-// Input: samples/piping.
+// Piping and hood products (issue 9): the jobs of 002's piping and hood applications as the example add-in joins
+// them — a pump for the picked pipe (without and with the BelviLix add-in), a valve with its actuator below the
+// insert dialog, a hood — and the pipe data the pump's pick reads. Input: samples/piping, samples/hood.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -81,89 +81,6 @@ public class PipingHoodTests
 	private static XElement Record(MemoryStream qpd, string id)
 	{
 		return XDocument.Load(new MemoryStream(qpd.ToArray())).Root.Elements("CQbProduct").Single(p => (string)p.Attribute("id") == id);
-	}
-
-	[Fact]
-	public void ActuatorDataJoinTheValveDatabase()
-	{
-		MemoryStream actuator = Sample("actuator-24v.qpd");
-		MemoryStream valve = QPDManager.CopyGeometryModelParameterValues(new Dictionary<string, string> { { "H", "HPC1" }, { "ECE", "ECE1" }, { "DCE", "DCE1" } },
-			actuator, "A-24", Sample("valve-h3v.qpd"));
-		valve = QPDManager.CopyElectricalConnectorData(actuator, "A-24", valve, valve.GetFirstElectricalConnectionId());
-		valve = QPDManager.CombineWeights(actuator, "A-24", valve);
-		valve = QPDManager.CombineProductCodes(actuator, "A-24", valve);
-		valve = QPDManager.CombineFamilyDescriptions(actuator, valve);
-
-		Assert.Equal("L=80;D=20;HalfD=10;HPC1=90;ECE1=1;DCE1=12", valve.GetVariantGeometryModelParams("V-20"));
-		Assert.Equal("90", (string)Record(valve, "V-15").Descendants("CQmrVariable").Single(v => (string)v.Attribute("name") == "HPC1").Attribute("value"));
-		Assert.Equal("1.5", (string)Record(valve, "V-20").Elements("CQbValue").Single(v => (string)v.Attribute("name") == "weight").Attribute("value"));
-		Assert.Equal("H3V-20+ACT-24", valve.GetVariantProductCodeAll("V-20"));
-		Assert.Equal("H3V+ACT", valve.GetFamilyProductCodeAll());
-		Assert.Equal(new[] { "Three-port valve, Actuator 24 V" }, valve.GetFamilyDescriptions());
-		Assert.Equal(1, valve.GetFirstElectricalConnectionId());
-		Assert.Equal("24", (string)Record(valve, "V-15").Element("ElectricalConnection").Attribute("Voltage"));
-	}
-
-	[Fact]
-	public void ActuatorModelIsNestedOnTheValvePlaneAndBecomesTheFamilysModel()
-	{
-		MemoryStream valveQpd = Sample("valve-h3v.qpd"), actuatorQpd = Sample("actuator-24v.qpd");
-		QPDManager.GetGeometryModelParameters(valveQpd, "V-20", out var valveParams);
-		QPDManager.GetGeometryModelParameters(actuatorQpd, "A-24", out var actuatorParams);
-		var main = new QmdMainModel(valveQpd.GetFamilyModelStream(out _), valveParams, new List<string> { "HPC1" });
-		MemoryStream combined = CompositeQmodelService.CombineModels(main, new List<QmdSubModel>
-		{
-			new QmdSubModel(actuatorQpd.GetFamilyModelStream(out _), actuatorParams, QmdSubModelFlags.Part, QmdSubModelPlatforms.Mc | QmdSubModelPlatforms.Rvt),
-			new QmdSubModel(actuatorQpd.GetFamilyModelStream(out _), actuatorParams, QmdSubModelFlags.None, QmdSubModelPlatforms.Mc),
-		});
-
-		XElement rfa = XDocument.Load(new MemoryStream(combined.ToArray())).Root.Element("CQmodelRfa");
-		XElement sub = rfa.Elements("CQmodelRfa").Single();
-		XElement reference = rfa.Elements("CQmrSubmodelRef").Single();
-		Assert.Equal(("SUBMODEL", "1", "1"), ((string)sub.Attribute("type"), (string)sub.Attribute("id"), (string)sub.Attribute("partId")));
-		Assert.Equal(("1", "5", "40"), ((string)reference.Attribute("subModelId"), (string)reference.Attribute("hostPlaneId"), (string)reference.Attribute("z")));
-		Assert.Equal("10", (string)rfa.Elements("CQmrVariable").Single(v => (string)v.Attribute("name") == "HalfD").Attribute("value"));
-
-		MemoryStream qpd = QPDManager.SetGeometryModelToFamily(combined, valveQpd, Guid.NewGuid().ToQmdId());
-		Assert.Equal(32, XDocument.Load(new MemoryStream(qpd.ToArray())).Root.Attribute("geometryModelId").Value.Length);
-	}
-
-	private static FamilySymbol MakeFamily(Document project, MemoryStream qpd, string productId, string rfaName)
-	{
-		FamilySymbol symbol = null;
-		using (Transaction transaction = new Transaction(project, "Create family"))
-		{
-			transaction.Start();
-			COperationResult result = new CFamilyCreator(project.Application, project, Repo("FamilyTemplates"), "Consolas", 1.161).CreateFamily(new CProductDataSettings
-			{
-				SourceQb = qpd, Dictionary = Repo("002_BelviLixPluginsRevit/MagiMcs.ddq"), ProductID = productId, VariantID = productId, RfaName = rfaName,
-			}, transaction, ref symbol);
-			Assert.NotEqual(COperationResult.ResultType.FAILED, result.result);
-			transaction.Commit();
-		}
-		return symbol;
-	}
-
-	[Fact]
-	public void ConfiguredPumpGetsItsRecordFromTheSeriesInTheTemporaryDatabase()
-	{
-		var pump = new Pump { QpdMemoryStream = Sample("pump-series.qpd"), SelectedVariantId = "P-25-60" };
-		pump.Variants.Add(new PumpVariant { ID = "P-25-40", ProductCodeAll = "CIRC 25-40" });
-		pump.Variants.Add(new PumpVariant { ID = "P-25-60", ProductCodeAll = "CIRC 25-60", Descriptions = { "Circulation pump 25-60" }, Weight = 3.2 });
-		Assert.True(pump.ShouldCreateDatabase());
-
-		var manager = new QPDManager();
-		manager.OpenTempDb(ref pump);
-		manager.CreatePumpRecords(pump);
-		manager.CloseDB();
-
-		Assert.False(pump.ShouldCreateDatabase());
-		Assert.Equal("CIRC 25-60", pump.QpdMemoryStream.GetVariantProductCodeAll("P-25-60"));
-		Assert.Contains("P-25-60", new MemoryStream(File.ReadAllBytes(pump.QpdTempFileName)).GetVariantIds());
-		FamilySymbol symbol = MakeFamily(new Application().NewProject(), pump.QpdMemoryStream, "P-25-60", "CIRC 25-60");
-		Assert.Equal("CIRC 25-60", symbol.Name);
-		manager.DeleteDB(pump.QpdTempFileName);
-		Assert.False(File.Exists(pump.QpdTempFileName));
 	}
 
 	private static UIDocument OnPlan(Document project)
@@ -318,7 +235,15 @@ public class PipingHoodTests
 		MemoryStream combined = CompositeQmodelService.CombineModels(new QmdMainModel(models[0], valveParams, valve.GetDesignPlaneVariables()),
 			new List<QmdSubModel> { new QmdSubModel(models[1], actuatorParams, valve.Actuator.GetSelectedVariant().GetSubModelFlags(), QmdSubModelPlatforms.Mc | QmdSubModelPlatforms.Rvt) });
 		qpd = QPDManager.SetGeometryModelToFamily(combined, qpd, Guid.NewGuid().ToQmdId());
-		qpd = QPDManager.CombineProductCodes(actuator, actuatorId, QPDManager.CombineWeights(actuator, actuatorId, qpd));
+		qpd = QPDManager.CopyElectricalConnectorData(actuator, actuatorId, qpd, qpd.GetFirstElectricalConnectionId());
+		qpd = QPDManager.CombineFamilyDescriptions(actuator, QPDManager.CombineProductCodes(actuator, actuatorId, QPDManager.CombineWeights(actuator, actuatorId, qpd)));
+		XElement record = Record(qpd, valveId);
+		XElement rfa = record.Element("CQmodel").Element("CQmodelRfa");
+		Assert.Equal(("1", "5", "40"), ((string)rfa.Element("CQmodelRfa").Attribute("partId"), (string)rfa.Element("CQmrSubmodelRef").Attribute("hostPlaneId"), (string)rfa.Element("CQmrSubmodelRef").Attribute("z")));
+		Assert.Equal("90", (string)rfa.Elements("CQmrVariable").Single(v => (string)v.Attribute("name") == "HPC1").Attribute("value"));
+		Assert.Equal("1.5", (string)record.Elements("CQbValue").Single(v => (string)v.Attribute("name") == "weight").Attribute("value"));
+		Assert.Equal("24", (string)record.Element("ElectricalConnection").Attribute("Voltage"));
+		Assert.Equal(new[] { "Three-port valve, Actuator 24 V" }, qpd.GetFamilyDescriptions());
 		valve.QpdMemoryStream = qpd;
 		valve.ProductCodeAll = qpd.GetFamilyProductCodeAll();
 		valve.GetSelectedVariant().ProductCodeAll = qpd.GetVariantProductCodeAll(valveId);

@@ -500,10 +500,11 @@ namespace BelviLix.Plugins.Revit.Hood
             global::Autodesk.Revit.DB.Mechanical.MechanicalSystem selectedSystem = null;
 
             // The project systems are known by their unique ids (RevitSystemsService); an empty id ("Not
-            // selected") or one of no mechanical system leaves the device unconnected.
+            // selected") leaves the device unconnected. Single throws unless exactly one mechanical system has
+            // this id.
             if (!string.IsNullOrEmpty(ventilationSystemId))
             {
-                var ahuSystem = systems.FirstOrDefault(system => system.UniqueId == ventilationSystemId);
+                var ahuSystem = systems.Single(system => system.UniqueId == ventilationSystemId);
                 selectedSystem = ahuSystem as global::Autodesk.Revit.DB.Mechanical.MechanicalSystem;
             }
 
