@@ -6,8 +6,9 @@ using BelviLix.Plugins.Common;
 namespace BelviLix.Plugins.Revit
 {
     /// <summary>
-    /// Revit's system kinds as the plug-in's. Duct connectors are seen from the unit that has them: supply air out of
-    /// it is supply, supply air into it is outdoor air, return air is extract and exhaust air exhaust.
+    /// Revit's system kinds as the plug-in's. Duct connectors are seen from the device on the system (an air
+    /// terminal): supply air into it is supply, supply air out of it (an intake) is outdoor air, return air is extract
+    /// and exhaust air exhaust.
     /// </summary>
     public static class SystemTypeConverter
     {
@@ -16,7 +17,7 @@ namespace BelviLix.Plugins.Revit
             switch (ductSystemType)
             {
                 case DuctSystemType.SupplyAir:
-                    return flowDirection == FlowDirectionType.In ? MagiDefines.EWA_SystemType.EWAS_OutdoorAir : MagiDefines.EWA_SystemType.EWAS_Supply;
+                    return flowDirection == FlowDirectionType.In ? MagiDefines.EWA_SystemType.EWAS_Supply : MagiDefines.EWA_SystemType.EWAS_OutdoorAir;
                 case DuctSystemType.ReturnAir:
                     return MagiDefines.EWA_SystemType.EWAS_Extract;
                 case DuctSystemType.ExhaustAir:

@@ -7,8 +7,9 @@ namespace BelviLix.Plugins.Common
         {
             Undefined = 0,
             System_Undefined = 1,
-            System_AirSupply = 2,
-            System_AirExhaust = 3,
+            // A project's supply and exhaust air systems are the kinds a device's connector on them has.
+            System_AirSupply = EWAS_Supply,
+            System_AirExhaust = EWAS_Exhaust,
             System_Heating = 4,
             System_DomesticColdWater = 5,
             System_DomesticHotWater = 6,
