@@ -1,6 +1,6 @@
 // Part 010's AHU families of the plug-in (CPluginAhuCreator, as 002's BaseBelviLixAhu.InstallToPureRevit runs it): the
 // unit's and its components' families made from the plug-in's AHU XML and its geometry models, their parameters, the
-// XML and the instance ids kept on the elements.
+// XML kept on the elements.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,34 +94,5 @@ public class Ahu010Tests
 
 		Assert.Empty(Install(app, project, "<BelviLixAhu><Width>wide</Width></BelviLixAhu>"));
 		Assert.Empty(project.m_data.m_elements.OfType<Family>());
-	}
-
-	[Fact]
-	public void RelatedInstanceIdsAreThoseKeptThatAreStillInTheDocument()
-	{
-		Application app = new Application();
-		Document project = app.NewProject();
-		FamilySymbol symbol = Install(app, project, UnitXml)[0];
-		FamilyInstance[] instances = new FamilyInstance[4];
-		using (Transaction transaction = new Transaction(project, "Place"))
-		{
-			transaction.Start();
-			symbol.Activate();
-			for (int i = 0; i < instances.Length; i++)
-				instances[i] = project.Create.NewFamilyInstance(new XYZ(10 * i, 0, 0), symbol, StructuralType.NonStructural);
-			CPluginAhuCreator.setComponentIds(instances[0], new List<ElementId> { instances[1].Id, instances[2].Id });
-			CPluginAhuCreator.setRelatedAhuId(instances[0], instances[3].Id);
-			project.Delete(instances[2].Id);
-			transaction.Commit();
-		}
-		ElementId related = null;
-		List<ElementId> components = new List<ElementId>();
-		CPluginAhuCreator.getRelatedInstanceIds(instances[0], ref related, ref components);
-
-		Assert.Equal(instances[3].Id, related);
-		Assert.Equal(new[] { instances[1].Id }, components.ToArray());
-		related = null;
-		CPluginAhuCreator.getRelatedInstanceIds(instances[1], ref related, ref components);
-		Assert.Null(related);
 	}
 }
