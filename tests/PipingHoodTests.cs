@@ -186,6 +186,8 @@ public class PipingHoodTests
 		Assert.Equal(new[] { 600.0, 600, 1800 }, devices.Select(d => Math.Round((((LocationPoint)d.Location).Point.X - 10) * 304.8, 6)));
 		Assert.Equal(new[] { "2600 mm", "2600 mm", "2600 mm" }, devices.Select(d => d.LookupParameter("Offset").AsValueString()));
 		Assert.Equal(new[] { "350 L/s", "300 L/s", "350 L/s" }, devices.Select(d => d.LookupParameter("Flow").AsValueString()));
+		// Each device joins the system the hood names for its side.
+		Assert.Equal(new[] { "Exhaust air 1", "Supply air 1", "Exhaust air 1" }, devices.Select(d => d.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Single().MEPSystem?.Name));
 		AssemblyInstance assembly = project.Elements<AssemblyInstance>().Single();
 		Assert.Equal("KH-2400", assembly.Name);
 		Assert.Equal(devices.Select(d => d.Id.Value), assembly.GetMemberIds().Select(id => id.Value).OrderBy(id => id));
