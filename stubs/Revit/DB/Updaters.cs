@@ -17,17 +17,14 @@ namespace Autodesk.Revit.DB
 
 	public class UpdaterId
 	{
-		private readonly AddInId m_addInId;
 		private readonly Guid m_guid;
 
 		public UpdaterId(AddInId addInId, Guid updaterGuid)
 		{
-			m_addInId = addInId;
 			m_guid = updaterGuid;
 		}
 
 		public Guid GetGUID() { return m_guid; }
-		public AddInId GetAddInId() { return m_addInId; }
 
 		public override bool Equals(object obj) { return obj is UpdaterId other && other.m_guid == m_guid; }
 		public override int GetHashCode() { return m_guid.GetHashCode(); }
