@@ -4,6 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Plumbing;
+using System.IO;
+using BelviLix.Plugins.Models.CustomerData;
 using Autodesk.Revit.UI;
 using BelviLix.Plugins.Application.Ventilation;
 using BelviLix.Plugins.Application.ViewModels;
@@ -108,5 +111,72 @@ public partial class VentilationTests
 		Assert.True(new XYZ(10, 5, 9).IsAlmostEqualTo(((LocationPoint)placed.Location).Point));
 		Assert.Equal(80, placed.GetAirFlow(out _), 3);
 		Assert.Equal("system-supply-air-1", placed.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Single().MEPSystem.UniqueId);
+	}
+}
+
+public partial class VentilationTests
+{
+	/// <summary>The application with the systems the WPF systems dialog would hand on (each tagged with its role).</summary>
+	private class SystemsChosen : VentilationRevitApplication
+	{
+		public List<BelviLixProjectSystem> Chosen;
+		public override List<BelviLixProjectSystem> VentilationSystemsSelection(object[] values) => Chosen;
+	}
+
+	[Fact]
+	public void ConfiguredFanCoilIsPlacedAtThePointWithItsPowersFlowsAndPipeSystems()
+	{
+		Document project = new Application().OpenDocumentFile(Sample("project-with-spaces.xml"));
+		Services(project, out VentilationRevitService ventilation);
+		using (var transaction = new Transaction(project, "Pipe systems"))
+		{
+			transaction.Start();
+			FluidType water = project.AddElement(new FluidType { m_name = "Water" });
+			foreach (var (name, classification, celsius) in new[] { ("Heating supply 1", MEPSystemClassification.SupplyHydronic, 60.0), ("Heating return 1", MEPSystemClassification.ReturnHydronic, 40.0),
+				("Cooling supply 1", MEPSystemClassification.SupplyHydronic, 7.0), ("Cooling return 1", MEPSystemClassification.ReturnHydronic, 12.0) })
+			{
+				PipingSystemType type = project.AddElement(new PipingSystemType { m_name = name, m_classification = classification, m_fluidTypeId = water.m_id, m_fluidTemperature = celsius + 273.15 });
+				type.AddBuiltIn((BuiltInParameter)(-1140214), "Fluid Density", StorageType.Double, SpecTypeId.PipingDensity).SetInternal(UnitUtils.ConvertToInternalUnits(1000, UnitTypeId.KilogramsPerCubicMeter));
+				// The specific heat capacity the plug-in keeps on the fluid type (the standalone edition's fluids have none).
+				water.SetMetaData("storage_key_heat_specifc_capacity_temp_" + type.GetFluidTemperature(out _), "4.2");
+				PipingSystem.Create(project, type.Id, name);
+			}
+			transaction.Commit();
+		}
+		List<BelviLixProjectSystem> pipeSystems = RevitSystemsService.GetHeatingAndCoolingSystems(project);
+		foreach (BelviLixProjectSystem system in pipeSystems)
+			system.PluginSystemType = (PluginSystemTypes)System.Enum.Parse(typeof(PluginSystemTypes), system.Name.Replace(" 1", "").Replace(" s", "S").Replace(" r", "R"));
+		BelviLixProjectSystem supply = RevitSystemsService.GetVentilationSystems(project).First(s => s.ID == "system-supply-air-1");
+		supply.PluginSystemType = PluginSystemTypes.Supply;
+		var application = new SystemsChosen { Chosen = pipeSystems.Append(supply).ToList() };
+		VentilationApplication.VentilationService = ventilation;
+		application.InitCommand(new ExternalCommandData(OnPlan(project)));
+		application.CustomerData = CustomerData.CustomerSpecificData;
+		application.CustomerData.SessionGuid = System.Guid.NewGuid();
+		project.Application.m_picks.Enqueue("10,5,9");
+		System.Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI", Path.Combine(Path.GetDirectoryName(Sample("")), "stubs/PluginUi/bin/Debug/PluginUi.exe"));
+		System.Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", Sample("ventilation/fancoil.xml"));
+		try
+		{
+			application.CommandInsertFanCoil(InsertMode.SelectedVariant, false);
+		}
+		finally
+		{
+			System.Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI", null);
+			System.Environment.SetEnvironmentVariable("BELVILIX_PLUGIN_UI_FILE", null);
+		}
+
+		FamilyInstance placed = project.Elements<FamilyInstance>().Single(i => i.Symbol.Family.Name == "FCU");
+		Assert.Equal("FCU-2-1200", placed.Symbol.Name);
+		Assert.Equal((long)BuiltInCategory.OST_MechanicalEquipment, placed.Category.Id.Value);
+		Assert.True(new XYZ(10, 5, 9).IsAlmostEqualTo(((LocationPoint)placed.Location).Point));
+		Assert.Equal(1200, UnitUtils.ConvertFromInternalUnits(placed.LookupParameter("PipingHeatingPower").AsDouble(), UnitTypeId.Watts), 3);
+		Assert.Equal(1500, UnitUtils.ConvertFromInternalUnits(placed.LookupParameter("PipingCoolingPower").AsDouble(), UnitTypeId.Watts), 3);
+		Assert.Equal(100, UnitUtils.ConvertFromInternalUnits(placed.LookupParameter("DuctFlow").AsDouble(), UnitTypeId.LitersPerSecond), 3);
+		// Calculations: power / (density × specific heat × temperature difference), from the supply system's fluid.
+		Assert.Equal(1200 / (1000 * 4.2 * 20), UnitUtils.ConvertFromInternalUnits(placed.LookupParameter("PipingHeatingFlow").AsDouble(), UnitTypeId.LitersPerSecond), 6);
+		Assert.Equal(1500 / (1000 * 4.2 * 5), UnitUtils.ConvertFromInternalUnits(placed.LookupParameter("PipingCoolingFlow").AsDouble(), UnitTypeId.LitersPerSecond), 6);
+		Assert.Equal(new[] { "331 Heating supply 1", "341 Cooling supply 1", "361 Heating return 1", "371 Cooling return 1" },
+			placed.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Where(c => c.Domain == Domain.DomainPiping).Select(c => c.Description + " " + c.MEPSystem?.Name).OrderBy(t => t));
 	}
 }
