@@ -128,9 +128,15 @@ namespace RevitHost
 			catch (Exception e)
 			{
 				// Under Mono the ribbon images (WPF ImageSource) can't be made: there is no WPF.
-				Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-				Console.WriteLine("OnStartup failed: " + inner.GetType().Name + ": " + inner.Message.Split('\n')[0]);
+				Console.WriteLine("OnStartup failed: " + Describe(e));
 			}
+		}
+
+		/// <summary>An exception as the user is told of it: the one a constructor or method threw, its type and first line.</summary>
+		private static string Describe(Exception e)
+		{
+			Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+			return inner.GetType().Name + ": " + inner.Message.Split('\n')[0];
 		}
 
 		/// <summary>The ribbon's tabs in order, each with its state.</summary>
@@ -176,8 +182,7 @@ namespace RevitHost
 			catch (Exception e)
 			{
 				// As Revit: an exception out of the command fails it, and the user is told which.
-				Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-				Console.WriteLine("Command threw " + inner.GetType().Name + ": " + inner.Message.Split('\n')[0]);
+				Console.WriteLine("Command threw " + Describe(e));
 				result = Result.Failed;
 			}
 			Console.WriteLine("Result " + result);

@@ -169,10 +169,6 @@ namespace Welvidor.RevitCommonUtils
                     flow = FlowDirectionType.In;
                     break;
                 case connectionPointType.sprinkler:
-                    connector.mepDiscipline = CMepDiscipline.mdPipe;
-                    connector.pSystemType = PipeSystemType.OtherPipe;
-                    flow = FlowDirectionType.In;
-                    break;
                 case connectionPointType.gas:
                     connector.mepDiscipline = CMepDiscipline.mdPipe;
                     connector.pSystemType = PipeSystemType.OtherPipe;
