@@ -146,6 +146,18 @@ public class PipingHoodTests
 	}
 
 	[Fact]
+	public void EscAtThePumpsPointLeavesNoFamily()
+	{
+		Application app = new Application();
+		Document project = ProjectWithSystems(app, out Pipe pipe);
+		int before = project.Elements<Element>().Count();
+		app.m_picks.Enqueue(pipe.Id.ToString());
+		Configured(Repo("samples/piping/pump.xml"), () => StartPiping(OnPlan(project)).CommandInsertPumpProduct());
+
+		Assert.Equal(before, project.Elements<Element>().Count());
+	}
+
+	[Fact]
 	public void PickedPipeGivesItsSystemFlowAndPressureAndEscGivesNothing()
 	{
 		Application app = new Application();

@@ -13,6 +13,7 @@ using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
+using BelviLix.Plugins.Application.Shunt;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Provision;
@@ -100,6 +101,7 @@ public class ShuntProvisionTests
 		using (var reader = new StreamReader(Sample(Path.Combine("shunt", file))))
 			shunt = (BelviLix.Plugins.Models.Shunt.Shunt)new XmlSerializer(typeof(BelviLix.Plugins.Models.Shunt.Shunt)).Deserialize(reader);
 		shunt.QpdFileName = Sample(Path.Combine("shunt", shunt.QpdFileName));
+		shunt.Qpd = File.ReadAllText(shunt.QpdFileName);
 		shunt.PrimCircuit.SystemId1 = System(doc, "Primary supply").UniqueId;
 		shunt.PrimCircuit.SystemId2 = System(doc, "Primary return").UniqueId;
 		shunt.SecCircuit.SystemId1 = System(doc, "Secondary supply").UniqueId;
@@ -191,6 +193,65 @@ public class ShuntProvisionTests
 		Assert.Equal(System(doc, "Primary supply").UniqueId, shunt.PrimCircuit.SystemId1);
 		Assert.Equal(System(doc, "Secondary return").UniqueId, shunt.SecCircuit.SystemId2);
 		Assert.Equal(2.5, shunt.BValve.KvForMinDp);
+	}
+
+	/// <summary>The shunt application as the add-in's command makes it, on the document (its service made at start-up).</summary>
+	private static PickingShuntApplication ShuntCommand(Application app, UIDocument uiDoc)
+	{
+		ShuntApplication.ShuntService = Service(app, uiDoc);
+		var application = new PickingShuntApplication();
+		application.InitCommand(new ExternalCommandData(new UIApplication(app) { m_activeUIDocument = uiDoc }));
+		Customer();
+		return application;
+	}
+
+	[Fact]
+	public void CopyOfAShuntSavedInAnEarlierSessionHasItsValuesAndLeavesItsTypeUnchanged()
+	{
+		Customer();
+		Application app = new Application();
+		Document doc = ShuntProject(app);
+		BelviLix.Plugins.Models.Shunt.Shunt answer = Answer(doc, "shunt-SH25.xml");
+		answer.PrimCircuit.DrivingPressure_Pa = 42000;
+		answer.CValve.Position = 2;
+		// The database it names was in the plug-in's temporary folder, which Revit's closing cleared.
+		answer.QpdFileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "Shunts.qpd");
+		app.m_picks.Enqueue("5,2,0");
+		Assert.True(Service(app, OnPlan(doc)).InsertShunt(answer));
+		string saved = Path.GetTempFileName();
+		doc.SaveAs(saved, new SaveAsOptions { OverwriteExistingFile = true });
+
+		Application next = new Application();
+		Document reopened = next.OpenDocumentFile(saved);
+		FamilyInstance placed = reopened.Elements<FamilyInstance>().Single();
+		next.m_picks.Enqueue(placed.Id.ToString());
+		next.m_picks.Enqueue("8,2,0");
+		ShuntCommand(next, OnPlan(reopened)).CommandCopy();
+
+		FamilyInstance copy = reopened.Elements<FamilyInstance>().Single(i => i.Id.Value != placed.Id.Value);
+		Assert.Equal(new XYZ(8, 2, 0).ToString(), ((LocationPoint)copy.Location).Point.ToString());
+		Assert.Equal(42000, Value(copy, "MC_DPV103_p", UnitTypeId.Pascals), 6);
+		Assert.Equal(2, Value(placed, "MC_VALVE_LOCATION", UnitTypeId.General));
+	}
+
+	[Fact]
+	public void UnsetTemperatureDifferenceGivesTheSecondaryReturnOfTheSystem()
+	{
+		Customer();
+		Application app = new Application();
+		Document doc = ShuntProject(app);
+		UIDocument uiDoc = OnPlan(doc);
+		FamilyInstance placed = InsertedShunt(app, doc, uiDoc);
+		PickingShuntApplication application = ShuntCommand(app, uiDoc);
+		app.m_picks.Enqueue(placed.Id.ToString());
+		BelviLix.Plugins.Models.Shunt.Shunt shunt = application.Pick();
+		var supplySystems = new List<BelviLixProjectSystem>();
+		var returnSystems = new List<BelviLixProjectSystem>();
+		application.GetHeatingAndCoolingSystems(ref supplySystems, ref returnSystems);
+
+		ShuntApplication.ShuntService.UpdateShuntData(ref shunt, supplySystems, returnSystems);
+
+		Assert.Equal("30", shunt.SecCircuit.TempReturn);
 	}
 
 	[Fact]

@@ -899,7 +899,7 @@ public static class ParameterExtensions
     /// <returns></returns>
     public static double GetPrimaryDrivingPressure(this Element element, out bool status, ForgeTypeId unit = null)
     {
-        return GetParameterValue<CSharedParamId>(element, CSharedParamId.PipingDrivingPressure, out status,
+        return GetParameterValue<CSharedParamId>(element, CSharedParamId.MC_DPV103_p, out status,
             unit == null ? UnitTypeId.Pascals : unit);
     }
 
@@ -921,13 +921,13 @@ public static class ParameterExtensions
     /// </summary>
     /// <param name="element"></param>
     /// <param name="status">True if primary flow value is found.</param>
-    /// <param name="unit">Flow unit use Celcius if null</param>
+    /// <param name="unit">Temperature difference unit use Celsius interval if null</param>
     /// <returns></returns>
     public static double GetGivenTemperatureDifference(this Element element, out bool status, ForgeTypeId unit = null)
     {
-        // With no unit the value is returned in Celsius.
+        // A difference converts as an interval (no offset), so an unset difference reads 0.
         return GetParameterValue<CSharedParamId>(element, CSharedParamId.MC_TEMP_DIFF, out status,
-            unit == null ? UnitTypeId.Celsius : unit);
+            unit == null ? UnitTypeId.CelsiusInterval : unit);
     }
 
     /// <summary>

@@ -450,7 +450,8 @@ namespace BelviLix.Plugins.Revit
                 {
                     transaction.RollBack();
                     elements = instanceCreator.placeInstances(oneInstanceOnly);
-                    if (elements == null)
+                    // Esc at the first point places nothing: an empty list.
+                    if (elements == null || elements.Count == 0)
                         return false;
                 }
 

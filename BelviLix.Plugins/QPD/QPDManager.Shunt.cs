@@ -12,10 +12,10 @@ namespace BelviLix.Plugins.QPD
     public partial class QPDManager
     {
         /// <summary>Opens a new empty temporary database written against the dictionary of the shunt's product
-        /// database.</summary>
+        /// database (the content the shunt keeps).</summary>
         public bool OpenTempDb(ref Models.Shunt.Shunt shunt)
         {
-            XElement root = XDocument.Load(shunt.QpdFileName).Root;
+            XElement root = XElement.Parse(shunt.Qpd);
             shunt.QpdTempFileName = OpenTempDb(new XElement(root.Name, root.Attributes()));
             return true;
         }
@@ -26,7 +26,7 @@ namespace BelviLix.Plugins.QPD
         /// </summary>
         public void CreateShuntRecords(Models.Shunt.Shunt shunt)
         {
-            XElement product = QpdStreamReaders.Variant(XDocument.Load(shunt.QpdFileName).Root, shunt.ProductId)
+            XElement product = QpdStreamReaders.Variant(XElement.Parse(shunt.Qpd), shunt.ProductId)
                 ?? throw new InvalidOperationException($"The shunt {shunt.ProductId} is not in its product database {shunt.QpdFileName}.");
             var record = new XElement(product);
             if (!string.IsNullOrEmpty(shunt.ProductCode))

@@ -2,7 +2,7 @@
 // .addin manifest, loads the assembly, runs the add-in application's OnStartup where it can run here (and prints
 // the ribbon it built), opens a project document (a new one with a level and a floor plan, or a stand-in XML file),
 // runs the named external command, answers the command's picks from the command line in order (none left = Esc),
-// and prints the result, the message, the journal and the document's elements.
+// prints the result, the message, the journal and the document's elements, and shuts the applications down.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -104,6 +104,12 @@ namespace RevitHost
 			if (savePath != null)
 				doc.SaveAs(savePath, new SaveAsOptions { OverwriteExistingFile = true });
 			uiControlled.ControlledApplication.RaiseDocumentClosed(doc);
+			// Revit closes: each add-in application is shut down.
+			foreach (IExternalApplication application in app.m_loadedApplications)
+			{
+				try { Console.WriteLine("OnShutdown: " + application.OnShutdown(uiControlled)); }
+				catch (Exception e) { Console.WriteLine("OnShutdown failed: " + Describe(e)); }
+			}
 			return exitCode;
 		}
 

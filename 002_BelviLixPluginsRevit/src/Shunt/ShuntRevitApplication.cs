@@ -189,13 +189,14 @@ namespace BelviLix.Plugins.Revit.Shunt
             // Invariant culture keeps the decimal separator a dot whatever the user's regional
             // settings are.
             shunt.SecCircuit.TempReturn = shuntFamilyInstance.GetGivenTemperatureDifference(out bool IsProvideGivenTemperatureDifference).ToString(CultureInfo.InvariantCulture);
-            if (shuntFamilyInstance is FamilyInstance)
+            if (shuntFamilyInstance is FamilyInstance shuntInstance)
             {
-                var valveType = shuntFamilyInstance.GetValveConfiguration(out bool IsProvideValveConfiguration);
+                // The valve configuration and location are type parameters (SetTypeParams).
+                var valveType = shuntInstance.Symbol.GetValveConfiguration(out bool IsProvideValveConfiguration);
                 // A stored configuration of 0 is treated as control and balancing valve, which
                 // then decides which branch of the switch below reads the valve parameters.
                 shunt.CValve.Type = valveType == 0 ? (int)ControlValveTypesEnum.ControlAndBalancingValve : valveType;
-                shunt.CValve.Position = (short)shuntFamilyInstance.GetControlValveLocation(out bool IsProvideControlValveLocation);
+                shunt.CValve.Position = (short)shuntInstance.Symbol.GetControlValveLocation(out bool IsProvideControlValveLocation);
             }
 
             // Only these three valve types read valve parameters from the instance; any other type

@@ -288,8 +288,8 @@ namespace Welvidor.RevitCommonUtils
         /// <returns>Value of the parameter.</returns>
         public override double asDouble(ForgeTypeId unit)
         {
-            // Converts from internal units. With no parameter, asDouble() gives 0, and the result
-            // is 0 in any unit.
+            // Converts from internal units. With no parameter, asDouble() gives 0, which is 0 in
+            // any unit without an offset (not in Celsius: -273.15).
             return UnitUtils.ConvertFromInternalUnits(asDouble(), unit);
         }
 

@@ -91,13 +91,9 @@ namespace BelviLix.Plugins.Application.Shunt
                 return;
             try
             {
-                var supplySystems = new List<BelviLixProjectSystem>();
-                var returnSystems = new List<BelviLixProjectSystem>();
-                GetHeatingAndCoolingSystems(ref supplySystems, ref returnSystems);
                 foreach (Models.Shunt.Shunt original in shunts)
                 {
-                    Models.Shunt.Shunt shunt = original;
-                    ShuntService.UpdateShuntData(ref shunt, supplySystems, returnSystems);
+                    Models.Shunt.Shunt shunt = UpdateShuntData(original);
                     Models.Shunt.Shunt updated = Dimension(shunt, webApp, false);
                     if (updated == null)
                         continue;
@@ -113,19 +109,30 @@ namespace BelviLix.Plugins.Application.Shunt
             }
         }
 
-        /// <summary>Opens the shunt's dimensioning in the configurator; nothing in the model changes.</summary>
+        /// <summary>Opens the shunt's dimensioning, its circuits' temperatures refreshed from the systems, in the
+        /// configurator; nothing in the model changes.</summary>
         public virtual void CommandView(Models.Shunt.Shunt shunt = null, string userPrompt = null)
         {
             if (shunt == null)
                 return;
             try
             {
-                Dimension(shunt, 1, true);
+                Dimension(UpdateShuntData(shunt), 1, true);
             }
             catch (Exception e)
             {
                 ShowException(e);
             }
+        }
+
+        /// <summary>The shunt with its circuits' temperatures read from the project's systems.</summary>
+        private Models.Shunt.Shunt UpdateShuntData(Models.Shunt.Shunt shunt)
+        {
+            var supplySystems = new List<BelviLixProjectSystem>();
+            var returnSystems = new List<BelviLixProjectSystem>();
+            GetHeatingAndCoolingSystems(ref supplySystems, ref returnSystems);
+            ShuntService.UpdateShuntData(ref shunt, supplySystems, returnSystems);
+            return shunt;
         }
 
         /// <summary>The project's primary supply and return systems.</summary>
@@ -137,7 +144,7 @@ namespace BelviLix.Plugins.Application.Shunt
         /// <summary>
         /// The configurator's shunt for the circuits of the shunt given (sent in the address; viewOnly: to look at
         /// it); null when the user closes it. The answer keeps the project's systems and the placed unit of the shunt given, and its
-        /// product database is the file beside the answer.
+        /// product database is the file beside the answer, whose content it keeps.
         /// </summary>
         protected Models.Shunt.Shunt Dimension(Models.Shunt.Shunt shunt, int webApp, bool viewOnly)
         {
@@ -157,7 +164,10 @@ namespace BelviLix.Plugins.Application.Shunt
             using (var reader = new StreamReader(answerFile))
                 answer = (Models.Shunt.Shunt)new XmlSerializer(typeof(Models.Shunt.Shunt)).Deserialize(reader);
             if (!string.IsNullOrEmpty(answer.QpdFileName))
+            {
                 answer.QpdFileName = Path.Combine(Path.GetDirectoryName(answerFile), Path.GetFileName(answer.QpdFileName));
+                answer.Qpd = File.ReadAllText(answer.QpdFileName);
+            }
             answer.Handle = shunt.Handle;
             answer.PrimCircuit.SystemId1 = shunt.PrimCircuit.SystemId1;
             answer.PrimCircuit.SystemId2 = shunt.PrimCircuit.SystemId2;

@@ -35,6 +35,10 @@ namespace BelviLix.Plugins.Models.Shunt
         /// full path once the application has read the selection).</summary>
         public string QpdFileName { get; set; }
 
+        /// <summary>The content of that product database, read with the selection and kept in the placed element's
+        /// XML: the file is gone once the plug-in's temporary folder is cleared.</summary>
+        public string Qpd { get; set; }
+
         public PrimaryCircuit PrimCircuit { get; set; }
 
         public SecondaryCircuit SecCircuit { get; set; }

@@ -218,6 +218,7 @@ namespace Autodesk.Revit.DB
 				throw new Autodesk.Revit.Exceptions.ArgumentException("The name '" + name + "' is already in use.");
 			ElementType copy = (ElementType)ObjectXml.Read(ObjectXml.Write(this));
 			copy.m_name = name;
+			copy.get_Parameter(BuiltInParameter.SYMBOL_NAME_PARAM)?.SetInternal(name);
 			copy.m_uniqueId = Guid.NewGuid().ToString();
 			copy.m_document = null;
 			return m_document.AddElement(copy);

@@ -1,7 +1,8 @@
 // Stand-in for Revit's API (MEP curves: ducts and pipes with their types, piping systems and their types, fluid
 // types; connector kinds; Instance, the base of family instances): not Revit, plain records saved with the document.
 // A duct or pipe runs along its location line and has an end connector at each end, pointing out of it; its size
-// and flow are its parameters (internal units: feet, cubic feet per second), which its connectors follow.
+// and flow are its parameters (internal units: feet, cubic feet per second), which its connectors follow; a pipe
+// also shows its diameter as its pipe, outside and inside diameters.
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB.Mechanical;
@@ -206,6 +207,7 @@ namespace Autodesk.Revit.DB.Plumbing
 			Pipe pipe = new Pipe { m_typeId = pipeTypeId.Value };
 			pipe.Place(document, levelId, startPoint, endPoint, Domain.DomainPiping, ConnectorProfileType.Round, 25 / 304.8, 0);
 			pipe.SetFlow(BuiltInParameter.RBS_PIPE_FLOW_PARAM, SpecTypeId.Flow, 0);
+			pipe.AddPipeDiameters();
 			PipingSystem system = document.Elements<PipingSystem>().FirstOrDefault(s => s.m_typeId == systemTypeId.Value);
 			if (system != null)
 			{
@@ -213,6 +215,20 @@ namespace Autodesk.Revit.DB.Plumbing
 				foreach (Connector c in pipe.m_connectors) c.m_mepSystemId = system.m_id;
 			}
 			return pipe;
+		}
+
+		/// <summary>A pipe shows its size also as its pipe diameter and its outside and inside diameters (the stand-in's
+		/// pipe types have no wall thickness: all three are the diameter).</summary>
+		internal void AddPipeDiameters()
+		{
+			foreach (var (parameter, name) in new[] { (BuiltInParameter.RBS_PIPE_DIAMETER_PARAM, "Diameter"), (BuiltInParameter.RBS_PIPE_OUTER_DIAMETER, "Outside Diameter"), (BuiltInParameter.RBS_PIPE_INNER_DIAM_PARAM, "Inside Diameter") })
+				AddBuiltIn(parameter, name, StorageType.Double, SpecTypeId.PipeSize, true).SetInternal(Diameter);
+		}
+
+		public override void OnXmlLoaded()
+		{
+			base.OnXmlLoaded();
+			AddPipeDiameters();
 		}
 	}
 }

@@ -34,6 +34,7 @@ namespace Autodesk.Revit.DB
 		public static ForgeTypeId LitersPerSecond { get { return U("litersPerSecond"); } }
 		public static ForgeTypeId Pascals { get { return U("pascals"); } }
 		public static ForgeTypeId Celsius { get { return U("celsius"); } }
+		public static ForgeTypeId CelsiusInterval { get { return U("celsiusInterval"); } }
 		public static ForgeTypeId Degrees { get { return U("degrees"); } }
 		public static ForgeTypeId DegreesMinutes { get { return U("degreesMinutes"); } }
 		public static ForgeTypeId General { get { return U("general"); } }
@@ -156,6 +157,7 @@ namespace Autodesk.Revit.DB
 			{ "litersPerSecond", new Factor { Scale = 0.001 / (Foot * Foot * Foot), Symbol = "L/s" } },
 			{ "pascals", new Factor { Scale = Foot, Symbol = "Pa" } },
 			{ "celsius", new Factor { Scale = 1.0, Offset = 273.15, Symbol = "°C" } },
+			{ "celsiusInterval", new Factor { Scale = 1.0, Symbol = "delta°C" } },
 			{ "degrees", new Factor { Scale = Math.PI / 180.0, Symbol = "°" } },
 			{ "degreesMinutes", new Factor { Scale = Math.PI / 180.0, Symbol = "°" } },
 			{ "general", new Factor { Scale = 1.0, Symbol = "" } },
@@ -194,6 +196,7 @@ namespace Autodesk.Revit.DB
 		{
 			{ SpecTypeId.Length.TypeId, UnitTypeId.Millimeters },
 			{ SpecTypeId.DuctSize.TypeId, UnitTypeId.Millimeters },
+			{ SpecTypeId.PipeSize.TypeId, UnitTypeId.Millimeters },
 			{ SpecTypeId.AirFlow.TypeId, UnitTypeId.LitersPerSecond },
 			{ SpecTypeId.HvacPressure.TypeId, UnitTypeId.Pascals },
 			{ SpecTypeId.Angle.TypeId, UnitTypeId.Degrees },
