@@ -181,8 +181,7 @@ public class ShuntProvisionTests
 			t.Commit();
 		}
 
-		var application = new PickingShuntApplication();
-		application.InitCommand(new ExternalCommandData(new UIApplication(app) { m_activeUIDocument = uiDoc }));
+		PickingShuntApplication application = ShuntCommand(app, uiDoc);
 		app.m_picks.Enqueue(placed.Id.ToString());
 		BelviLix.Plugins.Models.Shunt.Shunt shunt = application.Pick();
 

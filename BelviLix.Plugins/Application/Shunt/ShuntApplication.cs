@@ -91,9 +91,11 @@ namespace BelviLix.Plugins.Application.Shunt
                 return;
             try
             {
+                var (supplySystems, returnSystems) = ProjectSystems();
                 foreach (Models.Shunt.Shunt original in shunts)
                 {
-                    Models.Shunt.Shunt shunt = UpdateShuntData(original);
+                    Models.Shunt.Shunt shunt = original;
+                    ShuntService.UpdateShuntData(ref shunt, supplySystems, returnSystems);
                     Models.Shunt.Shunt updated = Dimension(shunt, webApp, false);
                     if (updated == null)
                         continue;
@@ -117,7 +119,9 @@ namespace BelviLix.Plugins.Application.Shunt
                 return;
             try
             {
-                Dimension(UpdateShuntData(shunt), 1, true);
+                var (supplySystems, returnSystems) = ProjectSystems();
+                ShuntService.UpdateShuntData(ref shunt, supplySystems, returnSystems);
+                Dimension(shunt, 1, true);
             }
             catch (Exception e)
             {
@@ -125,14 +129,13 @@ namespace BelviLix.Plugins.Application.Shunt
             }
         }
 
-        /// <summary>The shunt with its circuits' temperatures read from the project's systems.</summary>
-        private Models.Shunt.Shunt UpdateShuntData(Models.Shunt.Shunt shunt)
+        /// <summary>The project's primary supply and return systems, read once for the shunts of a command.</summary>
+        private (List<BelviLixProjectSystem>, List<BelviLixProjectSystem>) ProjectSystems()
         {
             var supplySystems = new List<BelviLixProjectSystem>();
             var returnSystems = new List<BelviLixProjectSystem>();
             GetHeatingAndCoolingSystems(ref supplySystems, ref returnSystems);
-            ShuntService.UpdateShuntData(ref shunt, supplySystems, returnSystems);
-            return shunt;
+            return (supplySystems, returnSystems);
         }
 
         /// <summary>The project's primary supply and return systems.</summary>
