@@ -1747,9 +1747,10 @@ namespace BelviLix.Plugins.Revit.AHU
       }
       else
       {
+        Transaction trans = null;
         try
         {
-          Transaction trans = new Transaction(this.UiDoc.Document, "Set system");
+          trans = new Transaction(this.UiDoc.Document, "Set system");
           trans.Start();
           // The first connector becomes the system's base equipment; later ones are only added
           // when they are still free, because adding an already connected connector throws.
@@ -1770,6 +1771,10 @@ namespace BelviLix.Plugins.Revit.AHU
         }
         catch (Exception ex)
         {
+          if (trans != null && trans.GetStatus() == TransactionStatus.Started)
+          {
+            trans.RollBack();
+          }
           TaskDialog.Show("Set system", "Cannot set the system. " + ex.Message.ToString());
           return false;
         }
