@@ -98,8 +98,8 @@ public class DeviceTests
 		uiDoc = DuctAndBend(BendId.ToString());
 		PluginDevice onBend = new PluginDevice();
 		BelviLixMgr.GetDataFromDuctOrBend(uiDoc, "Select bend", onBend, customer, false);
-		// A round bend's size comes from its connector as a width; the bend is the element the device replaces.
-		Assert.Equal(250, onBend.Properties.GetPropertyValue<double>("Width_mm"));
+		// A round bend's size comes from its connector as a diameter; the bend is the element the device replaces.
+		Assert.Equal(250, onBend.Properties.GetPropertyValue<double>("Diameter_mm"));
 		Assert.Equal(350, onBend.Properties.GetPropertyValue<double>("AirFlow_ls"));
 		Assert.Equal(BendId, ((Element)onBend.ReplaceableElement).Id.Value);
 

@@ -163,7 +163,7 @@ namespace BelviLix.Plugins.Revit
                                     ahu2.Childs.AddRange(ducts);
                                 }
 
-                                ahu.GetOffset();
+                                ahu2.GetOffset();
                                 results.Add(ahu2);
                             }
                         }
@@ -1030,9 +1030,8 @@ namespace BelviLix.Plugins.Revit
                             if (connector.Shape == ConnectorProfileType.Round)
                             {
                                 // Connector sizes are in feet, and 304.8 converts them to
-                                // millimetres. A radius of 0.5 ft gives a width of 304.8 mm. For
-                                // round connectors the diameter goes into width, not diameter.
-                                width = connector.Radius * 2 * 304.8;
+                                // millimetres. A radius of 0.5 ft gives a diameter of 304.8 mm.
+                                diameter = connector.Radius * 2 * 304.8;
                             }
                             else
                             {
