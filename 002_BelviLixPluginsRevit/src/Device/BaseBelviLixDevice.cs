@@ -197,6 +197,8 @@ namespace BelviLix.Plugins.Revit.Device
                     instances = InstallBendSilencer(RvtApp, UiDoc, famSymbol);
                     if (instances == null)
                     {
+                        instalationTransaction.RollBack();
+                        insertFamily.RollBack();
                         return false;
                     }
 
@@ -539,7 +541,11 @@ namespace BelviLix.Plugins.Revit.Device
                 }
 
                 // If the user cancelled the bend selection or picked a non-instance, bend is null
-                // here and this call receives null.
+                // here and the installation ends.
+                if (bend == null)
+                {
+                    return false;
+                }
                 var neighbourConnectors = BelviLixMgr.GetEndConnectors(bend);
 
                 var neighbourDuct1 = GetNeighbourDuctConnector(neighbourConnectors[0]);
@@ -561,13 +567,13 @@ namespace BelviLix.Plugins.Revit.Device
                         return false;
                     }
 
-                    // A null neighbour connector would throw here, so both ends of the bend must
-                    // reach a duct.
-                    if (elem.Id.ElementIdValue() == neighbourDuct1.Owner.Id.ElementIdValue())
+                    // A null neighbour connector is skipped, so only an end of the bend that
+                    // reaches a duct can be picked.
+                    if (neighbourDuct1 != null && elem.Id.ElementIdValue() == neighbourDuct1.Owner.Id.ElementIdValue())
                     {
                         targetElementConnector = neighbourDuct1;
                     }
-                    if (elem.Id.ElementIdValue() == neighbourDuct2.Owner.Id.ElementIdValue())
+                    if (neighbourDuct2 != null && elem.Id.ElementIdValue() == neighbourDuct2.Owner.Id.ElementIdValue())
                     {
                         targetElementConnector = neighbourDuct2;
                     }
