@@ -60,11 +60,15 @@ public partial class VentilationTests
 		SpaceRevitService spaces = Services(project, out VentilationRevitService ventilation);
 		project.Application.m_picks.Enqueue("116");
 		project.Application.m_picks.Enqueue("117");
+		int views3D = project.Elements<View3D>().Count();
 
 		SpaceProject picked = spaces.SpaceSelection("Select spaces", false, RoomSelectionType.PolygonalSpace, 0, SupportedRoomShapes.All);
 
 		Assert.Equal(new[] { "Office 101", "Meeting 102" }, picked.SpaceList.Select(s => s.Name));
 		Assert.Equal(120, picked.SpaceList[0].SupplyAirFlow, 3);
+		Assert.Equal((1500.0, 800.0), (System.Math.Round(picked.SpaceList[0].CoolingDemand, 3), System.Math.Round(picked.SpaceList[0].HeatingDemand, 3)));
+		// The 3D views of the ceiling height search are removed again.
+		Assert.Equal(views3D, project.Elements<View3D>().Count());
 		Assert.Equal(4, picked.SpaceList[0].Curves.Count);
 
 		SpaceProject answer = Answer("spaces-answer.xml");

@@ -73,8 +73,8 @@ public static class Extensions
                 Name = mechanicalSpace.Name,
                 SupplyAirFlow = UnitUtils.ConvertFromInternalUnits(mechanicalSpace.DesignSupplyAirflow, UnitTypeId.LitersPerSecond),
                 ExtractAirflow = UnitUtils.ConvertFromInternalUnits(mechanicalSpace.DesignReturnAirflow, UnitTypeId.LitersPerSecond),
-                CoolingDemand = mechanicalSpace.DesignCoolingLoad,
-                HeatingDemand = mechanicalSpace.DesignHeatingLoad,
+                CoolingDemand = UnitUtils.ConvertFromInternalUnits(mechanicalSpace.DesignCoolingLoad, UnitTypeId.Watts),
+                HeatingDemand = UnitUtils.ConvertFromInternalUnits(mechanicalSpace.DesignHeatingLoad, UnitTypeId.Watts),
                 Height = UnitUtils.ConvertFromInternalUnits(mechanicalSpace.UnboundedHeight, UnitTypeId.Millimeters),
                 Curves = new List<SpaceCurve>(),
                 Level = mechanicalSpace.Level,
@@ -160,8 +160,8 @@ public static class Extensions
             var filter = new LogicalOrFilter(filterList);
 
 
-            // A new view is created on every call and never deleted, so each call adds one 3D view
-            // to the document.
+            // A temporary 3D view is created on every call and deleted once the hits have been
+            // read.
             View3D view3D = mechanicalSpace.CreateFocused3DViewForSpace(document);
 
 
@@ -191,6 +191,13 @@ public static class Extensions
                     minReferenceHeight = proximity;
                     found = true;
                 }
+            }
+
+            using (var deleteTrans = new Transaction(document, "Delete Focused 3D View"))
+            {
+                deleteTrans.Start();
+                document.Delete(view3D.Id);
+                deleteTrans.Commit();
             }
 
             var height = 0.0;
