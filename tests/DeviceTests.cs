@@ -119,6 +119,10 @@ public class DeviceTests
 		Assert.True(filter.AllowElement(project.GetElement(new ElementId(BendId))));
 		Assert.False(filter.AllowElement(project.Elements<Level>().First()));
 		Assert.False(filter.AllowElement(project.Elements<ViewPlan>().First()));
+		// The bend filter, called through the selection's filter interface as a pick calls it, takes the elbow only.
+		Autodesk.Revit.UI.Selection.ISelectionFilter bendFilter = new BendDuctFilter();
+		Assert.False(bendFilter.AllowElement(project.GetElement(new ElementId(DuctId))));
+		Assert.True(bendFilter.AllowElement(project.GetElement(new ElementId(BendId))));
 
 		// A pick of a refused element is passed over: the duct picked after the level is the one taken.
 		UIDocument uiDoc = DuctAndBend("100", DuctId.ToString());

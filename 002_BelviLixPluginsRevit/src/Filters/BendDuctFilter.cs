@@ -3,11 +3,11 @@ using Autodesk.Revit.UI.Selection;
 
 namespace BelviLix.Plugins.Revit.Filters;
 
-public class BendDuctFilter : DuctFilter
+public class BendDuctFilter : DuctFilter, ISelectionFilter
 {
     /// <summary>
-    /// Hides DuctFilter.AllowElement rather than overriding it, so this version runs only when
-    /// called through a BendDuctFilter-typed reference.
+    /// Hides DuctFilter.AllowElement rather than overriding it; the class re-implements ISelectionFilter
+    /// so this version also runs when called through the selection filter interface.
     /// </summary>
     public new bool AllowElement(Element element)
     {
