@@ -163,7 +163,8 @@ namespace BelviLix.Plugins.Revit.Hood
                 catch
                 {
                 }
-                transGroup?.RollBack();
+                if (transGroup?.IsValidObject == true)
+                    transGroup.RollBack();
                 DeleteTempDatabase(hood);
 
                 MessageBox.Show($"Cannot insert hood to Revit project.{Environment.NewLine}{ex.Message}",
@@ -467,7 +468,8 @@ namespace BelviLix.Plugins.Revit.Hood
             }
             catch
             {
-                transGroup?.RollBack();
+                if (transGroup?.IsValidObject == true)
+                    transGroup.RollBack();
             }
 
             return status;
