@@ -160,6 +160,21 @@ public class ShuntProvisionTests
 		Assert.Equal("Secondary return", systems["362"]);
 	}
 
+	[Fact]
+	public void PressureIndependentValveKeepsItsPressureDropsInPascals()
+	{
+		Customer();
+		Application app = new Application();
+		Document doc = ShuntProject(app);
+		BelviLix.Plugins.Models.Shunt.Shunt answer = Answer(doc, "shunt-SH25.xml");
+		answer.CValve.Type = 2;
+		answer.CValve.DPMinPa = 15000;
+		app.m_picks.Enqueue("5,2,0");
+		Assert.True(Service(app, OnPlan(doc)).InsertShunt(answer));
+
+		Assert.Equal(15, Value(doc.Elements<FamilyInstance>().Single(), "MC_DPV103_MIN", UnitTypeId.Kilopascals), 6);
+	}
+
 	private class PickingShuntApplication : ShuntRevitApplication
 	{
 		public BelviLix.Plugins.Models.Shunt.Shunt Pick() { return ShuntSelection("Select the shunt"); }

@@ -452,7 +452,7 @@ public static class ParameterExtensions
     public static bool SetAdjustableValveMinPressureDrop(this Element element, double value, ForgeTypeId unit = null)
     {
         return SetParameterValue<CSharedParamId>(element, CSharedParamId.MC_DPV103_MIN, value,
-            unit == null ? UnitTypeId.Kilopascals : unit);
+            unit == null ? UnitTypeId.Pascals : unit);
     }
 
     public static bool SetAdjustableValveMaxPressureDrop(this Element element, double value, ForgeTypeId unit = null)
