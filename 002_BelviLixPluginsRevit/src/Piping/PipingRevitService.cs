@@ -359,10 +359,9 @@ namespace BelviLix.Plugins.Revit.Piping
                     var view        = new InsertProductsViewNew(insertItems);
                     var result      = view.ShowDialog();
 
-                    // A cancelled dialog leaves success true, so the product code is still
-                    // returned even though nothing was inserted.
-                    if ( result == true )
-                        success &= ProductToRevit(valve);
+                    // A cancelled dialog sets success to false, so no product code is returned
+                    // when nothing was inserted.
+                    success &= result == true && ProductToRevit(valve);
                 }
 
                 return success ? valve.GetSelectedVariant().ProductCodeAll : null;
