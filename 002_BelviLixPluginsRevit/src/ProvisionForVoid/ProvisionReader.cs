@@ -221,7 +221,7 @@ namespace BelviLix.Plugins.Revit.ProvisionForVoid
                         angle = locationPoint.Rotation;
                     }
 
-                    var angleDegrees = angle / Math.PI * 180;
+                    var angleDegrees = angle / Math.PI * 180 % 180;
                     // This folds the angle into 0-90°, so the two directions of one line count as
                     // the same. For example, 135° becomes 45°.
                     angleDegrees = angleDegrees <= 90 ? angleDegrees : 180 - angleDegrees;
@@ -283,14 +283,14 @@ namespace BelviLix.Plugins.Revit.ProvisionForVoid
         }
 
         /// <summary>
-        /// Returns null on any failure. The type is looked up in the active document even when the
-        /// element comes from a linked one.
+        /// Returns null on any failure. The type is looked up in the document that owns the
+        /// element, which may be a linked one.
         /// </summary>
         private MepElement CreateProvisionMepObject(Element instance, InsulationLiningBase insulation, BelviLix.Plugins.Models.Provision.ProvisionForVoid pfv)
         {
             try
             {
-                if (revitUiDoc.Document.GetElement(instance.GetTypeId()) is not ElementType type)
+                if (instance.Document.GetElement(instance.GetTypeId()) is not ElementType type)
                     return null;
 
                 XYZ measuredPoint = null;
