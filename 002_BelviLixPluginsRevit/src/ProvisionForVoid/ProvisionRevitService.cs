@@ -122,13 +122,19 @@ namespace BelviLix.Plugins.Revit.ProvisionForVoid
                 var productProvisions = new Dictionary<BelviLix.Plugins.Models.Provision.ProvisionForVoid, string>();
                 foreach (var instance in provisionProductInstances)
                 {
-                    var metaData = instance.GetMetaData(dataKey);
-                    var provision = JsonConvert.DeserializeObject<BelviLix.Plugins.Models.Provision.ProvisionForVoid>(metaData);
-                    var familyName = string.Empty;
-                    if (instance is FamilyInstance familyInstance) familyName = familyInstance.Symbol.Family.Name;
-                    // Add throws on a duplicate key, and the catch then discards every entry
-                    // gathered so far and returns an empty dictionary.
-                    productProvisions.Add(provision, familyName);
+                    try
+                    {
+                        var metaData = instance.GetMetaData(dataKey);
+                        var provision = JsonConvert.DeserializeObject<BelviLix.Plugins.Models.Provision.ProvisionForVoid>(metaData);
+                        var familyName = string.Empty;
+                        if (instance is FamilyInstance familyInstance) familyName = familyInstance.Symbol.Family.Name;
+                        // Add throws on a duplicate key; that instance is then skipped and the
+                        // entries gathered so far are kept.
+                        productProvisions.Add(provision, familyName);
+                    }
+                    catch
+                    {
+                    }
                 }
 
                 return productProvisions;
