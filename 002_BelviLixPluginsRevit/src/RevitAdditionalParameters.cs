@@ -20,8 +20,8 @@ namespace BelviLix.Plugins.Revit
         if (additionalProps == null || additionalProps.Count == 0 || string.IsNullOrEmpty(path) || familyTypes == null ||
             familyTypes.Count == 0) return;
 
-        // Single throws if no type or several types match symbolName; the empty catch then
-        // swallows it and no parameters are set.
+        // Single throws if no type or several types match symbolName; the exception then
+        // reaches the caller and no parameters are set.
         familyDocument.FamilyManager.CurrentType = familyTypes.Single(type => type.Name.Equals(symbolName));
 
         if (revitApp == null) throw new Exception("Revit application is not defined");
@@ -75,6 +75,7 @@ namespace BelviLix.Plugins.Revit
       }
       catch
       {
+        throw;
       }
       finally
       {
