@@ -230,8 +230,8 @@ namespace BelviLix.Plugins.Revit
                 }
 
                 // Family creation failure throws on purpose, so that everything grouped since
-                // Start is discarded here.
-                if (transGroup != null && transGroup.HasStarted())
+                // Start is discarded, by the using block's dispose or here.
+                if (transGroup != null && transGroup.IsValidObject && transGroup.HasStarted())
                     transGroup.RollBack();
             }
 
@@ -371,7 +371,7 @@ namespace BelviLix.Plugins.Revit
             }
             catch
             {
-                if (transaction != null && transaction.HasStarted())
+                if (transaction != null && transaction.IsValidObject && transaction.HasStarted())
                     transaction.RollBack();
             }
             return false;
@@ -382,9 +382,8 @@ namespace BelviLix.Plugins.Revit
             statusMsg = string.Empty;
 
             string serializedXml = XmlSerializeUtils.SerializeObject(familyData);
-            // The XML is encoded as ASCII, so any non-ASCII characters in the family data are
-            // replaced.
-            MemoryStream stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(serializedXml));
+            // The XML is encoded as UTF-8, so non-ASCII characters in the family data are kept.
+            MemoryStream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(serializedXml));
 
             CPluginFamilyCreator pluginFamilyCreator = new CPluginFamilyCreator(RevitApp, RevitDoc, stream);
             FamilySymbol newSymbol = pluginFamilyCreator.CreateFamily();
@@ -397,6 +396,7 @@ namespace BelviLix.Plugins.Revit
 
         public virtual bool CreateFamilyInstances(ref string statusMsg, bool oneInstanceOnly = false)
         {
+            Transaction transaction = null;
             try
             {
                 if (Families == null || Families.Count == 0)
@@ -420,14 +420,14 @@ namespace BelviLix.Plugins.Revit
                 List<Element> elements = null;
 
                 // If the family is a bend silencer we need to place it on top of the bend
-                var transaction = new Transaction(RevitDoc, "is bend silencer check");
+                transaction = new Transaction(RevitDoc, "is bend silencer check");
                 transaction.Start();
                 if (this.IsBendSilencer(famSymbol))
                 {
                     // The bend-silencer path casts both this service and productToInsert to their
                     // ventilation types. Outside the try below, a failed cast of this service
-                    // falls to the outer catch. The transaction is then left without commit or
-                    // rollback.
+                    // falls to the outer catch. The transaction is then rolled back when it is
+                    // disposed.
                     RevitVentilationProductService productService = (RevitVentilationProductService)this;
                     try
                     {
@@ -480,6 +480,10 @@ namespace BelviLix.Plugins.Revit
             catch
             {
                 statusMsg = "Family instance creation failed.";
+            }
+            finally
+            {
+                transaction?.Dispose();
             }
             return false;
         }
@@ -581,7 +585,7 @@ namespace BelviLix.Plugins.Revit
             }
             catch (Exception ex)
             {
-                if (transaction != null && transaction.HasStarted())
+                if (transaction != null && transaction.IsValidObject && transaction.HasStarted())
                     transaction.RollBack();
                 statusMsg = "Family instance creation failed." + Environment.NewLine + ex.Message;
             }
