@@ -67,7 +67,7 @@ namespace BelviLix.Plugins.Revit.Selections
 									// A disallowed space discards the spaces gathered so far from
 									// this pick.
 									Elements.Clear();
-									isReady = false;
+									break;
 								}
 							}
 
