@@ -269,7 +269,7 @@ namespace BelviLix.Plugins.Revit.Shunt
                                 // Connectors without connector info are skipped, so their systems
                                 // are never assigned.
                                 var cci = ConnectorInfo.Get(connector);
-                                if (cci == null)
+                                if (cci == null || connector.MEPSystem == null)
                                 {
                                     continue;
                                 }
