@@ -285,6 +285,14 @@ public class ShuntProvisionTests
 		Assert.Equal("SH-32", replaced.Symbol.Family.Name);
 		Assert.Equal(new XYZ(5, 2, 0).ToString(), ((LocationPoint)replaced.Location).Point.ToString());
 		Assert.Equal("Primary supply", replaced.MEPModel.ConnectorManager.Connectors.Cast<Connector>().First(c => c.Description == "331").MEPSystem.Name);
+
+		// A replacement whose product cannot be made leaves the unit standing.
+		BelviLix.Plugins.Models.Shunt.Shunt unmade = Answer(doc, "shunt-SH25.xml");
+		unmade.Qpd = null;
+		unmade.QpdFileName = Path.Combine(Path.GetTempPath(), "no-such-folder", "Shunts.qpd");
+		old.Handle = replaced.UniqueId;
+		Assert.False(Service(app, uiDoc).ReplaceShuntUnit(old, unmade));
+		Assert.Equal(replaced.UniqueId, doc.Elements<FamilyInstance>().Single().UniqueId);
 	}
 
 	[Fact]

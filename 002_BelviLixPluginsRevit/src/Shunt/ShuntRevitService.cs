@@ -116,16 +116,29 @@ namespace BelviLix.Plugins.Revit.Shunt
                     // insert defaults instead.
                     offset = familyInstance.GetOffset(out _);
                 }
-                using (Transaction t = new Transaction(revitDoc.Document, "Delete the original shunt instance"))
+                using (var tg = new TransactionGroup(revitDoc.Document, "Replace shunt instance"))
                 {
-                    t.Start();
-                    // The old instance is deleted in its own committed transaction. If the later
-                    // insert fails, the deletion is not rolled back.
-                    revitDoc.DeleteFamilyInstance(instance.Id);
-                    t.Commit();
-                }
+                    tg.Start();
+                    using (Transaction t = new Transaction(revitDoc.Document, "Delete the original shunt instance"))
+                    {
+                        t.Start();
+                        // The old instance is deleted in its own transaction inside the group. If the
+                        // later insert fails, the group rolls the deletion back.
+                        revitDoc.DeleteFamilyInstance(instance.Id);
+                        t.Commit();
+                    }
 
-                AddShuntToBelviLixProject(updatedShunt, location, level, offset);
+                    try
+                    {
+                        AddShuntToBelviLixProject(updatedShunt, location, level, offset);
+                    }
+                    catch
+                    {
+                        tg.RollBack();
+                        throw;
+                    }
+                    tg.Assimilate();
+                }
                 return true;
             }
             catch (Exception)
@@ -157,11 +170,11 @@ namespace BelviLix.Plugins.Revit.Shunt
                 if (secCircuit != null)
                 {
                     shunt.SecCircuit.TempSupply = secCircuit.TempSupply;
-                    if (double.TryParse(shunt.SecCircuit.TempReturn, out var tempSupply) &&
-                        double.TryParse(shunt.PrimCircuit.TempSupply, out var tempReturn))
+                    if (double.TryParse(shunt.SecCircuit.TempReturn, NumberStyles.Float, CultureInfo.InvariantCulture, out var tempSupply) &&
+                        double.TryParse(shunt.PrimCircuit.TempSupply, NumberStyles.Float, CultureInfo.InvariantCulture, out var tempReturn))
                     {
-                        // TryParse here uses the current culture, whereas the stored strings are
-                        // written with the invariant culture. A non-zero secondary return value is
+                        // TryParse here uses the invariant culture, matching the culture the stored
+                        // strings are written with. A non-zero secondary return value is
                         // replaced by the primary supply minus that value. For example, primary
                         // supply 70 and stored value 20 gives 50. A value within 0.0001 of zero
                         // falls back to the temperature read from the system.
@@ -270,26 +283,25 @@ namespace BelviLix.Plugins.Revit.Shunt
                 var instanceParams = new CElementParameters(pipe);
                 // The parameter wrapper above is built before this null check, so it is created
                 // even for a non-pipe element.
-                if (pipe == null) continue;
+                if (pipe == null) return null;
                 const string errorMessage = "Selected element is not a supply or return pipe\r\nor element has no defined system.";
                 try
                 {
                     data.Pressure = pipe.GetMcPipingTotalPressure(out var isTotalPressureCalculated);
                     // A pressure that was not actually calculated is treated like a failure. It
-                    // leads to the same message, and the loop stops without reading the return
-                    // pipe.
+                    // leads to the same message, and the method returns no result without reading
+                    // the return pipe.
                     if (!isTotalPressureCalculated) throw new Exception();
                 }
                 catch (Exception)
                 {
                     MessageBox.Show(errorMessage, caption, buttons, icon);
-                    break;
+                    return null;
                 }
             }
 
-            // The difference is taken even when a pick was skipped or the loop stopped early. A
-            // missing pressure then takes part in the subtraction with whatever value the
-            // selection data holds.
+            // Both picks have been read successfully at this point, so the difference uses two
+            // calculated pressures.
             return Math.Abs(pipeDatas[0].Pressure - pipeDatas[1].Pressure);
         }
 
