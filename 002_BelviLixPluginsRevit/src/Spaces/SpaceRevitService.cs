@@ -84,6 +84,8 @@ namespace BelviLix.Plugins.Revit.Spaces
             // Returns an empty list for an empty or null-headed selection and a single space for
             // the rectangular type.
             var spaces = MechanicalElementsToPluginSpaces(selType, selectedElements, roomHeight);
+            if (spaces.Any(space => space == null))
+                return EmptySpaceProject;
 
             foreach(var space in spaces)
             {
