@@ -258,16 +258,16 @@ namespace BelviLix.Plugins.Revit.Ventilation
                 // supplies only its temperature.
                 var density = coolingSystem.FluidDensity;
 
-                // This uses the variant's rated power, not the coolingPower field, so a power
-                // overridden on the instance does not change the flow.
-                coolingFlow = Calculations.CalculateFlowForHeatingOrCoolingSystem(variant.CoolingPower, density, coolingSystem.Temp1,
+                // This uses the coolingPower field, so a power overridden on the instance also
+                // changes the flow.
+                coolingFlow = Calculations.CalculateFlowForHeatingOrCoolingSystem(coolingPower, density, coolingSystem.Temp1,
                     coolingReturnSystem.Temp1, coolingSystem.SpecificHeatCapacity);
             }
 
             if (heatingSystem != null && heatingReturnSystem != null)
             {
                 var density = heatingSystem.FluidDensity;
-                heatingFlow = Calculations.CalculateFlowForHeatingOrCoolingSystem(variant.HeatingPower, density, heatingSystem.Temp1,
+                heatingFlow = Calculations.CalculateFlowForHeatingOrCoolingSystem(heatingPower, density, heatingSystem.Temp1,
                     heatingReturnSystem.Temp1, heatingSystem.SpecificHeatCapacity);
             }
 
