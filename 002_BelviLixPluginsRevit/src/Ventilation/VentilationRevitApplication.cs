@@ -359,9 +359,9 @@ namespace BelviLix.Plugins.Revit.Ventilation
                     schemaBuilder.AddSimpleField(projectLinkInfo.FieldNameProjExtId, typeof(string));
                     schemaBuilder.SetSchemaName(projectLinkInfo.StorageName);
 
-                    // Finish can fail if a schema with the same GUID already exists. The catch
-                    // then shows the message and rolls back.
-                    Schema schema = schemaBuilder.Finish();
+                    // A schema with the same GUID that already exists in the session is reused;
+                    // otherwise the builder creates it.
+                    Schema schema = Schema.Lookup(new System.Guid(projectLinkInfo.StorageGuid)) ?? schemaBuilder.Finish();
 
                     Entity entity = new Entity(schema);
                     Field vsProjectIdField = schema.GetField(projectLinkInfo.FieldName);
