@@ -70,7 +70,7 @@ namespace Welvidor.Ixsabex
 			
 			if(saveFileDialog.ShowDialog() == DialogResult.OK)
 			{				
-				m_xmlFilePath = saveFileDialog.FileName;
+				string selectedFilePath = saveFileDialog.FileName;
 				
 				// Stores the folder, not the file, so the next dialog opens where the user last
 				// picked from.
@@ -78,7 +78,7 @@ namespace Welvidor.Ixsabex
 				
 				// The file is copied to a temp file and only the copy is parsed, so the user's
 				// file is never opened by the parser or deleted on dispose.
-				string strFileContent= File.ReadAllText(m_xmlFilePath, Encoding.Default);
+				string strFileContent= File.ReadAllText(selectedFilePath, Encoding.Default);
 				
 				// Now create a new temp file and open that one
 				string strTempFileName=StaticUtils.getTempFileName();							
