@@ -291,7 +291,7 @@ namespace BelviLix.Plugins.Revit.UI
                     }
                     // Children are removed whether or not the unit was modified.
                     ahu.RemoveChildren(revitUiDoc, revitApp, true);
-                    if (projectOut.Ahus[0].UpdateAction == UpdateActions.Delete)
+                    if (selected.UpdateAction == UpdateActions.Delete)
                     {
                         ahu.Remove();
                     }
