@@ -30,15 +30,15 @@ namespace BelviLix.Plugins.Revit.UI.ViewModels
             foreach (var ahu in project.Ahus)
             {
                 // Units that already hold geometry keep it; only missing models are built.
-                if(ahu.GmModelExists)
-                    continue;
-                
-                dxfService.DxfFileName = CustomerSpecificData.GetApplicationTempFilePath(ahu.DxfFileName);
-
-                if (dxfService.CreateGmModel(ref nNodes, ref model))
+                if(!ahu.GmModelExists)
                 {
-                    ahu.GmModel.nNodes = nNodes;
-                    ahu.GmModel.Model = model;
+                    dxfService.DxfFileName = CustomerSpecificData.GetApplicationTempFilePath(ahu.DxfFileName);
+
+                    if (dxfService.CreateGmModel(ref nNodes, ref model))
+                    {
+                        ahu.GmModel.nNodes = nNodes;
+                        ahu.GmModel.Model = model;
+                    }
                 }
                 
                 // Sub-units are checked on their own, so they get geometry even when their parent
