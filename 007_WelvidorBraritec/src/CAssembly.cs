@@ -203,8 +203,7 @@ namespace Welvidor.Braritec
 
         /// <summary>
         /// Returns true when an existing assembly has the same member count as the selection and
-        /// its last member's name matches a name in the selection; only that last member decides,
-        /// since each outer pass resets the flag.
+        /// every one of its members' names matches a name in the selection.
         /// </summary>
         bool FindSimilarAssembly(ref AssemblyInstance prevAssembly, ref string assemblyName, List<ElementId> newElementIds)
         {
@@ -254,6 +253,10 @@ namespace Welvidor.Braritec
                             break;
                         }
                     }
+                    if (!sameConfig)
+                    {
+                        break;
+                    }
                 }
                 // Stops at the first assembly judged a duplicate, which leaves prevAssembly
                 // pointing at that assembly for the caller.
@@ -263,8 +266,8 @@ namespace Welvidor.Braritec
                 }
             }            
 
-            // This second pass reassigns prevAssembly on every visit, so after it the caller's
-            // assembly is the last one examined here, or the one whose name matched.
+            // This second pass reassigns prevAssembly only when no similar assembly was found, so
+            // a match from the first pass is kept for the caller.
             foreach (Element ee in curAssemblies2)
             {
                 AssemblyInstance assemblyInstance = ee as AssemblyInstance;
@@ -272,7 +275,10 @@ namespace Welvidor.Braritec
                 {
                     continue;
                 }
-                prevAssembly = assemblyInstance;
+                if (!sameConfig)
+                {
+                    prevAssembly = assemblyInstance;
+                }
 
                 if (ee.Name == assemblyName)
                 {
