@@ -63,14 +63,14 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// Safe to call more than once only if MTGM_destroy tolerates it, since the pointer is not
-        /// cleared afterwards.
+        /// Safe to call more than once, since the pointer is cleared afterwards.
         /// </summary>
         private unsafe void dispose()
         {
             if (m_gmModel != null)
             {
                 MTGM_destroy(m_gmModel);
+                m_gmModel = null;
             }
         }
 
