@@ -340,7 +340,10 @@ namespace Welvidor.RevitCommonUtils
 					// On failure the error is traced and shown to the user, and the open
 					// transaction is rolled back. If the load failed after the second Start, this
 					// undoes any partial rename.
-					transaction.RollBack();
+					if (transaction.GetStatus() == TransactionStatus.Started)
+					{
+						transaction.RollBack();
+					}
 					return false;
 				}
 				familySymbol = null;
