@@ -58,9 +58,8 @@ namespace Welvidor.RevitCommonUtils
             {
                 throw new InvalidOperationException("Element type is not a valid.");
             }
-            // This test holds only when the runtime type is exactly FamilySymbol or one of its
-            // base types; a subclass of FamilySymbol passes it.
-            if (eType.GetType().IsAssignableFrom(typeof(FamilySymbol)))
+            // This test holds when the runtime type is FamilySymbol or any subclass of it.
+            if (typeof(FamilySymbol).IsAssignableFrom(eType.GetType()))
             {
                 throw new ArgumentException("Invalid constructor overload for FamilySymbol.", nameof(eType));
             }
@@ -224,8 +223,8 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// The getter formats the cached converter, while the setter writes a raw string. The two
-        /// meet only after reset() drops m_qData.
+        /// The getter formats the cached converter, while the setter writes a raw string. The
+        /// setter drops m_qData so the next read rebuilds it.
         /// </summary>
         public string qpdHex
         {
@@ -251,6 +250,7 @@ namespace Welvidor.RevitCommonUtils
             set
             {
                 setValue(MagiProductProperty.Qpd, value);
+                m_qData = null;
             }
         }
 
@@ -623,7 +623,7 @@ namespace Welvidor.RevitCommonUtils
                 return;
 
             }
-            doc = m_elem.Document;
+            doc = (m_elem ?? m_fSymbol).Document;
             // This id is fixed and differs from CSchemaFactory.SchemaId_ElementSettings; it has to
             // match the schema that stores the element settings entity.
             Guid magiElementSettingsSchemaId = new Guid("4D6A1378-F081-4F5B-83AF-EF9D49BE0001");
@@ -638,7 +638,7 @@ namespace Welvidor.RevitCommonUtils
 
                 foreach (var item in reqProductData)
                 {
-                    paramDefinition = CParamDefs.instance(m_elem.Document.Application).definition(item);
+                    paramDefinition = CParamDefs.instance(doc.Application).definition(item);
                     if (paramDefinition == null)
                     {
                         continue;
@@ -656,7 +656,7 @@ namespace Welvidor.RevitCommonUtils
                 reqSharedProductData.Add(CSharedParamId.ProductCode);
                 foreach (var item in reqSharedProductData)
                 {
-                    paramSharedDefinition = CParamDefs.instance(m_elem.Document.Application).definition(item);
+                    paramSharedDefinition = CParamDefs.instance(doc.Application).definition(item);
                     // There is no null check on paramSharedDefinition itself, unlike the loop
                     // above; only its external definition is checked.
                     familyExtDef = paramSharedDefinition.externalDefinition;
@@ -674,7 +674,7 @@ namespace Welvidor.RevitCommonUtils
                 magiElementSettingsSchema = Schema.Lookup(magiElementSettingsSchemaId);
                 if (magiElementSettingsSchema != null)
                 {
-                    m_elem.DeleteEntity(magiElementSettingsSchema);
+                    (m_elem ?? m_fSymbol).DeleteEntity(magiElementSettingsSchema);
 
                 }
                 tr.Commit();
@@ -1128,6 +1128,11 @@ namespace Welvidor.RevitCommonUtils
         {
             Transaction trans = null;
             Parameter parameter = null;
+
+            if (e == null)
+            {
+                return false;
+            }
 
             parameter = getParameter(e, paramName, StorageType.Integer);
 
