@@ -262,14 +262,15 @@ namespace Welvidor.RevitCommonUtils
             return (materialParameter);
         }
         /// <summary>
-        /// An explicit Dispose releases only managed state; the finalizer path releases only native
-        /// state.
+        /// An explicit Dispose releases managed and native state; the finalizer path releases only
+        /// native state.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
                 releaseManaged();
+                releaseNative();
             }
             else
             {
