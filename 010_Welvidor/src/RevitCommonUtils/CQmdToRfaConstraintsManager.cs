@@ -1284,36 +1284,42 @@ namespace Welvidor.RevitCommonUtils
             {
               modelCurve_0 = CQmdToRfaUtils.getRfaSketchCurve(m_familyDoc, rfaCurveCA, rfaSketch.profile);
               modelCurve1 = CQmdToRfaUtils.getRfaSketchCurve(m_familyDoc, rfaCurveCA.neighbourP0, rfaSketch.profile);
-              rfOfOtherCur0 = null;
-              rf10 = null; rf01 = null;
-              start = null; end = null;
-              rfOfOtherCur0 = modelCurve_0.GeometryCurve.GetEndPointReference(0);
-              rf10 = modelCurve1.GeometryCurve.GetEndPointReference(rfaCurveCA.neighbourP0Index);
-              start = modelCurve_0.GeometryCurve.GetEndPoint(0);
-              // The 0.01 offset is below 0.8, so addDimRefToRef2 stretches the dimension line to
-              // the default length.
-              end = start.Add(vW_Profile.SketchPlane.GetPlane().XVec.Multiply(0.01));
-              rarray = new ReferenceArray();
-              rarray.Append(rfOfOtherCur0);
-              rarray.Append(rf10);
-              addDimRefToRef2(vW_Profile, rarray, start, end, false);
+              if (modelCurve_0 != null && modelCurve1 != null)
+              {
+                rfOfOtherCur0 = null;
+                rf10 = null; rf01 = null;
+                start = null; end = null;
+                rfOfOtherCur0 = modelCurve_0.GeometryCurve.GetEndPointReference(0);
+                rf10 = modelCurve1.GeometryCurve.GetEndPointReference(rfaCurveCA.neighbourP0Index);
+                start = modelCurve_0.GeometryCurve.GetEndPoint(0);
+                // The 0.01 offset is below 0.8, so addDimRefToRef2 stretches the dimension line to
+                // the default length.
+                end = start.Add(vW_Profile.SketchPlane.GetPlane().XVec.Multiply(0.01));
+                rarray = new ReferenceArray();
+                rarray.Append(rfOfOtherCur0);
+                rarray.Append(rf10);
+                addDimRefToRef2(vW_Profile, rarray, start, end, false);
+              }
             }
             if (rfaCurveCA.neighbourP1 != null)
             {
               modelCurve_1 = CQmdToRfaUtils.getRfaSketchCurve(m_familyDoc, rfaCurveCA, rfaSketch.profile);
               modelCurve0 = CQmdToRfaUtils.getRfaSketchCurve(m_familyDoc, rfaCurveCA.neighbourP1, rfaSketch.profile);
-              rfOfOtherCur1 = null;
-              rf2 = null;
-              rf01 = null;
-              rf2 = null;
-              rfOfOtherCur1 = modelCurve_1.GeometryCurve.GetEndPointReference(1);
-              rf01 = modelCurve0.GeometryCurve.GetEndPointReference(rfaCurveCA.neighbourP1Index);
-              start2 = modelCurve_1.GeometryCurve.GetEndPoint(1);
-              end2 = start2.Add(vW_Profile.SketchPlane.GetPlane().XVec.Multiply(0.01));
-              rf2 = new ReferenceArray();
-              rf2.Append(rfOfOtherCur1);
-              rf2.Append(rf01);
-              addDimRefToRef2(vW_Profile, rf2, start2, end2, false);
+              if (modelCurve_1 != null && modelCurve0 != null)
+              {
+                rfOfOtherCur1 = null;
+                rf2 = null;
+                rf01 = null;
+                rf2 = null;
+                rfOfOtherCur1 = modelCurve_1.GeometryCurve.GetEndPointReference(1);
+                rf01 = modelCurve0.GeometryCurve.GetEndPointReference(rfaCurveCA.neighbourP1Index);
+                start2 = modelCurve_1.GeometryCurve.GetEndPoint(1);
+                end2 = start2.Add(vW_Profile.SketchPlane.GetPlane().XVec.Multiply(0.01));
+                rf2 = new ReferenceArray();
+                rf2.Append(rfOfOtherCur1);
+                rf2.Append(rf01);
+                addDimRefToRef2(vW_Profile, rf2, start2, end2, false);
+              }
             }
           }  
         }      
