@@ -257,7 +257,7 @@ namespace Welvidor.RevitCommonUtils
             {
                 element = elementIterator.Current;
                 //Select the pipe or duct connector
-                if (mepDiscipline == CMepDiscipline.mdPipe)
+                if (mepDiscipline == CMepDiscipline.mdPipe || mepDiscipline == CMepDiscipline.mdDuct)
                 {
                     try
                     {
