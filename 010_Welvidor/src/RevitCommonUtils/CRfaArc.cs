@@ -72,9 +72,10 @@ namespace Welvidor.RevitCommonUtils
             otherEndXyz = null;
             otherMidXyz = null;
             // For a bound arc, parameter 0.5 normalised is its midpoint, which is compared with
-            // the stored point-on-arc; that point counts as equal only if it lies at the middle.
+            // the midpoint of this arc's own curve.
             if (arc.IsBound)
             {
+                midXyz = this.rfaCurve.Evaluate(0.5, true);
                 otherStartXyz = arc.GetEndPoint(0);
                 otherEndXyz = arc.GetEndPoint(1);
                 otherMidXyz = arc.Evaluate(0.5, true);
