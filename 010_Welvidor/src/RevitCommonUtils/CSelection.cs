@@ -36,9 +36,8 @@ namespace Welvidor.RevitCommonUtils
             // With no categories added, every element passes, so the filter is opt-in.
             if (m_validCategories.Count != 0)
             {
-                // Reads element.Category directly, so an element with no category is not handled
-                // here.
-                if (!m_validCategories.Contains(ElemId.GetCategoryValue(element.Category.Id)))
+                // An element with no category cannot match any listed category, so it is rejected.
+                if (element.Category == null || !m_validCategories.Contains(ElemId.GetCategoryValue(element.Category.Id)))
                 {
                     result = false;
                 }
