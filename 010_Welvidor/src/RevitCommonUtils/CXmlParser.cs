@@ -475,10 +475,10 @@ namespace Welvidor.RevitCommonUtils
 		/// </summary>
 		public void moveToRoot()
 		{
-			// MoveToFirstChild takes the first child of any kind; with a comment or processing
-			// instruction before the root element the navigator lands there instead.
+			// MoveToChild with the element node type skips any comment or processing
+			// instruction before the root element, so the navigator lands on the root element.
 			m_navigator.MoveToRoot();
-			m_navigator.MoveToFirstChild();
+			m_navigator.MoveToChild(XPathNodeType.Element);
 			GC.KeepAlive(this);
 		} // moveToRoot()
 
