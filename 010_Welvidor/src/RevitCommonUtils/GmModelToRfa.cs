@@ -26,18 +26,19 @@ namespace Welvidor.RevitCommonUtils
         private unsafe CReadQmd* m_qmd;
 
         /// <summary>
-        /// Destroys the native objects but leaves the pointers unset, so it must run only once per
-        /// instance.
+        /// Destroys the native objects and clears the pointers, so running it again does nothing.
         /// </summary>
         private unsafe void cleanup()
         {
             if (m_gmModel != null )
             {
                 var dummy2 = MagiQpdSrvModule.ForgeCalls.CGmModel_Destroy(m_gmModel);
+                m_gmModel = null;
             }
             if (m_qmd != null)
             {
                 var dummy2 = WelvidorRevitAPIModule.ForgeCalls.CReadQmd_Destroy( m_qmd);
+                m_qmd = null;
             }
             GC.KeepAlive(this);
         }
