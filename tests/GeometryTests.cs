@@ -60,7 +60,7 @@ public class GeometryTests
 			</CGmModel>", out converter));
 
 		Extrusion[] e = doc.Elements<Extrusion>().ToArray();
-		Assert.Equal(new[] { true, true, false, true, false }, e.Select(x => x.IsSolid));
+		Assert.Equal(new[] { true, true, false, true, true }, e.Select(x => x.IsSolid));
 		// The box: its rectangle in feet, extruded by its height, on its layer's subcategory.
 		Assert.Equal(7200 * Mm, e[0].Sketch.Profile.get_Item(0).Sum(c => c.Length), 9);
 		Assert.Equal(500 * Mm, e[0].EndOffset, 9);
@@ -70,7 +70,7 @@ public class GeometryTests
 		Assert.Equal(100 * Mm, e[1].EndOffset, 9);
 		Assert.Equal(115 * Mm, Radius(e[2]), 9);
 		Assert.Equal(90 * Mm, e[2].EndOffset, 9);
-		// The collar: a ring-shaped branch tube down to the main axis, and the void main cylinder that trims it.
+		// The collar: a ring-shaped branch tube down to the main axis, joined to the solid main cylinder.
 		Assert.Equal(2, e[3].Sketch.Profile.Size);
 		Assert.Equal(-350 * Mm, e[3].EndOffset, 9);
 		Assert.Equal(-700 * Mm, e[4].StartOffset, 9);

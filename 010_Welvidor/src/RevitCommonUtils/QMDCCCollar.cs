@@ -6,8 +6,8 @@ using Welvidor.RevitAPI.Geometry;
 namespace Welvidor.RevitCommonUtils
 {
 	/// <summary>
-	/// Builds a collar as a hollow branch cylinder combined with a void main cylinder that trims
-	/// it where it meets the main duct, all in the family document passed to CCCollar.
+	/// Builds a collar as a hollow branch cylinder joined to a solid main cylinder, all in the
+	/// family document passed to CCCollar.
 	/// </summary>
 	public class QMDCCCollar : QMDBase
 	{
@@ -148,7 +148,7 @@ namespace Welvidor.RevitCommonUtils
 				}
 				// The branch is extruded backwards along its normal, towards the main base point.
 				branchExtrusion = factory.NewExtrusion(true, branchProfiles, branchSketchPlane, -1.0 * branchLength);
-				mainExtrusion = factory.NewExtrusion(false, mainProfiles, mainSketchPlane, mainLength);
+				mainExtrusion = factory.NewExtrusion(true, mainProfiles, mainSketchPlane, mainLength);
 				// Starting the main extrusion at minus its length and ending at plus its length
 				// centres it on its base point, so its total span is twice mainLength.
 				mainExtrusion.StartOffset = -mainLength;
