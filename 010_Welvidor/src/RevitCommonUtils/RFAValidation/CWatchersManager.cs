@@ -143,9 +143,9 @@ namespace Welvidor.RevitCommonUtils.RFAValidation
                     watcher = m_watchSet[watchName];
                     if (watcher != null)
                     {
-                        // This sets the count to 1 rather than adding one, so any count built up
-                        // by incrementNumberOfProcessedItems is replaced before the log ends.
-                        watcher.nItemsPerTimeSlot = 1;
+                        // This adds one to any count built up by incrementNumberOfProcessedItems
+                        // before the log ends.
+                        watcher.nItemsPerTimeSlot = watcher.nItemsPerTimeSlot + 1;
                         watcher.endTimeLog();
                         GC.KeepAlive(this);
                         return true;
