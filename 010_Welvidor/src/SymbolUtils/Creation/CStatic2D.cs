@@ -106,7 +106,7 @@ namespace Welvidor.SymbolUtils.Creation
                     // Pinned is an integer parameter (0 or 1). Read-only or missing parameters are
                     // skipped.
                     Parameter lockPa = mcurve.get_Parameter(BuiltInParameter.ELEMENT_IS_PINNED);
-                    if (lockPa != null && ! lockPa.IsReadOnly && lockPa.AsInteger() != 0 )
+                    if (lockPa != null && ! lockPa.IsReadOnly && lockPa.AsInteger() == 0 )
                     {
                         lockPa.Set(1);
                     }
