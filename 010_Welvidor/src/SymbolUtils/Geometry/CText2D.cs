@@ -859,7 +859,7 @@ namespace Welvidor.SymbolUtils.Geometry
                                         {
                                             // When note creation fails the loop moves to the next
                                             // label and leaves the opened documents as they are.
-                                            if (createSmartTextNotes(document, nestedFamilyDocumentForText, textNoteDataList, viewForAnotation, ref isVisibleParamList, false) == false)
+                                            if (createSmartTextNotes(twoDSymbolDocument, nestedFamilyDocumentForText, textNoteDataList, viewForAnotation, ref isVisibleParamList, false) == false)
                                             {
                                                 continue;
                                             }
@@ -920,8 +920,8 @@ namespace Welvidor.SymbolUtils.Geometry
 
                                 FamilyParameter visibilityParam = null;
                                 // isVisibleParamList stays null if no notes were created for this
-                                // label, and the enumerator call then throws.
-                                enumerator2 = isVisibleParamList.GetEnumerator();
+                                // label, and an empty list is walked instead.
+                                enumerator2 = (isVisibleParamList ?? new List<string>()).GetEnumerator();
 
                                 while (enumerator2.MoveNext())
                                 {
@@ -1059,7 +1059,7 @@ namespace Welvidor.SymbolUtils.Geometry
 
                             if (viewForAnotation != null)
                             {
-                                if (createSmartTextNotes(document, twoDSymbolDocument, textNoteDataList, viewForAnotation, ref useNeededParamList, true) == false)
+                                if (createSmartTextNotes(twoDSymbolDocument, twoDSymbolDocument, textNoteDataList, viewForAnotation, ref useNeededParamList, true) == false)
                                 {
                                     continue;
                                 }
