@@ -636,10 +636,9 @@ namespace Welvidor.SymbolUtils.Geometry
             {
                 familyParamVisibility = ForgeCalls.FamilyManager_AddParameter(labelFamilyDocument.FamilyManager, paramName, FBuiltInParameterGroup.GetId("PG_VISIBILITY"), FParameterType.GetId("YesNo"), false);
             }
-            // Every attribute but the last works on a fresh copy of the template text, and the
-            // last one reuses the template itself. Skipped attributes still advance i, so with a
-            // mismatched data type at the end the template may never be reused.
-            if(i < textAttributeList.Count - 1)
+            // Every matching attribute but the last works on a fresh copy of the template text, and
+            // the last one reuses the template itself. Skipped attributes are not counted.
+            if(i < textAttributeList.Count(a => a.dataType == lData.dataType) - 1)
             {
               var elemIdList = new List<ElementId>();
 
@@ -667,9 +666,9 @@ namespace Welvidor.SymbolUtils.Geometry
                 labelFamilyDocument.FamilyManager.AssociateElementParameterToFamilyParameter(familyParamText, familyParamVisibility);
               }
 
-            // AngleTo returns an unsigned angle in [0, π], so a base vector pointing below the X
-            // axis rotates the same way as its mirror above it.
-            ang = tmpAttribute.baseVec.AngleTo(XYZ.BasisX);
+            // AngleOnPlaneTo returns the counter-clockwise angle about Z in [0, 2π), so a base
+            // vector pointing below the X axis rotates clockwise from it.
+            ang = XYZ.BasisX.AngleOnPlaneTo(tmpAttribute.baseVec, XYZ.BasisZ);
             
             try
             {
