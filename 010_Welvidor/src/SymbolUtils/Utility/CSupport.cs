@@ -75,12 +75,16 @@ namespace Welvidor.SymbolUtils.Utility
                 _familyDoc.FamilyManager.RemoveParameter(SketchPlaneIDs);
                 _familyDoc.FamilyManager.RemoveParameter(SketchPlaneIDsNote);
             }
-            // When the parameters are missing, Id stays "" and FullID stays "", and the lookup
-            // below runs with those empty strings.
+            // When the parameters are missing, Id stays "" and FullID stays "", and no element
+            // is returned.
+            if (String.IsNullOrEmpty(Id))
+            {
+                return null;
+            }
             long Id_i = Convert.ToInt64(Id);
             _planeItem = null;
             _planeItem = _familyDoc.GetElement(FullID);
-            if (ElemId.GetValue(_planeItem.Id) == Id_i && _planeItem.GetType() == typeof(SketchPlane))
+            if (_planeItem != null && ElemId.GetValue(_planeItem.Id) == Id_i && _planeItem.GetType() == typeof(SketchPlane))
             {
                 _sketchPlane = _planeItem;
 
