@@ -875,7 +875,7 @@ namespace BelviLix.Plugins.Revit
 			}
 			catch
 			{
-				if (trans != null && trans.HasStarted()) trans.RollBack();
+				if (trans != null && trans.IsValidObject && trans.HasStarted()) trans.RollBack();
 			}
 
 			return null;

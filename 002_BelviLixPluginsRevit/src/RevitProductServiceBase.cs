@@ -677,7 +677,7 @@ namespace BelviLix.Plugins.Revit
             }
             catch
             {
-                if (transaction != null && transaction.HasStarted())
+                if (transaction != null && transaction.IsValidObject && transaction.HasStarted())
                     transaction.RollBack();
                 return false;
             }
@@ -717,7 +717,7 @@ namespace BelviLix.Plugins.Revit
             {
                 // Only the last transaction is rolled back. Family documents opened by EditFamily
                 // are not closed on this path.
-                if (transaction != null && transaction.HasStarted())
+                if (transaction != null && transaction.IsValidObject && transaction.HasStarted())
                 {
                     transaction.RollBack();
                 }

@@ -626,7 +626,7 @@ namespace BelviLix.Plugins.Revit.AHU
       }
       catch
       {
-        if (transaction != null && transaction.GetStatus() == TransactionStatus.Started)
+        if (transaction != null && transaction.IsValidObject && transaction.GetStatus() == TransactionStatus.Started)
         {
           transaction.RollBack();
         }

@@ -177,7 +177,7 @@ namespace BelviLix.Plugins.Revit.Piping
             {
                 // Only a started transaction is rolled back; errors before or after it just show a
                 // message.
-                if (trans is not null && trans.HasStarted()) trans.RollBack();
+                if (trans is not null && trans.IsValidObject && trans.HasStarted()) trans.RollBack();
                 var message = $"Setting of family parameters failed. {e.Message}";
                 var caption = CustomerSpecificData.MessageBoxCaption;
                 wind.MessageBox.Show(message, caption, wind.MessageBoxButton.OK, wind.MessageBoxImage.Stop);

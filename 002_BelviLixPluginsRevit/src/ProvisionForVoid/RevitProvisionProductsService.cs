@@ -358,7 +358,7 @@ namespace BelviLix.Plugins.Revit.ProvisionForVoid
             }
             catch (Exception ex)
             {
-                if (transaction != null && transaction.HasStarted())
+                if (transaction != null && transaction.IsValidObject && transaction.HasStarted())
                 {
                     transaction.RollBack();
                 }

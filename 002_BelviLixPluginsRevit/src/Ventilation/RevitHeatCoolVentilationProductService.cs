@@ -238,7 +238,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
             catch
             {
                 // Any failure on any instance rolls back every system change made in this call.
-                if (transaction != null && transaction.HasStarted())
+                if (transaction != null && transaction.IsValidObject && transaction.HasStarted())
                     transaction.RollBack();
             }
         }

@@ -418,7 +418,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
             }
             catch
             {
-                if (parameterTransaction != null && parameterTransaction.HasStarted())
+                if (parameterTransaction != null && parameterTransaction.IsValidObject && parameterTransaction.HasStarted())
                     parameterTransaction.RollBack();
             }
         }
@@ -704,7 +704,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
                 }
             } catch
             {
-                if (transaction != null && transaction.HasStarted())
+                if (transaction != null && transaction.IsValidObject && transaction.HasStarted())
                     transaction.RollBack();
             }
         }
