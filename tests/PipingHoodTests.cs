@@ -1,4 +1,4 @@
-// Piping and hood products (issue 9): the jobs of 002's piping and hood applications as the example add-in joins
+// Piping and hood products: the jobs of 002's piping and hood applications as the example add-in joins
 // them — a pump for the picked pipe (without and with the BelviLix add-in), a valve with its actuator below the
 // insert dialog, a hood — and the pipe data the pump's pick reads. Input: samples/piping, samples/hood.
 using System;
