@@ -73,10 +73,6 @@ namespace BelviLix.Plugins.Revit
           }
         }
       }
-      catch
-      {
-        throw;
-      }
       finally
       {
         // Only restore when the swap happened; if the method returned or threw before reading the

@@ -101,7 +101,6 @@ namespace Welvidor.RevitCommonUtils
         private void releaseManaged()
         {
             m_rfaMaterialId = null;
-            releaseNative();
         }
 
         /// <summary>
