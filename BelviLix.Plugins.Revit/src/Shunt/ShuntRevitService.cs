@@ -123,20 +123,12 @@ namespace BelviLix.Plugins.Revit.Shunt
                     {
                         t.Start();
                         // The old instance is deleted in its own transaction inside the group. If the
-                        // later insert fails, the group rolls the deletion back.
+                        // later insert throws, disposing the unassimilated group rolls the deletion back.
                         revitDoc.DeleteFamilyInstance(instance.Id);
                         t.Commit();
                     }
 
-                    try
-                    {
-                        AddShuntToBelviLixProject(updatedShunt, location, level, offset);
-                    }
-                    catch
-                    {
-                        tg.RollBack();
-                        throw;
-                    }
+                    AddShuntToBelviLixProject(updatedShunt, location, level, offset);
                     tg.Assimilate();
                 }
                 return true;

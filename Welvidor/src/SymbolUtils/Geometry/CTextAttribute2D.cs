@@ -603,6 +603,7 @@ namespace Welvidor.SymbolUtils.Geometry
         }
 
         short i = 0;
+        int matchingCount = textAttributeList.Count(a => a.dataType == lData.dataType);
 
         // textElementId stays null when the family has no TextElement. A null id is not equal to
         // InvalidElementId, so this check lets that case through.
@@ -638,7 +639,7 @@ namespace Welvidor.SymbolUtils.Geometry
             }
             // Every matching attribute but the last works on a fresh copy of the template text, and
             // the last one reuses the template itself. Skipped attributes are not counted.
-            if(i < textAttributeList.Count(a => a.dataType == lData.dataType) - 1)
+            if(i < matchingCount - 1)
             {
               var elemIdList = new List<ElementId>();
 
