@@ -111,6 +111,16 @@ public partial class VentilationTests
 		Assert.True(new XYZ(10, 5, 9).IsAlmostEqualTo(((LocationPoint)placed.Location).Point));
 		Assert.Equal(80, placed.GetAirFlow(out _), 3);
 		Assert.Equal("system-supply-air-1", placed.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Single().MEPSystem.UniqueId);
+
+		// Two instances placed at once: each keeps the variant's instance properties, not only the first.
+		device.Variants.Find(v => v.ID == "DIF-160").AdditionalInstanceProperties = new List<KeyValueItem> { new KeyValueItem { Item = "Room", Value = "A-12" } };
+		project.Application.m_picks.Enqueue("20,5,9");
+		project.Application.m_picks.Enqueue("30,5,9");
+		ventilation.InsertAirDevice(device, false, null, "system-supply-air-1");
+		string key = RevitUtils.GetElementDataKeyForAdditionalInstanceParams("DIF-160-600");
+		FamilyInstance[] both = project.Elements<FamilyInstance>().Where(i => i.Symbol.Family.Name == "DIF").Skip(1).ToArray();
+		Assert.Equal(2, both.Length);
+		Assert.All(both, i => Assert.Contains("A-12", i.GetMetaData(key)));
 	}
 }
 

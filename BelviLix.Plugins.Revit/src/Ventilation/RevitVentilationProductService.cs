@@ -793,12 +793,13 @@ namespace BelviLix.Plugins.Revit.Ventilation
                 });
                 // Instance properties are copied out and cleared before the device is serialized.
                 // The family-level XML then carries no per-instance values, and they are stored on
-                // the instance under their own key.
+                // the instance under their own key. They are put back for the next instance.
                 variant.AdditionalInstanceProperties.Clear();
             }
 
             string productXml = Utils.SerializeProductToXml(device);
             instance.Symbol.Family.SetMetaData(CustomerSpecificData.XRecordVariableName, productXml);
+            variant.AdditionalInstanceProperties?.AddRange(additionalInstanceProperties);
 
             foreach (AirDeviceVariant productVariant in device.Variants)
             {
