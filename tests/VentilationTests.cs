@@ -181,6 +181,7 @@ public partial class VentilationTests
 		Assert.Equal((long)BuiltInCategory.OST_MechanicalEquipment, placed.Category.Id.Value);
 		Assert.True(new XYZ(10, 5, 9).IsAlmostEqualTo(((LocationPoint)placed.Location).Point));
 		Assert.Equal(1200, UnitUtils.ConvertFromInternalUnits(placed.LookupParameter("PipingHeatingPower").AsDouble(), UnitTypeId.Watts), 3);
+		Assert.Equal(1200, placed.GetMcHeatingPower(out _), 3);
 		Assert.Equal(1500, UnitUtils.ConvertFromInternalUnits(placed.LookupParameter("PipingCoolingPower").AsDouble(), UnitTypeId.Watts), 3);
 		Assert.Equal(100, UnitUtils.ConvertFromInternalUnits(placed.LookupParameter("DuctFlow").AsDouble(), UnitTypeId.LitersPerSecond), 3);
 		// Calculations: power / (density × specific heat × temperature difference), from the supply system's fluid.

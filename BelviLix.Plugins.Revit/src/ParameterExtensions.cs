@@ -709,9 +709,7 @@ public static class ParameterExtensions
     /// <returns>The C_HEATING_POWER value for the given element</returns>
     public static double GetMcHeatingPower(this Element element, out bool status, ForgeTypeId unit = null)
     {
-        // This reads HeatingPower, while SetPipingHeatingPower writes PipingHeatingPower, so a
-        // value set there is not read back here.
-        return GetParameterValue<CSharedParamId>(element, CSharedParamId.HeatingPower, out status,
+        return GetParameterValue<CSharedParamId>(element, CSharedParamId.PipingHeatingPower, out status,
             unit == null ? UnitTypeId.Watts : unit);
     }
 

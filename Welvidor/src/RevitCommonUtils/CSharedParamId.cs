@@ -864,7 +864,6 @@ namespace Welvidor.RevitCommonUtils
         WaterSizingFlow=2787,
         WaterTotalPressure=2788,
         SprinklerFlow=2789,
-        HeatingPower=2790,
         ImpCCHeight=2791,
         ImpCCWidth=2792,
         ImpCClength=2793,
