@@ -195,6 +195,8 @@ namespace BelviLix.Plugins.Revit.Ventilation
                 }
                 catch (Exception)
                 {
+                    if (transaction.HasStarted())
+                        transaction.RollBack();
                     transactionGroup.RollBack();
                 }
             }
