@@ -1356,12 +1356,12 @@ namespace BelviLix.Plugins.Revit.Ventilation
                         return false;
                     }
 
-                    // If neither neighbour was found, the Owner access on a null connector throws.
-                    if (selectedDuct.Id.ElementIdValue() == neighbour1.Owner.Id.ElementIdValue())
+                    // A bend end with no duct beside it has no neighbour, and no pick matches it.
+                    if (neighbour1 != null && selectedDuct.Id.ElementIdValue() == neighbour1.Owner.Id.ElementIdValue())
                     {
                         foundConnector = neighbour1;
                     }
-                    if (selectedDuct.Id.ElementIdValue() == neighbour2.Owner.Id.ElementIdValue())
+                    if (neighbour2 != null && selectedDuct.Id.ElementIdValue() == neighbour2.Owner.Id.ElementIdValue())
                     {
                         foundConnector = neighbour2;
                     }
