@@ -155,4 +155,15 @@ public class QmdConversionTests
 		Assert.True(arc.GetEndPoint(1).IsAlmostEqualTo(offset.get_Item(1).GetEndPoint(0), 1e-9));
 		Assert.Equal(0.25, offset.get_Item(1).GetEndPoint(1).Y, 9);
 	}
+
+	[Fact]
+	public void TranslatedCircleIsAMovedCopy()
+	{
+		CRfaProfilePoint center = new CRfaProfilePoint(null, new XYZ(1, 2, 0), 0);
+		CRfaCircle circle = new CRfaCircle(Plane.CreateByNormalAndOrigin(XYZ.BasisZ, center.rfaPoint), center, 0.5, false, 0);
+		CRfaCircle moved = (CRfaCircle)circle.getTranslatedCurve(new XYZ(3, 0, 0));
+		Assert.True(moved.center.rfaPoint.IsAlmostEqualTo(new XYZ(4, 2, 0)));
+		Assert.True(circle.center.rfaPoint.IsAlmostEqualTo(new XYZ(1, 2, 0)));
+		Assert.True(circle.isEqual(Arc.Create(new XYZ(1, 2, 0), 0.5, 0, 2 * Math.PI, XYZ.BasisX, XYZ.BasisY)));
+	}
 }

@@ -116,8 +116,7 @@ namespace Welvidor.RevitCommonUtils
 
 
         /// <summary>
-        /// All three points are moved in place, so they are shared with this arc, and its stored
-        /// curve does not follow them.
+        /// A moved copy of the arc, made through moved copies of its three points.
         /// </summary>
         public override CRfaCurve getTranslatedCurve(XYZ moveVector)
         {

@@ -97,13 +97,11 @@ namespace Welvidor.RevitCommonUtils
         public override CRfaCurve getTranslatedCurve(XYZ moveVector)
         {
             Arc arc = null;
-            // This moves the shared centre point in place, and this object's field now holds the
-            // moved point.
-            this.m_centerPoint = m_centerPoint.getTranslatedPoint(moveVector);
+            CRfaProfilePoint centerPoint = m_centerPoint.getTranslatedPoint(moveVector);
             arc = (Arc)m_curve;
             // Rebuilds the plane from the old arc normal and the new centre, so the orientation is
             // kept.
-            CRfaCurve cRfaEntity = new CRfaCircle(PlaneExtension.Create(arc.Normal, this.m_centerPoint.rfaPoint), this.m_centerPoint, this.m_radius, this.m_byDiameter, this.m_profileType);
+            CRfaCurve cRfaEntity = new CRfaCircle(PlaneExtension.Create(arc.Normal, centerPoint.rfaPoint), centerPoint, this.m_radius, this.m_byDiameter, this.m_profileType);
             return cRfaEntity;
         }
 

@@ -110,8 +110,7 @@ namespace Welvidor.RevitCommonUtils
 
 
         /// <summary>
-        /// getTranslatedPoint changes the shared points in place, so this line's end points move as
-        /// well while its stored curve keeps the old geometry.
+        /// A moved copy of the line, between moved copies of its end points.
         /// </summary>
         public override CRfaCurve getTranslatedCurve(XYZ moveVector)
         {

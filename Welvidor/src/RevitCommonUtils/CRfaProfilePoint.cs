@@ -61,15 +61,15 @@ namespace Welvidor.RevitCommonUtils
 
 
         /// <summary>
-        /// Moves this object in place and returns it, not a copy, so every curve that shares the
-        /// point moves too.
+        /// A moved copy of the point, with the same references, curve type and variable name; this
+        /// point stays where it is.
         /// </summary>
         public CRfaProfilePoint getTranslatedPoint(XYZ moveVector)
         {
-            this.m_xyz = m_xyz.Add(moveVector);
+            CRfaProfilePoint translatedPoint = new CRfaProfilePoint(m_rfaReference, m_xyz.Add(moveVector), m_qmrPointTypeIntValue, m_pointVariable);
             GC.KeepAlive(this);
 
-            return this;
+            return translatedPoint;
         }
 
     }
