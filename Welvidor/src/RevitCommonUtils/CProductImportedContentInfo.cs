@@ -66,8 +66,8 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// Managed cleanup runs when called from Dispose, native cleanup only on the finalizer
-        /// path.
+        /// Dispose runs the managed cleanup, which releases the native symbol model too; the
+        /// finalizer path releases only the native part.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
