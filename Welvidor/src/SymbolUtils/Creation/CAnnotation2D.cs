@@ -813,11 +813,11 @@ namespace Welvidor.SymbolUtils.Creation {
                 magicLines.Add(maskingEl.Id);
                 magicLines.Add(dimlineEl.Id);
                 Autodesk.Revit.DB.XYZ center = startP;
-                double angle = endP.Subtract(startP).AngleTo(XYZ.BasisX);
+                double angle = XYZ.BasisX.AngleOnPlaneTo(endP.Subtract(startP), XYZ.BasisZ);
                 double degB = (angle * 180) / System.Math.PI;
                 // Near-axis angles are snapped to exact 0, 90° or 180° so the copies line up with
-                // the axes. AngleTo is unsigned, so a downward connector rotates the same way as
-                // an upward one.
+                // the axes. The angle is counter-clockwise from X, so a downward connector turns
+                // the copies below the axis.
                 if(degB < 0.1) {
                     // if angle is < 0,1, ie deg is 0
                     angle = 0;
