@@ -203,6 +203,19 @@ public class PipingHoodTests
 		AssemblyInstance assembly = project.Elements<AssemblyInstance>().Single();
 		Assert.Equal("KH-2400", assembly.Name);
 		Assert.Equal(devices.Select(d => d.Id.Value), assembly.GetMemberIds().Select(id => id.Value).OrderBy(id => id));
+
+		// One device a frame, two frames: no assembly, and none that joins the devices of two frames.
+		string single = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "hood-" + Guid.NewGuid())).FullName;
+		File.Copy(Repo("samples/hood/hood-devices.qpd"), Path.Combine(single, "hood-devices.qpd"));
+		XDocument answer = XDocument.Load(Repo("samples/hood/hood.xml"));
+		answer.Descendants("HoodModule").Skip(1).Remove();
+		answer.Descendants("SupplyDeviceId").Remove();
+		answer.Save(Path.Combine(single, "hood.xml"));
+		app.m_picks.Enqueue("40,20,0");
+		app.m_picks.Enqueue("60,20,0");
+		Configured(Path.Combine(single, "hood.xml"), () => hood.CommandInsert());
+		Assert.Equal(devices.Count + 2, project.Elements<FamilyInstance>().Count());
+		Assert.Single(project.Elements<AssemblyInstance>());
 	}
 
 	[Fact]

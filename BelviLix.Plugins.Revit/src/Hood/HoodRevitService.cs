@@ -139,7 +139,11 @@ namespace BelviLix.Plugins.Revit.Hood
                         }
 
                         // conversion wants at least 2 familyinstance, or will crash
-                        if (revitFamilyInstances.Count < 2) continue;
+                        if (revitFamilyInstances.Count < 2)
+                        {
+                            revitFamilyInstances.Clear();
+                            continue;
+                        }
 
                         // Now that all the devices have been added to the project, group them into an assembly
                         var hoodName = RevitAssembly.GetUniqueName(revitUiDoc, hood.ProductCode);
