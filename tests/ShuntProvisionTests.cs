@@ -444,6 +444,18 @@ public class ShuntProvisionTests
 		Assert.Equal(90, mep.AngleDeg);
 		Assert.Equal(2400, duct.StructuralElements.Single().StructuralAsset.DensityKgM3, 6);
 		Assert.Null(provisions[1].MepElements.Single().Insulation);
+
+		// A structural element in no document: the void keeps neither list, not the MEP elements read before it.
+		using (var t = new Transaction(doc, "Source"))
+		{
+			t.Start();
+			new PFVElementSourceSettings(pfvs[1]) { Source = new PFVSource(new[] { "no-such-wall" }, pfvs[1].GetPfvSourceSettings().Source.MepElems) }.SaveSettings();
+			t.Commit();
+		}
+		app.m_picks.Enqueue(pfvs[1].Id.ToString());
+		BelviLix.Plugins.Models.Provision.ProvisionForVoid unread = ProvisionService(app, doc).GetProvisions().Single();
+		Assert.Empty(unread.MepElements);
+		Assert.Empty(unread.StructuralElements);
 	}
 
 	[Fact]

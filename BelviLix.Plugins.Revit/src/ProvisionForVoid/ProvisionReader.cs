@@ -113,8 +113,8 @@ namespace BelviLix.Plugins.Revit.ProvisionForVoid
                     ProductStatus = instance.GetMcInstanceObjectVariable2(out _)
                 };
 
-                // This fills both element lists and angles. Any failure is swallowed, leaving the
-                // void with whatever was collected before the failure.
+                // This fills both element lists and angles. On a failure the void keeps neither
+                // list, as a void without related elements.
                 ReadRelatedElements(instance, ref pfv);
 
                 provisionForVoids.Add(pfv);
@@ -176,6 +176,8 @@ namespace BelviLix.Plugins.Revit.ProvisionForVoid
             }
             catch
             {
+                pfv.MepElements.Clear();
+                pfv.StructuralElements.Clear();
                 return false;
             }
         }
